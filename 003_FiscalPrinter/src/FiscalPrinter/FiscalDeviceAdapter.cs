@@ -1,0 +1,530 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+using Receipts;
+
+namespace FiscalPrinter
+{
+	/// <summary>
+	/// Wraps one fiscal device driver chosen by model and forwards every call to it through
+	/// IFiscalDevice. Driver return codes and out values pass back unchanged; the adapter adds no
+	/// checks, retries or logging of its own.
+	/// </summary>
+	internal class FiscalDeviceAdapter : IDisposable
+	{
+		/// <summary>
+		/// Contract each driver object must implement. The driver is held as object and cast on
+		/// every call, so a driver that does not implement this interface throws
+		/// InvalidCastException at its first use, not when it is constructed.
+		/// </summary>
+		public interface IFiscalDevice
+		{
+			int GetDeviceNumber();
+			void SetDeviceNumber(int j);
+
+			int GetStatus();
+			bool GetIsOpen();
+			DateTime GetDeviceTime();
+
+			void ReadErrorText(int Code, out string Message);
+			int GetVersion();
+			int ReadDateTime(byte secondType, out DateTime aDateTime);
+			int Disconnect2();
+
+			int Connect2(List<string> Message);
+			int GetDeviceFlag(out bool AvailabilityPresent);
+			int OpenOnlineSession(string Code);
+			int OpenOnlineSession2(string Code);
+
+			int ReadItemByCode(string Code);
+
+			int ReadText(string Code);
+
+			int CloseOnlineSession(string Code);
+
+			int ClearSale(int PaymentType, string PaymentTypeSum);
+
+			int SendPluRecord(
+			  int PaymentMethod,
+			  string Quantity,
+			  int DepartmentNumber,
+			  int VatCode,
+			  int PriceCalcMethod,
+			  int PriceType,
+			  string Name,
+			  string Price,
+			  string Typed,
+			  string ProdCode = "",
+			  string Barcode = "");
+
+			int SendPluNumber(
+			  int DepartmentNumber,
+			  string Quantity,
+			  int PriceType,
+			  int PriceCalcMethod,
+			  string Name,
+			  string Code);
+
+			int AdjustTotal2(
+			  FiscalBatchProcessing.enmAdjustmentType type,
+			  decimal sum,
+			  string name,
+			  decimal? m3Sum = null,
+			  decimal? m2Sum = null,
+			  decimal? m1Sum = null,
+			  decimal? f1Sum = null,
+			  decimal? f2Sum = null);
+
+			int SendDepartmentPrice(
+			  int decimalDelimitersInQuantity,
+			  int qty,
+			  int batchNumber,
+			  string producer,
+			  string productName,
+			  string KTLZ);
+
+			int SellItem(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber);
+
+			int VoidItem(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber);
+
+			int ReadVersionInfo(
+			  bool NeedToClose,
+			  out string NumZReport,
+			  out string DateTime,
+			  out string Version);
+
+			int PrintDailyReport(string QR);
+
+			int PayAmount(string QR, int VatCode1, int VatCode2);
+
+			int PrintDateRangeReport(DateTime date1, DateTime date2, string cashboxLogDocNumber);
+
+			int ResetDevice();
+			int EndReceipt();
+			int PrintReceipt();
+			int OpenDrawer3(string X_J_Data);
+
+			int CancelReceipt();
+
+			int SetPrintMode(bool x);
+
+			int SetMode(int PrintSeparator);
+
+			int ReportSales(int VatCode1, int VatCode2, string Lines);
+
+			int MapPaymentType(string Lines);
+
+			int ReadItem(int x);
+
+			int ReadSpecialFeature(
+			  FiscalBatchProcessing.enmSpecialFeature Feature,
+			  string Parameter,
+			  out string Result);
+		}
+
+		/// <summary>
+		/// Null when the model is unsupported or after Release. While it is null, every forwarding
+		/// member throws NullReferenceException, so callers should check Model before using the
+		/// adapter.
+		/// </summary>
+		private object m_fiscalPrinter = null;
+		private FiscalBatchProcessing.enm_FiskalModel m_FiscalModel= FiscalBatchProcessing.enm_FiskalModel.None;
+		private Logger m_logger;
+
+		private ReceiptStore m_receiptStore;
+
+		#region IDisposable Support
+		private bool disposedValue = false; // Для определения избыточных вызовов
+
+		public ReceiptStore DataStore
+		{
+			get { return m_receiptStore; }
+		}
+
+		public Logger Connection
+		{
+			get { return this.m_logger; }
+		}
+
+		public FiscalDeviceAdapter(
+		  Logger frmMain,
+		  ReceiptStore fprnr,
+		  FiscalBatchProcessing.enm_FiskalModel model,
+		  string arguments = "")
+		{
+			this.m_logger = frmMain;
+			this.m_receiptStore = fprnr;
+
+			// Each case creates the driver and records the model together. Model therefore reports
+			// None exactly when no driver exists.
+			switch (model)
+			{
+				case FiscalBatchProcessing.enm_FiskalModel.EFox:
+					this.m_fiscalPrinter = (object)new EFoxPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa:
+					this.m_fiscalPrinter = (object)new EFoxEKasaPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa:
+					this.m_fiscalPrinter = (object)new NixdorfEKasaPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa:
+					this.m_fiscalPrinter = (object)new PrireTiaEKasaPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Pegas:
+					this.m_fiscalPrinter = (object)new FiscalPrinterDriver3(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Pegas;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.KUBE:
+					this.m_fiscalPrinter = (object)new FiscalPrinterDriver2(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.KUBE;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO:
+					this.m_fiscalPrinter = (object)new FiskalPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa:
+					this.m_fiscalPrinter = (object)new FiscalPrinterDriver(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Posnet:
+					this.m_fiscalPrinter = (object)new PosnetPrinter(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Posnet;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.FT4000:
+					this.m_fiscalPrinter = (object)new FiscalPrinterConnection(this.m_logger);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FT4000;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Euro:
+					// Only the Euro and Euro_eKasa drivers receive the constructor's arguments
+					// string. Every other model ignores it.
+					this.m_fiscalPrinter = (object)new EcrDriver(this.m_logger, arguments);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa:
+					this.m_fiscalPrinter = (object)new ElcomCashRegister(this.m_logger, arguments);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Printer:
+					// The receipt printer is the only driver that gets the receipt store as well
+					// as the logger.
+					this.m_fiscalPrinter = (object)new ReceiptPrinter(this.m_logger, this.m_receiptStore);
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Printer;
+					break;
+				case FiscalBatchProcessing.enm_FiskalModel.Test:
+					// The test driver is built without the logger, so nothing it does is logged
+					// through the adapter's Logger.
+					this.m_fiscalPrinter = (object)new global::Receipts.FiscalPrinterDriver();
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Test;
+					break;
+				// An unknown model does not throw here. The failure shows up later, at the first
+				// forwarded call.
+				default:
+					this.m_fiscalPrinter = (object)null;
+					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.None;
+
+                break;
+			}
+		}
+
+		public FiscalBatchProcessing.enm_FiskalModel Model
+		{
+			get { return this.m_FiscalModel; }
+		}
+
+		public int Port
+		{
+			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceNumber(); }
+			set { ((IFiscalDevice)this.m_fiscalPrinter).SetDeviceNumber(value); }
+		}
+
+		public int ReadStatus
+		{
+			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetStatus(); }
+		}
+
+		public bool IsOpen
+		{
+			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetIsOpen(); }
+		}
+
+		public DateTime DeviceTime
+		{
+			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceTime(); }
+		}
+
+		public void ReadText(int Code, out string Message)
+		{
+			((IFiscalDevice)this.m_fiscalPrinter).ReadErrorText(Code, out Message);
+		}
+
+		public int ReadErrorCode()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).GetVersion();
+		}
+
+		public int ReadDateByCode(byte secondType, out DateTime aDateTime)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadDateTime(secondType, out aDateTime);
+		}
+
+		public int ReadSerial()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).Disconnect2();
+		}
+
+		public int ReadLines(List<string> Message)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).Connect2(Message);
+		}
+
+		public int ReadFlag(out bool AvailabilityPresent)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceFlag(out AvailabilityPresent);
+		}
+
+		public int SendText(string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).OpenOnlineSession(Code);
+		}
+
+		public int SendCommand(string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).OpenOnlineSession2(Code);
+		}
+
+		public int SendData(string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadItemByCode(Code);
+		}
+
+		public int SendRequest(string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadText(Code);
+		}
+
+		public int SendNotice(string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).CloseOnlineSession(Code);
+		}
+
+		public int SetTextField(int PaymentType, string PaymentTypeSum)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ClearSale(PaymentType, PaymentTypeSum);
+		}
+
+		/// <summary>
+		/// The default ProdCode here is "K". It overrides the interface's "" default whenever a
+		/// caller leaves the argument out, because the adapter always passes an explicit value.
+		/// </summary>
+		public int PrintFullReceipt(
+		  int PaymentMethod,
+		  string Quantity,
+		  int DepartmentNumber,
+		  int VatCode,
+		  int PriceCalcMethod,
+		  int PriceType,
+		  string Name,
+		  string Price,
+		  string Typed,
+		  string ProdCode = "K",
+		  string Barcode = "")
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SendPluRecord(PaymentMethod, Quantity, DepartmentNumber, VatCode, PriceCalcMethod, PriceType, Name, Price, Typed, ProdCode, Barcode);
+		}
+
+		public int PrintShortReceipt(
+		  int DepartmentNumber,
+		  string Quantity,
+		  int PriceType,
+		  int PriceCalcMethod,
+		  string Name,
+		  string Code)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SendPluNumber(DepartmentNumber, Quantity, PriceType, PriceCalcMethod, Name, Code);
+		}
+
+		public int ApplyAdjustment(
+		  FiscalBatchProcessing.enmAdjustmentType type,
+		  decimal sum,
+		  string name,
+		  decimal? m3Sum = null,
+		  decimal? m2Sum = null,
+		  decimal? m1Sum = null,
+		  decimal? f1Sum = null,
+		  decimal? f2Sum = null)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustTotal2(type, sum, name, m3Sum, m2Sum, m1Sum, f1Sum, f2Sum);
+		}
+
+		public int PrintTotals(
+		  int decimalDelimitersInQuantity,
+		  int qty,
+		  int batchNumber,
+		  string producer,
+		  string productName,
+		  string KTLZ)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SendDepartmentPrice(decimalDelimitersInQuantity, qty, batchNumber, producer, productName, KTLZ);
+		}
+
+		public int PrintAmountLine(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SellItem(sum, multipleDecimalDelimiters, cashboxLogDocNumber);
+		}
+
+		/// <summary>
+		/// An omitted document number is passed to the driver as an empty string.
+		/// </summary>
+		public int PrintCountLine(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber = "" )
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).VoidItem( DepartmentNumber, FinDocNumber, cashboxLogDocNumber);
+		}
+
+		public int ReadThreeTexts(
+		  bool NeedToClose,
+		  out string NumZReport,
+		  out string DateTime,
+		  out string Version)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadVersionInfo(NeedToClose, out NumZReport, out DateTime, out Version);
+		}
+
+		public int SendTag(string QR)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDailyReport(QR);
+		}
+
+		public int PrintItem(string QR, int VatCode1, int VatCode2)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).PayAmount(QR, VatCode1, VatCode2);
+		}
+
+		public int ReadReportByDates(DateTime date1, DateTime date2, string cashboxLogDocNumber)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDateRangeReport(date1, date2,cashboxLogDocNumber);
+		}
+
+		public int ReadBatchCount()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ResetDevice();
+		}
+
+		public int ReadVersion()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).EndReceipt();
+		}
+
+		public int ReadSessionCount()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintReceipt();
+		}
+
+		public int SendLabel(string X_J_Data)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).OpenDrawer3(X_J_Data);
+		}
+
+		public int ReadDailyTotal()
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).CancelReceipt();
+		}
+
+		public int SetFlag(bool x)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SetPrintMode(x);
+		}
+
+		public int SetMode(int PrintSeparator)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).SetMode(PrintSeparator);
+		}
+
+		public int SetModeWithText(int VatCode1, int VatCode2, string Lines)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReportSales(VatCode1, VatCode2, Lines);
+		}
+
+		public int SendMessage(string Lines)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).MapPaymentType(Lines);
+		}
+
+		public int SetOption(int x)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadItem(x);
+		}
+
+		public int RunSpecialFeature(
+		  FiscalBatchProcessing.enmSpecialFeature Feature,
+		  string Parameter,
+		  out string Result)
+		{
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadSpecialFeature(Feature, Parameter, out Result);
+		}
+
+
+	
+		/// <summary>
+		/// Scales a decimal by 10^k and truncates toward zero. For example, 12.345 with k = 2 gives
+		/// 1234, and -1.999 with k = 2 gives -199. A negative k divides instead: 1234 with k = -2
+		/// gives 12. A result outside the int range throws OverflowException.
+		/// </summary>
+		public int ToScaledInt(decimal j, int k)
+		{
+			// Math.Pow works in double, but a power of ten of this size converts to decimal
+			// exactly, so no error comes from the factor.
+			return (int)(j * (decimal)Math.Pow(10.0, (double)k));
+		}
+
+		/// <summary>
+		/// Always uses a dot separator and exactly four decimals, whatever the machine culture. For
+		/// example, 1.5 becomes "1.5000" and 1.23456 becomes "1.2346".
+		/// </summary>
+		public string FormatAmount(decimal j)
+		{
+			return j.ToString("0.0000", (IFormatProvider)CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The disposing flag is not used; managed and unmanaged paths behave the same. This class
+		/// has no finalizer of its own.
+		/// </summary>
+		protected virtual void Release(bool disposing)
+		{
+			
+			// Repeated Dispose calls return here, so the driver is disposed at most once.
+			if (this.disposedValue)
+				return;
+
+			if (this.m_fiscalPrinter != null)
+			{
+				// Drivers that hold no resources need not implement IDisposable; they are simply
+				// dropped.
+				if (this.m_fiscalPrinter is IDisposable)
+					((IDisposable)this.m_fiscalPrinter).Dispose();
+				// Clearing the field makes any later use fail fast with NullReferenceException
+				// instead of reaching a disposed driver.
+				this.m_fiscalPrinter = (object)null;
+			}
+
+			this.disposedValue = true;
+		}
+
+		public void Dispose() //Код добавлен для правильного реализования шаблона высвобожденного класса.
+		{
+			// Не изменяйте этот код. Разместите код очистки выше в методе Dispose(bool disposing).
+			this.Release(true);
+			// Finalization is suppressed for derived classes that might add a finalizer; cleanup
+			// has already run by this point.
+			GC.SuppressFinalize((object)this);
+		}
+
+		#endregion
+	}
+}

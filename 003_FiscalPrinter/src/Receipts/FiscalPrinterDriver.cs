@@ -1,0 +1,148 @@
+using FiscalPrinter;
+
+namespace Receipts {
+    /// <summary>
+    /// Test double for the fiscal device: no hardware is touched, every command reports a status
+    /// code, and item, discount, adjustment, payment, rounding and end-of-day calls only show a
+    /// modal message box, which blocks a batch run until it is closed.
+    /// </summary>
+    class FiscalPrinterDriver : FiscalDeviceAdapter.IFiscalDevice
+    {
+        private const int addStatusOk = 0x00;             // nastavit, ak nie je chyba
+        private const int addStatusErrUnknown = -0x01;
+        private const int addStatusErrOK = 0x14;
+
+        /// <summary>
+        /// Holds whatever was last passed to SetDeviceNumber; it starts at 0 and is never
+        /// validated.
+        /// </summary>
+        private int anStatus;
+
+        public int GetDeviceNumber()
+        {
+            return anStatus;
+        }
+
+        public void SetDeviceNumber(int value)
+        {
+            anStatus = value;
+        }
+
+        public int Disconnect2()
+        {
+            return addStatusOk;
+        }
+
+        public int Connect2(System.Collections.Generic.List<string> lstPayload)
+        {
+            return addStatusOk;
+        }
+
+        /// <summary>
+        /// Always reports the flag as false, so any branch taken only when the device flag is set
+        /// never runs against this class.
+        /// </summary>
+        public int GetDeviceFlag(out bool bResult)
+        {
+            bResult = false;
+            return addStatusOk;
+        }
+
+        public int OpenOnlineSession(string psPortName)
+        {
+            return addStatusOk;
+        }
+
+        public int OpenOnlineSession2(string psPortName)
+        {
+            // Shares the behaviour of OpenOnlineSession, so both open calls always succeed
+            // whatever port name is given.
+            return OpenOnlineSession(psPortName);
+        }
+
+        public int ClearSale(int lineLength, string psCommentary)
+        {
+            return addStatusOk;
+        }
+
+        public int SendPluRecord(int reftype, string psCommentary, int cmntAlignment, int cmntFont, int cmntWeight, int cmntColorIdx, string Trigmsg, string strHlavicka, string strQRCode, string strCmtSpaceRed, string strTxtFormat)
+        {
+            System.Windows.Forms.MessageBox.Show("Položka: " + psCommentary);
+            return addStatusOk;
+        }
+
+        public int SendPluNumber(int CashMessageType, string CashMessageData, int CashMessageAlignment, int CashMessageFont, string Trigmsg, string strTxtFormat)
+        {
+            System.Windows.Forms.MessageBox.Show("Zľava: " + CashMessageData);
+            return addStatusOk;
+        }
+
+        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType AdjustType, decimal AdjustValue, string AdjustDescription, decimal? amTotalPosAmount = null, decimal? amTotalZeroAmount = null, decimal? amTotalFirstAmount = null, decimal? amTotalSecondAmount = null, decimal? amTotalThirdAmount = null)
+        {
+            System.Windows.Forms.MessageBox.Show("AdjustTotal: " + AdjustDescription);
+            return addStatusOk;
+        }
+
+        public int SendDepartmentPrice(int CashMessageType, int nAmountIndex, int nPayType, string PayLabel, string PayMessage, string strHlavicka)
+        {
+            System.Windows.Forms.MessageBox.Show("Platidlo: " + PayLabel);
+            return addStatusOk;
+        }
+
+        public int VoidItem(int nCreditType, int nAmountIndex, string Currency)
+        {
+            // Integer division: the amount index is divided by 1000 and truncated, so 2500 shows
+            // as 2 and values below 1000 show as 0.
+            System.Windows.Forms.MessageBox.Show("Zaokrúhlenie: " + (nAmountIndex/1000).ToString());
+            return addStatusOk;
+        }
+
+        public int ReadVersionInfo(bool bOnlyAuthenticate, out string pscCertFP, out string pscCertCA, out string pscOCP)
+        {
+            // All three outputs are empty strings, so code that needs certificate data gets
+            // nothing to check.
+            pscCertFP = string.Empty;
+            pscCertCA = string.Empty;
+            pscOCP = string.Empty;
+            return addStatusOk;
+        }
+
+        public int PrintDailyReport(string strFooter)
+        {
+            System.Windows.Forms.MessageBox.Show("EndOfDay");
+            return addStatusOk;
+        }
+
+        public int EndReceipt()
+        {
+            return addStatusOk;
+        }
+
+        public int PrintReceipt()
+        {
+            return addStatusOk;
+        }
+
+        public int OpenDrawer3(string psPayMessageBody)
+        {
+            return addStatusOk;
+        }
+
+        public int CancelReceipt()
+        {
+            return addStatusOk;
+        }
+
+        public int SetPrintMode(bool bToSerialPos)
+        {
+            return addStatusOk;
+        }
+
+        public int MapPaymentType(string strTaxString)
+        {
+            // Unlike every other method here, this returns addStatusErrOK (0x14) rather than
+            // addStatusOk, so callers that test for zero will treat the mapping as not succeeding.
+            return addStatusErrOK;
+        }
+    }
+}

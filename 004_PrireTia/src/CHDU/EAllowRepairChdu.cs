@@ -1,0 +1,11 @@
+namespace PrireTia.CHDU
+
+{
+    public enum EAllowRepairChdu
+    {
+        None = 0,
+        OnlyPartMessage = 1,
+        Always = 2
+    }
+
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace PrireTia
+{
+    /// <summary>
+    /// String-to-string print parameters, serializable through the base dictionary.
+    /// </summary>
+    public class PrintParams : PrireTia.Tools.SerializableDictionary<System.String, System.String>
+    {
+
+    }
+}
