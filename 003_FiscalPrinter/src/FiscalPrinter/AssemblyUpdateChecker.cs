@@ -167,7 +167,7 @@ namespace FiscalPrinter
             try
             {
                 FileStream stream = new FileStream(filePath, FileMode.Create);
-                stream.Write(DriverResources.ElcommBinary(), 0, DriverResources.ElcommBinary().Length);
+                stream.Write(DriverResources.ElcommBinary, 0, DriverResources.ElcommBinary.Length);
                 stream.Close();
             }
             catch (Exception ex)

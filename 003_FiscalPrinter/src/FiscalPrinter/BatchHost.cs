@@ -35,7 +35,7 @@ namespace FiscalPrinter
         private bool usesEet; // Používa sa EET 
         private bool usesExt; // Používa sa EXT
 
-        private ReceiptStore receiptStore; // Paragónová páska 
+        private ReceiptBuilder receiptStore; // Paragónová páska 
         private FiscalDeviceAdapter deviceAdapter;
 
         private string fiscalDeviceType;
@@ -61,7 +61,7 @@ namespace FiscalPrinter
         private const int ErrorDocumentNotCreated = -1210;
 
         private const string RequiredElcommVersion = "3.0.0.2151";
-        private ResponseWriter responseWriter;
+        private ReceiptFileWriter responseWriter;
         private jResponse response;
         private bool responseInput;
         private bool responseReceipt;
@@ -104,8 +104,9 @@ namespace FiscalPrinter
                             // startPath and programName are set only on the entry for this
                             // process; if the loop never reaches it both stay empty and files
                             // resolve against the working directory.
-                            startPath = process.MainModule.FileName.Substring(0, process.MainModule.FileName.LastIndexOf('\\'));
-                            programName = process.MainModule.FileName.Substring(process.MainModule.FileName.LastIndexOf('\\') + 1);
+                            string programPath = Assembly.GetEntryAssembly().Location;
+                            startPath = programPath.Substring(0, programPath.LastIndexOf(Path.DirectorySeparatorChar));
+                            programName = programPath.Substring(programPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             // Strips the extension, so "C:\\pos\\fbp.exe" gives startPath
                             // "C:\\pos" and programName "fbp", and the log becomes "fbp.log".
                             programName = programName.Substring(0, programName.LastIndexOf('.'));
@@ -125,14 +126,14 @@ namespace FiscalPrinter
             host.usesExt = false;
             // The response file is cleared before anything else so an early exit never leaves the
             // previous run's response behind.
-            host.responseWriter = new ResponseWriter(startPath, "FiscalBatchProcessing.response");
-            host.responseWriter.Clear();
+            host.responseWriter = new ReceiptFileWriter(startPath, "FiscalBatchProcessing.response");
+            host.responseWriter.DeleteFile();
             host.response = new jResponse(assemblyVersion.ToString());
             // A missing configuration file counts as a failure, not as defaults.
             if (!host.LoadSettings(startPath))
             {
                 host.response.result = new jResult("error", -3, "Pri načítaní konfiguračných parametrov programu nastala chyba !");
-                host.responseWriter.Write(host.response, false, null);
+                host.responseWriter.SaveResponse(host.response, false, null);
                 Environment.Exit(-3);
             }
             enmLogLevels logLevel = enmLogLevels.Off;
@@ -154,7 +155,7 @@ namespace FiscalPrinter
             }
             host.logger = new Logger(startPath, programName + ".log", logLevel, host.oneTimeLogging);
             host.logger.Log("Spustenie logovania [Configuration " + host.fiscalDeviceType + ", Version " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + "].", TerminalMode.Standard, "");
-            host.receiptStore = new ReceiptStore(host.logger);
+            host.receiptStore = new ReceiptBuilder(host.logger);
             bool frameworkSupported;
             FrameworkChecker checker = new FrameworkChecker();
             // frameworkOk starts true in LoadSettings and is only cleared here, so an unsupported
@@ -167,7 +168,7 @@ namespace FiscalPrinter
             {
                 host.logger.Log(".NET Framework error: " + host.frameworkVersion, TerminalMode.Standard, "");
                 host.response.result = new jResult("error", -7, ".NET Framework error: " + host.frameworkVersion);
-                host.responseWriter.Write(host.response, false, null);
+                host.responseWriter.SaveResponse(host.response, false, null);
                 Environment.Exit(-7);
             }
             else
@@ -201,7 +202,7 @@ namespace FiscalPrinter
                 // ERROR                
                 host.logger.Log("Program pri spustení musí mať práve jeden parameter !", TerminalMode.Standard, "");
                 host.response.result = new jResult("error", -4, "Program pri spustení musí mať práve jeden parameter !");
-                host.responseWriter.Write(host.response, false, null);
+                host.responseWriter.SaveResponse(host.response, false, null);
                 Environment.Exit(-4);
             }
             string input = args[0];
@@ -226,7 +227,7 @@ namespace FiscalPrinter
                 // ERROR                
                 host.logger.Log("Pri spustení programu nastala chyba !", TerminalMode.Standard, "");
                 host.response.result = new jResult("error", -6, "Pri spustení programu nastala chyba !");
-                host.responseWriter.Write(host.response, false, null);
+                host.responseWriter.SaveResponse(host.response, false, null);
                 Environment.Exit(-6);
             }
             if (host.responseReceipt)
@@ -246,14 +247,14 @@ namespace FiscalPrinter
             {
                 host.logger.Log("Program sa ukončil bez chyby. Návratová hodnota progranu je: " + returnValue.ToString() + ".", TerminalMode.Standard, "");
                 host.response.result = new jResult("ok", returnValue.Value);
-                host.responseWriter.Write(host.response, false, null);
+                host.responseWriter.SaveResponse(host.response, false, null);
                 Environment.Exit(returnValue.Value);
             }
             else
             {
                 host.logger.Log("Program sa ukončil bez chyby.", TerminalMode.Standard, "");
                 host.response.result = new jResult("ok");
-                host.responseWriter.Write(host.response, host.responseXml, host.receiptStore);
+                host.responseWriter.SaveResponse(host.response, host.responseXml, host.receiptStore);
                 Environment.Exit(0); // end of program
             }
         }
@@ -272,14 +273,14 @@ namespace FiscalPrinter
                 if (DateTime.Now.Year > 2024)
                 {
                     response.result = new jResult("error", -9, "Invalid license !");
-                    responseWriter.Write(response, false, null);
+                    responseWriter.SaveResponse(response, false, null);
                     Environment.Exit(-9);
                 }
                 // Both checks exit with -9 from April 2024 onward.
                 if (DateTime.Now.Year == 2024 && DateTime.Now.Month > 3)
                 {
                     response.result = new jResult("error", -9, "Invalid license !");
-                    responseWriter.Write(response, false, null);
+                    responseWriter.SaveResponse(response, false, null);
                     Environment.Exit(-9);
                 }
 
@@ -411,7 +412,7 @@ namespace FiscalPrinter
                     // ERROR
                     logger.Log("Nastala chyba '" + result + "' pri vykonávaní príkazu : " + comment, TerminalMode.Standard, "");
                     response.result = new jResult("error", result, "Nastala chyba '" + result + "' pri vykonávaní príkazu : " + comment);
-                    responseWriter.Write(response, false, null);
+                    responseWriter.SaveResponse(response, false, null);
                     Environment.Exit(result);
                 }
                 if (responseSignatures)
@@ -718,7 +719,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.EFoxCommBinary(), 0, DriverResources.EFoxCommBinary().Length);
+                                    stream.Write(DriverResources.EFoxCommBinary, 0, DriverResources.EFoxCommBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.EFox;
@@ -730,7 +731,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.EKasaEFoxCommBinary(), 0, DriverResources.EKasaEFoxCommBinary().Length);
+                                    stream.Write(DriverResources.EKasaEFoxCommBinary, 0, DriverResources.EKasaEFoxCommBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.EFox_eKasa;
@@ -742,7 +743,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.FiscalPrinterSkBinary(), 0, DriverResources.FiscalPrinterSkBinary().Length);
+                                    stream.Write(DriverResources.FiscalPrinterSkBinary, 0, DriverResources.FiscalPrinterSkBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.Nixdorf_eKasa;
@@ -754,7 +755,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.PrireTiaBinary(), 0, DriverResources.PrireTiaBinary().Length);
+                                    stream.Write(DriverResources.PrireTiaBinary, 0, DriverResources.PrireTiaBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.Taxis_eKasa;
@@ -769,7 +770,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.PrireTiaBinary(), 0, DriverResources.PrireTiaBinary().Length);
+                                    stream.Write(DriverResources.PrireTiaBinary, 0, DriverResources.PrireTiaBinary.Length);
                                     stream.Close();
                                 }
                                 try
@@ -791,7 +792,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.PrireTiaApiBinary(), 0, DriverResources.PrireTiaApiBinary().Length);
+                                    stream.Write(DriverResources.PrireTiaApiBinary, 0, DriverResources.PrireTiaApiBinary.Length);
                                     stream.Close();
                                 }
                                 try
@@ -817,7 +818,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.FmInterfaceDllBinary(), 0, DriverResources.FmInterfaceDllBinary().Length);
+                                    stream.Write(DriverResources.FmInterfaceDllBinary, 0, DriverResources.FmInterfaceDllBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.Pegas;
@@ -829,14 +830,14 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.CustomEngineeringBinary(), 0, DriverResources.CustomEngineeringBinary().Length);
+                                    stream.Write(DriverResources.CustomEngineeringBinary, 0, DriverResources.CustomEngineeringBinary.Length);
                                     stream.Close();
                                 }
                                 path = Path.Combine(@".\", "Command.cfg");
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.CommandBinary(), 0, DriverResources.CommandBinary().Length);
+                                    stream.Write(DriverResources.CommandBinary, 0, DriverResources.CommandBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.KUBE;
@@ -848,7 +849,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.FisProDrvBinary(), 0, DriverResources.FisProDrvBinary().Length);
+                                    stream.Write(DriverResources.FisProDrvBinary, 0, DriverResources.FisProDrvBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.FiskalPRO;
@@ -871,21 +872,21 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.Comm32Binary(), 0, DriverResources.Comm32Binary().Length);
+                                    stream.Write(DriverResources.Comm32Binary, 0, DriverResources.Comm32Binary.Length);
                                     stream.Close();
                                 }
                                 path = Path.Combine(@".\", "CommTX.dll");
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.CommTxBinary(), 0, DriverResources.CommTxBinary().Length);
+                                    stream.Write(DriverResources.CommTxBinary, 0, DriverResources.CommTxBinary.Length);
                                     stream.Close();
                                 }
                                 path = Path.Combine(@".\", "ECR.dll");
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.EcrBinary(), 0, DriverResources.EcrBinary().Length);
+                                    stream.Write(DriverResources.EcrBinary, 0, DriverResources.EcrBinary.Length);
                                     stream.Close();
                                 }
 
@@ -893,21 +894,21 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommBinary(), 0, DriverResources.ElcommBinary().Length);
+                                    stream.Write(DriverResources.ElcommBinary, 0, DriverResources.ElcommBinary.Length);
                                     stream.Close();
                                 }
                                 path = Path.Combine(@".\", "Elcomm.bdc");
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommBdcBinary(), 0, DriverResources.ElcommBdcBinary().Length);
+                                    stream.Write(DriverResources.ElcommBdcBinary, 0, DriverResources.ElcommBdcBinary.Length);
                                     stream.Close();
                                 }
                                 path = Path.Combine(@".\", "Elcomm.lang");
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommLangBinary(), 0, DriverResources.ElcommLangBinary().Length);
+                                    stream.Write(DriverResources.ElcommLangBinary, 0, DriverResources.ElcommLangBinary.Length);
                                     stream.Close();
                                 }
 
@@ -915,7 +916,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.PosBinary(), 0, DriverResources.PosBinary().Length);
+                                    stream.Write(DriverResources.PosBinary, 0, DriverResources.PosBinary.Length);
                                     stream.Close();
                                 }
                                 model = enm_FiskalModel.Euro;
@@ -931,10 +932,10 @@ namespace FiscalPrinter
                                 if (File.Exists(path))
                                 {
                                     logger.Log("Požadovaná verzia (" + RequiredElcommVersion + ") súboru '" + path + "'.", TerminalMode.Standard, "");
-                                    VersionUpdater updater = new VersionUpdater();
+                                    AssemblyUpdateChecker updater = new AssemblyUpdateChecker();
                                     TerminalResult _Response_Version_;
                                     string mActVer;
-                                    _Response_Version_ = updater.CheckVersion(path, RequiredElcommVersion, out MustBeUpdate, out mActVer);
+                                    _Response_Version_ = updater.IsUpdateRequired(path, RequiredElcommVersion, out MustBeUpdate, out mActVer);
 
                                     if (_Response_Version_.ErrorType != eErrorTypes.Ok)
                                     {
@@ -945,7 +946,7 @@ namespace FiscalPrinter
                                         logger.Log("Zistená verzia (" + mActVer + ") súboru '" + path + "'.", TerminalMode.Standard, "");
                                         if (MustBeUpdate)
                                         {
-                                            _Response_Version_ = updater.ReplaceFile(path);
+                                            _Response_Version_ = updater.WriteDefaultFile(path);
                                             if (_Response_Version_.ErrorType != eErrorTypes.Ok)
                                             {
                                                 // ERROR
@@ -965,7 +966,7 @@ namespace FiscalPrinter
                                 else
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommBinary(), 0, DriverResources.ElcommBinary().Length);
+                                    stream.Write(DriverResources.ElcommBinary, 0, DriverResources.ElcommBinary.Length);
                                     stream.Close();
                                 }
 
@@ -980,7 +981,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommBdcBinary(), 0, DriverResources.ElcommBdcBinary().Length);
+                                    stream.Write(DriverResources.ElcommBdcBinary, 0, DriverResources.ElcommBdcBinary.Length);
                                     stream.Close();
                                 }
 
@@ -992,7 +993,7 @@ namespace FiscalPrinter
                                 if (!File.Exists(path))
                                 {
                                     FileStream stream = new FileStream(path, FileMode.Create);
-                                    stream.Write(DriverResources.ElcommLangBinary(), 0, DriverResources.ElcommLangBinary().Length);
+                                    stream.Write(DriverResources.ElcommLangBinary, 0, DriverResources.ElcommLangBinary.Length);
                                     stream.Close();
                                 }
 

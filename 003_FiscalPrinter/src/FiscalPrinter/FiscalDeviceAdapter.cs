@@ -132,12 +132,12 @@ namespace FiscalPrinter
 		private FiscalBatchProcessing.enm_FiskalModel m_FiscalModel= FiscalBatchProcessing.enm_FiskalModel.None;
 		private Logger m_logger;
 
-		private ReceiptStore m_receiptStore;
+		private ReceiptBuilder m_receiptStore;
 
 		#region IDisposable Support
 		private bool disposedValue = false; // Для определения избыточных вызовов
 
-		public ReceiptStore DataStore
+		public ReceiptBuilder DataStore
 		{
 			get { return m_receiptStore; }
 		}
@@ -149,7 +149,7 @@ namespace FiscalPrinter
 
 		public FiscalDeviceAdapter(
 		  Logger frmMain,
-		  ReceiptStore fprnr,
+		  ReceiptBuilder fprnr,
 		  FiscalBatchProcessing.enm_FiskalModel model,
 		  string arguments = "")
 		{
@@ -161,53 +161,77 @@ namespace FiscalPrinter
 			switch (model)
 			{
 				case FiscalBatchProcessing.enm_FiskalModel.EFox:
-					this.m_fiscalPrinter = (object)new EFoxPrinter(this.m_logger);
+#if EFOX
+					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter2(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa:
-					this.m_fiscalPrinter = (object)new EFoxEKasaPrinter(this.m_logger);
+#if EFOX_EKASA
+					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa:
-					this.m_fiscalPrinter = (object)new NixdorfEKasaPrinter(this.m_logger);
+#if NIXDORF_EKASA
+					this.m_fiscalPrinter = (object)new FiscalPrinterDriver4(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa:
-					this.m_fiscalPrinter = (object)new PrireTiaEKasaPrinter(this.m_logger);
+#if PRIRETIA_EKASA
+					this.m_fiscalPrinter = (object)new FiscalPrinterDriver5(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Pegas:
+#if PEGAS
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver3(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Pegas;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.KUBE:
+#if KUBE
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver2(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.KUBE;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO:
+#if FISKALPRO
 					this.m_fiscalPrinter = (object)new FiskalPrinter(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa:
+#if FISKALPRO_EKASA
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Posnet:
+#if POSNET
 					this.m_fiscalPrinter = (object)new PosnetPrinter(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Posnet;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FT4000:
+#if FT4000
 					this.m_fiscalPrinter = (object)new FiscalPrinterConnection(this.m_logger);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FT4000;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro:
 					// Only the Euro and Euro_eKasa drivers receive the constructor's arguments
 					// string. Every other model ignores it.
+#if EURO
 					this.m_fiscalPrinter = (object)new EcrDriver(this.m_logger, arguments);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa:
+#if EURO_EKASA
 					this.m_fiscalPrinter = (object)new ElcomCashRegister(this.m_logger, arguments);
+#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Printer:

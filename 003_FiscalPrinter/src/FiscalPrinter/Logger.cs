@@ -70,6 +70,16 @@ namespace FiscalPrinter
 			return Log(as_text, TerminalMode.Standard, as_marker);
 		}
 		/// <summary>
+		/// The same two entry points under the names the drivers call them by.
+		/// </summary>
+		public bool A(string as_marker, string as_text) { return Log(as_marker, as_text); }
+		public bool A(string as_text, TerminalMode as_logLevel, string as_marker = "") { return Log(as_text, as_logLevel, as_marker); }
+		public bool Append(string as_marker, string as_text) { return Log(as_marker, as_text); }
+		public bool Append(string as_text, TerminalMode as_logLevel, string as_marker = "") { return Log(as_text, as_logLevel, as_marker); }
+		public bool LogFile(string as_marker, string as_text) { return Log(as_marker, as_text); }
+		public bool LogE(string as_marker, string as_text) { return Log(as_marker, as_text); }
+		public bool Write(string as_marker, string as_text) { return Log(as_marker, as_text); }
+		/// <summary>
 		/// Актуальный метод формирования записей в журнал.
 		/// Метод пытается определить, следует ли вносить текущую запись в журнал или нет - если да, то вносит запись.
 		/// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace FiscalPrinter
 {
@@ -124,6 +125,25 @@ namespace FiscalPrinter
                 _logger.Log("AddTax: " + ex.Message, TerminalMode.Custom, SourceClassName);
                 return;
             }
+        }
+
+        /// <summary>
+        /// The receipt as printable text, one entry a line, in the order the Add methods were
+        /// called: header lines, items with their adjustments, payments, taxes and footer texts.
+        /// Empty texts are left out.
+        /// </summary>
+        public string GetReceipt()
+        {
+            var lines = new List<string> { this.Details.StoreName, this.Details.StoreAddress, this.Details.IssuedAt == DateTime.MinValue ? null : this.Details.IssuedAt.ToString("dd.MM.yyyy HH:mm:ss"), this.Details.TerminalId, this.Details.CashierName, this.Details.CustomerName };
+            foreach (ReceiptItem item in this.Details.Items)
+            {
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.###} x {2:0.00} = {3:0.00}", item.Description, item.ExtendedPrice, item.Discount, item.UnitPrice));
+                lines.AddRange(item.Adjustments.Select(a => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", a.Reason, a.Amount)));
+            }
+            lines.AddRange(this.Details.Payments.Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", p.MethodName, p.Amount)));
+            lines.AddRange(this.Details.Taxes.Select(t => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.##}% {2:0.00} {3:0.00} {4:0.00}", t.TaxName, t.TaxableAmount, t.TaxRate, t.TaxAmount, t.GrossAmount)));
+            lines.AddRange(new[] { this.Details.Memo, this.Details.Footer.Message, this.Details.Footer.Promotion, this.Details.Footer.Disclaimer });
+            return string.Join(Environment.NewLine, lines.Where(l => !string.IsNullOrEmpty(l)));
         }
 
         /// <summary>

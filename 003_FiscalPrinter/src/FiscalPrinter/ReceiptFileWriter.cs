@@ -61,7 +61,7 @@ namespace FiscalPrinter
         {
             try
             {
-                // The JSON path ignores Receipt. The XML path reads Receipt.Details() throughout
+                // The JSON path ignores Receipt. The XML path reads Receipt.Details throughout
                 // and needs a non-null Receipt.
                 if (!UseXml) return SaveJsonResponse(Response);
                 else return SaveReceiptXml(Response, Receipt);
@@ -117,62 +117,62 @@ namespace FiscalPrinter
                     ComResponse.result.code = Response.result.code;
                     ComResponse.result.message = Response.result.message;
                     ComResponse.receipt = new FiscalBatchProcessing.xReceipt();
-                    ComResponse.receipt.header = Receipt.Details().A();
-                    ComResponse.receipt.transactionId = Receipt.Details().a();
-                    ComResponse.receipt.datetime = Receipt.Details().B();
-                    ComResponse.receipt.branch = Receipt.Details().b();
-                    ComResponse.receipt.hosts = Receipt.Details().C();
-                    ComResponse.receipt.receiptNumber = Receipt.Details().c();
-                    ComResponse.receipt.cashier = Receipt.Details().D();
+                    ComResponse.receipt.header = Receipt.Details.StoreName;
+                    ComResponse.receipt.transactionId = Receipt.Details.StoreAddress;
+                    ComResponse.receipt.datetime = Receipt.Details.IssuedAt;
+                    ComResponse.receipt.branch = Receipt.Details.TerminalId;
+                    ComResponse.receipt.hosts = Receipt.Details.CashierName;
+                    ComResponse.receipt.receiptNumber = Receipt.Details.CustomerName;
+                    ComResponse.receipt.cashier = Receipt.Details.CurrencyCode;
                     ComResponse.receipt.items = new List<FiscalBatchProcessing.xItem>();
-                    foreach (ReceiptBuilder.ReceiptItem item in Receipt.Details().d())
+                    foreach (ReceiptBuilder.ReceiptItem item in Receipt.Details.Items)
                     {
                         FiscalBatchProcessing.xItem i = new FiscalBatchProcessing.xItem();
-                        i.SetItem(item.ItemId(), item.Description(), item.UnitPrice(), item.ExtendedPrice(), item.Quantity(), item.Discount(), item.Sku(), item.Category(), item.UnitOfMeasure(), item.Barcode(), item.Note());
+                        i.SetItem(item.ItemId, item.Description, item.UnitPrice, item.ExtendedPrice, item.Quantity, item.Discount, item.Sku, item.Category, item.UnitOfMeasure, item.Barcode, item.Note);
                         // An item with null adjustments keeps whatever adjustments value xItem
                         // starts with. Payments and taxes, by contrast, always get a list, which
                         // is empty when the source is null.
-                        if (item.Adjustments() != null)
+                        if (item.Adjustments != null)
                         {
                             i.adjustments = new List<FiscalBatchProcessing.xAdjustment>();
-                            foreach (ReceiptBuilder.ReceiptAdjustment aItem in item.Adjustments())
+                            foreach (ReceiptBuilder.ReceiptAdjustment aItem in item.Adjustments)
                             {
                                 FiscalBatchProcessing.xAdjustment a = new FiscalBatchProcessing.xAdjustment();
-                                a.SetAdjustment(aItem.ItemId(), aItem.Reason(), aItem.Amount(), aItem.Sequence(), aItem.Code(), aItem.Note());
+                                a.SetAdjustment(aItem.ItemId, aItem.Reason, aItem.Amount, aItem.Sequence, aItem.Code, aItem.Note);
                                 i.adjustments.Add(a);
                             }
                         }
                         ComResponse.receipt.items.Add(i);
                     }
                     ComResponse.receipt.payments = new List<FiscalBatchProcessing.xPayment>();
-                    if (Receipt.Details().E() != null)
+                    if (Receipt.Details.Payments != null)
                     {
-                        foreach (ReceiptBuilder.ReceiptPayment item in Receipt.Details().E())
+                        foreach (ReceiptBuilder.ReceiptPayment item in Receipt.Details.Payments)
                         {
                             FiscalBatchProcessing.xPayment p = new FiscalBatchProcessing.xPayment();
-                            p.SetPayment(item.Amount(), item.TenderedAmount(), item.MethodCode(), item.MethodName(), item.Reference(), item.Provider());
+                            p.SetPayment(item.Amount, item.TenderedAmount, item.MethodCode, item.MethodName, item.Reference, item.Provider);
                             ComResponse.receipt.payments.Add(p);
                         }
                     }
 
                     ComResponse.receipt.taxes = new List<FiscalBatchProcessing.TaxEntry>();
-                    if (Receipt.Details().e() != null)
+                    if (Receipt.Details.Taxes != null)
                     {
-                        foreach (ReceiptBuilder.ReceiptTax item in Receipt.Details().e())
+                        foreach (ReceiptBuilder.ReceiptTax item in Receipt.Details.Taxes)
                         {
                             FiscalBatchProcessing.TaxEntry t = new FiscalBatchProcessing.TaxEntry();
-                            t.SetTax(item.TaxId(), item.TaxName(), item.TaxableAmount(), item.TaxRate(), item.TaxAmount(), item.GrossAmount());
+                            t.SetTax(item.TaxId, item.TaxName, item.TaxableAmount, item.TaxRate, item.TaxAmount, item.GrossAmount);
                             ComResponse.receipt.taxes.Add(t);
                         }
                     }
                     ComResponse.receipt.signatures = new FiscalBatchProcessing.xSignatures();
-                    ComResponse.receipt.signatures.fik = Receipt.Details().F().B();
-                    ComResponse.receipt.signatures.pkp = Receipt.Details().F().a();
-                    ComResponse.receipt.signatures.bkp = Receipt.Details().F().A();
-                    ComResponse.receipt.signatures.okp = Receipt.Details().F().c();
-                    ComResponse.receipt.signatures.uid = Receipt.Details().F().C();
-                    ComResponse.receipt.signatures.qr = Receipt.Details().F().b();
-                    ComResponse.receipt.footer = Receipt.Details().f();
+                    ComResponse.receipt.signatures.fik = Receipt.Details.Footer.Phone;
+                    ComResponse.receipt.signatures.pkp = Receipt.Details.Footer.Website;
+                    ComResponse.receipt.signatures.bkp = Receipt.Details.Footer.Header;
+                    ComResponse.receipt.signatures.okp = Receipt.Details.Footer.Promotion;
+                    ComResponse.receipt.signatures.uid = Receipt.Details.Footer.Message;
+                    ComResponse.receipt.signatures.qr = Receipt.Details.Footer.Disclaimer;
+                    ComResponse.receipt.footer = Receipt.Details.Memo;
                     System.Xml.Serialization.XmlSerializer serializer2 = new System.Xml.Serialization.XmlSerializer(typeof(FiscalBatchProcessing.xResponse));
                     using (StringWriter stringWriter = new StringWriter())
                     {

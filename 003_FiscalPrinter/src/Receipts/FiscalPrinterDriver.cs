@@ -138,6 +138,93 @@ namespace Receipts {
             return addStatusOk;
         }
 
+        public int GetStatus()
+        {
+            return addStatusOk;
+        }
+
+        public bool GetIsOpen()
+        {
+            return true;
+        }
+
+        public System.DateTime GetDeviceTime()
+        {
+            return System.DateTime.Now;
+        }
+
+        public void ReadErrorText(int nErrorCode, out string psErrorText)
+        {
+            psErrorText = (nErrorCode == addStatusOk) ? "OK" : nErrorCode.ToString() + ": Unknown error !";
+        }
+
+        public int GetVersion()
+        {
+            return addStatusOk;
+        }
+
+        public int ReadDateTime(byte nDateType, out System.DateTime dtResult)
+        {
+            dtResult = System.DateTime.Now;
+            return addStatusOk;
+        }
+
+        public int ReadItemByCode(string psDocumentId)
+        {
+            return addStatusOk;
+        }
+
+        public int ReadText(string psDocumentId)
+        {
+            return addStatusOk;
+        }
+
+        public int CloseOnlineSession(string psDocumentId)
+        {
+            return addStatusOk;
+        }
+
+        public int SellItem(decimal nCashValue, int nPayType, string psCommentary)
+        {
+            return addStatusOk;
+        }
+
+        public int PayAmount(string psCopyType, int nCopyFrom, int nCopyTo)
+        {
+            return addStatusOk;
+        }
+
+        public int PrintDateRangeReport(System.DateTime dtFrom, System.DateTime dtTo, string psReportType)
+        {
+            return addStatusOk;
+        }
+
+        public int ResetDevice()
+        {
+            return addStatusOk;
+        }
+
+        public int SetMode(int nDisplay)
+        {
+            return addStatusOk;
+        }
+
+        public int ReportSales(int nRow, int nColumn, string psText)
+        {
+            return addStatusOk;
+        }
+
+        public int ReadItem(int nDrawer)
+        {
+            return addStatusOk;
+        }
+
+        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature eFeature, string psParameter, out string psResult)
+        {
+            psResult = string.Empty;
+            return addStatusOk;
+        }
+
         public int MapPaymentType(string strTaxString)
         {
             // Unlike every other method here, this returns addStatusErrOK (0x14) rather than
