@@ -46,7 +46,7 @@ namespace FiscalPrinter
 			deviceNumber = value;
 		}
 
-		public int StatusFlags()
+		public int GetStatus()
 		{
 			return statusFlags;
 		}
@@ -778,6 +778,94 @@ namespace FiscalPrinter
 				logger.A(string.Format("EndOfDay() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
+		}
+
+		public bool GetIsOpen()
+		{
+			throw new NotSupportedException();
+		}
+
+		public DateTime GetDeviceTime()
+		{
+			throw new NotSupportedException();
+		}
+
+		public int GetVersion()
+		{
+			return NotSupported("GetFiscalPrinterState()");
+		}
+
+		public int ReadDateTime(byte type, out DateTime dateTime)
+		{
+			dateTime = DateTime.MinValue;
+			return NotSupported("GetDateTime(" + type + ")");
+		}
+
+		public int PrintDateRangeReport(DateTime from, DateTime to, string reportType)
+		{
+			return NotSupported("IntervalReport(" + from + ", " + to + ", " + reportType + ")");
+		}
+
+		public int ResetDevice()
+		{
+			return NotSupported("ResetPrinter()");
+		}
+
+		public int EndReceipt()
+		{
+			return NotSupported("BeginNonFiscal()");
+		}
+
+		public int PrintReceipt()
+		{
+			return NotSupported("PrintHeader()");
+		}
+
+		public int OpenDrawer3(string text)
+		{
+			return NotSupported("PrintNormal(" + text + ")");
+		}
+
+		public int CancelReceipt()
+		{
+			return NotSupported("PrintFooter()");
+		}
+
+		public int SetPrintMode(bool print)
+		{
+			return NotSupported("EndNonFiscal(" + print + ")");
+		}
+
+		public int SetMode(int row)
+		{
+			return NotSupported("ClearDisplay(" + row + ")");
+		}
+
+		public int ReportSales(int row, int column, string text)
+		{
+			return NotSupported("DisplayText(" + row + ", " + column + ", " + text + ")");
+		}
+
+		public int ReadItem(int drawer)
+		{
+			return NotSupported("OpenDrawer(" + drawer + ")");
+		}
+
+		public int ReadSpecialFeature(enmSpecialFeature feature, string text, out string result)
+		{
+			result = string.Empty;
+			return NotSupported("SpecialFeature(" + feature + ", " + text + ")");
+		}
+
+		/// <summary>
+		/// The members the library has no call for: the call is logged and -2 returned, as
+		/// AdjustTotal2 does.
+		/// </summary>
+		private int NotSupported(string call)
+		{
+			logger.A(call, TerminalMode.Extended, "Euro_eKasa");
+			logger.A(call + " Error: Funkcia nie je podporovaná !", TerminalMode.LegacyExtended, "Euro_eKasa");
+			return -2;
 		}
 
 		/// <summary>

@@ -173,9 +173,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa:
-#if NIXDORF_EKASA
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver4(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa:
@@ -191,9 +189,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Pegas;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.KUBE:
-#if KUBE
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver2(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.KUBE;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO:
@@ -229,9 +225,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa:
-#if EURO_EKASA
 					this.m_fiscalPrinter = (object)new ElcomCashRegister(this.m_logger, arguments);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Printer:
