@@ -12,271 +12,271 @@ using System.Net;
 
 namespace Custom.CeFCom
 {
-	public static class Enums
-	{
-		public enum ProtocolTypeEnum { CustomDLL }
+    public static class Enums
+    {
+        public enum ProtocolTypeEnum { CustomDLL }
 
-		public enum LogLevelEnum { None }
-	}
+        public enum LogLevelEnum { None }
+    }
 
-	public static class PrinterCodePages
-	{
-		public enum EncodingTypeEnum { EstEurope }
-	}
+    public static class PrinterCodePages
+    {
+        public enum EncodingTypeEnum { EstEurope }
+    }
 
-	internal static class Device
-	{
-		// 0 none, 1 receipt, 2 invoice, 3 other (non-fiscal) document.
-		internal static int Document;
-		// In hundredths: the open document's total and payments, the day's sales, the drawer.
-		internal static long Total, Paid, DaySales, CashInDrawer;
-		internal static int Documents, Closures;
-		internal static bool Buffered;
+    internal static class Device
+    {
+        // 0 none, 1 receipt, 2 invoice, 3 other (non-fiscal) document.
+        internal static int Document;
+        // In hundredths: the open document's total and payments, the day's sales, the drawer.
+        internal static long Total, Paid, DaySales, CashInDrawer;
+        internal static int Documents, Closures;
+        internal static bool Buffered;
 
-		/// <summary>The reply to one command.</summary>
-		internal static string Answer(string command)
-		{
-			string code = command.Substring(0, 4);
-			bool open = Document != 0;
-			switch (code)
-			{
-				case "1001":
-					return DateTime.Now.ToString("ddMMyyHHmm", CultureInfo.InvariantCulture);
-				case "1004":
-					return Documents.ToString("0000");
-				case "1012":
-					return !open ? "0" : Paid > 0 ? "2" : "1";
-				case "1013":
-					return "KUBE";
-				case "1016":
-					return (Document == 1 ? "1" : "0") + (Document == 2 ? "1" : "0") + (Document == 3 ? "1" : "0");
-				case "1104":
-					return Closures.ToString("0000") + "0001";
-				case "3016":
-					Buffered = command.Substring(4, 1) == "1";
-					return string.Empty;
-				case "3014":
-				case "3020":
-					return string.Empty;
-				case "2002":
-				case "2003":
-				case "2202":
-				case "2203":
-				case "5002":
-				case "5003":
-					if (open)
-					{
-						return "ERR005";
-					}
-					if (code == "2002")
-					{
-						Closures++;
-						Documents = 0;
-						DaySales = 0;
-						return Closures.ToString("0000");
-					}
-					return string.Empty;
-				case "3001":
-				case "3101":
-					{
-						char type = command[4];
-						long amount = Amount(command);
-						if (type == '1')
-						{
-							if (!open)
-							{
-								Document = 1;
-								Total = Paid = 0;
-							}
-							Total += amount;
-							return string.Empty;
-						}
-						if (type != '9' && type != '3' && type != '8')
-						{
-							return "ERR011";
-						}
-						if (!open)
-						{
-							return "ERR005";
-						}
-						Total -= type == '9' ? amount : 0;
-						Paid += type == '3' ? amount : 0;
-						return string.Empty;
-					}
-				case "3004":
-				case "3007":
-					if (Document != 1 && Document != 2)
-					{
-						return "ERR005";
-					}
-					// A payment of 0 pays the rest.
-					Paid += Amount(command) == 0 ? Total - Paid : Amount(command);
-					return string.Empty;
-				case "3011":
-					if (Document != 1 && Document != 2)
-					{
-						return "ERR005";
-					}
-					if (Paid < Total)
-					{
-						return "ERR025";
-					}
-					Documents++;
-					DaySales += Total;
-					Document = 0;
-					return string.Empty;
-				case "7102":
-				case "4001":
-					if (open)
-					{
-						return "ERR005";
-					}
-					Document = code == "7102" ? 2 : 3;
-					Total = Paid = 0;
-					return string.Empty;
-				case "4003":
-				case "4004":
-					if (Document != 3)
-					{
-						return "ERR005";
-					}
-					Document = code == "4004" ? 0 : 3;
-					return string.Empty;
-				case "7106":
-					{
-						// Receive in account (D) or pay out (P); the reply is the cash in the drawer.
-						char type = command[4];
-						long amount = Amount(command);
-						if (open)
-						{
-							return "ERR005";
-						}
-						if (type != 'D' && type != 'P')
-						{
-							return "ERR011";
-						}
-						if (type == 'P' && amount > CashInDrawer)
-						{
-							return "ERR136";
-						}
-						CashInDrawer += type == 'D' ? amount : -amount;
-						return CashInDrawer.ToString("000000000");
-					}
-				default:
-					return "ERR003";
-			}
-		}
+        /// <summary>The reply to one command.</summary>
+        internal static string Answer(string command)
+        {
+            string code = command.Substring(0, 4);
+            bool open = Document != 0;
+            switch (code)
+            {
+                case "1001":
+                    return DateTime.Now.ToString("ddMMyyHHmm", CultureInfo.InvariantCulture);
+                case "1004":
+                    return Documents.ToString("0000");
+                case "1012":
+                    return !open ? "0" : Paid > 0 ? "2" : "1";
+                case "1013":
+                    return "KUBE";
+                case "1016":
+                    return (Document == 1 ? "1" : "0") + (Document == 2 ? "1" : "0") + (Document == 3 ? "1" : "0");
+                case "1104":
+                    return Closures.ToString("0000") + "0001";
+                case "3016":
+                    Buffered = command.Substring(4, 1) == "1";
+                    return string.Empty;
+                case "3014":
+                case "3020":
+                    return string.Empty;
+                case "2002":
+                case "2003":
+                case "2202":
+                case "2203":
+                case "5002":
+                case "5003":
+                    if (open)
+                    {
+                        return "ERR005";
+                    }
+                    if (code == "2002")
+                    {
+                        Closures++;
+                        Documents = 0;
+                        DaySales = 0;
+                        return Closures.ToString("0000");
+                    }
+                    return string.Empty;
+                case "3001":
+                case "3101":
+                    {
+                        char type = command[4];
+                        long amount = Amount(command);
+                        if (type == '1')
+                        {
+                            if (!open)
+                            {
+                                Document = 1;
+                                Total = Paid = 0;
+                            }
+                            Total += amount;
+                            return string.Empty;
+                        }
+                        if (type != '9' && type != '3' && type != '8')
+                        {
+                            return "ERR011";
+                        }
+                        if (!open)
+                        {
+                            return "ERR005";
+                        }
+                        Total -= type == '9' ? amount : 0;
+                        Paid += type == '3' ? amount : 0;
+                        return string.Empty;
+                    }
+                case "3004":
+                case "3007":
+                    if (Document != 1 && Document != 2)
+                    {
+                        return "ERR005";
+                    }
+                    // A payment of 0 pays the rest.
+                    Paid += Amount(command) == 0 ? Total - Paid : Amount(command);
+                    return string.Empty;
+                case "3011":
+                    if (Document != 1 && Document != 2)
+                    {
+                        return "ERR005";
+                    }
+                    if (Paid < Total)
+                    {
+                        return "ERR025";
+                    }
+                    Documents++;
+                    DaySales += Total;
+                    Document = 0;
+                    return string.Empty;
+                case "7102":
+                case "4001":
+                    if (open)
+                    {
+                        return "ERR005";
+                    }
+                    Document = code == "7102" ? 2 : 3;
+                    Total = Paid = 0;
+                    return string.Empty;
+                case "4003":
+                case "4004":
+                    if (Document != 3)
+                    {
+                        return "ERR005";
+                    }
+                    Document = code == "4004" ? 0 : 3;
+                    return string.Empty;
+                case "7106":
+                    {
+                        // Receive in account (D) or pay out (P); the reply is the cash in the drawer.
+                        char type = command[4];
+                        long amount = Amount(command);
+                        if (open)
+                        {
+                            return "ERR005";
+                        }
+                        if (type != 'D' && type != 'P')
+                        {
+                            return "ERR011";
+                        }
+                        if (type == 'P' && amount > CashInDrawer)
+                        {
+                            return "ERR136";
+                        }
+                        CashInDrawer += type == 'D' ? amount : -amount;
+                        return CashInDrawer.ToString("000000000");
+                    }
+                default:
+                    return "ERR003";
+            }
+        }
 
-		// The amount ends a command as nine digits of hundredths.
-		private static long Amount(string command)
-		{
-			return long.Parse(command.Substring(command.Length - 9), CultureInfo.InvariantCulture);
-		}
-	}
+        // The amount ends a command as nine digits of hundredths.
+        private static long Amount(string command)
+        {
+            return long.Parse(command.Substring(command.Length - 9), CultureInfo.InvariantCulture);
+        }
+    }
 
-	public class CeFCom
-	{
-		private const int Ok = 0;
-		private const int SerialPortAlreadyOpened = 101;
-		private const int EthPortAlreadyOpened = 102;
-		private const int NoAnswerFromDevice = 105;
-		private const int PortNotOpened = 106;
-		private const int WrongParameterValue = 204;
+    public class CeFCom
+    {
+        private const int Ok = 0;
+        private const int SerialPortAlreadyOpened = 101;
+        private const int EthPortAlreadyOpened = 102;
+        private const int NoAnswerFromDevice = 105;
+        private const int PortNotOpened = 106;
+        private const int WrongParameterValue = 204;
 
-		private bool serialOpen;
-		private bool ethernetOpen;
-		private string pendingCode;
-		private string pendingReply;
+        private bool serialOpen;
+        private bool ethernetOpen;
+        private string pendingCode;
+        private string pendingReply;
 
-		public Enums.ProtocolTypeEnum CurrentProtocol { get; set; }
+        public Enums.ProtocolTypeEnum CurrentProtocol { get; set; }
 
-		public Enums.LogLevelEnum LogLevel { get; set; }
+        public Enums.LogLevelEnum LogLevel { get; set; }
 
-		public PrinterCodePages.EncodingTypeEnum EncodingType { get; set; }
+        public PrinterCodePages.EncodingTypeEnum EncodingType { get; set; }
 
-		public string CEFGetVersion()
-		{
-			return typeof(CeFCom).Assembly.GetName().Version.ToString();
-		}
+        public string CEFGetVersion()
+        {
+            return typeof(CeFCom).Assembly.GetName().Version.ToString();
+        }
 
-		public int CEFOpen(int baudRate, int dataBits, StopBits stopBits, Parity parity, string portName, Handshake handshake, bool dtr, bool rts)
-		{
-			if (serialOpen || ethernetOpen)
-			{
-				return serialOpen ? SerialPortAlreadyOpened : EthPortAlreadyOpened;
-			}
-			if (baudRate <= 0 || dataBits <= 0 || string.IsNullOrEmpty(portName))
-			{
-				return WrongParameterValue;
-			}
-			serialOpen = true;
-			return Ok;
-		}
+        public int CEFOpen(int baudRate, int dataBits, StopBits stopBits, Parity parity, string portName, Handshake handshake, bool dtr, bool rts)
+        {
+            if (serialOpen || ethernetOpen)
+            {
+                return serialOpen ? SerialPortAlreadyOpened : EthPortAlreadyOpened;
+            }
+            if (baudRate <= 0 || dataBits <= 0 || string.IsNullOrEmpty(portName))
+            {
+                return WrongParameterValue;
+            }
+            serialOpen = true;
+            return Ok;
+        }
 
-		public int CEFOpenEth(string ipAddress, int port)
-		{
-			if (serialOpen || ethernetOpen)
-			{
-				return serialOpen ? SerialPortAlreadyOpened : EthPortAlreadyOpened;
-			}
-			IPAddress address;
-			if (!IPAddress.TryParse(ipAddress, out address) || port <= 0 || port > 65535)
-			{
-				return WrongParameterValue;
-			}
-			ethernetOpen = true;
-			return Ok;
-		}
+        public int CEFOpenEth(string ipAddress, int port)
+        {
+            if (serialOpen || ethernetOpen)
+            {
+                return serialOpen ? SerialPortAlreadyOpened : EthPortAlreadyOpened;
+            }
+            IPAddress address;
+            if (!IPAddress.TryParse(ipAddress, out address) || port <= 0 || port > 65535)
+            {
+                return WrongParameterValue;
+            }
+            ethernetOpen = true;
+            return Ok;
+        }
 
-		public int CEFClose()
-		{
-			if (!serialOpen && !ethernetOpen)
-			{
-				return PortNotOpened;
-			}
-			serialOpen = ethernetOpen = false;
-			pendingCode = null;
-			return Ok;
-		}
+        public int CEFClose()
+        {
+            if (!serialOpen && !ethernetOpen)
+            {
+                return PortNotOpened;
+            }
+            serialOpen = ethernetOpen = false;
+            pendingCode = null;
+            return Ok;
+        }
 
-		public int CEFWrite(string command)
-		{
-			if (!serialOpen && !ethernetOpen)
-			{
-				return PortNotOpened;
-			}
-			if (command == null || command.Length < 4)
-			{
-				return WrongParameterValue;
-			}
-			pendingCode = command.Substring(0, 4);
-			try
-			{
-				pendingReply = Device.Answer(command);
-			}
-			catch (Exception)
-			{
-				// A command cut short or with a field that doesn't parse.
-				pendingReply = "ERR024";
-			}
-			return Ok;
-		}
+        public int CEFWrite(string command)
+        {
+            if (!serialOpen && !ethernetOpen)
+            {
+                return PortNotOpened;
+            }
+            if (command == null || command.Length < 4)
+            {
+                return WrongParameterValue;
+            }
+            pendingCode = command.Substring(0, 4);
+            try
+            {
+                pendingReply = Device.Answer(command);
+            }
+            catch (Exception)
+            {
+                // A command cut short or with a field that doesn't parse.
+                pendingReply = "ERR024";
+            }
+            return Ok;
+        }
 
-		/// <summary>The reply to the command last written, asked for by its code; read once.</summary>
-		public int CEFRead(string code, out string reply)
-		{
-			reply = string.Empty;
-			if (!serialOpen && !ethernetOpen)
-			{
-				return PortNotOpened;
-			}
-			if (pendingCode == null || pendingCode != code)
-			{
-				return NoAnswerFromDevice;
-			}
-			reply = pendingReply;
-			pendingCode = null;
-			return Ok;
-		}
-	}
+        /// <summary>The reply to the command last written, asked for by its code; read once.</summary>
+        public int CEFRead(string code, out string reply)
+        {
+            reply = string.Empty;
+            if (!serialOpen && !ethernetOpen)
+            {
+                return PortNotOpened;
+            }
+            if (pendingCode == null || pendingCode != code)
+            {
+                return NoAnswerFromDevice;
+            }
+            reply = pendingReply;
+            pendingCode = null;
+            return Ok;
+        }
+    }
 }

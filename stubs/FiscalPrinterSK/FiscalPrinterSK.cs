@@ -9,373 +9,373 @@ using System.Globalization;
 
 namespace FMSK
 {
-	internal static class Device
-	{
-		// 1 idle, 2 fiscal receipt open, 3 non-fiscal document open.
-		internal static int State = 1;
-		internal static int ReceiptType = 4;
-		// The open receipt, in hundredths: its total, what is paid and the cash it moves.
-		internal static long Total, Paid, Cash;
-		internal static long CashInDrawer, DaySales;
-		internal static int Documents, Closures;
-		internal static string LastReceipt, RefundReference;
-	}
+    internal static class Device
+    {
+        // 1 idle, 2 fiscal receipt open, 3 non-fiscal document open.
+        internal static int State = 1;
+        internal static int ReceiptType = 4;
+        // The open receipt, in hundredths: its total, what is paid and the cash it moves.
+        internal static long Total, Paid, Cash;
+        internal static long CashInDrawer, DaySales;
+        internal static int Documents, Closures;
+        internal static string LastReceipt, RefundReference;
+    }
 
-	public class FiscalPrinterSK
-	{
-		private const int Ok = 0;
-		private const int NotClaimed = 103;
-		private const int Illegal = 106;
-		private const int CannotPerform = 111;
-		private const int WrongState = 207;
-		private const int NotPaid = 212;
-		private const int BadAmount = 214;
+    public class FiscalPrinterSK
+    {
+        private const int Ok = 0;
+        private const int NotClaimed = 103;
+        private const int Illegal = 106;
+        private const int CannotPerform = 111;
+        private const int WrongState = 207;
+        private const int NotPaid = 212;
+        private const int BadAmount = 214;
 
-		private bool claimed;
-		private int resultCode;
+        private bool claimed;
+        private int resultCode;
 
-		public int Claim_()
-		{
-			if (claimed)
-			{
-				return Result(Illegal);
-			}
-			claimed = true;
-			return Result(Ok);
-		}
+        public int Claim_()
+        {
+            if (claimed)
+            {
+                return Result(Illegal);
+            }
+            claimed = true;
+            return Result(Ok);
+        }
 
-		public int Release_()
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			claimed = false;
-			return Result(Ok);
-		}
+        public int Release_()
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            claimed = false;
+            return Result(Ok);
+        }
 
-		public int ResetPrinter_()
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			Device.State = 1;
-			return Result(Ok);
-		}
+        public int ResetPrinter_()
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            Device.State = 1;
+            return Result(Ok);
+        }
 
-		public int GetPrinterState_()
-		{
-			return Device.State;
-		}
+        public int GetPrinterState_()
+        {
+            return Device.State;
+        }
 
-		public int GetAmountDecimalPlaces_()
-		{
-			return 2;
-		}
+        public int GetAmountDecimalPlaces_()
+        {
+            return 2;
+        }
 
-		public int GetQuantityDecimalPlaces_()
-		{
-			return 3;
-		}
+        public int GetQuantityDecimalPlaces_()
+        {
+            return 3;
+        }
 
-		public int GetResultCode_()
-		{
-			return resultCode;
-		}
+        public int GetResultCode_()
+        {
+            return resultCode;
+        }
 
-		public int GetResultCodeExtended_()
-		{
-			return 0;
-		}
+        public int GetResultCodeExtended_()
+        {
+            return 0;
+        }
 
-		public string GetErrorString_()
-		{
-			switch (resultCode)
-			{
-				case Ok: return "OK";
-				case NotClaimed: return "Printer not claimed";
-				case Illegal: return "Illegal operation or parameter";
-				case CannotPerform: return "Not enough cash in the drawer";
-				case WrongState: return "Not allowed in this printer state";
-				case NotPaid: return "Receipt total not paid";
-				default: return "Invalid amount";
-			}
-		}
+        public string GetErrorString_()
+        {
+            switch (resultCode)
+            {
+                case Ok: return "OK";
+                case NotClaimed: return "Printer not claimed";
+                case Illegal: return "Illegal operation or parameter";
+                case CannotPerform: return "Not enough cash in the drawer";
+                case WrongState: return "Not allowed in this printer state";
+                case NotPaid: return "Receipt total not paid";
+                default: return "Invalid amount";
+            }
+        }
 
-		public int GetDate_(ref string date)
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			date = DateTime.Now.ToString("ddMMyyyyHHmm", CultureInfo.InvariantCulture);
-			return Result(Ok);
-		}
+        public int GetDate_(ref string date)
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            date = DateTime.Now.ToString("ddMMyyyyHHmm", CultureInfo.InvariantCulture);
+            return Result(Ok);
+        }
 
-		/// <summary>66: the first unsent document; none is kept, so it is empty.</summary>
-		public int GetData_(int dataId, ref int type, ref string data)
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			if (dataId != 66)
-			{
-				return Result(Illegal);
-			}
-			data = string.Empty;
-			return Result(Ok);
-		}
+        /// <summary>66: the first unsent document; none is kept, so it is empty.</summary>
+        public int GetData_(int dataId, ref int type, ref string data)
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            if (dataId != 66)
+            {
+                return Result(Illegal);
+            }
+            data = string.Empty;
+            return Result(Ok);
+        }
 
-		/// <summary>
-		/// 157 gives the last receipt ("number|amount"), 158 takes the refund reference of the open
-		/// receipt, 146 and 147 print a barcode and a bitmap, 164 sends or prints the unsent
-		/// documents (none are kept). Any other command, the payment names 135 among them, is
-		/// illegal.
-		/// </summary>
-		public int DirectIO_(int command, ref int data, ref string text)
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			switch (command)
-			{
-				case 157:
-					if (Device.LastReceipt == null)
-					{
-						return Result(WrongState);
-					}
-					text = Device.LastReceipt;
-					return Result(Ok);
-				case 158:
-					if (Device.State != 2)
-					{
-						return Result(WrongState);
-					}
-					Device.RefundReference = text;
-					return Result(Ok);
-				case 146:
-				case 147:
-				case 164:
-					return Result(Ok);
-				default:
-					return Result(Illegal);
-			}
-		}
+        /// <summary>
+        /// 157 gives the last receipt ("number|amount"), 158 takes the refund reference of the open
+        /// receipt, 146 and 147 print a barcode and a bitmap, 164 sends or prints the unsent
+        /// documents (none are kept). Any other command, the payment names 135 among them, is
+        /// illegal.
+        /// </summary>
+        public int DirectIO_(int command, ref int data, ref string text)
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            switch (command)
+            {
+                case 157:
+                    if (Device.LastReceipt == null)
+                    {
+                        return Result(WrongState);
+                    }
+                    text = Device.LastReceipt;
+                    return Result(Ok);
+                case 158:
+                    if (Device.State != 2)
+                    {
+                        return Result(WrongState);
+                    }
+                    Device.RefundReference = text;
+                    return Result(Ok);
+                case 146:
+                case 147:
+                case 164:
+                    return Result(Ok);
+                default:
+                    return Result(Illegal);
+            }
+        }
 
-		/// <summary>1 cash in, 2 cash out, 4 sale, 6 invoice.</summary>
-		public int SetFiscalReceiptType_(int type)
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			if (Device.State != 1)
-			{
-				return Result(WrongState);
-			}
-			if (type != 1 && type != 2 && type != 4 && type != 6)
-			{
-				return Result(Illegal);
-			}
-			Device.ReceiptType = type;
-			return Result(Ok);
-		}
+        /// <summary>1 cash in, 2 cash out, 4 sale, 6 invoice.</summary>
+        public int SetFiscalReceiptType_(int type)
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            if (Device.State != 1)
+            {
+                return Result(WrongState);
+            }
+            if (type != 1 && type != 2 && type != 4 && type != 6)
+            {
+                return Result(Illegal);
+            }
+            Device.ReceiptType = type;
+            return Result(Ok);
+        }
 
-		public int BeginFiscalReceipt_(bool print)
-		{
-			int result = Check(1, false);
-			if (result != Ok)
-			{
-				return result;
-			}
-			Device.State = 2;
-			Device.Total = Device.Paid = Device.Cash = 0;
-			Device.RefundReference = null;
-			return Result(Ok);
-		}
+        public int BeginFiscalReceipt_(bool print)
+        {
+            int result = Check(1, false);
+            if (result != Ok)
+            {
+                return result;
+            }
+            Device.State = 2;
+            Device.Total = Device.Paid = Device.Cash = 0;
+            Device.RefundReference = null;
+            return Result(Ok);
+        }
 
-		public int EndFiscalReceipt_(bool print)
-		{
-			int result = Check(2, false);
-			if (result != Ok)
-			{
-				return result;
-			}
-			bool sale = Device.ReceiptType == 4 || Device.ReceiptType == 6;
-			if (sale && Device.Paid < Device.Total)
-			{
-				return Result(NotPaid);
-			}
-			Device.CashInDrawer += Device.ReceiptType == 1 ? Device.Total : Device.ReceiptType == 2 ? -Device.Total : Device.Cash;
-			Device.DaySales += sale ? Device.Total : 0;
-			Device.Documents++;
-			Device.LastReceipt = Device.Documents.ToString("0000") + "|" + (Device.Total / 100m).ToString("0.00", CultureInfo.InvariantCulture);
-			Device.State = 1;
-			return Result(Ok);
-		}
+        public int EndFiscalReceipt_(bool print)
+        {
+            int result = Check(2, false);
+            if (result != Ok)
+            {
+                return result;
+            }
+            bool sale = Device.ReceiptType == 4 || Device.ReceiptType == 6;
+            if (sale && Device.Paid < Device.Total)
+            {
+                return Result(NotPaid);
+            }
+            Device.CashInDrawer += Device.ReceiptType == 1 ? Device.Total : Device.ReceiptType == 2 ? -Device.Total : Device.Cash;
+            Device.DaySales += sale ? Device.Total : 0;
+            Device.Documents++;
+            Device.LastReceipt = Device.Documents.ToString("0000") + "|" + (Device.Total / 100m).ToString("0.00", CultureInfo.InvariantCulture);
+            Device.State = 1;
+            return Result(Ok);
+        }
 
-		public int BeginNonFiscal_()
-		{
-			int result = Check(1, false);
-			if (result == Ok)
-			{
-				Device.State = 3;
-			}
-			return result;
-		}
+        public int BeginNonFiscal_()
+        {
+            int result = Check(1, false);
+            if (result == Ok)
+            {
+                Device.State = 3;
+            }
+            return result;
+        }
 
-		public int EndNonFiscal_()
-		{
-			int result = Check(3, false);
-			if (result == Ok)
-			{
-				Device.State = 1;
-			}
-			return result;
-		}
+        public int EndNonFiscal_()
+        {
+            int result = Check(3, false);
+            if (result == Ok)
+            {
+                Device.State = 1;
+            }
+            return result;
+        }
 
-		public int PrintNormal_(int station, string text)
-		{
-			return Check(3, false);
-		}
+        public int PrintNormal_(int station, string text)
+        {
+            return Check(3, false);
+        }
 
-		public int PrintRecMessage_(string text)
-		{
-			return Check(2, false);
-		}
+        public int PrintRecMessage_(string text)
+        {
+            return Check(2, false);
+        }
 
-		/// <summary>Amounts in hundredths, quantities in thousandths.</summary>
-		public int PrintRecItem_(string text, long price, int quantity, int vat, long discount, string unit)
-		{
-			int result = Check(2, true);
-			if (result == Ok)
-			{
-				Device.Total += price * quantity / 1000 - discount;
-			}
-			return result;
-		}
+        /// <summary>Amounts in hundredths, quantities in thousandths.</summary>
+        public int PrintRecItem_(string text, long price, int quantity, int vat, long discount, string unit)
+        {
+            int result = Check(2, true);
+            if (result == Ok)
+            {
+                Device.Total += price * quantity / 1000 - discount;
+            }
+            return result;
+        }
 
-		public int PrintRecItemRefund_(string text, long price, int quantity, int vat, long discount, string unit)
-		{
-			int result = Check(2, true);
-			if (result == Ok)
-			{
-				Device.Total -= price * quantity / 1000 - discount;
-			}
-			return result;
-		}
+        public int PrintRecItemRefund_(string text, long price, int quantity, int vat, long discount, string unit)
+        {
+            int result = Check(2, true);
+            if (result == Ok)
+            {
+                Device.Total -= price * quantity / 1000 - discount;
+            }
+            return result;
+        }
 
-		/// <summary>Kind 1 takes the amount off the total, kind 2 adds it.</summary>
-		public int PrintRecItemAdjustment_(int kind, string text, long amount, int vat)
-		{
-			int result = Check(2, true);
-			if (result != Ok)
-			{
-				return result;
-			}
-			if (kind != 1 && kind != 2)
-			{
-				return Result(Illegal);
-			}
-			Device.Total += kind == 1 ? -amount : amount;
-			return result;
-		}
+        /// <summary>Kind 1 takes the amount off the total, kind 2 adds it.</summary>
+        public int PrintRecItemAdjustment_(int kind, string text, long amount, int vat)
+        {
+            int result = Check(2, true);
+            if (result != Ok)
+            {
+                return result;
+            }
+            if (kind != 1 && kind != 2)
+            {
+                return Result(Illegal);
+            }
+            Device.Total += kind == 1 ? -amount : amount;
+            return result;
+        }
 
-		/// <summary>A payment of 0 pays the rest; payment "1" is cash.</summary>
-		public int PrintRecTotal_(long total, long payment, string description)
-		{
-			int result = Check(2, true);
-			if (result != Ok)
-			{
-				return result;
-			}
-			if (payment == 0)
-			{
-				payment = Device.Total - Device.Paid;
-			}
-			Device.Paid += payment;
-			Device.Cash += description == "1" ? payment : 0;
-			return result;
-		}
+        /// <summary>A payment of 0 pays the rest; payment "1" is cash.</summary>
+        public int PrintRecTotal_(long total, long payment, string description)
+        {
+            int result = Check(2, true);
+            if (result != Ok)
+            {
+                return result;
+            }
+            if (payment == 0)
+            {
+                payment = Device.Total - Device.Paid;
+            }
+            Device.Paid += payment;
+            Device.Cash += description == "1" ? payment : 0;
+            return result;
+        }
 
-		/// <summary>The amount of a cash-in or cash-out receipt; a cash-out can't take more than the drawer holds.</summary>
-		public int PrintRecCash_(long amount)
-		{
-			int result = Check(2, false);
-			if (result != Ok)
-			{
-				return result;
-			}
-			if (Device.ReceiptType != 1 && Device.ReceiptType != 2)
-			{
-				return Result(WrongState);
-			}
-			if (amount <= 0)
-			{
-				return Result(BadAmount);
-			}
-			if (Device.ReceiptType == 2 && Device.Total + amount > Device.CashInDrawer)
-			{
-				return Result(CannotPerform);
-			}
-			Device.Total += amount;
-			return result;
-		}
+        /// <summary>The amount of a cash-in or cash-out receipt; a cash-out can't take more than the drawer holds.</summary>
+        public int PrintRecCash_(long amount)
+        {
+            int result = Check(2, false);
+            if (result != Ok)
+            {
+                return result;
+            }
+            if (Device.ReceiptType != 1 && Device.ReceiptType != 2)
+            {
+                return Result(WrongState);
+            }
+            if (amount <= 0)
+            {
+                return Result(BadAmount);
+            }
+            if (Device.ReceiptType == 2 && Device.Total + amount > Device.CashInDrawer)
+            {
+                return Result(CannotPerform);
+            }
+            Device.Total += amount;
+            return result;
+        }
 
-		public int PrintXReport_()
-		{
-			return Check(1, false);
-		}
+        public int PrintXReport_()
+        {
+            return Check(1, false);
+        }
 
-		/// <summary>The daily closure: counted, and the day's sales start again.</summary>
-		public int PrintZReport_()
-		{
-			int result = Check(1, false);
-			if (result == Ok)
-			{
-				Device.Closures++;
-				Device.DaySales = 0;
-			}
-			return result;
-		}
+        /// <summary>The daily closure: counted, and the day's sales start again.</summary>
+        public int PrintZReport_()
+        {
+            int result = Check(1, false);
+            if (result == Ok)
+            {
+                Device.Closures++;
+                Device.DaySales = 0;
+            }
+            return result;
+        }
 
-		public int PrintDuplicateReceipt_()
-		{
-			int result = Check(1, false);
-			return result == Ok && Device.LastReceipt == null ? Result(WrongState) : result;
-		}
+        public int PrintDuplicateReceipt_()
+        {
+            int result = Check(1, false);
+            return result == Ok && Device.LastReceipt == null ? Result(WrongState) : result;
+        }
 
-		public int OpenDrawer_()
-		{
-			return Check(Device.State, false);
-		}
+        public int OpenDrawer_()
+        {
+            return Check(Device.State, false);
+        }
 
-		public int DisplayTextAt_(int row, int column, string text, int attribute)
-		{
-			return Check(Device.State, false);
-		}
+        public int DisplayTextAt_(int row, int column, string text, int attribute)
+        {
+            return Check(Device.State, false);
+        }
 
-		// Claimed, in the given state and, for items and payments, on a sale or invoice receipt.
-		private int Check(int state, bool sale)
-		{
-			if (!claimed)
-			{
-				return Result(NotClaimed);
-			}
-			if (Device.State != state || (sale && Device.ReceiptType != 4 && Device.ReceiptType != 6))
-			{
-				return Result(WrongState);
-			}
-			return Result(Ok);
-		}
+        // Claimed, in the given state and, for items and payments, on a sale or invoice receipt.
+        private int Check(int state, bool sale)
+        {
+            if (!claimed)
+            {
+                return Result(NotClaimed);
+            }
+            if (Device.State != state || (sale && Device.ReceiptType != 4 && Device.ReceiptType != 6))
+            {
+                return Result(WrongState);
+            }
+            return Result(Ok);
+        }
 
-		private int Result(int code)
-		{
-			resultCode = code;
-			return code;
-		}
-	}
+        private int Result(int code)
+        {
+            resultCode = code;
+            return code;
+        }
+    }
 }
