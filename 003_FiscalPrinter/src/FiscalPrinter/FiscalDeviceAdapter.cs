@@ -197,9 +197,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.KUBE;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO:
-#if FISKALPRO
 					this.m_fiscalPrinter = (object)new FiskalPrinter(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa:
@@ -223,9 +221,7 @@ namespace FiscalPrinter
 				case FiscalBatchProcessing.enm_FiskalModel.Euro:
 					// Only the Euro and Euro_eKasa drivers receive the constructor's arguments
 					// string. Every other model ignores it.
-#if EURO
 					this.m_fiscalPrinter = (object)new EcrDriver(this.m_logger, arguments);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa:

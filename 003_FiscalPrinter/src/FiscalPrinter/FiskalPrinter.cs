@@ -821,6 +821,170 @@ namespace FiscalPrinter
 			}
 		}
 
+		/// <summary>
+		/// Metóda pre tlač intervalovej uzávierky.
+		/// </summary>
+		/// <param name="objDateFrom">Dátum začiatku intervalu.</param>
+		/// <param name="objDateTo">Dátum konca intervalu.</param>
+		/// <param name="strReportType">Typ výpisu: S - súhrnný, P - podrobný.</param>
+		/// <returns>Návratová hodnota typu int.</returns>
+		public int PrintDateRangeReport(DateTime objDateFrom, DateTime objDateTo, string strReportType)
+		{
+			// The device takes the dates as yyyyMMdd, so any time of day is dropped.
+			string strDateFrom = objDateFrom.ToString("yyyyMMdd");
+			string strDateTo = objDateTo.ToString("yyyyMMdd");
+
+			try
+			{
+				switch (strReportType)
+				{
+					case "S":
+						int intReportResult = fa_printIntervalDate(strDateFrom, strDateTo);
+						if (intReportResult != 0)
+						{
+							string strExternalFiskalMsg;
+							ReadErrorText(intReportResult, out strExternalFiskalMsg);
+							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDate({0}, {1}) chyba: " + intReportResult.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
+							return intReportResult;
+						}
+						break;
+					case "P":
+						int intReportResult2 = fa_printIntervalDetailDate(strDateFrom, strDateTo);
+						if (intReportResult2 != 0)
+						{
+							string strExternalFiskalMsg;
+							ReadErrorText(intReportResult2, out strExternalFiskalMsg);
+							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDetailDate({0}, {1}) chyba: " + intReportResult2.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
+							return intReportResult2;
+						}
+						break;
+					default:
+						m_objLogData.Append(const_strLogDataTopic, string.Format("IntervalReport('{0}') - Error: {1}", strReportType, "Neznámy typ intervalovej uzávierky."));
+						return const_intErr_Uninit_Param;
+				}
+			}
+			catch (Exception ex)
+			{
+				m_objLogData.Append(const_strLogDataTopic, string.Format("IntervalReport({0}) - Exception: {1}", strReportType, ex.Message));
+				return const_intErr_EFiskalException;
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// Metóda pre tlač kópie dokladu. Tlačiareň vie vytlačiť iba kópiu posledného dokladu.
+		/// </summary>
+		/// <param name="strCopyType">Typ kópie. Musí byť LAST.</param>
+		/// <returns>Návratová hodnota typu int.</returns>
+		public int PayAmount(string strCopyType, int intDocFrom, int intDocTo)
+		{
+			if (strCopyType != "LAST")
+			{
+				return const_intErr_Uninit_Param;
+			}
+
+			m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_PrintCopy().");
+			int intCopyResult = fa_printCopy();
+			if (intCopyResult != 0)
+			{
+				string strExternalFiskalMsg;
+				ReadErrorText(intCopyResult, out strExternalFiskalMsg);
+				m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_PrintCopy() chyba: " + intCopyResult.ToString() + " - " + strExternalFiskalMsg + ".");
+				return intCopyResult;
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// Metódy, pre ktoré tlačiareň nemá príkaz; vracajú úspech.
+		/// </summary>
+		/// <returns>Návratová hodnota typu int.</returns>
+		public int GetStatus()
+		{
+			return 0;
+		}
+
+		public bool GetIsOpen()
+		{
+			return false;
+		}
+
+		public DateTime GetDeviceTime()
+		{
+			return DateTime.Now;
+		}
+
+		public int GetVersion()
+		{
+			return 0;
+		}
+
+		public int ReadDateTime(byte bytDateType, out DateTime objDateTime)
+		{
+			objDateTime = DateTime.Now;
+
+			return 0;
+		}
+
+		public int EndReceipt()
+		{
+			return 0;
+		}
+
+		public int SetPrintMode(bool blnPrint)
+		{
+			return 0;
+		}
+
+		public int PrintReceipt()
+		{
+			return 0;
+		}
+
+		public int CancelReceipt()
+		{
+			return 0;
+		}
+
+		public int OpenDrawer3(string strText)
+		{
+			return 0;
+		}
+
+		public int SetMode(int intDisplay)
+		{
+			return 0;
+		}
+
+		public int ReportSales(int intRow, int intColumn, string strText)
+		{
+			return 0;
+		}
+
+		public int ReadItem(int intDrawer)
+		{
+			return 0;
+		}
+
+		public int ResetDevice()
+		{
+			return 0;
+		}
+
+		public int AdjustTotal2(enmAdjustmentType enmType, decimal decAmount, string strName, decimal? decValue1 = null, decimal? decValue2 = null, decimal? decValue3 = null, decimal? decValue4 = null, decimal? decValue5 = null)
+		{
+			return 0;
+		}
+
+		public int ReadSpecialFeature(enmSpecialFeature enmFeature, string strParameter, out string strResult)
+		{
+			strResult = string.Empty;
+
+			return 0;
+		}
+
 		#endregion
 
 		#region Private Methods & Functions

@@ -1,0 +1,183 @@
+using System;
+
+using FiscalBatchProcessing;
+
+namespace FiscalPrinter
+{
+    internal partial class EcrDriver
+    {
+        #region Vklad a výber hotovosti
+        /// <summary>
+        /// Cash-in and cash-out use the mode numbers of the other documents (1 sale, 3 invoice): 4
+        /// and 5. The device is reached only by SellItem, whose one record is the whole document.
+        /// </summary>
+        public int ReadItemByCode(string sParameter)
+        {
+            m_iOnlineMode = 4;
+            return ERR_OK;
+        }
+
+        public int ReadText(string sParameter)
+        {
+            m_iOnlineMode = 5;
+            return ERR_OK;
+        }
+
+        /// <summary>
+        /// Sends the amount as a Cash_In record in mode 4 or a Cash_Out record in mode 5; in any
+        /// other mode returns ERR_CANCEL without contacting the device. The amount is in currency
+        /// units, with the culture's decimal comma replaced by a dot as in the other records.
+        /// </summary>
+        public int SellItem(decimal dAmount, int iPaymentType, string sText)
+        {
+            int iErr;
+            string sHead;
+
+            switch (m_iOnlineMode)
+            {
+                case 4:
+                    sHead = "Cash_In";
+                    break;
+                case 5:
+                    sHead = "Cash_Out";
+                    break;
+                default:
+                    return ERR_CANCEL;
+            }
+
+            string sAmount = dAmount.ToString().Replace(',', '.');
+            _ECR_HeadRemoveAll();
+            _ECR_HeadAdd(sHead);
+            _ECR_DataAdd(sAmount);
+
+            m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sHead + " = " + sAmount + ")"));
+            iErr = _ECR_Send();
+            if (iErr == ERR_OK)
+            {
+                // chyba komunikácie
+                iErr = _ECR_ErrorCode();
+                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                if (iErr == ERR_CANCEL) return ERR_EREPEAT;
+
+                if (iErr > ERR_OK) return iErr;
+            }
+            return ERR_OK;
+        }
+        #endregion
+
+        /// <summary>
+        /// The counts are those FiscalInfoRead reads: the last Z report number and the current
+        /// receipt number. Other features are not implemented for this register.
+        /// </summary>
+        public int ReadSpecialFeature(enmSpecialFeature eFeature, string sParameter, out string sResult)
+        {
+            int iErr;
+            sResult = string.Empty;
+
+            switch (eFeature)
+            {
+                case enmSpecialFeature.GetCountDailyReport:
+                case enmSpecialFeature.GetCountReceipt:
+                    iErr = FiscalInfoRead();
+                    if (iErr != ERR_OK) return iErr;
+
+                    sResult = (eFeature == enmSpecialFeature.GetCountDailyReport ? m_iDeviceNumber : m_iPrintedCount).ToString();
+                    return ERR_OK;
+            }
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        /// <summary>
+        /// The register offers no action for these; like the others it lacks, they return
+        /// ERR_EINIT - ERR_ENOIMPLEMENTED without contacting the device.
+        /// </summary>
+        public int PrintDateRangeReport(DateTime datFrom, DateTime datTo, string sTypeReport)
+        {
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        public int PayAmount(string sCopyType, int iFrom, int iTo)
+        {
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        public int AdjustTotal2(enmAdjustmentType eType, decimal dAmount, string sName, decimal? dValue1 = null, decimal? dValue2 = null, decimal? dValue3 = null, decimal? dValue4 = null, decimal? dValue5 = null)
+        {
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        public int ReadDateTime(byte bType, out DateTime datDateTime)
+        {
+            datDateTime = m_datDateTime;
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        public int CancelReceipt()
+        {
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        public int ReadItem(int iDrawer)
+        {
+            return ERR_EINIT - ERR_ENOIMPLEMENTED;
+        }
+
+        /// <summary>
+        /// These operations have no device action here and always report success.
+        /// </summary>
+        public int GetStatus()
+        {
+            return ERR_OK;
+        }
+
+        public bool GetIsOpen()
+        {
+            return false;
+        }
+
+        public DateTime GetDeviceTime()
+        {
+            return m_datDateTime;
+        }
+
+        public int GetVersion()
+        {
+            return ERR_OK;
+        }
+
+        public int EndReceipt()
+        {
+            return ERR_OK;
+        }
+
+        public int SetPrintMode(bool bPrint)
+        {
+            return ERR_OK;
+        }
+
+        public int PrintReceipt()
+        {
+            return ERR_OK;
+        }
+
+        public int OpenDrawer3(string sText)
+        {
+            return ERR_OK;
+        }
+
+        public int SetMode(int iDisplay)
+        {
+            return ERR_OK;
+        }
+
+        public int ReportSales(int iRow, int iColumn, string sText)
+        {
+            return ERR_OK;
+        }
+
+        public int ResetDevice()
+        {
+            return ERR_OK;
+        }
+    }
+}

@@ -1,0 +1,285 @@
+/* Stand-in for FisProDrv.dll, the FiskalPRO printer's native library, as the driver
+ * FiskalPrinter (003_FiscalPrinter/src/FiscalPrinter/FiskalPrinter.cs) calls it. It plays the
+ * device in the process: the open port, the open sale receipt or invoice with its total and
+ * payments, the day's totals, the cash in the drawer, the document and closure counters and a
+ * journal of what was printed. Each call returns 0 or one of the error codes the driver has texts
+ * for: 4 no open port, 12 a call out of order, 15 a payment that does not cover the total or a
+ * withdrawal beyond the drawer. fa_getJournal writes the journal, one document a line, into the
+ * file it is given. Built to FisProDrv.dll by the BuildNativeStubs target.
+ */
+#include <stdarg.h>
+#include <stdio.h>
+#include <string.h>
+
+#define OK 0
+#define ERR_COMM 4
+#define ERR_NOT_ALLOWED 12
+#define ERR_PAYMENT 15
+
+enum document { NONE, SALE, REFUND, INVOICE };
+
+static char port[64];
+static int is_open;
+static enum document doc;
+static int lines, total_set;
+static double total, paid;
+static double day_sales, day_cash_in, day_cash_out, drawer;
+static int documents, closures;
+static char journal[256][96];
+static int journal_count;
+
+static void note(const char *format, ...)
+{
+	va_list args;
+	if (journal_count == 256)
+		return;
+	va_start(args, format);
+	vsnprintf(journal[journal_count++], sizeof journal[0], format, args);
+	va_end(args);
+}
+
+/* 0 when a document may start: the port is open and no document is. */
+static int idle(void)
+{
+	return !is_open ? ERR_COMM : doc != NONE ? ERR_NOT_ALLOWED : OK;
+}
+
+static int in(enum document kind)
+{
+	return !is_open ? ERR_COMM : doc != kind ? ERR_NOT_ALLOWED : OK;
+}
+
+int fa_open(const char *communicationPort)
+{
+	if (communicationPort == NULL || *communicationPort == '\0')
+		return ERR_COMM;
+	snprintf(port, sizeof port, "%s", communicationPort);
+	is_open = 1;
+	return OK;
+}
+
+int fa_close(void)
+{
+	if (!is_open)
+		return ERR_COMM;
+	is_open = 0;
+	return OK;
+}
+
+/* type 0 opens a sale receipt, 2 a refund receipt. */
+int fa_saleBegin(int type)
+{
+	int result = idle();
+	if (result != OK)
+		return result;
+	if (type != 0 && type != 2)
+		return ERR_NOT_ALLOWED;
+	doc = type == 0 ? SALE : REFUND;
+	lines = total_set = 0;
+	total = paid = 0;
+	return OK;
+}
+
+static int sale_open(void)
+{
+	return !is_open ? ERR_COMM : doc == SALE || doc == REFUND ? OK : ERR_NOT_ALLOWED;
+}
+
+int fa_saleItem(const char *name, double price, char vatIndex, double quantity, double discount, const char *barcode)
+{
+	int result = sale_open();
+	if (result != OK)
+		return result;
+	if (total_set)
+		return ERR_NOT_ALLOWED;
+	lines++;
+	total += price;
+	return OK;
+}
+
+int fa_saleItemDiscount(const char *name, int num, double discount, char sign)
+{
+	int result = sale_open();
+	if (result != OK)
+		return result;
+	if (total_set || lines == 0)
+		return ERR_NOT_ALLOWED;
+	total -= discount;
+	return OK;
+}
+
+int fa_saleTotal(double price)
+{
+	int result = sale_open();
+	if (result != OK)
+		return result;
+	if (total_set || lines == 0)
+		return ERR_NOT_ALLOWED;
+	total_set = 1;
+	return OK;
+}
+
+int fa_salePayment(int typ, double price, double valuta, double rate, const char *cislo)
+{
+	int result = sale_open();
+	if (result != OK)
+		return result;
+	if (!total_set)
+		return ERR_NOT_ALLOWED;
+	paid += valuta * rate;
+	return OK;
+}
+
+/* Closes the receipt once its payments cover its total (a refund's total is negative). */
+static int close_document(void)
+{
+	double due = total < 0 ? -total : total;
+	if (!total_set || paid + 0.0005 < due)
+		return ERR_PAYMENT;
+	documents++;
+	day_sales += total;
+	drawer += total;
+	note("%s %.2f", doc == INVOICE ? "INVOICE" : doc == REFUND ? "REFUND" : "SALE", total);
+	doc = NONE;
+	return OK;
+}
+
+int fa_saleEnd(void)
+{
+	int result = sale_open();
+	return result != OK ? result : close_document();
+}
+
+/* Each call adds one line to the invoice, opening it with the first; type 1 is a refund line. */
+int fa_invoiceBegin(int type, const char *clientName, double price, const char *itemName, const char *itemParam, int itemDiscountType, int itemDiscountValue, int itemDiscountSign)
+{
+	if (!is_open)
+		return ERR_COMM;
+	if (doc == NONE)
+	{
+		doc = INVOICE;
+		lines = total_set = 0;
+		total = paid = 0;
+	}
+	if (doc != INVOICE || total_set)
+		return ERR_NOT_ALLOWED;
+	lines++;
+	total += type == 1 ? -price : price;
+	return OK;
+}
+
+int fa_invoiceTotal(double price)
+{
+	int result = in(INVOICE);
+	if (result != OK)
+		return result;
+	if (total_set || lines == 0)
+		return ERR_NOT_ALLOWED;
+	total_set = 1;
+	return OK;
+}
+
+int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
+{
+	int result = in(INVOICE);
+	if (result != OK)
+		return result;
+	if (!total_set)
+		return ERR_NOT_ALLOWED;
+	paid += price;
+	return OK;
+}
+
+int fa_invoiceEnd(void)
+{
+	int result = in(INVOICE);
+	return result != OK ? result : close_document();
+}
+
+/* sType 0 puts cash into the drawer, 1 takes it out. */
+int fa_moneyInOut(const char *name, int sType, double price, int flags)
+{
+	int result = idle();
+	if (result != OK)
+		return result;
+	if ((sType != 0 && sType != 1) || price <= 0)
+		return ERR_NOT_ALLOWED;
+	if (sType == 1 && price > drawer + 0.0005)
+		return ERR_PAYMENT;
+	drawer += sType == 0 ? price : -price;
+	if (sType == 0)
+		day_cash_in += price;
+	else
+		day_cash_out += price;
+	documents++;
+	note("%s %.2f, DRAWER %.2f", sType == 0 ? "CASH IN" : "CASH OUT", price, drawer);
+	return OK;
+}
+
+/* 'X' prints the day's totals, 'Z' prints them, closes the day and counts the closure. */
+int fa_printReport(char mode, int flags)
+{
+	int result = idle();
+	if (result != OK)
+		return result;
+	if (mode != 'X' && mode != 'Z')
+		return ERR_NOT_ALLOWED;
+	if (mode == 'Z')
+		closures++;
+	note("%c %d, SALES %.2f, CASH IN %.2f, CASH OUT %.2f", mode, closures, day_sales, day_cash_in, day_cash_out);
+	if (mode == 'Z')
+		day_sales = day_cash_in = day_cash_out = 0;
+	return OK;
+}
+
+/* Interval reports over dates given as yyyyMMdd. */
+static int interval(const char *start, const char *end, const char *title)
+{
+	int result = idle();
+	if (result != OK)
+		return result;
+	if (start == NULL || end == NULL || strlen(start) != 8 || strlen(end) != 8 || strcmp(start, end) > 0)
+		return ERR_NOT_ALLOWED;
+	note("%s %s-%s", title, start, end);
+	return OK;
+}
+
+int fa_printIntervalDate(const char *start, const char *end)
+{
+	return interval(start, end, "INTERVAL");
+}
+
+int fa_printIntervalDetailDate(const char *start, const char *end)
+{
+	return interval(start, end, "INTERVAL DETAIL");
+}
+
+/* Reprints the last document. */
+int fa_printCopy(void)
+{
+	int result = idle();
+	if (result != OK)
+		return result;
+	if (journal_count == 0)
+		return ERR_NOT_ALLOWED;
+	note("COPY %.80s", journal[journal_count - 1]);
+	return OK;
+}
+
+/* Writes the journal into the file named by the first fileLen characters of file. */
+int fa_getJournal(char mode, int number, const char *file, int fileLen)
+{
+	char name[512];
+	FILE *out;
+	int i;
+	if (file == NULL || fileLen <= 0 || fileLen >= (int)sizeof name)
+		return ERR_NOT_ALLOWED;
+	snprintf(name, (size_t)fileLen + 1, "%s", file);
+	out = fopen(name, "w");
+	if (out == NULL)
+		return ERR_NOT_ALLOWED;
+	for (i = 0; i < journal_count; i++)
+		fprintf(out, "%s\n", journal[i]);
+	fclose(out);
+	return OK;
+}
