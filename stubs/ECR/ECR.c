@@ -35,7 +35,7 @@ static int receipt_open;
 static double total, paid, day_sales, day_cash_in, day_cash_out, drawer;
 static double report_sales, report_cash_in, report_cash_out;
 static int receipts, closures;
-static const char *answer;
+static char answer[32];
 static int rows;
 
 static int fail(int error)
@@ -241,7 +241,7 @@ int ECR_Action(const char *sAction, int iMode)
 		return fail(E_ACTION);
 	if (receipt_open && (strcmp(sAction, "DAILY") == 0 || strcmp(sAction, "Online") == 0))
 		return fail(E_OPEN);
-	answer = sAction;
+	snprintf(answer, sizeof answer, "%s", sAction);
 	rows = 1;
 	if (strcmp(sAction, "Online") == 0)
 	{
@@ -262,17 +262,18 @@ int ECR_Action(const char *sAction, int iMode)
 	return done(1);
 }
 
-/* The register's answer for one field: its identity and counters, the day's totals (the
- * report's, after DAILY) and the cash in the drawer. */
+/* The register's answer for one field: its own identity (firmware, serial number, highest tax
+ * id), the configured protocol, its counters, the day's totals (the report's, after DAILY) and
+ * the cash in the drawer. */
 static void answer_field(const char *name, char *value, size_t size)
 {
-	int report = answer != NULL && strcmp(answer, "DAILY") == 0;
+	int report = strcmp(answer, "DAILY") == 0;
 	if (strcmp(name, "ECR_Firmware") == 0)
 		snprintf(value, size, "1.0");
 	else if (strcmp(name, "Communication_Protocol") == 0)
 		snprintf(value, size, "%s", config_get("Protocol"));
 	else if (strcmp(name, "TAX_Max") == 0)
-		snprintf(value, size, "3");
+		snprintf(value, size, "4");
 	else if (strcmp(name, "SERNUM") == 0)
 		snprintf(value, size, "ECR-0001");
 	else if (strcmp(name, "last_z_rep_num") == 0)

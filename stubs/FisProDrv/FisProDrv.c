@@ -44,9 +44,9 @@ static int idle(void)
 	return !is_open ? ERR_COMM : doc != NONE ? ERR_NOT_ALLOWED : OK;
 }
 
-static int in(enum document kind)
+static int invoice_open(void)
 {
-	return !is_open ? ERR_COMM : doc != kind ? ERR_NOT_ALLOWED : OK;
+	return !is_open ? ERR_COMM : doc != INVOICE ? ERR_NOT_ALLOWED : OK;
 }
 
 int fa_open(const char *communicationPort)
@@ -170,7 +170,7 @@ int fa_invoiceBegin(int type, const char *clientName, double price, const char *
 
 int fa_invoiceTotal(double price)
 {
-	int result = in(INVOICE);
+	int result = invoice_open();
 	if (result != OK)
 		return result;
 	if (total_set || lines == 0)
@@ -181,7 +181,7 @@ int fa_invoiceTotal(double price)
 
 int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
 {
-	int result = in(INVOICE);
+	int result = invoice_open();
 	if (result != OK)
 		return result;
 	if (!total_set)
@@ -192,7 +192,7 @@ int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
 
 int fa_invoiceEnd(void)
 {
-	int result = in(INVOICE);
+	int result = invoice_open();
 	return result != OK ? result : close_document();
 }
 
