@@ -203,9 +203,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa:
-#if FISKALPRO_EKASA
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Posnet:
@@ -215,9 +213,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Posnet;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FT4000:
-#if FT4000
 					this.m_fiscalPrinter = (object)new FiscalPrinterConnection(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FT4000;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro:

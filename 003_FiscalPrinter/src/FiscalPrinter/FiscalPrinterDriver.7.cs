@@ -771,5 +771,102 @@ namespace FiscalPrinter {
                 return -2;
             }
         }
+        public int GetDeviceNumber() {
+            return deviceNumber;
+        }
+        public void SetDeviceNumber(int number) {
+            deviceNumber = number;
+        }
+        /// <summary>
+        /// The device clock; DateTime.MinValue when it cannot be read.
+        /// </summary>
+        public DateTime GetDeviceTime() {
+            DateTime dateTime;
+            GetDateTime2(out dateTime);
+            return dateTime;
+        }
+        public int ReadDateTime(byte dateType, out DateTime dateTime) {
+            logger.A("GetDateTime(" + dateType.ToString() + ")", TerminalMode.Extended, AppName);
+            return GetDateTime2(out dateTime);
+        }
+        public int ResetDevice() {
+            logger.A("ResetPrinter()", TerminalMode.Extended, AppName);
+            return ResetPrinter();
+        }
+        /// <summary>
+        /// The device prints its own header and footer lines.
+        /// </summary>
+        public int PrintReceipt() {
+            logger.A("PrintHeader()", TerminalMode.Extended, AppName);
+            return 0;
+        }
+        public int CancelReceipt() {
+            logger.A("PrintFooter()", TerminalMode.Extended, AppName);
+            return 0;
+        }
+        /// <summary>
+        /// The message type is not sent; every message is one text line.
+        /// </summary>
+        public int ClearSale(int messageType, string message) {
+            logger.A("PrintRecMessage(" + messageType.ToString() + ", \"" + message + "\")", TerminalMode.Extended, AppName);
+            return PrintText(message);
+        }
+        public int OpenDrawer3(string text) {
+            logger.A("PrintNormal(\"" + text + "\")", TerminalMode.Extended, AppName);
+            return PrintText(text);
+        }
+        /// <summary>
+        /// The amount of a cash-in or cash-out, in currency units, is the document's total.
+        /// </summary>
+        public int SellItem(decimal amount, int paymentType, string text) {
+            logger.A("PrintRecCash(" + amount.ToString() + ", " + paymentType.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
+            return SaleTotal((double)amount);
+        }
+        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, string text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null) {
+            logger.A("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + text + ")", TerminalMode.Extended, AppName);
+            return AdjustDocument((double)amount, text);
+        }
+        /// <summary>
+        /// One receipt line. Price, quantity and unit price arrive in thousandths.
+        /// </summary>
+        public int SendPluRecord(int type, string itemName, int priceValue, int quantityValue, int vatIndex, int unitPriceValue, string unitName, string text1, string text2, string itemType = "", string reference = "") {
+            try {
+                logger.A("SaleItem(" + type.ToString() + ", \"" + itemName + "\", " + priceValue.ToString() + ", " + quantityValue.ToString() + ", " + vatIndex.ToString() + ", " + unitPriceValue.ToString() + ", \"" + unitName + "\", \"" + itemType + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
+                return AddSaleItem(itemName, priceValue / 1000.0, GetVatLetter(vatIndex), quantityValue / 1000.0, unitPriceValue / 1000.0, unitName, itemType, reference);
+            } catch (Exception ex) {
+                logger.A("Exception SaleItem(): " + ex.Message, TerminalMode.Custom, AppName);
+                return -2;
+            }
+        }
+        /// <summary>
+        /// The closure and receipt counts, the count of unsent receipts and the sending of them.
+        /// Other features return -2.
+        /// </summary>
+        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, string parameter, out string result) {
+            result = string.Empty;
+            logger.A("SpecialFeature(" + feature.ToString() + ", \"" + parameter + "\")", TerminalMode.Extended, AppName);
+            int count = 0, state, ret;
+            long number;
+            string id, time;
+            switch (feature) {
+                case FiscalBatchProcessing.enmSpecialFeature.GetCountDailyReport:
+                    ret = GetClosureCount(out count);
+                    break;
+                case FiscalBatchProcessing.enmSpecialFeature.GetCountReceipt:
+                    ret = GetDocumentInfo(out number, out id, out time);
+                    count = (int)number;
+                    break;
+                case FiscalBatchProcessing.enmSpecialFeature.GetUnsentStatus:
+                    ret = GetState(out state, out count);
+                    break;
+                case FiscalBatchProcessing.enmSpecialFeature.SendAllUnsent:
+                    return SendData();
+                default:
+                    return -2;
+            }
+            if (ret == 0)
+                result = count.ToString();
+            return ret;
+        }
     }
 }

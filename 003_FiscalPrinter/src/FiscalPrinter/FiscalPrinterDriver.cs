@@ -93,6 +93,12 @@ namespace FiscalPrinter
         private const string DiscountTextPrefix = "FIDIST";
         private const string DistAmountListCommand = "FIDISA";
         private const string AppName = "FiskalPRO eKasa";
+        // The pieces written under the second naming scheme reach the same constants and fields
+        // through these names.
+        private const string w = AppName;
+        private const string u = DiscountAmountPrefix;
+        private const string v = DiscountTextPrefix;
+        private const string V = DiscountTaxPrefix;
 
         //! PRIVATE CLASS VARIABLES: !//
         private Logger logger;
@@ -117,7 +123,18 @@ namespace FiscalPrinter
         private string infoHeader;
         private int fiscalState;
         private bool dailyBalanceRequired;
-        private string[] lineBuffer;
+        private string[] lineBuffer = new string[6];
+        private string[] paymentNames = new string[11];
+        private int paymentTypeCount = 10;
+        private int deviceNumber;
+        private string x;
+        private string X;
+        private string Y;
+        private bool yq;
+        private Logger xz { get { return this.logger; } set { this.logger = value; } }
+        private List<string> ye { get { return this.sentCommands; } }
+        private int yf { get { return this.receiptType; } set { this.receiptType = value; } }
+        private bool yg { get { return this.isWaiting; } set { this.isWaiting = value; } }
 
         //! PUBLIC FUNCTIONS: !//
         public bool IsReady
@@ -1032,6 +1049,131 @@ namespace FiscalPrinter
             }
             catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_FindVatId(): " + ex.Message); ret = (-1); }
             return ret;
+        }
+        // Frame helpers: one function per job; the other names under which the pieces of this
+        // class call it point at it.
+        private byte[] JoinBytes(byte[] first, byte[] second)
+        {
+            byte[] joined = new byte[first.Length + second.Length];
+            Buffer.BlockCopy(first, 0, joined, 0, first.Length);
+            Buffer.BlockCopy(second, 0, joined, first.Length, second.Length);
+            return joined;
+        }
+        private byte[] A(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
+        private byte[] CombineBytes(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
+        private byte[] _3ByteArrayJoin(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
+        private byte[] PrependHeader(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
+        private byte[] GetMacAndChecksum(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
+
+        // One byte per character (windows-1250), so the header's character count is also the
+        // byte count of the text.
+        private byte[] GetBytes(string text) { return System.Text.Encoding.GetEncoding(1250).GetBytes(text); }
+        private byte[] H(string text) { return this.GetBytes(text); }
+        private byte[] EncodeCommand(string text) { return this.GetBytes(text); }
+        private byte[] _StringToByteArray(string text) { return this.GetBytes(text); }
+        private byte[] GetFiskalPROCss(string text) { return this.GetBytes(text); }
+        private byte[] EncodeText(string text) { return this.GetBytes(text); }
+
+        private string GetText(byte[] data) { return System.Text.Encoding.GetEncoding(1250).GetString(data); }
+        private string DecodeBytes(byte[] data) { return this.GetText(data); }
+        private string DecodeText(byte[] data) { return this.GetText(data); }
+        private string _ByteArrayToString(byte[] data) { return this.GetText(data); }
+        private string SpracujVstup(byte[] data) { return this.GetText(data); }
+
+        // The checksum is the sum of the first count bytes, modulo 256, sent as one byte.
+        private byte[] ComputeChecksum(byte[] data, int count)
+        {
+            byte sum = 0;
+            for (int index = 0; index < count; index++)
+                sum += data[index];
+            return new byte[] { sum };
+        }
+        private byte[] a(byte[] data, int count) { return this.ComputeChecksum(data, count); }
+        private byte[] _ByteArrayCheckSum(byte[] data, int count) { return this.ComputeChecksum(data, count); }
+        private byte[] CountCHKSum(byte[] data, int count) { return this.ComputeChecksum(data, count); }
+
+        private string ToHex(byte[] data) { return BitConverter.ToString(data).Replace('-', ' '); }
+        private string B(byte[] data) { return this.ToHex(data); }
+        private string ToHexString(byte[] data) { return this.ToHex(data); }
+        private string _BytesToHexString(byte[] data) { return this.ToHex(data); }
+        private string SpracujVystup(byte[] data) { return this.ToHex(data); }
+        // A reply text with control characters is logged as its bytes.
+        private string FormatControlChars(string text) { return this.ToHex(this.GetBytes(text)); }
+
+        private byte[] SubArray(byte[] data, int start, int count)
+        {
+            byte[] part = new byte[count];
+            Array.Copy(data, start, part, 0, count);
+            return part;
+        }
+        private byte[] _ByteArraySub(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
+        private byte[] ConvertByteToSubByte(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
+        private byte[] _ByteArrayOperation(byte[] data, int count) { return this.SubArray(data, 0, count); }
+        // Helpers that the public members call under other names.
+        private int GetTerminalMode(out string modeInfo) { return this.GetModeInfo(out modeInfo); }
+        private int PrintCopy() { return this._FiskalPRO_PrintCopy(); }
+        private int AdjustItem2(Double amount, String name, char vatCode) { return this.AdjustItem(amount, name, vatCode); }
+
+        /// <summary>
+        ///     The closure count is the number field of FRDEVINFO.
+        /// </summary>
+        private int GetClosureCount(out int closureCount)
+        {
+            DateTime lastDate, startDate;
+            bool isActive;
+            return this.GetDeviceInfo(out lastDate, out startDate, out isActive, out closureCount);
+        }
+
+        /// <summary>
+        ///     VAT index 1, 2, 3 and 4 are the rates 20 %, 10 %, 0 % and the further 0 %; the letter
+        ///     is that of the device's slot holding the rate (A to E). An index outside 1 to 4
+        ///     throws.
+        /// </summary>
+        private char GetVatLetter(int vatIndex)
+        {
+            int vatIdA, vatIdB, vatIdC, vatIdD;
+            this.FindVatId(out vatIdA, out vatIdB, out vatIdC, out vatIdD);
+            return (char)(64 + new int[] { vatIdA, vatIdB, vatIdC, vatIdD }[vatIndex - 1]);
+        }
+
+        /// <summary>
+        ///     Reads the header, VAT rates and device id (FRINFO), then the names of the payment
+        ///     types 1 to paymentTypeCount.
+        /// </summary>
+        private int ReadSettings()
+        {
+            int ret = this.GetInfo();
+            for (int index = 1; ret == 0 && index <= this.paymentTypeCount; index++)
+                ret = this.GetPaymentInfo(index, out this.paymentNames[index]);
+            return ret;
+        }
+
+        /// <summary>
+        ///     CommunicationPort = host:port selects the LAN (isBusy), COMn or COMn:baud the serial
+        ///     port (isReady). Returns false for a value it cannot read.
+        /// </summary>
+        private bool ReadConfiguration(List<string> parameters)
+        {
+            foreach (string line in parameters)
+            {
+                if (!line.StartsWith("CommunicationPort = "))
+                    continue;
+                string[] parts = line.Substring(20).Split(':');
+                if (parts[0].StartsWith("COM"))
+                {
+                    this.isReady = int.TryParse(parts[0].Substring(3), out this.comPort) && (parts.Length == 1 || int.TryParse(parts[1], out this.baudRate));
+                    if (!this.isReady)
+                        return false;
+                }
+                else
+                {
+                    this.host = parts[0];
+                    this.isBusy = parts.Length == 2 && int.TryParse(parts[1], out this.lanPort);
+                    if (!this.isBusy)
+                        return false;
+                }
+            }
+            return true;
         }
         #endregion
     }
