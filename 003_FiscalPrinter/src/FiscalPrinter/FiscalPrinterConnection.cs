@@ -253,14 +253,38 @@ namespace FiscalPrinter
 
     public int PrintDateRangeReport(DateTime j, DateTime k, string l) => throw new NotImplementedException();
 
+    /// <summary>
+    /// The printer sends nothing back, so no closure is reported as due.
+    /// </summary>
     public int GetDeviceFlag(out bool j)
     {
-      throw new NotImplementedException();
+      j = false;
+      return 0;
     }
 
     public int ReadDateTime(byte j, out DateTime k) => throw new NotImplementedException();
 
-    public void ReadErrorText(int j, out string k) => throw new NotImplementedException();
+    /// <summary>
+    /// The texts of the three results every method returns.
+    /// </summary>
+    public void ReadErrorText(int j, out string k)
+    {
+      switch (j)
+      {
+        case ResultOk:
+          k = string.Empty;
+          break;
+        case ResultError:
+          k = "Príkaz nebol odoslaný do zariadenia.";
+          break;
+        case ResultException:
+          k = "Chyba komunikácie s fiškálnou tlačiarňou.";
+          break;
+        default:
+          k = "Pre kód chyby '" + j + "' nie je známy popis.";
+          break;
+      }
+    }
 
     public int GetVersion() => throw new NotImplementedException();
 

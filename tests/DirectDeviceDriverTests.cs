@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using FiscalBatchProcessing;
+using Xunit;
+using Run = Tests.FiscalBatchProcessingTests.Run;
+
+namespace Tests
+{
+    /// <summary>
+    /// The models that talk to their device directly, each job run behind the expiry check
+    /// (FiscalBatchProcessingTests.RunScript) against its stand-in from stubs/, which the test
+    /// starts and stops: FiskalPRO_eKasa over TCP on loopback, FT4000 over a pseudo-terminal. The
+    /// device's address reaches the driver in its CommunicationPort line.
+    /// </summary>
+    public class DirectDeviceDriverTests
+    {
+        /// <summary>A stand-in process; its first line names where it listens, later lines its state.</summary>
+        private sealed class StandIn : IDisposable
+        {
+            private readonly Process process;
+            public readonly string Address;
+
+            public StandIn(string program, string argument)
+            {
+                var info = new ProcessStartInfo(Path.Combine(TestSupport.OutputDir, program), argument)
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                };
+                process = Process.Start(info);
+                Address = process.StandardOutput.ReadLine().Substring("ready ".Length);
+            }
+
+            /// <summary>Stops the device and returns the state it printed last.</summary>
+            public string State()
+            {
+                Dispose();
+                string[] lines = process.StandardOutput.ReadToEnd().Trim().Split('\n');
+                return lines[lines.Length - 1];
+            }
+
+            public void Dispose()
+            {
+                if (!process.HasExited) process.Kill();
+                process.WaitForExit();
+            }
+        }
+
+        private static Run OnFiskalPro(StandIn device, params string[] records)
+        {
+            return FiscalBatchProcessingTests.RunScript(enm_FiskalModel.FiskalPRO_eKasa, new[] { "CommunicationPort = 127.0.0.1:" + device.Address }, records);
+        }
+
+        [Fact]
+        public void FiskalProCashInLandsInTheDrawer()
+        {
+            using (var device = new StandIn("fiskalpro", "0"))
+            {
+                Run run = OnFiskalPro(device, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
+                Assert.Equal(0, run.Result);
+                Assert.Equal("OKP-00000001", run.Okp);
+                Assert.Matches("^[0-9a-f]{8}-([0-9a-f]{4}-){3}[0-9a-f]{12}$", run.Uid);
+                Assert.EndsWith("open=-1 documents=1 closures=0 x=0 in=1/12.50 out=0/0.00", device.State());
+            }
+        }
+
+        [Theory]
+        [InlineData("Z", "closures=1 x=0")]
+        [InlineData("X", "closures=0 x=1")]
+        public void FiskalProClosureIsCounted(string type, string counters)
+        {
+            using (var device = new StandIn("fiskalpro", "0"))
+            {
+                Assert.Equal(0, OnFiskalPro(device, "EOD\t" + type).Result);
+                Assert.Contains(counters, device.State());
+            }
+        }
+
+        [Fact]
+        public void FiskalProSecondDailyClosureComesBackWithItsError()
+        {
+            using (var device = new StandIn("fiskalpro", "0"))
+            {
+                Assert.Equal(0, OnFiskalPro(device, "EOD\tZ").Result);
+                Run run = OnFiskalPro(device, "EOD\tZ");
+                Assert.Equal(14, run.Result);
+                Assert.Equal("Iba jeden Z report za deň.", run.Message);
+                Assert.Contains("closures=1", device.State());
+            }
+        }
+
+        /// <summary>
+        /// The driver opens "COM" + the configured number, which Mono resolves in the working
+        /// folder: the stand-in links its line there under that name.
+        /// </summary>
+        private static Run OnFt4000(string folder, params string[] records)
+        {
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try { return FiscalBatchProcessingTests.RunScript(enm_FiskalModel.FT4000, new[] { "CommunicationPort = COM7:9600" }, records); }
+            finally { Environment.CurrentDirectory = current; }
+        }
+
+        /// <summary>
+        /// Skipped here: Mono 6.8's SerialPort.Open sets DTR and RTS with TIOCMGET and accepts only
+        /// EINVAL from a pseudo-terminal, which this kernel answers with ENOTTY, so the driver
+        /// reports -2 ("Inappropriate ioctl for device") before a byte is written.
+        /// </summary>
+        [Theory(Skip = "Mono 6.8's SerialPort cannot open a pseudo-terminal on this kernel (TIOCMGET gives ENOTTY).")]
+        [InlineData("Z", "x=0 z=1")]
+        [InlineData("X", "x=1 z=0")]
+        public void Ft4000ClosureReachesTheLine(string type, string counters)
+        {
+            string folder = TestSupport.NewFolder();
+            using (var device = new StandIn("ft4000", Path.Combine(folder, "COM7")))
+            {
+                Assert.Equal(0, OnFt4000(folder, "EOD\t" + type).Result);
+                Assert.Equal(counters, device.State());
+            }
+        }
+
+        [Fact]
+        public void Ft4000WithoutItsLineComesBackWithItsError()
+        {
+            Run run = OnFt4000(TestSupport.NewFolder(), "EOD\tZ");
+            Assert.Equal(-2, run.Result);
+            Assert.Equal("Chyba komunikácie s fiškálnou tlačiarňou.", run.Message);
+        }
+    }
+}
