@@ -1050,6 +1050,7 @@ namespace FiscalPrinter
             catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_FindVatId(): " + ex.Message); ret = (-1); }
             return ret;
         }
+
         // Frame helpers: one function per job; the other names under which the pieces of this
         // class call it point at it.
         private byte[] JoinBytes(byte[] first, byte[] second)
@@ -1109,6 +1110,7 @@ namespace FiscalPrinter
         private byte[] _ByteArraySub(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
         private byte[] ConvertByteToSubByte(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
         private byte[] _ByteArrayOperation(byte[] data, int count) { return this.SubArray(data, 0, count); }
+
         // Helpers that the public members call under other names.
         private int GetTerminalMode(out string modeInfo) { return this.GetModeInfo(out modeInfo); }
         private int PrintCopy() { return this._FiskalPRO_PrintCopy(); }
