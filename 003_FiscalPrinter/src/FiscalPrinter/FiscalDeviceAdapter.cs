@@ -161,15 +161,11 @@ namespace FiscalPrinter
 			switch (model)
 			{
 				case FiscalBatchProcessing.enm_FiskalModel.EFox:
-#if EFOX
 					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter2(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa:
-#if EFOX_EKASA
 					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa:
@@ -185,9 +181,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Pegas:
-#if PEGAS
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver3(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Pegas;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.KUBE:

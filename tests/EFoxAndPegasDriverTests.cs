@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using System.Text;
+using FiscalBatchProcessing;
+using FiscalPrinter;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// EFox, EFox_eKasa and Pegas: drivers over the vendors' native libraries, here the stand-ins of
+	/// stubs/ beside the program. The scripts run behind the expiry check through RunScript. A
+	/// stand-in keeps one device for the whole test run, so a test reads the device's counters
+	/// before and after its script, with the same queries the drivers send.
+	/// </summary>
+	public class EFoxAndPegasDriverTests
+	{
+		[DllImport("EFoxComm.dll", EntryPoint = "ConnectTCP")]
+		private static extern int EFoxConnect(string address);
+		[DllImport("EFoxComm.dll", EntryPoint = "SendCommand")]
+		private static extern int EFoxSend(int handle, string command, string data);
+		[DllImport("EFoxComm.dll", EntryPoint = "GetLastCommandResponse")]
+		private static extern int EFoxResponse(int handle, StringBuilder response, int size);
+		[DllImport("EFoxComm.dll", EntryPoint = "Disconnect")]
+		private static extern int EFoxDisconnect(int handle);
+		[DllImport("eKasaEFoxComm.dll", EntryPoint = "ConnectTCP")]
+		private static extern int EKasaConnect(string address);
+		[DllImport("eKasaEFoxComm.dll", EntryPoint = "SendCommand")]
+		private static extern int EKasaSend(int handle, string command, string data);
+		[DllImport("eKasaEFoxComm.dll", EntryPoint = "GetLastCommandResponse")]
+		private static extern int EKasaResponse(int handle, StringBuilder response, int size);
+		[DllImport("eKasaEFoxComm.dll", EntryPoint = "Disconnect")]
+		private static extern int EKasaDisconnect(int handle);
+		[DllImport("FMInterfaceDLL.dll", EntryPoint = "openFMBaud", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int PegasOpen(string port, int baudRate);
+		[DllImport("FMInterfaceDLL.dll", EntryPoint = "getVariable", CallingConvention = CallingConvention.Cdecl)]
+		private static extern int PegasVariable(int port, string name, StringBuilder data, int size);
+
+		private const string Address = "127.0.0.1:9100";
+
+		private static string[] Config(enm_FiskalModel model)
+		{
+			return new[] { "CommunicationPort = " + (model == enm_FiskalModel.Pegas ? "COM1" : Address) };
+		}
+
+		/// <summary>
+		/// One EFox text command on a line of its own, or one Pegas variable on the port; the reply's fields.
+		/// </summary>
+		private static string[] Query(enm_FiskalModel model, string command, string data)
+		{
+			var reply = new StringBuilder(2048);
+			if (model == enm_FiskalModel.Pegas)
+			{
+				Assert.Equal(0, PegasOpen("COM1", 57600));
+				Assert.Equal(0, PegasVariable(1, command, reply, reply.Capacity));
+				return reply.ToString().Split(';');
+			}
+			bool eKasa = model == enm_FiskalModel.EFox_eKasa;
+			int handle = eKasa ? EKasaConnect(Address) : EFoxConnect(Address);
+			Assert.Equal(0, eKasa ? EKasaSend(handle, command, data) : EFoxSend(handle, command, data));
+			Assert.True((eKasa ? EKasaResponse(handle, reply, reply.Capacity) : EFoxResponse(handle, reply, reply.Capacity)) >= 0);
+			Assert.Equal(0, eKasa ? EKasaDisconnect(handle) : EFoxDisconnect(handle));
+			return reply.ToString().Split('\t');
+		}
+
+		/// <summary>
+		/// The deposits of payment 1 in the day: their count and their sum.
+		/// </summary>
+		private static decimal[] Deposits(enm_FiskalModel model)
+		{
+			if (model == enm_FiskalModel.Pegas)
+			{
+				string[] fields = Query(model, "1C1", null);
+				return new[] { decimal.Parse(fields[2], CultureInfo.InvariantCulture), decimal.Parse(fields[1], CultureInfo.InvariantCulture) };
+			}
+			return new[]
+			{
+				decimal.Parse(Query(model, "getData", "41\t1")[0], CultureInfo.InvariantCulture),
+				decimal.Parse(Query(model, "getData", "8\t1")[0], CultureInfo.InvariantCulture),
+			};
+		}
+
+		private static int Closures(enm_FiskalModel model)
+		{
+			return model == enm_FiskalModel.Pegas
+				? int.Parse(Query(model, "E11", null)[1]) - 1
+				: int.Parse(Query(model, "getData", "75\t0")[0]);
+		}
+
+		[Theory]
+		[InlineData(enm_FiskalModel.EFox)]
+		[InlineData(enm_FiskalModel.EFox_eKasa)]
+		[InlineData(enm_FiskalModel.Pegas)]
+		public void CashInScriptDepositsTheAmount(enm_FiskalModel model)
+		{
+			decimal[] before = Deposits(model);
+
+			var run = FiscalBatchProcessingTests.RunScript(model, Config(model), FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
+
+			Assert.Equal(0, run.Result);
+			Assert.Equal(new[] { before[0] + 1, before[1] + 12.5m }, Deposits(model));
+		}
+
+		[Theory]
+		[InlineData(enm_FiskalModel.EFox)]
+		[InlineData(enm_FiskalModel.EFox_eKasa)]
+		[InlineData(enm_FiskalModel.Pegas)]
+		public void ClosureScriptCountsTheClosure(enm_FiskalModel model)
+		{
+			int before = Closures(model);
+
+			var run = FiscalBatchProcessingTests.RunScript(model, Config(model), "EOD\tZ");
+
+			Assert.Equal(0, run.Result);
+			Assert.Equal(before + 1, Closures(model));
+		}
+
+		[Theory]
+		[InlineData(enm_FiskalModel.EFox, 207, "Aktuálny stav fiškálnej tlačiarne nedovoľuje vykonanie tohto príkazu.")]
+		[InlineData(enm_FiskalModel.EFox_eKasa, 207, "Aktuálny stav fiškálnej tlačiarne nedovoľuje vykonanie tohto príkazu.")]
+		[InlineData(enm_FiskalModel.Pegas, 52, "Neznámy, alebo nepovolený príkaz v danom stave FM (kód chyby: 52).")]
+		public void DocumentEndWithoutDocumentComesBackAsDeviceError(enm_FiskalModel model, int code, string text)
+		{
+			var logger = new Logger(TestSupport.NewFolder(), "test.log", enmLogLevels.All);
+			var device = new FiscalDeviceAdapter(logger, new ReceiptBuilder(logger), model, string.Empty);
+			Assert.Equal(0, device.ReadLines(new List<string>(Config(model))));
+
+			string message;
+			Assert.Equal(code, device.ReadThreeTexts(true, out _, out _, out _));
+			device.ReadText(code, out message);
+			device.ReadSerial();
+
+			Assert.Equal(text, message);
+		}
+	}
+}
