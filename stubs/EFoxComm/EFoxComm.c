@@ -4,8 +4,8 @@
  * signatures of its DllImport lines. It plays one printer on one line: it keeps the open document
  * (a sale receipt, an invoice, a deposit or a withdrawal, or a non-fiscal document), its lines and
  * payments, the business day (its start, receipt count, turnover, deposits and withdrawals by
- * payment), the cash in the drawer and the number of daily closures, and answers the text
- * commands (SendCommand / GetLastCommandResponse) from that state.
+ * payment) and the number of daily closures, and answers the text commands (SendCommand /
+ * GetLastCommandResponse) from that state.
  * Results as the driver reads them: Connect* give a handle, 0 when no line was opened
  * (GetLastComError tells why); the other functions and SendCommand give 0 or an error code,
  * negative for the library (-202 no such connection, -406 no reply to read), positive for the
@@ -30,11 +30,10 @@ static int status = READY, document, document_lines, document_payment;
 static long long document_total, document_paid;
 static int day_open, receipts, closures;
 static time_t day_start;
-static long long turnover, cash;
+static long long turnover;
 static int deposit_count[PAYMENTS], withdrawal_count[PAYMENTS];
 static long long deposit_sum[PAYMENTS], withdrawal_sum[PAYMENTS];
-static int header_bitmap, trailer_bitmap, copy_count, font[3];
-static char pos_id[64];
+static int header_bitmap, trailer_bitmap, copy_count;
 static char config_name[16][64], config_value[16][256];
 static int config_count;
 
@@ -80,7 +79,8 @@ static int begin(int kind)
 
 static int end_document(void)
 {
-	if (status != SALE)
+	/* a document ends once it holds a line, a sale or an invoice once it is paid */
+	if (status != SALE || document_lines == 0 || ((document == DOC_SALE || document == DOC_INVOICE) && document_paid < document_total))
 		return 207;
 	int payment = document_payment;
 	if (document == DOC_DEPOSIT || document == DOC_WITHDRAWAL)
@@ -91,7 +91,6 @@ static int end_document(void)
 			deposit_count[0]++;
 			deposit_sum[payment] += document_total;
 			deposit_sum[0] += document_total;
-			cash += document_total;
 		}
 		else
 		{
@@ -99,14 +98,10 @@ static int end_document(void)
 			withdrawal_count[0]++;
 			withdrawal_sum[payment] += document_total;
 			withdrawal_sum[0] += document_total;
-			cash -= document_total;
 		}
 	}
 	else
-	{
 		turnover += document_total;
-		cash += document_paid;
-	}
 	receipts++;
 	status = READY;
 	document = 0;
@@ -188,20 +183,12 @@ static int command(const char *name, char **field, int count)
 		return 0;
 	}
 	if (strcmp(name, "setFontAttribute") == 0)
-	{
-		if (count < 3)
-			return 106;
-		for (int i = 0; i < 3; i++)
-			font[i] = atoi(field[i]);
-		return 0;
-	}
+		return count < 3 ? 106 : 0;
 	if (strcmp(name, "setPOSID") == 0)
-	{
-		snprintf(pos_id, sizeof pos_id, "%s", count > 1 ? field[1] : "");
-		return 0;
-	}
+		return count < 2 ? 106 : 0;
 	if (strcmp(name, "resetPrinter") == 0)
 	{
+		/* an open document is dropped */
 		status = READY;
 		document = 0;
 		return 0;

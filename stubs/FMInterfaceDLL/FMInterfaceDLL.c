@@ -1,16 +1,16 @@
 /*
  * Stand-in for FMInterfaceDLL.dll, the interface library of the Pegas fiscal module, as the driver
- * FiscalPrinterDriver3 (model Pegas) calls it (cdecl). Only the functions the driver calls, with the
- * signatures of its DllImport lines; the first argument of each device call is the port index.
+ * FiscalPrinterDriver3 (model Pegas) calls it (cdecl). Only the functions the driver calls, with
+ * the signatures of its DllImport lines; the first argument of each device call is the port index.
  * It plays one module on the opened port: its state as the driver reads it from F11 (S0 no selling
- * day, S1 day open, S2 sale body, S3 payment, S4 receipt end, S10 internal document, S20 deposit or
- * withdrawal), the open document with its lines and payments, the selling day (its start, document
- * count, turnover, deposits and withdrawals by payment), the cash in the drawer, the journal use,
- * the display rows, the clock offset and the number of daily closures, and answers getVariable
- * from that state (';'-separated records: F11, F31-F36, F51, E11, E21, E51, E81, 1C1-1CG). It
- * starts in S1, a selling day open since the port was first opened.
- * Every function gives 0 or the module's error code: 52 for a command its state does not allow,
- * 34 for an unknown payment, 66 for a wrong date, 96 for a wrong parameter, and 64 (no answer in
+ * day, S1 day open, S2 sale body, S3 payment, S4 receipt end, S10 internal document, S20 deposit
+ * or withdrawal), the open document with its lines and payments, the selling day (its start,
+ * document count, turnover, deposits and withdrawals by payment), the cash in the drawer, the
+ * journal use, the clock offset and the number of daily closures, and answers getVariable from
+ * that state (';'-separated records: F11, F31-F36, F51, E11, E21, E51, E81, 1C1-1CG). It starts in
+ * S1, a selling day open since the port was first opened.
+ * Every function gives 0 or the module's error code: 52 for a command its state does not allow, 34
+ * for an unknown payment, 66 for a wrong date, 96 for a wrong parameter, and 64 (no answer in
  * time) while no port is open.
  */
 #include <stdio.h>
@@ -31,7 +31,6 @@ static long clock_offset;
 static double turnover, cash, journal_bytes;
 static int cash_in_count[PAYMENTS], cash_out_count[PAYMENTS];
 static double cash_in_sum[PAYMENTS], cash_out_sum[PAYMENTS], paid[PAYMENTS];
-static char preline[64], postline[64], display[2][64];
 
 static time_t now(void)
 {
@@ -102,17 +101,16 @@ int paragonBegin(int aBitmap, int aBarcode, int aContentType, int aFeedStatus, i
 	document_total = document_paid = document_cash = 0;
 	document_cash_type = -1;
 	memset(paid, 0, sizeof paid);
-	preline[0] = postline[0] = '\0';
-	print("paragonBegin");
+	print("");
 	return 0;
 }
 
-/* The caller passes: port, 0 and the trailer bitmap. */
+/* The caller passes: port, 0 and the trailer bitmap. A receipt ends once paid (S4). */
 int paragonEnd(int aBitmap, int aReserved, int aType)
 {
 	if (!opened)
 		return 64;
-	if (!in_document())
+	if (state != S4 && state != S10 && state != S20)
 		return 52;
 	if (state == S20 && document_cash_type >= 0)
 	{
@@ -129,14 +127,14 @@ int paragonEnd(int aBitmap, int aReserved, int aType)
 			cash -= document_cash;
 		}
 	}
-	if (state == S2 || state == S3 || state == S4)
+	if (state == S4)
 	{
 		turnover += document_total;
-		cash += paid[1];
+		cash += paid[1]; /* payment 1 is cash */
 	}
 	documents++;
 	state = S1;
-	print("paragonEnd");
+	print("");
 	return 0;
 }
 
@@ -157,7 +155,7 @@ int repeatParagon(int aPortType)
 		return 64;
 	if (state != S1 || documents == 0)
 		return 52;
-	print("repeatParagon");
+	print("");
 	return 0;
 }
 
@@ -195,7 +193,6 @@ static int item(const char *aCaption, double aTotalPrice)
 		return 52;
 	document_total += aTotalPrice;
 	print(aCaption);
-	preline[0] = postline[0] = '\0';
 	return 0;
 }
 
@@ -239,7 +236,7 @@ int setPreline(int aPortType, const char *aText)
 		return 64;
 	if (state != S2)
 		return 52;
-	snprintf(preline, sizeof preline, "%s", aText != NULL ? aText : "");
+	print(aText);
 	return 0;
 }
 
@@ -249,7 +246,7 @@ int setPostline(int aPortType, const char *aText)
 		return 64;
 	if (state != S2)
 		return 52;
-	snprintf(postline, sizeof postline, "%s", aText != NULL ? aText : "");
+	print(aText);
 	return 0;
 }
 
@@ -270,19 +267,12 @@ int printAnnouncementNF(int aPortType, int aFiscalPrinterdEnums, const char *aAn
 
 int clearDisplay(int aPortType, int aClearType, const char *aClearText)
 {
-	if (!opened)
-		return 64;
-	display[0][0] = display[1][0] = '\0';
-	return 0;
+	return opened ? 0 : 64;
 }
 
 int printDisplay(int aPortType, int aBitmap, const char *aDisplayRowFirst, const char *aDisplayRowSecond)
 {
-	if (!opened)
-		return 64;
-	snprintf(display[0], sizeof display[0], "%s", aDisplayRowFirst != NULL ? aDisplayRowFirst : "");
-	snprintf(display[1], sizeof display[1], "%s", aDisplayRowSecond != NULL ? aDisplayRowSecond : "");
-	return 0;
+	return opened ? 0 : 64;
 }
 
 int setEscapeSequence(int aPortType, const char *aCommand)
@@ -341,7 +331,7 @@ int printIntervalFPD(int aPortType, int aType, const char *aDateFrom, const char
 		return 52;
 	if (!parse_date(aDateFrom, 0, &from) || !parse_date(aDateTo, 0, &to) || from > to)
 		return 66;
-	print("printIntervalFPD");
+	print("");
 	return 0;
 }
 
@@ -353,7 +343,7 @@ int printJournalStructZ(int aPortType, int aStart, int aStop)
 		return 52;
 	if (aStart < 1 || aStart > aStop || aStop > closures)
 		return 96;
-	print("printJournalStructZ");
+	print("");
 	return 0;
 }
 

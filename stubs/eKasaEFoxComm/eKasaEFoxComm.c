@@ -1,11 +1,11 @@
 /*
  * Stand-in for eKasaEFoxComm.dll, the communication library of the EFox eKasa fiscal printer, as
- * the driver EFoxFiscalPrinter (model EFox_eKasa) calls it. Only the functions the driver calls, with the
- * signatures of its DllImport lines. It plays one printer on one line: it keeps the open document
- * (a sale receipt, an invoice, a deposit or a withdrawal, or a non-fiscal document), its lines and
- * payments, the business day (its start, receipt count, turnover, deposits and withdrawals by
- * payment), the cash in the drawer, the number of daily closures and the last registered
- * document (its number, time, amount, UID and OKP), and answers the text commands (SendCommand /
+ * the driver EFoxFiscalPrinter (model EFox_eKasa) calls it. Only the functions the driver calls,
+ * with the signatures of its DllImport lines. It plays one printer on one line: it keeps the open
+ * document (a sale receipt, an invoice, a deposit or a withdrawal, or a non-fiscal document), its
+ * lines and payments, the business day (its start, receipt count, turnover, deposits and
+ * withdrawals by payment), the number of daily closures and the last registered document (its
+ * number, time, amount, UID and OKP), and answers the text commands (SendCommand /
  * GetLastCommandResponse) from that state.
  * Results as the driver reads them: Connect* give a handle, 0 when no line was opened
  * (GetLastComError tells why); the other functions and SendCommand give 0 or an error code,
@@ -31,14 +31,13 @@ static int status = READY, document, document_lines, document_payment;
 static long long document_total, document_paid;
 static int day_open, receipts, closures;
 static time_t day_start;
-static long long turnover, cash;
+static long long turnover;
 static int deposit_count[PAYMENTS], withdrawal_count[PAYMENTS];
 static long long deposit_sum[PAYMENTS], withdrawal_sum[PAYMENTS];
 static int registered;
 static time_t registered_time;
 static long long registered_amount;
-static int header_bitmap, trailer_bitmap, copy_count, font[3];
-static char pos_id[64];
+static int header_bitmap, trailer_bitmap, copy_count;
 static char config_name[16][64], config_value[16][256];
 static int config_count;
 
@@ -84,7 +83,8 @@ static int begin(int kind)
 
 static int end_document(void)
 {
-	if (status != SALE)
+	/* a document ends once it holds a line, a sale or an invoice once it is paid */
+	if (status != SALE || document_lines == 0 || ((document == DOC_SALE || document == DOC_INVOICE) && document_paid < document_total))
 		return 207;
 	int payment = document_payment;
 	if (document == DOC_DEPOSIT || document == DOC_WITHDRAWAL)
@@ -95,7 +95,6 @@ static int end_document(void)
 			deposit_count[0]++;
 			deposit_sum[payment] += document_total;
 			deposit_sum[0] += document_total;
-			cash += document_total;
 		}
 		else
 		{
@@ -103,14 +102,10 @@ static int end_document(void)
 			withdrawal_count[0]++;
 			withdrawal_sum[payment] += document_total;
 			withdrawal_sum[0] += document_total;
-			cash -= document_total;
 		}
 	}
 	else
-	{
 		turnover += document_total;
-		cash += document_paid;
-	}
 	receipts++;
 	registered++;
 	registered_time = time(NULL);
@@ -196,20 +191,12 @@ static int command(const char *name, char **field, int count)
 		return 0;
 	}
 	if (strcmp(name, "setFontAttribute") == 0)
-	{
-		if (count < 3)
-			return 106;
-		for (int i = 0; i < 3; i++)
-			font[i] = atoi(field[i]);
-		return 0;
-	}
+		return count < 3 ? 106 : 0;
 	if (strcmp(name, "setPOSID") == 0)
-	{
-		snprintf(pos_id, sizeof pos_id, "%s", count > 1 ? field[1] : "");
-		return 0;
-	}
+		return count < 2 ? 106 : 0;
 	if (strcmp(name, "resetPrinter") == 0)
 	{
+		/* an open document is dropped */
 		status = READY;
 		document = 0;
 		return 0;
@@ -218,16 +205,13 @@ static int command(const char *name, char **field, int count)
 	{
 		if (registered == 0)
 			return 109;
-		/* number, time, amount, UID and OKP; the codes are made from the number and the time */
-		unsigned long long code = 1469598103934665603ULL;
-		for (long long part = registered ^ ((long long)registered_time << 20); part != 0; part >>= 8)
-			code = (code ^ (part & 0xFF)) * 1099511628211ULL;
+		/* its number, time, amount, UID and OKP; UID and OKP are made from the first three */
+		char total[32];
+		amount(total, sizeof total, registered_amount);
 		date_text(value, sizeof value, registered_time);
-		int length = snprintf(response, sizeof response, "%d\t%s\t", registered, value);
-		amount(response + length, sizeof response - length, registered_amount);
-		length = (int)strlen(response);
-		snprintf(response + length, sizeof response - length, "\tO-%016llX%08X%08X\t%08X-%08X-%08X-%08X-%08X", code, registered, (unsigned)registered_time,
-			(unsigned)(code >> 32), (unsigned)code, (unsigned)registered, (unsigned)registered_time, (unsigned)(code ^ (code >> 17)));
+		snprintf(response, sizeof response, "%d\t%s\t%s\tO-%024X%08X\t%08X-%08X-%08X-%08X-%08X", registered, value, total,
+			(unsigned)registered, (unsigned)registered_time, (unsigned)registered, (unsigned)registered_time,
+			(unsigned)(registered_amount >> 32), (unsigned)registered_amount, (unsigned)closures);
 		return 0;
 	}
 	if (strcmp(name, "beginFiscalReceipt") == 0)
