@@ -206,10 +206,10 @@ static int command(const char *name, char **field, int count)
 			return 207;
 		if (count < 1 || payment < 1 || payment >= PAYMENTS || (document_lines > 0 && payment != document_payment))
 			return 106;
-		long long value = thousandths(field[0]);
-		if (value <= 0)
+		long long sum = thousandths(field[0]);
+		if (sum <= 0)
 			return 214;
-		document_total += value;
+		document_total += sum;
 		document_payment = payment;
 		document_lines++;
 		return 0;
