@@ -103,11 +103,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Skipped here: Mono 6.8's SerialPort.Open sets DTR and RTS with TIOCMGET and accepts only
-        /// EINVAL from a pseudo-terminal, which this kernel answers with ENOTTY, so the driver
-        /// reports -2 ("Inappropriate ioctl for device") before a byte is written.
+        /// The closure's bytes go down the line: ESC d for Z, ESC x for X. The modem lines that the
+        /// pseudo-terminal lacks come from stubs/FT4000/modemlines.c, preloaded into the test host.
         /// </summary>
-        [Theory(Skip = "Mono 6.8's SerialPort cannot open a pseudo-terminal on this kernel (TIOCMGET gives ENOTTY).")]
+        [Theory]
         [InlineData("Z", "x=0 z=1")]
         [InlineData("X", "x=1 z=0")]
         public void Ft4000ClosureReachesTheLine(string type, string counters)
