@@ -1,11 +1,17 @@
 /*
  * Stand-in for EFoxComm.dll, the communication library of the EFox fiscal printer, as the driver
- * EFoxFiscalPrinter2 (model EFox) calls it. Only the functions the driver calls, with the
- * signatures of its DllImport lines. It plays one printer on one line: it keeps the open document
- * (a sale receipt, an invoice, a deposit or a withdrawal, or a non-fiscal document), its lines and
- * payments, the business day (its start, receipt count, turnover, deposits and withdrawals by
- * payment) and the number of daily closures, and answers the text commands (SendCommand /
- * GetLastCommandResponse) from that state.
+ * EFoxFiscalPrinter2 (model EFox) calls it, and, built with EKASA defined (eKasaEFoxComm.c), for
+ * eKasaEFoxComm.dll, that of the EFox eKasa fiscal printer, as the driver EFoxFiscalPrinter (model
+ * EFox_eKasa) calls it. Only the functions each driver calls, with the signatures of its DllImport
+ * lines. It plays one printer on one line: it keeps the open document (a sale receipt, an invoice,
+ * a deposit or a withdrawal, or a non-fiscal document), its lines and payments, the business day
+ * (its start, receipt count, turnover, deposits and withdrawals by payment) and the number of daily
+ * closures, and answers the text commands (SendCommand / GetLastCommandResponse) from that state.
+ * eKasa only (#ifdef EKASA): the last registered document (its number, time, amount, UID and OKP)
+ * and the getLastRegisteredReceiptInfo command, the protocol version (property 8), ports by name
+ * ("COM3") in ConnectUSB and ConnectRS232, BeginReceipt(h, operation, kind, text) in place of
+ * BeginSaleReceipt and BeginSimpleInvoice, and the extra parameters of SaleItemNum (its adjustment,
+ * added to the line's amount) and ItemAdjustNum.
  * Results as the driver reads them: Connect* give a handle, 0 when no line was opened
  * (GetLastComError tells why); the other functions and SendCommand give 0 or an error code,
  * negative for the library (-202 no such connection, -406 no reply to read), positive for the
@@ -33,6 +39,11 @@ static time_t day_start;
 static long long turnover;
 static int deposit_count[PAYMENTS], withdrawal_count[PAYMENTS];
 static long long deposit_sum[PAYMENTS], withdrawal_sum[PAYMENTS];
+#ifdef EKASA
+static int registered;
+static time_t registered_time;
+static long long registered_amount;
+#endif
 static int header_bitmap, trailer_bitmap, copy_count;
 static char config_name[16][64], config_value[16][256];
 static int config_count;
@@ -103,6 +114,11 @@ static int end_document(void)
 	else
 		turnover += document_total;
 	receipts++;
+#ifdef EKASA
+	registered++;
+	registered_time = time(NULL);
+	registered_amount = document_total;
+#endif
 	status = READY;
 	document = 0;
 	return 0;
@@ -114,6 +130,9 @@ static int property(int id, char *value, size_t size)
 	{
 		case 1: snprintf(value, size, "%d", status); break;
 		case 3: snprintf(value, size, "%d", day_open); break;
+#ifdef EKASA
+		case 8: snprintf(value, size, "2.0"); break; /* protocol version */
+#endif
 		case 18: case 19: snprintf(value, size, "0"); break; /* no header or trailer lines stored */
 		case 28: snprintf(value, size, "%d", header_bitmap); break;
 		case 29: snprintf(value, size, "%d", trailer_bitmap); break;
@@ -193,6 +212,21 @@ static int command(const char *name, char **field, int count)
 		document = 0;
 		return 0;
 	}
+#ifdef EKASA
+	if (strcmp(name, "getLastRegisteredReceiptInfo") == 0)
+	{
+		if (registered == 0)
+			return 109;
+		/* its number, time, amount, UID and OKP; UID and OKP are made from the first three */
+		char total[32];
+		amount(total, sizeof total, registered_amount);
+		date_text(value, sizeof value, registered_time);
+		snprintf(response, sizeof response, "%d\t%s\t%s\tO-%024X%08X\t%08X-%08X-%08X-%08X-%08X", registered, value, total,
+			(unsigned)registered, (unsigned)registered_time, (unsigned)registered, (unsigned)registered_time,
+			(unsigned)(registered_amount >> 32), (unsigned)registered_amount, (unsigned)closures);
+		return 0;
+	}
+#endif
 	if (strcmp(name, "beginFiscalReceipt") == 0)
 	{
 		if (id != DOC_DEPOSIT && id != DOC_WITHDRAWAL)
@@ -254,9 +288,21 @@ static int command(const char *name, char **field, int count)
 	return 406;
 }
 
-int ConnectUSB(int port)
+#ifdef EKASA
+/* the port by name, "COM3" */
+typedef const char *port_t;
+static int port_number(const char *port)
 {
-	if (port <= 0)
+	return port != NULL && strncmp(port, "COM", 3) == 0 ? atoi(port + 3) : 0;
+}
+#else
+typedef int port_t;
+#define port_number(port) (port)
+#endif
+
+int ConnectUSB(port_t port)
+{
+	if (port_number(port) <= 0)
 	{
 		last_com_error = -624;
 		return 0;
@@ -264,9 +310,9 @@ int ConnectUSB(int port)
 	return open_line();
 }
 
-int ConnectRS232(int port, int speed, unsigned char address)
+int ConnectRS232(port_t port, int speed, unsigned char address)
 {
-	last_com_error = port <= 0 ? -624 : speed < 1200 ? -203 : address < 2 ? -204 : 0;
+	last_com_error = port_number(port) <= 0 ? -624 : speed < 1200 ? -203 : address < 2 ? -204 : 0;
 	return last_com_error != 0 ? 0 : open_line();
 }
 
@@ -376,6 +422,17 @@ int Abort(int h)
 	return h != 0 && h == handle ? 0 : -202;
 }
 
+#ifdef EKASA
+/* Operation 1 opens a sale receipt, 5 an invoice; kind 1 is the standard receipt. */
+int BeginReceipt(int h, int operation, int kind, const char *text)
+{
+	if (h == 0 || h != handle)
+		return -202;
+	if ((operation != 1 && operation != 5) || kind != 1)
+		return 106;
+	return begin(operation == 1 ? DOC_SALE : DOC_INVOICE);
+}
+#else
 int BeginSaleReceipt(int h, const char *text)
 {
 	return h == 0 || h != handle ? -202 : begin(DOC_SALE);
@@ -385,6 +442,7 @@ int BeginSimpleInvoice(int h, const char *text)
 {
 	return h == 0 || h != handle ? -202 : begin(DOC_INVOICE);
 }
+#endif
 
 int EndFiscalReceipt(int h, unsigned char print)
 {
@@ -392,19 +450,30 @@ int EndFiscalReceipt(int h, unsigned char print)
 }
 
 /* The item: its quantity (thousandths) times its unit price gives the line's amount. */
+#ifdef EKASA
+int SaleItemNum(int h, int kind, const char *text, int quantity, int price, int vat, int adjust, int adjustment, const char *text1, const char *text2, const char *text3, const char *text4)
+#else
 int SaleItemNum(int h, int kind, const char *text, int quantity, int price, int vat, int department, const char *info1, const char *info2, const char *info3)
+#endif
 {
 	if (h == 0 || h != handle)
 		return -202;
 	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE))
 		return 207;
 	document_total += (long long)quantity * price / 1000;
+#ifdef EKASA
+	document_total += adjustment;
+#endif
 	document_lines++;
 	return 0;
 }
 
 /* An adjustment of the last item by a signed amount. */
+#ifdef EKASA
+int ItemAdjustNum(int h, int kind, const char *text, int value, int vat, int adjust, const char *text1, const char *text2)
+#else
 int ItemAdjustNum(int h, int kind, const char *text, int value, int vat, const char *info1, const char *info2)
+#endif
 {
 	if (h == 0 || h != handle)
 		return -202;
