@@ -40,6 +40,13 @@ namespace Tests
                 return lines[lines.Length - 1];
             }
 
+            /// <summary>The next state line the device prints (it prints one after each command), or null after 10 s.</summary>
+            public string Next()
+            {
+                var line = process.StandardOutput.ReadLineAsync();
+                return line.Wait(10000) ? line.Result : null;
+            }
+
             public void Dispose()
             {
                 if (!process.HasExited) process.Kill();
@@ -115,7 +122,7 @@ namespace Tests
             using (var device = new StandIn("ft4000", Path.Combine(folder, "COM7")))
             {
                 Assert.Equal(0, OnFt4000(folder, "EOD\t" + type).Result);
-                Assert.Equal(counters, device.State());
+                Assert.Equal(counters, device.Next());
             }
         }
 
