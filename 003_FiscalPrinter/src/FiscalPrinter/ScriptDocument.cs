@@ -21,7 +21,6 @@ namespace FiscalPrinter
 
         private readonly FiscalDeviceAdapter device;
         private readonly List<string[]> records = new List<string[]>();
-        private string source = string.Empty;
         private string lastError;
         private int? returnValue;
 
@@ -33,9 +32,11 @@ namespace FiscalPrinter
             this.device = device;
         }
 
+        /// <summary>
+        /// The records come one by one through AddCommand; the script's source text is not kept.
+        /// </summary>
         public void SetSource(string text)
         {
-            source = text;
         }
 
         /// <summary>
