@@ -10,8 +10,8 @@ namespace Tests
     /// <summary>
     /// The models that talk to their device directly, each job run behind the expiry check
     /// (FiscalBatchProcessingTests.RunScript) against its stand-in from stubs/, which the test
-    /// starts and stops: FiskalPRO_eKasa over TCP on loopback, FT4000 over a pseudo-terminal. The
-    /// device's address reaches the driver in its CommunicationPort line.
+    /// starts and stops: FiskalPRO_eKasa over TCP on loopback, FT4000 and Posnet over a
+    /// pseudo-terminal. The device's address reaches the driver in its CommunicationPort line.
     /// </summary>
     public class DirectDeviceDriverTests
     {
@@ -101,11 +101,11 @@ namespace Tests
         /// The driver opens "COM" + the configured number, which Mono resolves in the working
         /// folder: the stand-in links its line there under that name.
         /// </summary>
-        private static Run OnFt4000(string folder, params string[] records)
+        private static Run OnSerialLine(enm_FiskalModel model, string folder, params string[] records)
         {
             string current = Environment.CurrentDirectory;
             Environment.CurrentDirectory = folder;
-            try { return FiscalBatchProcessingTests.RunScript(enm_FiskalModel.FT4000, new[] { "CommunicationPort = COM7:9600" }, records); }
+            try { return FiscalBatchProcessingTests.RunScript(model, new[] { "CommunicationPort = COM7:9600" }, records); }
             finally { Environment.CurrentDirectory = current; }
         }
 
@@ -121,7 +121,7 @@ namespace Tests
             string folder = TestSupport.NewFolder();
             using (var device = new StandIn("ft4000", Path.Combine(folder, "COM7")))
             {
-                Assert.Equal(0, OnFt4000(folder, "EOD\t" + type).Result);
+                Assert.Equal(0, OnSerialLine(enm_FiskalModel.FT4000, folder, "EOD\t" + type).Result);
                 Assert.Equal(counters, device.Next());
             }
         }
@@ -129,9 +129,36 @@ namespace Tests
         [Fact]
         public void Ft4000WithoutItsLineComesBackWithItsError()
         {
-            Run run = OnFt4000(TestSupport.NewFolder(), "EOD\tZ");
+            Run run = OnSerialLine(enm_FiskalModel.FT4000, TestSupport.NewFolder(), "EOD\tZ");
             Assert.Equal(-2, run.Result);
             Assert.Equal("Chyba komunikácie s fiškálnou tlačiarňou.", run.Message);
+        }
+
+        [Fact]
+        public void PosnetCashInLandsInTheDrawer()
+        {
+            string folder = TestSupport.NewFolder();
+            using (var device = new StandIn("posnet", Path.Combine(folder, "COM7")))
+            {
+                Run run = OnSerialLine(enm_FiskalModel.Posnet, folder, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
+                Assert.Equal(0, run.Result);
+                Assert.Equal("drawer=12.50 documents=1 closures=0 shift=0 period=0", device.State());
+            }
+        }
+
+        /// <summary>The daily report closes a day that holds a document; the printer refuses it on the day it closed.</summary>
+        [Fact]
+        public void PosnetDailyClosureClosesTheDayAndIsRefusedOnAnEmptyOne()
+        {
+            string folder = TestSupport.NewFolder();
+            using (var device = new StandIn("posnet", Path.Combine(folder, "COM7")))
+            {
+                Assert.Equal(0, OnSerialLine(enm_FiskalModel.Posnet, folder, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End, "EOD\tZ").Result);
+                Run run = OnSerialLine(enm_FiskalModel.Posnet, folder, "EOD\tZ");
+                Assert.Equal(382, run.Result);
+                Assert.Equal("Pokus o nulovú dennú uzávierku.", run.Message);
+                Assert.Equal("drawer=12.50 documents=0 closures=1 shift=0 period=0", device.State());
+            }
         }
     }
 }

@@ -195,9 +195,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Posnet:
-#if POSNET
 					this.m_fiscalPrinter = (object)new PosnetPrinter(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Posnet;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FT4000:
