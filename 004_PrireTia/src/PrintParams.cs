@@ -5,7 +5,7 @@ namespace PrireTia
     /// <summary>
     /// String-to-string print parameters, serializable through the base dictionary.
     /// </summary>
-    public class PrintParams : PrireTia.Tools.SerializableDictionary<System.String, System.String>
+    public class PrintParams : global::PrireTia.Tools.SerializableDictionary<System.String, System.String>
     {
 
     }

@@ -13,7 +13,7 @@ namespace PrireTia.Print
     /// Keyed by each template's Type; LoadFromDirectory rejects a second file with the same Type
     /// instead of overwriting it.
     /// </summary>
-    public class PrintDefinitions : Dictionary<string, PrintDefinition>
+    public partial class PrintDefinitions : Dictionary<string, PrintDefinition>
     {
         #region private fields
         private SerializableDictionary checksums = null;

@@ -86,7 +86,7 @@ namespace PrireTia.Print
 									}
 									else
 									{
-										LineBreak = PrireTia.Print.PrintDefinitions.NewLine;
+										LineBreak = global::PrireTia.Print.PrintDefinitions.NewLine;
 									}
 
 									break;

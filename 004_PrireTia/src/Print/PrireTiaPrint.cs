@@ -50,8 +50,6 @@ namespace PrireTia.Print
                 definition = definition.Replace(PrintDefinitions.NewLine, String.Empty);
             }
 
-            // The definitions argument goes only into the PrintDefinition; rendering still reads
-            // this.Definitions.Settings.
             PrintDefinition pd = new PrintDefinition(definitions, definitonPath, definition);
             return GenerateHTML(pd, printSettings, dataMessage, id, kopia, fullHTML);
         }
@@ -62,7 +60,7 @@ namespace PrireTia.Print
             // Looks up by name in Definitions, so LoadDefintions must have run first.
             if (!Definitions.ContainsKey(definition))
             {
-                throw new PrireTiaException(2001, "Nenájdená definícia " + definition + ". Je možné že presnahujete že je súbor nie je definovaný v StoreDefinition.zip a nie je zverejnený a certifikovaný v NCA.");
+                throw new PrireTiaException(ErrorCodes.TemplateNotFound, "Nenájdená definícia " + definition + ". Je možné že presnahujete že je súbor nie je definovaný v StoreDefinition.zip a nie je zverejnený a certifikovaný v NCA.");
             }
 
             PrintDefinition structDef = Definitions[definition];
@@ -106,7 +104,7 @@ namespace PrireTia.Print
             string definition = string.Empty;
 
             // Tries "<receiptType>_neplatca" or "_platca" by VAT status, then the bare
-            // receiptType. Error 2001 is raised only when both are missing.
+            // receiptType. Error 2002 is raised only when both are missing.
             if (id.JeNeplatca)
             {
                 definition = dataMessage.receiptType + "_neplatca";
@@ -120,7 +118,7 @@ namespace PrireTia.Print
             {
                 if (!Definitions.ContainsKey(dataMessage.receiptType))
                 {
-                    throw new PrireTiaException(2001, "Nenájdená definícia " + definition + " ani " + dataMessage.receiptType);
+                    throw new PrireTiaException(ErrorCodes.TemplateNotFound, "Nenájdená definícia " + definition + " ani " + dataMessage.receiptType);
                 }
                 definition = dataMessage.receiptType;
             }
@@ -227,7 +225,7 @@ namespace PrireTia.Print
         /// <param name="fullHTML">Ma sa vratit iba telo (false) HTML alebo cele HTML(true</param>
         public string GenerateHTML(PrintDefinition pd, PrintSettings printSettings, DataMessage dataMessage, IdentityData id, bool kopia, bool fullHTML)
         {
-            // Sections render with this.Definitions.Settings, so LoadDefintions must have run.
+            // Sections render with the settings of the definitions pd was loaded with;
             // printSettings only supplies the width fallback and the HTML header.
             StringBuilder sb = new StringBuilder();
             bool neplatneZaznamenanie;
@@ -290,10 +288,10 @@ namespace PrireTia.Print
             {
                 // Example: LineLength 48 gives (48 - 17) / 2 = 15, so PadLeft(30) adds one '-' to
                 // the 29-character text and PadRight fills it to 48. At LineLength 46 or less,
-                // PadLeft adds nothing. The result is stored in the shared Definitions.Settings,
+                // PadLeft adds nothing. The result is stored in those shared settings,
                 // so it stays set for later calls.
-                int delkaNulnehoTextu =  (Definitions.Settings.LineLength - 17) / 2;
-                Definitions.Settings.NeplatnyDokladTxt = "N E P L A T N Ý * D O K L A D".PadLeft(delkaNulnehoTextu + 15, '-').PadRight(Definitions.Settings.LineLength, '-') + PrintDefinitions.NewLine;
+                int delkaNulnehoTextu =  (pd.Definitions.Settings.LineLength - 17) / 2;
+                pd.Definitions.Settings.NeplatnyDokladTxt = "N E P L A T N Ý * D O K L A D".PadLeft(delkaNulnehoTextu + 15, '-').PadRight(pd.Definitions.Settings.LineLength, '-') + PrintDefinitions.NewLine;
             }
 
             string dm;
@@ -303,13 +301,13 @@ namespace PrireTia.Print
             printBeginIndex = sb.Length;
             if (pd.BeforeHeader != null)
             {
-                sb.Append(pd.BeforeHeader.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+                sb.Append(pd.BeforeHeader.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
             // Header and Footer must be set here; only the Before and After sections may be null.
-            sb.Append(pd.Header.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+            sb.Append(pd.Header.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             if (pd.AfterHeader != null)
             {
-                sb.Append(pd.AfterHeader.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+                sb.Append(pd.AfterHeader.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
 
             //Section
@@ -328,18 +326,18 @@ namespace PrireTia.Print
                 {
                     throw new PrireTiaException(2003, "Neznámy ItemType " + idxItemType);
                 }
-                sb.Append(pd.Items[idxItemType].GetContent(pd, dataMessage, dataMessage.items[idx], id, Definitions.Settings, kopia, neplatneZaznamenanie));
+                sb.Append(pd.Items[idxItemType].GetContent(pd, dataMessage, dataMessage.items[idx], id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
 
             //Footer
             if (pd.BeforeFooter != null)
             {
-                sb.Append(pd.BeforeFooter.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+                sb.Append(pd.BeforeFooter.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
-            sb.Append(pd.Footer.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+            sb.Append(pd.Footer.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             if (pd.AfterFooter != null)
             {
-                sb.Append(pd.AfterFooter.GetContent(pd, dataMessage, null, id, Definitions.Settings, kopia, neplatneZaznamenanie));
+                sb.Append(pd.AfterFooter.GetContent(pd, dataMessage, null, id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
 
             if (neplatneZaznamenanie)
@@ -386,7 +384,7 @@ namespace PrireTia.Print
                     }
 
                     sb.Append(strConcated, idx, vstup - idx);
-                    sb.Append(Definitions.Settings.NeplatnyDokladTxt);
+                    sb.Append(pd.Definitions.Settings.NeplatnyDokladTxt);
 
                     idx = vstup;
                 }
