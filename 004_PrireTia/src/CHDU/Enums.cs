@@ -16,8 +16,6 @@ namespace PrireTia.CHDU
         BeforeLoginMessage = 0x07,
         ServiceMessage = 0x08,
         CorrectedMessage = 0x09,
-        /// <summary>A text printed in the templates' frame.</summary>
-        NonFiscalPrint = 0x0E,
         /// <summary>A receipt registered online (with its UID).</summary>
         _0A = 0x0A,
         /// <summary>An invoice payment.</summary>
@@ -25,16 +23,65 @@ namespace PrireTia.CHDU
         /// <summary>A receipt registered offline (with its OKP only).</summary>
         _0C = 0x0C,
         _0D_CREDIT_NOTE = 0x0D,
+        /// <summary>A text printed in the templates' frame.</summary>
+        NonFiscalPrint = 0x0E,
         /// <summary>A location registered online.</summary>
         _0F = 0x0F,
         /// <summary>A location registered offline.</summary>
         _11 = 0x11,
+        Obnovenie = 0x12,
+        PeriodCloseTry = 0x13,
+        ClosurePrint = 0x14,
+        KRJLogin = 0x15,
+        KRJLogout = 0x16,
+        MsgOfflineRegistered = 0x17,
+        CorrectTotal = 0x18,
+        CorrectPayment = 0x19,
+        CorrectReceiptId = 0x1A,
+        ExchangeChdu = 0x1B,
+        AddSerialNumber = 0x1C,
+        Initialization = 0x1D,
+        /// <summary>A request to cancel a document.</summary>
         _1E = 0x1E,
         _1F = 0x1F,
         _20_REPAIR_COPY_OFFLINE = 0x20,
         _21 = 0x21,
         _22 = 0x22,
         _23 = 0x23,
+        Pohyb = 0x24,
+        Negacia = 0x25,
+        PotvrdenieOSpracovani = 0x26,
+        HlaseniePolohyVodicaRequest = 0x27,
+        HlaseniePolohySofCSLoggRequest = 0x28,
+        Zlava2 = 0x29,
+
+        // The same types under the API's names.
+        DennaUzavierka = FinancialStatement,
+        PeriodClose = TurnsFinancialStatement,
+        MsgCorrection = CorrectedMessage,
+        PrihlaseniaDokladu = _0A,
+        PrihlaseniaDokladuEKasa = _0A,
+        Prihlaseny = _0A,
+        EET2_Prihlaseny = _0A,
+        MsgPrint = _0A,
+        NeprihlaseniaDokladu = _0C,
+        NeprihlaseniaDokladuEKasa = _0C,
+        MsgNoPrint = _0C,
+        Poloha = _0F,
+        PolohaNepohoda = _11,
+        EET2_PolohaNepohoda = _11,
+        ZiadostOZrusenie = _1E,
+        EET2_ZiadostOZrusenie = _1E,
+        ZiadostOZrusenieUzlaEET = _1F,
+        EET2_ZiadostOZrusenieUzlaEET = _1F,
+        Oprava = _20_REPAIR_COPY_OFFLINE,
+        PolohaNepohodaUzlaEET = _22,
+        EET2_PolohaNepohodaUzlaEET = _22,
+        Zamena = CorrectPayment,
+        EET2_Zamena = CorrectPayment,
+        PohybEKasa = Pohyb,
+        NegaciaEKasa = Negacia,
+        PotvrdenieOSpracovaniEKasa = PotvrdenieOSpracovani,
     }
 
     /// <summary>The document types of a stamp (MessageStamp.ReceiptType codes).</summary>
@@ -49,6 +96,20 @@ namespace PrireTia.CHDU
         Poloha,
         OpravaCelkovejSumy,
         ZamenaPlatidla,
+
+        // The same types under the API's names.
+        PD = PokladnicnyDoklad,
+        Vloženie = Vklad,
+        Výber = Vyber,
+        Faktura = UhradaFaktury,
+        Faktúra = UhradaFaktury,
+        Vratenie = NeplatnyDoklad,
+        Oprava = OpravaCelkovejSumy,
+        Korekcia = OpravaCelkovejSumy,
+        TotalCorrection = OpravaCelkovejSumy,
+        Zamena = ZamenaPlatidla,
+        Zmena = ZamenaPlatidla,
+        TotalMoneyChange = ZamenaPlatidla,
     }
 
     /// <summary>How a stamp is written in its block: as XML (STAMP) or as '~' tokens.</summary>

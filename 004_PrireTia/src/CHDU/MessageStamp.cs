@@ -527,7 +527,7 @@ namespace PrireTia.CHDU
             {
                 if (!Char.IsDigit(Verzia[0]))
                 {
-                    return new Version(Verzia.Substring(1));
+                    return new Version(Verzia.TrimStart(GetPrefixVersion()[0]));
                 }
 
                 return new Version(Verzia);
