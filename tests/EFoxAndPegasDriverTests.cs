@@ -12,10 +12,10 @@ namespace Tests
 	/// <summary>
 	/// EFox, EFox_eKasa and Pegas: drivers over the vendors' native libraries, here the stand-ins of
 	/// stubs/ beside the program. The scripts run behind the expiry check through RunScript. A
-	/// stand-in keeps one device for the whole test run, so a test reads the device's counters
-	/// before and after its script, with the same queries the drivers send.
+	/// stand-in keeps its device in a file in the working folder, new for each test; a test reads
+	/// the device's counters before and after its script, with the same queries the drivers send.
 	/// </summary>
-	public class EFoxAndPegasDriverTests
+	public class EFoxAndPegasDriverTests : InNewWorkingFolder
 	{
 		[DllImport("EFoxComm.dll", EntryPoint = "ConnectTCP")]
 		private static extern int EFoxConnect(string address);

@@ -11,10 +11,10 @@ namespace Tests
 {
     /// <summary>
     /// FiskalPRO (FisProDrv.dll) and Euro (ECR.dll) over their stand-ins, run behind the expiry
-    /// check as BatchHost runs them. The stand-ins live as long as the test process, so each test
-    /// reads the state before and after its run.
+    /// check as BatchHost runs them. Each stand-in keeps its device in a file in the working
+    /// folder, new for each test.
     /// </summary>
-    public class FiskalProAndEuroDriverTests
+    public class FiskalProAndEuroDriverTests : InNewWorkingFolder
     {
         private static readonly string[] FiskalProConfig = { "CommunicationPort = 127.0.0.1:9100" };
         private static readonly string[] EuroConfig = { "CommunicationPort = COM1:38400", "CashRegisterType = 0" };
@@ -66,19 +66,31 @@ namespace Tests
         [Fact]
         public void FiskalProDailyClosureIsCounted()
         {
-            int closures = Journal().Count(line => line.StartsWith("Z "));
             Run run = RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, "EOD\tZ");
             Assert.Equal(0, run.Result);
-            Assert.StartsWith("Z " + (closures + 1) + ",", Journal().Last());
+            Assert.StartsWith("Z 1,", Journal().Last());
+        }
+
+        /// <summary>
+        /// Two runs as BatchHost makes them, with another device in memory in between: the cash-out
+        /// finds the cash the cash-in left in the drawer, and the closure after them holds both amounts.
+        /// </summary>
+        [Fact]
+        public void FiskalProCashOutInTheNextRunFindsTheCashIn()
+        {
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, CashIn, Amount, End).Result);
+            InAnotherFolder(() => RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, "EOD\tX"));
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, CashOut, Amount, End).Result);
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, "EOD\tZ").Result);
+            Assert.StartsWith("Z 1, SALES 0.00, CASH IN 12.50, CASH OUT 12.50", Journal().Last());
         }
 
         [Fact]
         public void EuroCashInReachesTheRegister()
         {
-            decimal before = EuroCashIn();
             Run run = RunScript(enm_FiskalModel.Euro, EuroConfig, CashIn, Amount, End);
             Assert.Equal(0, run.Result);
-            Assert.Equal(12.5m, EuroCashIn() - before);
+            Assert.Equal(12.5m, EuroCashIn());
         }
 
         [Fact]

@@ -73,4 +73,35 @@ namespace Tests
             }
         }
     }
+
+    /// <summary>
+    /// Each test of a class derived from this runs in a working folder of its own: the in-process
+    /// stand-ins keep their devices' files there, so each test starts with new devices.
+    /// </summary>
+    public abstract class InNewWorkingFolder : IDisposable
+    {
+        private readonly string previous = Environment.CurrentDirectory;
+
+        protected InNewWorkingFolder()
+        {
+            Environment.CurrentDirectory = TestSupport.NewFolder();
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = previous;
+        }
+
+        /// <summary>
+        /// Runs an action in another new working folder and comes back: a stand-in that opens its
+        /// device there no longer holds this folder's device in memory, as a new process would not.
+        /// </summary>
+        protected static void InAnotherFolder(Action action)
+        {
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestSupport.NewFolder();
+            try { action(); }
+            finally { Environment.CurrentDirectory = folder; }
+        }
+    }
 }

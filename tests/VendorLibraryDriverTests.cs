@@ -8,11 +8,10 @@ namespace Tests
 {
     /// <summary>
     /// The drivers on managed vendor libraries (Euro_eKasa, Nixdorf_eKasa, Kube) over their
-    /// stand-ins (stubs/), run behind the expiry check as BatchHost runs them. Elcomm keeps its
-    /// register in the CCommLib the driver holds; FiscalPrinterSK and CeFCom keep the printer beyond
-    /// the object the driver makes on each connection, so their counters are read before and after.
+    /// stand-ins (stubs/), run behind the expiry check as BatchHost runs them. Each stand-in keeps
+    /// its device in a file in the working folder, new for each test.
     /// </summary>
-    public class VendorLibraryDriverTests
+    public class VendorLibraryDriverTests : InNewWorkingFolder
     {
         private static Run Script(enm_FiskalModel model, params string[] records)
         {
@@ -22,27 +21,22 @@ namespace Tests
             return RunScript(model, config, records);
         }
 
-        private static Elcom.ElcommLib.CCommLib Register(Run run)
-        {
-            return TestSupport.Field<Elcom.ElcommLib.CCommLib>(TestSupport.Field<object>(run.Device, "m_fiscalPrinter"), "commLib");
-        }
-
-        /// <summary>The cash in the drawer, in currency units; a new register (no run yet) holds none.</summary>
-        private static decimal Drawer(enm_FiskalModel model, Run run)
+        /// <summary>The cash in the drawer, in currency units.</summary>
+        private static decimal Drawer(enm_FiskalModel model)
         {
             switch (model)
             {
-                case enm_FiskalModel.Euro_eKasa: return run == null ? 0m : Register(run).CashInDrawer;
+                case enm_FiskalModel.Euro_eKasa: return Elcom.ElcommLib.Register.CashInDrawer;
                 case enm_FiskalModel.Nixdorf_eKasa: return FMSK.Device.CashInDrawer / 100m;
                 default: return Custom.CeFCom.Device.CashInDrawer / 100m;
             }
         }
 
-        private static int Closures(enm_FiskalModel model, Run run)
+        private static int Closures(enm_FiskalModel model)
         {
             switch (model)
             {
-                case enm_FiskalModel.Euro_eKasa: return run == null ? 0 : Register(run).Closures;
+                case enm_FiskalModel.Euro_eKasa: return Elcom.ElcommLib.Register.Closures;
                 case enm_FiskalModel.Nixdorf_eKasa: return FMSK.Device.Closures;
                 default: return Custom.CeFCom.Device.Closures;
             }
@@ -60,10 +54,9 @@ namespace Tests
         [InlineData(enm_FiskalModel.KUBE)]
         public void CashInReachesTheDeviceAndComesBack(enm_FiskalModel model)
         {
-            decimal before = Drawer(model, null);
             Run run = Script(model, CashIn, Amount, End);
             Assert.Equal(0, run.Result);
-            Assert.Equal(before + 12.5m, Drawer(model, run));
+            Assert.Equal(12.5m, Drawer(model));
             if (model == enm_FiskalModel.Nixdorf_eKasa)
             {
                 // The closed receipt as the printer gives it back: its number and amount.
@@ -82,14 +75,31 @@ namespace Tests
         [InlineData(enm_FiskalModel.KUBE)]
         public void DailyClosureIsCountedByTheDevice(enm_FiskalModel model)
         {
-            int before = Closures(model, null);
             Run run = Script(model, "EOD\tZ");
             Assert.Equal(0, run.Result);
-            Assert.Equal(before + 1, Closures(model, run));
+            Assert.Equal(1, Closures(model));
             if (model == enm_FiskalModel.KUBE)
             {
-                Assert.Contains("Prijatá odpoveď zo zariadenia. (" + (before + 1).ToString("0000") + ")", Log(run));
+                Assert.Contains("Prijatá odpoveď zo zariadenia. (0001)", Log(run));
             }
+        }
+
+        /// <summary>
+        /// Two runs as BatchHost makes them, each with its own CCommLib and, in between, another
+        /// register in memory: the cash-out finds the cash the cash-in left in the register, and the
+        /// closure closes the day of both receipts.
+        /// </summary>
+        [Fact]
+        public void CashOutInTheNextRunFindsTheCashIn()
+        {
+            Assert.Equal(0, Script(enm_FiskalModel.Euro_eKasa, CashIn, Amount, End).Result);
+            InAnotherFolder(() => Script(enm_FiskalModel.Euro_eKasa, "EOD\tX"));
+            Assert.Equal(0, Script(enm_FiskalModel.Euro_eKasa, CashOut, Amount, End).Result);
+            Assert.Equal(2, Elcom.ElcommLib.Register.Receipts);
+            Assert.Equal(0m, Elcom.ElcommLib.Register.CashInDrawer);
+            Assert.Equal(0, Script(enm_FiskalModel.Euro_eKasa, "EOD\tZ").Result);
+            Assert.Equal(0, Elcom.ElcommLib.Register.Receipts);
+            Assert.Equal(1, Elcom.ElcommLib.Register.Closures);
         }
 
         /// <summary>A cash-out of more than the drawer holds: the device refuses it, the driver logs its code and text.</summary>

@@ -3,12 +3,16 @@
 // command (four digits, then its fields), CEFRead gives the printer's reply to it, "ERRnnn" for a
 // refused one (the codes FiscalPrinterDriver2 describes). The printer (Device) keeps the open
 // document, its total and payments, the day's documents, sales and closures and the cash in the
-// drawer beyond the CeFCom object, which the driver makes anew on each connection. The library's
+// drawer beyond the CeFCom object, which the driver makes anew on each connection: it lives in
+// CustomEngineering.CeFCom.state in the working folder. The library's
 // own results are 0 or the codes FiscalPrinterDriver2.GetErrorDescription names.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.IO.Ports;
 using System.Net;
+using System.Reflection;
 
 namespace Custom.CeFCom
 {
@@ -32,6 +36,39 @@ namespace Custom.CeFCom
         internal static long Total, Paid, DaySales, CashInDrawer;
         internal static int Documents, Closures;
         internal static bool Buffered;
+
+        /// <summary>
+        /// The printer lives in CustomEngineering.CeFCom.state in the working folder, one field a
+        /// line (name=value), read when a port opens and written after each command; without the
+        /// file it is new.
+        /// </summary>
+        internal static void Load()
+        {
+            Document = 0;
+            Total = Paid = DaySales = CashInDrawer = 0;
+            Documents = Closures = 0;
+            Buffered = false;
+            if (!File.Exists("CustomEngineering.CeFCom.state"))
+            {
+                return;
+            }
+            foreach (string line in File.ReadAllLines("CustomEngineering.CeFCom.state"))
+            {
+                int split = line.IndexOf('=');
+                FieldInfo field = typeof(Device).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
+            }
+        }
+
+        internal static void Save()
+        {
+            var lines = new List<string>();
+            foreach (FieldInfo field in typeof(Device).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
+            }
+            File.WriteAllLines("CustomEngineering.CeFCom.state", lines);
+        }
 
         /// <summary>The reply to one command.</summary>
         internal static string Answer(string command)
@@ -210,6 +247,7 @@ namespace Custom.CeFCom
                 return WrongParameterValue;
             }
             serialOpen = true;
+            Device.Load();
             return Ok;
         }
 
@@ -225,6 +263,7 @@ namespace Custom.CeFCom
                 return WrongParameterValue;
             }
             ethernetOpen = true;
+            Device.Load();
             return Ok;
         }
 
@@ -259,6 +298,7 @@ namespace Custom.CeFCom
                 // A command cut short or with a field that doesn't parse.
                 pendingReply = "ERR024";
             }
+            Device.Save();
             return Ok;
         }
 

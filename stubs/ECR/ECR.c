@@ -8,7 +8,9 @@
  * closure counters and the last error. Calls that report success return 1 (ECR_Action, ECR_Send,
  * ECR_Receive, ECR_ActionCorrect, ECR_TypeGet) or 0 (ECR_Open, ECR_OpenCorrect, ECR_Close); a
  * refused call returns 0 and leaves a positive code in ECR_ErrorCode and its text in
- * ECR_ErrorText (index -1: the last error). Built to ECR.dll by the BuildNativeStubs target.
+ * ECR_ErrorText (index -1: the last error). The register lives in ECR.state in the working folder,
+ * read by ECR_Open and written after each change; without the file the register is new. Built to
+ * ECR.dll by the BuildNativeStubs target.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -38,6 +40,24 @@ static int receipts, closures;
 static char answer[32];
 static int rows;
 
+/* The register's state as the file holds it: these variables in this order, as they are in memory. */
+#define KEPT(variable) { &variable, sizeof variable }
+static const struct { void *at; size_t size; } kept[] = {
+	KEPT(receipt_open), KEPT(total), KEPT(paid), KEPT(day_sales), KEPT(day_cash_in), KEPT(day_cash_out), KEPT(drawer),
+	KEPT(report_sales), KEPT(report_cash_in), KEPT(report_cash_out), KEPT(receipts), KEPT(closures),
+};
+
+static void load(void)
+{
+	FILE *file = fopen("ECR.state", "rb");
+	size_t i;
+	for (i = 0; i < sizeof kept / sizeof kept[0]; i++)
+		if (file == NULL || fread(kept[i].at, kept[i].size, 1, file) != 1)
+			memset(kept[i].at, 0, kept[i].size);
+	if (file != NULL)
+		fclose(file);
+}
+
 static int fail(int error)
 {
 	last_error = error;
@@ -48,6 +68,20 @@ static int done(int result)
 {
 	last_error = E_OK;
 	return result;
+}
+
+/* Writes the state after a change; reports success. */
+static int saved(void)
+{
+	FILE *file = fopen("ECR.state", "wb");
+	size_t i;
+	if (file != NULL)
+	{
+		for (i = 0; i < sizeof kept / sizeof kept[0]; i++)
+			fwrite(kept[i].at, kept[i].size, 1, file);
+		fclose(file);
+	}
+	return done(1);
 }
 
 static const char *config_get(const char *name)
@@ -116,6 +150,7 @@ int ECR_Open(void)
 {
 	if (strncmp(config_get("COM_Port"), "COM", 3) != 0 || strcmp(config_get("ECR_Type"), types[0]) != 0)
 		return fail(E_CONFIG);
+	load();
 	return done(0);
 }
 
@@ -196,7 +231,7 @@ int ECR_Send(void)
 			drawer += amount;
 		}
 		receipts++;
-		return done(1);
+		return saved();
 	}
 	if (head_count == 0 || strcmp(heads[0], "Type") != 0 || data_count != head_count)
 		return fail(E_RECORD);
@@ -229,7 +264,7 @@ int ECR_Send(void)
 	default:
 		return fail(E_RECORD);
 	}
-	return done(1);
+	return saved();
 }
 
 /* INFO, FISCAL_INFO and FM_HEADER answer one row; DAILY prints the day's report (iMode 1 is the
@@ -259,7 +294,7 @@ int ECR_Action(const char *sAction, int iMode)
 		}
 		rows = 2;
 	}
-	return done(1);
+	return saved();
 }
 
 /* The register's answer for one field: its own identity (firmware, serial number, highest tax

@@ -18,6 +18,8 @@
  * printer (207 the printer's state does not allow the command, 109 no such object, 106 a wrong
  * parameter, 406 an unknown command). Replies are fields split by TAB; getProperty answers
  * "id<TAB>value", getData and getDate as the driver reads them. Amounts are kept in thousandths.
+ * The printer lives in EFoxComm.state (eKasaEFoxComm.state) in the working folder, read when a line
+ * is opened and written after each change; without the file the printer is new.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -48,10 +50,53 @@ static int header_bitmap, trailer_bitmap, copy_count;
 static char config_name[16][64], config_value[16][256];
 static int config_count;
 
+#ifdef EKASA
+#define STATE_FILE "eKasaEFoxComm.state"
+#else
+#define STATE_FILE "EFoxComm.state"
+#endif
+/* The printer's state as the file holds it: these variables in this order, as they are in memory. */
+#define KEPT(variable) { &variable, sizeof variable }
+static const struct { void *at; size_t size; } kept[] = {
+	KEPT(status), KEPT(document), KEPT(document_lines), KEPT(document_payment), KEPT(document_total), KEPT(document_paid),
+	KEPT(day_open), KEPT(receipts), KEPT(closures), KEPT(day_start), KEPT(turnover), KEPT(deposit_count), KEPT(withdrawal_count),
+	KEPT(deposit_sum), KEPT(withdrawal_sum),
+#ifdef EKASA
+	KEPT(registered), KEPT(registered_time), KEPT(registered_amount),
+#endif
+	KEPT(header_bitmap), KEPT(trailer_bitmap), KEPT(copy_count),
+};
+
+static void load(void)
+{
+	FILE *file = fopen(STATE_FILE, "rb");
+	for (size_t i = 0; i < sizeof kept / sizeof kept[0]; i++)
+		if (file == NULL || fread(kept[i].at, kept[i].size, 1, file) != 1)
+			memset(kept[i].at, 0, kept[i].size);
+	if (file == NULL)
+		status = READY;
+	else
+		fclose(file);
+}
+
+/* Writes the state once a call has changed it (result 0); gives the result back. */
+static int saved(int result)
+{
+	FILE *file = result == 0 ? fopen(STATE_FILE, "wb") : NULL;
+	if (file != NULL)
+	{
+		for (size_t i = 0; i < sizeof kept / sizeof kept[0]; i++)
+			fwrite(kept[i].at, kept[i].size, 1, file);
+		fclose(file);
+	}
+	return result;
+}
+
 static int open_line(void)
 {
 	handle = next_handle++;
 	last_com_error = 0;
+	load();
 	return handle;
 }
 
@@ -85,7 +130,7 @@ static int begin(int kind)
 	document_lines = 0;
 	document_total = 0;
 	document_paid = 0;
-	return 0;
+	return saved(0);
 }
 
 static int end_document(void)
@@ -121,7 +166,7 @@ static int end_document(void)
 #endif
 	status = READY;
 	document = 0;
-	return 0;
+	return saved(0);
 }
 
 static int property(int id, char *value, size_t size)
@@ -398,7 +443,7 @@ int SendCommand(int h, const char *name, const char *parameters)
 			field[count++] = cursor;
 		}
 	}
-	int result = command(name != NULL ? name : "", field, count);
+	int result = saved(command(name != NULL ? name : "", field, count));
 	has_response = result == 0;
 	return result;
 }
@@ -465,7 +510,7 @@ int SaleItemNum(int h, int kind, const char *text, int quantity, int price, int 
 	document_total += adjustment;
 #endif
 	document_lines++;
-	return 0;
+	return saved(0);
 }
 
 /* An adjustment of the last item by a signed amount. */
@@ -480,7 +525,7 @@ int ItemAdjustNum(int h, int kind, const char *text, int value, int vat, const c
 	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_lines == 0)
 		return 207;
 	document_total += value;
-	return 0;
+	return saved(0);
 }
 
 int PaymentNum(int h, int type, int value, const char *description, const char *total, const char *rest)
@@ -492,7 +537,7 @@ int PaymentNum(int h, int type, int value, const char *description, const char *
 	if (value < 0)
 		return 214;
 	document_paid += value;
-	return 0;
+	return saved(0);
 }
 
 int PrintRecMessage(int h, int kind, const char *text)
@@ -509,7 +554,7 @@ int BeginNonFiscal(int h)
 	if (status != READY)
 		return 207;
 	status = NON_FISCAL;
-	return 0;
+	return saved(0);
 }
 
 int EndNonFiscal(int h, int print)
@@ -519,7 +564,7 @@ int EndNonFiscal(int h, int print)
 	if (status != NON_FISCAL)
 		return 207;
 	status = READY;
-	return 0;
+	return saved(0);
 }
 
 int PrintNormal(int h, const char *text)

@@ -1,10 +1,13 @@
 // Stand-in for the vendor's managed library Elcom.ElcommLib (Elcomm.dll), which can't be had: only
-// what ElcomCashRegister calls. One CCommLib plays one cash register: it keeps the open receipt
-// (its lines and payments), the day's receipts, sales and closures and the cash in the drawer,
-// and answers a call out of order with its error value.
+// what ElcomCashRegister calls. It plays one cash register (Register), whichever CCommLib reaches
+// it: the open receipt (its total and payments), the day's receipts, sales and closures and the
+// cash in the drawer, kept in Elcomm.state in the working folder; each CCommLib answers a call out
+// of order with its error value.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 
 namespace Elcom.ElcommLib
 {
@@ -29,21 +32,59 @@ namespace Elcom.ElcommLib
         None = 0,
     }
 
+    /// <summary>
+    /// The cash register. It lives in Elcomm.state in the working folder, one field a line
+    /// (name=value), read on Connect and written after each change; without the file it is new.
+    /// </summary>
+    internal static class Register
+    {
+        // The open receipt: its type (null when none is open), total, payments and the cash it moves
+        // into or out of the drawer.
+        internal static string ReceiptType;
+        internal static decimal Total, Paid, Cash;
+        // The day: receipts and sales since the last closure, closures, cash in the drawer.
+        internal static decimal CashInDrawer, DaySales;
+        internal static int Receipts, Closures;
+        internal static bool HasLastReceipt;
+
+        internal static void Load()
+        {
+            ReceiptType = null;
+            Total = Paid = Cash = CashInDrawer = DaySales = 0m;
+            Receipts = Closures = 0;
+            HasLastReceipt = false;
+            if (!File.Exists("Elcomm.state"))
+            {
+                return;
+            }
+            foreach (string line in File.ReadAllLines("Elcomm.state"))
+            {
+                int split = line.IndexOf('=');
+                FieldInfo field = typeof(Register).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
+            }
+        }
+
+        internal static void Save()
+        {
+            var lines = new List<string>();
+            foreach (FieldInfo field in typeof(Register).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (field.GetValue(null) != null)
+                {
+                    lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
+                }
+            }
+            File.WriteAllLines("Elcomm.state", lines);
+        }
+    }
+
     public class CCommLib
     {
         private string country;
         private eCashRegisterUID register;
         private readonly Dictionary<string, string> config = new Dictionary<string, string>();
         private bool connected;
-        // The open receipt: its type (null when none is open), lines, total, payments and the cash
-        // it moves into or out of the drawer.
-        private string receiptType;
-        internal readonly List<string> Lines = new List<string>();
-        private decimal total, paid, cash;
-        // The day: receipts and sales since the last closure, closures, cash in the drawer.
-        internal decimal CashInDrawer, DaySales;
-        internal int Receipts, Closures;
-        private bool hasLastReceipt;
 
         public eGRetVal Initialize(string country)
         {
@@ -94,6 +135,7 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.AlreadyConnected;
             }
+            Register.Load();
             connected = true;
             return eGRetVal.OK;
         }
@@ -114,7 +156,7 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.NotConnected;
             }
-            if (receiptType != null)
+            if (Register.ReceiptType != null)
             {
                 return eGRetVal.ReceiptOpen;
             }
@@ -122,9 +164,9 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.BadArgument;
             }
-            receiptType = type;
-            Lines.Clear();
-            total = paid = cash = 0m;
+            Register.ReceiptType = type;
+            Register.Total = Register.Paid = Register.Cash = 0m;
+            Register.Save();
             return eGRetVal.OK;
         }
 
@@ -140,7 +182,7 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.NotConnected;
             }
-            if (receiptType == null)
+            if (Register.ReceiptType == null)
             {
                 return eGRetVal.NoReceipt;
             }
@@ -155,7 +197,7 @@ namespace Elcom.ElcommLib
                 case "PA": case "PV": allowed = "sale refund invoice"; break;
                 default: return eGRetVal.BadCommand;
             }
-            if (!allowed.Contains(receiptType))
+            if (!allowed.Contains(Register.ReceiptType))
             {
                 return eGRetVal.BadCommand;
             }
@@ -167,37 +209,37 @@ namespace Elcom.ElcommLib
                 {
                     case "RA":
                         amount = Number(fields[0]);
-                        cash += amount;
+                        Register.Cash += amount;
                         break;
                     case "PO":
                         amount = Number(fields[2]);
-                        if (amount > CashInDrawer + cash)
+                        if (amount > Register.CashInDrawer + Register.Cash)
                         {
                             return eGRetVal.NotEnoughCash;
                         }
-                        cash -= amount;
+                        Register.Cash -= amount;
                         break;
                     case "SI":
                     case "RI":
                     case "RC":
                         amount = Number(fields[1]) * Number(fields[4]);
-                        total += command == "RC" ? -amount : amount;
+                        Register.Total += command == "RC" ? -amount : amount;
                         break;
                     case "INV":
                     case "RIN":
                         amount = Number(fields[1]);
-                        total += command == "RIN" ? -amount : amount;
+                        Register.Total += command == "RIN" ? -amount : amount;
                         break;
                     case "PA":
                         amount = Number(fields[2]);
-                        total += fields[0] == "-" ? -amount : amount;
+                        Register.Total += fields[0] == "-" ? -amount : amount;
                         break;
                     case "PV":
-                        amount = fields[0].Length == 0 ? total - paid : Number(fields[0]);
-                        paid += amount;
+                        amount = fields[0].Length == 0 ? Register.Total - Register.Paid : Number(fields[0]);
+                        Register.Paid += amount;
                         if (fields[1] == "cash")
                         {
-                            cash += receiptType == "refund" ? -amount : amount;
+                            Register.Cash += Register.ReceiptType == "refund" ? -amount : amount;
                         }
                         break;
                 }
@@ -206,7 +248,7 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.BadArgument;
             }
-            Lines.Add(command + "\t" + arguments);
+            Register.Save();
             return eGRetVal.OK;
         }
 
@@ -216,19 +258,20 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.NotConnected;
             }
-            if (receiptType == null)
+            if (Register.ReceiptType == null)
             {
                 return eGRetVal.NoReceipt;
             }
-            if (receiptType != "inout" && paid < total)
+            if (Register.ReceiptType != "inout" && Register.Paid < Register.Total)
             {
                 return eGRetVal.NotPaid;
             }
-            CashInDrawer += cash;
-            DaySales += receiptType == "refund" ? -total : total;
-            Receipts++;
-            hasLastReceipt = true;
-            receiptType = null;
+            Register.CashInDrawer += Register.Cash;
+            Register.DaySales += Register.ReceiptType == "refund" ? -Register.Total : Register.Total;
+            Register.Receipts++;
+            Register.HasLastReceipt = true;
+            Register.ReceiptType = null;
+            Register.Save();
             return eGRetVal.OK;
         }
 
@@ -242,14 +285,14 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.NotConnected;
             }
-            if (receiptType != null)
+            if (Register.ReceiptType != null)
             {
                 return eGRetVal.ReceiptOpen;
             }
             string[] fields = (parameters ?? string.Empty).Split('\t');
             if (report == "PD")
             {
-                return hasLastReceipt ? eGRetVal.OK : eGRetVal.NoDocument;
+                return Register.HasLastReceipt ? eGRetVal.OK : eGRetVal.NoDocument;
             }
             if (report != "FINREPORT" || fields[0] != "day" || fields.Length < 2)
             {
@@ -257,9 +300,10 @@ namespace Elcom.ElcommLib
             }
             if (fields[1] == "Z_Report")
             {
-                Closures++;
-                Receipts = 0;
-                DaySales = 0m;
+                Register.Closures++;
+                Register.Receipts = 0;
+                Register.DaySales = 0m;
+                Register.Save();
                 return eGRetVal.OK;
             }
             return fields[1] == "X_Report" ? eGRetVal.OK : eGRetVal.BadArgument;

@@ -12,6 +12,8 @@
  * Every function gives 0 or the module's error code: 52 for a command its state does not allow, 34
  * for an unknown payment, 66 for a wrong date, 96 for a wrong parameter, and 64 (no answer in
  * time) while no port is open.
+ * The module lives in FMInterfaceDLL.state in the working folder, read when the port is opened and
+ * written after each change; without the file the module is new.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -31,6 +33,40 @@ static long clock_offset;
 static double turnover, cash, journal_bytes;
 static int cash_in_count[PAYMENTS], cash_out_count[PAYMENTS];
 static double cash_in_sum[PAYMENTS], cash_out_sum[PAYMENTS], paid[PAYMENTS];
+
+/* The module's state as the file holds it: these variables in this order, as they are in memory. */
+#define KEPT(variable) { &variable, sizeof variable }
+static const struct { void *at; size_t size; } kept[] = {
+	KEPT(state), KEPT(document_payment), KEPT(drawer_open), KEPT(document_total), KEPT(document_paid), KEPT(document_cash),
+	KEPT(document_cash_type), KEPT(documents), KEPT(closures), KEPT(day_start), KEPT(last_closure), KEPT(clock_offset),
+	KEPT(turnover), KEPT(cash), KEPT(journal_bytes), KEPT(cash_in_count), KEPT(cash_out_count), KEPT(cash_in_sum),
+	KEPT(cash_out_sum), KEPT(paid),
+};
+
+static void load(void)
+{
+	FILE *file = fopen("FMInterfaceDLL.state", "rb");
+	for (size_t i = 0; i < sizeof kept / sizeof kept[0]; i++)
+		if (file == NULL || fread(kept[i].at, kept[i].size, 1, file) != 1)
+			memset(kept[i].at, 0, kept[i].size);
+	if (file == NULL)
+		state = S1;
+	else
+		fclose(file);
+}
+
+/* Writes the state after a change; gives 0 back. */
+static int saved(void)
+{
+	FILE *file = fopen("FMInterfaceDLL.state", "wb");
+	if (file != NULL)
+	{
+		for (size_t i = 0; i < sizeof kept / sizeof kept[0]; i++)
+			fwrite(kept[i].at, kept[i].size, 1, file);
+		fclose(file);
+	}
+	return 0;
+}
 
 static time_t now(void)
 {
@@ -66,10 +102,11 @@ int openFMBaud(const char *aPortName, int aBaudRate)
 {
 	if (aPortName == NULL || strstr(aPortName, "COM") == NULL || aBaudRate <= 0)
 		return 96;
+	load();
 	if (day_start == 0)
 		day_start = now();
 	opened = 1;
-	return 0;
+	return saved();
 }
 
 int sellingDayBegin(int aBitmap, int aReserved)
@@ -80,7 +117,7 @@ int sellingDayBegin(int aBitmap, int aReserved)
 		return 52;
 	state = S1;
 	day_start = now();
-	return 0;
+	return saved();
 }
 
 /* The caller passes: port, 0, the document kind (0 sale, 3 internal, 5 deposit/withdrawal,
@@ -102,7 +139,7 @@ int paragonBegin(int aBitmap, int aBarcode, int aContentType, int aFeedStatus, i
 	document_cash_type = -1;
 	memset(paid, 0, sizeof paid);
 	print("");
-	return 0;
+	return saved();
 }
 
 /* The caller passes: port, 0 and the trailer bitmap. A receipt ends once paid (S4). */
@@ -135,7 +172,7 @@ int paragonEnd(int aBitmap, int aReserved, int aType)
 	documents++;
 	state = S1;
 	print("");
-	return 0;
+	return saved();
 }
 
 int destroyParagon(int aPortType, int aTimeout, const char *aDisplayMessage)
@@ -146,7 +183,7 @@ int destroyParagon(int aPortType, int aTimeout, const char *aDisplayMessage)
 		return 52;
 	state = S1;
 	print(aDisplayMessage);
-	return 0;
+	return saved();
 }
 
 int repeatParagon(int aPortType)
@@ -156,7 +193,7 @@ int repeatParagon(int aPortType)
 	if (state != S1 || documents == 0)
 		return 52;
 	print("");
-	return 0;
+	return saved();
 }
 
 int confirmNote(int aPortType)
@@ -182,7 +219,7 @@ int depositeInDrawer(int aType, int aPaymentType, const char *aCurrencyShortcutN
 	document_payment = aOrdinalNumber;
 	document_cash += aExchangeRate;
 	print(aCurrencyShortcutName);
-	return 0;
+	return saved();
 }
 
 static int item(const char *aCaption, double aTotalPrice)
@@ -193,7 +230,7 @@ static int item(const char *aCaption, double aTotalPrice)
 		return 52;
 	document_total += aTotalPrice;
 	print(aCaption);
-	return 0;
+	return saved();
 }
 
 int itemSale(int aItemArea, int aItemFlags, const char *aCaption, double aAmount, char aVatRate, double aPriceForUnit, double aTotalPrice, const char *aPluCode)
@@ -227,7 +264,7 @@ int payment(int aType, int aAmount, int aOrdinalNumber, double aExchangeRate, do
 	document_paid += aExchangeRate;
 	state = document_paid >= document_total ? S4 : S3;
 	print(aPaymentText);
-	return 0;
+	return saved();
 }
 
 int setPreline(int aPortType, const char *aText)
@@ -237,7 +274,7 @@ int setPreline(int aPortType, const char *aText)
 	if (state != S2)
 		return 52;
 	print(aText);
-	return 0;
+	return saved();
 }
 
 int setPostline(int aPortType, const char *aText)
@@ -247,7 +284,7 @@ int setPostline(int aPortType, const char *aText)
 	if (state != S2)
 		return 52;
 	print(aText);
-	return 0;
+	return saved();
 }
 
 int printAnnouncement(int aPortType, int aBitmap, const char *aAnnouncement)
@@ -257,7 +294,7 @@ int printAnnouncement(int aPortType, int aBitmap, const char *aAnnouncement)
 	if (!in_document())
 		return 52;
 	print(aAnnouncement);
-	return 0;
+	return saved();
 }
 
 int printAnnouncementNF(int aPortType, int aFiscalPrinterdEnums, const char *aAnnouncement)
@@ -282,7 +319,7 @@ int setEscapeSequence(int aPortType, const char *aCommand)
 	if (aCommand == NULL || *aCommand == '\0')
 		return 96;
 	drawer_open = 1;
-	return 0;
+	return saved();
 }
 
 int setDateTime(int aPortType, const char *aDateTime)
@@ -295,7 +332,7 @@ int setDateTime(int aPortType, const char *aDateTime)
 	if (!parse_date(aDateTime, 1, &when) || (closures > 0 && when < last_closure))
 		return 66;
 	clock_offset = (long)(when - time(NULL));
-	return 0;
+	return saved();
 }
 
 int printReport_str(int aPortType, const char *aType, int aResetCounter)
@@ -319,7 +356,7 @@ int printReport_str(int aPortType, const char *aType, int aResetCounter)
 		memset(cash_out_sum, 0, sizeof cash_out_sum);
 	}
 	print(aType);
-	return 0;
+	return saved();
 }
 
 int printIntervalFPD(int aPortType, int aType, const char *aDateFrom, const char *aDateTo)
@@ -332,7 +369,7 @@ int printIntervalFPD(int aPortType, int aType, const char *aDateFrom, const char
 	if (!parse_date(aDateFrom, 0, &from) || !parse_date(aDateTo, 0, &to) || from > to)
 		return 66;
 	print("");
-	return 0;
+	return saved();
 }
 
 int printJournalStructZ(int aPortType, int aStart, int aStop)
@@ -344,7 +381,7 @@ int printJournalStructZ(int aPortType, int aStart, int aStop)
 	if (aStart < 1 || aStart > aStop || aStop > closures)
 		return 96;
 	print("");
-	return 0;
+	return saved();
 }
 
 int printJournalStructU(int aPortType, const char *aNumber)
@@ -356,7 +393,7 @@ int printJournalStructU(int aPortType, const char *aNumber)
 	if (aNumber == NULL || *aNumber == '\0')
 		return 96;
 	print(aNumber);
-	return 0;
+	return saved();
 }
 
 int getVariable(int aPortType, const char *aDoc, char *aData, int aBufferlenght)

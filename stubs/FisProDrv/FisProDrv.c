@@ -5,7 +5,9 @@
  * journal of what was printed. Each call returns 0 or one of the error codes the driver has texts
  * for: 4 no open port, 12 a call out of order, 15 a payment that does not cover the total or a
  * withdrawal beyond the drawer. fa_getJournal writes the journal, one document a line, into the
- * file it is given. Built to FisProDrv.dll by the BuildNativeStubs target.
+ * file it is given. The device lives in FisProDrv.state in the working folder, read when the
+ * port is opened and written after each change; without the file the device is new. Built to
+ * FisProDrv.dll by the BuildNativeStubs target.
  */
 #include <stdarg.h>
 #include <stdio.h>
@@ -27,6 +29,38 @@ static double day_sales, day_cash_in, day_cash_out, drawer;
 static int documents, closures;
 static char journal[256][96];
 static int journal_count;
+
+/* The device's state as the file holds it: these variables in this order, as they are in memory. */
+#define KEPT(variable) { &variable, sizeof variable }
+static const struct { void *at; size_t size; } kept[] = {
+	KEPT(doc), KEPT(lines), KEPT(total_set), KEPT(total), KEPT(paid), KEPT(day_sales), KEPT(day_cash_in),
+	KEPT(day_cash_out), KEPT(drawer), KEPT(documents), KEPT(closures), KEPT(journal), KEPT(journal_count),
+};
+
+static void load(void)
+{
+	FILE *file = fopen("FisProDrv.state", "rb");
+	size_t i;
+	for (i = 0; i < sizeof kept / sizeof kept[0]; i++)
+		if (file == NULL || fread(kept[i].at, kept[i].size, 1, file) != 1)
+			memset(kept[i].at, 0, kept[i].size);
+	if (file != NULL)
+		fclose(file);
+}
+
+/* Writes the state after a change; gives OK back. */
+static int saved(void)
+{
+	FILE *file = fopen("FisProDrv.state", "wb");
+	size_t i;
+	if (file != NULL)
+	{
+		for (i = 0; i < sizeof kept / sizeof kept[0]; i++)
+			fwrite(kept[i].at, kept[i].size, 1, file);
+		fclose(file);
+	}
+	return OK;
+}
 
 static void note(const char *format, ...)
 {
@@ -55,6 +89,7 @@ int fa_open(const char *communicationPort)
 		return ERR_COMM;
 	snprintf(port, sizeof port, "%s", communicationPort);
 	is_open = 1;
+	load();
 	return OK;
 }
 
@@ -77,7 +112,7 @@ int fa_saleBegin(int type)
 	doc = type == 0 ? SALE : REFUND;
 	lines = total_set = 0;
 	total = paid = 0;
-	return OK;
+	return saved();
 }
 
 static int sale_open(void)
@@ -94,7 +129,7 @@ int fa_saleItem(const char *name, double price, char vatIndex, double quantity, 
 		return ERR_NOT_ALLOWED;
 	lines++;
 	total += price;
-	return OK;
+	return saved();
 }
 
 int fa_saleItemDiscount(const char *name, int num, double discount, char sign)
@@ -105,7 +140,7 @@ int fa_saleItemDiscount(const char *name, int num, double discount, char sign)
 	if (total_set || lines == 0)
 		return ERR_NOT_ALLOWED;
 	total -= discount;
-	return OK;
+	return saved();
 }
 
 int fa_saleTotal(double price)
@@ -116,7 +151,7 @@ int fa_saleTotal(double price)
 	if (total_set || lines == 0)
 		return ERR_NOT_ALLOWED;
 	total_set = 1;
-	return OK;
+	return saved();
 }
 
 int fa_salePayment(int typ, double price, double valuta, double rate, const char *cislo)
@@ -127,7 +162,7 @@ int fa_salePayment(int typ, double price, double valuta, double rate, const char
 	if (!total_set)
 		return ERR_NOT_ALLOWED;
 	paid += valuta * rate;
-	return OK;
+	return saved();
 }
 
 /* Closes the receipt once its payments cover its total (a refund's total is negative). */
@@ -141,7 +176,7 @@ static int close_document(void)
 	drawer += total;
 	note("%s %.2f", doc == INVOICE ? "INVOICE" : doc == REFUND ? "REFUND" : "SALE", total);
 	doc = NONE;
-	return OK;
+	return saved();
 }
 
 int fa_saleEnd(void)
@@ -165,7 +200,7 @@ int fa_invoiceBegin(int type, const char *clientName, double price, const char *
 		return ERR_NOT_ALLOWED;
 	lines++;
 	total += type == 1 ? -price : price;
-	return OK;
+	return saved();
 }
 
 int fa_invoiceTotal(double price)
@@ -176,7 +211,7 @@ int fa_invoiceTotal(double price)
 	if (total_set || lines == 0)
 		return ERR_NOT_ALLOWED;
 	total_set = 1;
-	return OK;
+	return saved();
 }
 
 int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
@@ -187,7 +222,7 @@ int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
 	if (!total_set)
 		return ERR_NOT_ALLOWED;
 	paid += price;
-	return OK;
+	return saved();
 }
 
 int fa_invoiceEnd(void)
@@ -213,7 +248,7 @@ int fa_moneyInOut(const char *name, int sType, double price, int flags)
 		day_cash_out += price;
 	documents++;
 	note("%s %.2f, DRAWER %.2f", sType == 0 ? "CASH IN" : "CASH OUT", price, drawer);
-	return OK;
+	return saved();
 }
 
 /* 'X' prints the day's totals, 'Z' prints them, closes the day and counts the closure. */
@@ -229,7 +264,7 @@ int fa_printReport(char mode, int flags)
 	note("%c %d, SALES %.2f, CASH IN %.2f, CASH OUT %.2f", mode, closures, day_sales, day_cash_in, day_cash_out);
 	if (mode == 'Z')
 		day_sales = day_cash_in = day_cash_out = 0;
-	return OK;
+	return saved();
 }
 
 /* Interval reports over dates given as yyyyMMdd. */
@@ -241,7 +276,7 @@ static int interval(const char *start, const char *end, const char *title)
 	if (start == NULL || end == NULL || strlen(start) != 8 || strlen(end) != 8 || strcmp(start, end) > 0)
 		return ERR_NOT_ALLOWED;
 	note("%s %s-%s", title, start, end);
-	return OK;
+	return saved();
 }
 
 int fa_printIntervalDate(const char *start, const char *end)
@@ -263,7 +298,7 @@ int fa_printCopy(void)
 	if (journal_count == 0)
 		return ERR_NOT_ALLOWED;
 	note("COPY %.80s", journal[journal_count - 1]);
-	return OK;
+	return saved();
 }
 
 /* Writes the journal into the file named by the first fileLen characters of file. */

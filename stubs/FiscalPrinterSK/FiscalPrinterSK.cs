@@ -1,11 +1,15 @@
 // Stand-in for the vendor's managed library FMSK.FiscalPrinterSK (FiscalPrinterSK.dll), which can't
 // be had: only what FiscalPrinterDriver4 calls. It plays the printer: the printer (Device) keeps its
 // state, the open receipt, the day's sales, documents and closures and the cash in the drawer
-// beyond the FiscalPrinterSK object, which the driver makes anew on each connection. Every call
+// beyond the FiscalPrinterSK object, which the driver makes anew on each connection: it lives in
+// FiscalPrinterSK.state in the working folder. Every call
 // returns 0 or a result code (the codes FiscalPrinterDriver4 describes), which GetResultCode_ and
 // GetErrorString_ then report.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 
 namespace FMSK
 {
@@ -19,6 +23,42 @@ namespace FMSK
         internal static long CashInDrawer, DaySales;
         internal static int Documents, Closures;
         internal static string LastReceipt, RefundReference;
+
+        /// <summary>
+        /// The printer lives in FiscalPrinterSK.state in the working folder, one field a line
+        /// (name=value), read on each claim and written after each change; without the file it is new.
+        /// </summary>
+        internal static void Load()
+        {
+            State = 1;
+            ReceiptType = 4;
+            Total = Paid = Cash = CashInDrawer = DaySales = 0;
+            Documents = Closures = 0;
+            LastReceipt = RefundReference = null;
+            if (!File.Exists("FiscalPrinterSK.state"))
+            {
+                return;
+            }
+            foreach (string line in File.ReadAllLines("FiscalPrinterSK.state"))
+            {
+                int split = line.IndexOf('=');
+                FieldInfo field = typeof(Device).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
+            }
+        }
+
+        internal static void Save()
+        {
+            var lines = new List<string>();
+            foreach (FieldInfo field in typeof(Device).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (field.GetValue(null) != null)
+                {
+                    lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
+                }
+            }
+            File.WriteAllLines("FiscalPrinterSK.state", lines);
+        }
     }
 
     public class FiscalPrinterSK
@@ -41,6 +81,7 @@ namespace FMSK
                 return Result(Illegal);
             }
             claimed = true;
+            Device.Load();
             return Result(Ok);
         }
 
@@ -61,6 +102,7 @@ namespace FMSK
                 return Result(NotClaimed);
             }
             Device.State = 1;
+            Device.Save();
             return Result(Ok);
         }
 
@@ -155,6 +197,7 @@ namespace FMSK
                         return Result(WrongState);
                     }
                     Device.RefundReference = text;
+                    Device.Save();
                     return Result(Ok);
                 case 146:
                 case 147:
@@ -181,6 +224,7 @@ namespace FMSK
                 return Result(Illegal);
             }
             Device.ReceiptType = type;
+            Device.Save();
             return Result(Ok);
         }
 
@@ -194,6 +238,7 @@ namespace FMSK
             Device.State = 2;
             Device.Total = Device.Paid = Device.Cash = 0;
             Device.RefundReference = null;
+            Device.Save();
             return Result(Ok);
         }
 
@@ -214,6 +259,7 @@ namespace FMSK
             Device.Documents++;
             Device.LastReceipt = Device.Documents.ToString("0000") + "|" + (Device.Total / 100m).ToString("0.00", CultureInfo.InvariantCulture);
             Device.State = 1;
+            Device.Save();
             return Result(Ok);
         }
 
@@ -223,6 +269,7 @@ namespace FMSK
             if (result == Ok)
             {
                 Device.State = 3;
+                Device.Save();
             }
             return result;
         }
@@ -233,6 +280,7 @@ namespace FMSK
             if (result == Ok)
             {
                 Device.State = 1;
+                Device.Save();
             }
             return result;
         }
@@ -254,6 +302,7 @@ namespace FMSK
             if (result == Ok)
             {
                 Device.Total += price * quantity / 1000 - discount;
+                Device.Save();
             }
             return result;
         }
@@ -264,6 +313,7 @@ namespace FMSK
             if (result == Ok)
             {
                 Device.Total -= price * quantity / 1000 - discount;
+                Device.Save();
             }
             return result;
         }
@@ -281,6 +331,7 @@ namespace FMSK
                 return Result(Illegal);
             }
             Device.Total += kind == 1 ? -amount : amount;
+            Device.Save();
             return result;
         }
 
@@ -298,6 +349,7 @@ namespace FMSK
             }
             Device.Paid += payment;
             Device.Cash += description == "1" ? payment : 0;
+            Device.Save();
             return result;
         }
 
@@ -322,6 +374,7 @@ namespace FMSK
                 return Result(CannotPerform);
             }
             Device.Total += amount;
+            Device.Save();
             return result;
         }
 
@@ -338,6 +391,7 @@ namespace FMSK
             {
                 Device.Closures++;
                 Device.DaySales = 0;
+                Device.Save();
             }
             return result;
         }
