@@ -31,7 +31,7 @@ namespace PrireTia
         public delegate void TraceEventHandler(TraceEventPars pars);
         public static event TraceEventHandler TraceEvent;
 
-        public enum TraceEventType { Info, Error, Warning, Verbose }
+        public enum TraceEventType { Error = 1, Warning, Info, Verbose }
 
         public class TraceEventPars
         {
@@ -296,8 +296,20 @@ namespace PrireTia
         private PrireTiaSendResult Store(DataMessage message, MessageStamp stamp, EMessageType type, PrireTiaWebClientResponse answer, PrireTiaPrintOptions print, string printer)
         {
             decimal amount = string.IsNullOrEmpty(message.amount) ? 0 : MessageUtils.getDecimalFromString(message.amount);
+            stamp.SetReceiptType(ReceiptType(message));
             stamp.Amount = amount;
-            stamp.Total_P1 += amount;
+            var paid = new decimal[5];
+            if (message.payments.Count == 0)
+                paid[0] = amount;
+            foreach (var payment in message.payments)
+                paid[payment.Key - 1] += payment.Value;
+            stamp.Vydavok = string.IsNullOrEmpty(message.change) ? 0 : MessageUtils.getDecimalFromString(message.change);
+            stamp.Amount_P1 = paid[0]; stamp.Amount_P2 = paid[1]; stamp.Amount_P3 = paid[2]; stamp.Amount_P4 = paid[3]; stamp.Amount_P5 = paid[4];
+            stamp.Total_P1 += paid[0] - stamp.Vydavok;
+            stamp.Total_P2 += paid[1];
+            stamp.Total_P3 += paid[2];
+            stamp.Total_P4 += paid[3];
+            stamp.Total_P5 += paid[4];
             stamp.ExternalId = message.customerId ?? string.Empty;
             stamp.ErrorCode = answer == null ? 0 : answer.ErrorType;
             string html = Render(message, false);
@@ -322,6 +334,22 @@ namespace PrireTia
                 ErrorCode = answer != null && answer.ErrorType != 0 && answer.ErrorType != (int)PrireTiaErrorCode.WebClient.NetworkError ? answer.ErrorType : 0,
                 ErrorMessage = answer?.Message,
             };
+        }
+
+        /// <summary>The stamp's document type, from the eKasa code of the document (PD, ND, VK, VY, UF) or its kind.</summary>
+        private static EReceiptType ReceiptType(DataMessage message)
+        {
+            if (message.SpravaHlaseniaPolohy)
+                return EReceiptType.Poloha;
+            switch (message.receiptType)
+            {
+                case "PD": return EReceiptType.PokladnicnyDoklad;
+                case "ND": return EReceiptType.NeplatnyDoklad;
+                case "VK": return EReceiptType.Vklad;
+                case "VY": return EReceiptType.Vyber;
+                case "UF": return EReceiptType.UhradaFaktury;
+                default: return EReceiptType.Nedefinovany;
+            }
         }
 
         /// <summary>The documents kept offline (with their OKP only) that no later message registered.</summary>

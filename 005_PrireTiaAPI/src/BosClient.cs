@@ -68,6 +68,12 @@ internal sealed class BosClient
         this.JBId = JBID;
     }
 
+    /// <summary>The serial number the device registered with (its JB id).</summary>
+    public string DajSerioveCislo()
+    {
+        return this.JBId;
+    }
+
     public int GetTimeout()
     {
         return this.TimeoutMs;
@@ -193,6 +199,9 @@ internal sealed class BosClient
 
     public sealed class BosQueryRequest : BosConnector.BosSetDataRequest
     {
+        [JsonIgnore]
+        public string ContentType { get; set; }
+
         public BosQueryRequest()
         {
             this.ContentType = "application/json";

@@ -117,7 +117,7 @@ internal sealed class ChduExchangeMessage : PrireTia.CHDU.CorrectMessage
     public override byte[] GetBytes()
     {
         ServiceMessage message = new ServiceMessage();
-        message.Type = EMessageType.ExchangeChdu;
+        message.Type = (int)EMessageType.ExchangeChdu;
         message.Message = Message;
         return BConvert.GetObjectBytes(message);
     }

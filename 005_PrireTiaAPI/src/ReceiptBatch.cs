@@ -44,6 +44,14 @@ internal sealed class ReceiptBatch : List<DatedEntry>
         Add(entry);
     }
 
+    /// <summary>
+    /// A trace event: its type and text, as one line.
+    /// </summary>
+    public void Write(PrireTia.PrireTia.TraceEventType eventType, string message)
+    {
+        AddLine(eventType + "\t" + message);
+    }
+
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();

@@ -164,7 +164,7 @@ internal sealed class ReceiptFileProcessor
 
         // cislo faktury
         String nrFakt = reader.GetAttribute(StringResources.GetString(797360467));
-        if (!string.IsNullOrEmpty(nrFakt)) ((UhradaFakturyParams) (object) request).CisloFaktury = nrFakt;
+        if (!string.IsNullOrEmpty(nrFakt) && request is UhradaFakturyParams) ((UhradaFakturyParams) request).CisloFaktury = nrFakt;
 
 
         string stornoIC = reader.GetAttribute(StringResources.GetString(797360511));
@@ -401,7 +401,7 @@ internal sealed class ReceiptFileProcessor
 
 
                 // vytvorenie vystupneho suboru
-                if (!string.IsNullOrEmpty(pars.VystupnySubor))
+                if (!string.IsNullOrEmpty(pars.VystupnySubor) && status != null)
                 {
                     // vytvorenie vystupneho suboru
                     outputFile = BuildFileName(pars.VstupnySubor, pars.VystupnySubor, fcSID, status.OKP);

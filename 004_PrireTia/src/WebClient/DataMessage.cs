@@ -17,11 +17,17 @@ namespace PrireTia.WebClient
         public const string RECEIPT_ELEMENT = "ReceiptData";
         public const string LOCATION_ELEMENT = "LocationData";
         public const string ITEM_ELEMENT = "Item";
+        public const string PAYMENT_ELEMENT = "Payment";
+        public const string PRINT_PARAMS_ELEMENT = "PrintParams";
 
         public string receiptType, receiptId, receiptNumber, paragonNumber, invoiceNumber, customerId;
         public string dic, icDph, ico, cashRegisterCode, amount;
         public string taxFreeAmount, taxBaseBasic, taxBaseReduced, basicVatAmount, reducedVatAmount;
         public string issueDate, createDate;
+        /// <summary>The change given back, from the payments' element.</summary>
+        public string change;
+        /// <summary>The payments: type (1 to 5) and amount.</summary>
+        public List<KeyValuePair<int, decimal>> payments = new List<KeyValuePair<int, decimal>>();
         public string okp, pkp;
         public string streetName, buildingNumber, propertyRegistrationNumber, municipality, postalCode, axisX, axisY, locationOther;
         public bool blank;
@@ -46,6 +52,34 @@ namespace PrireTia.WebClient
             }
             foreach (XmlElement element in root.GetElementsByTagName(ITEM_ELEMENT))
                 items.Add(new ReceiptItem(element));
+            foreach (XmlElement element in root.GetElementsByTagName(PAYMENT_ELEMENT))
+            {
+                change = ((XmlElement)element.ParentNode).GetAttribute("change");
+                payments.Add(new KeyValuePair<int, decimal>(int.Parse(element.GetAttribute("type")), MessageUtils.getDecimalFromString(element.GetAttribute("amount"))));
+            }
+            PrintParams = ReadPrintParams(root) ?? PrintParams;
+        }
+
+        /// <summary>The print parameters an element holds in its PrintParams child, or null.</summary>
+        internal static PrintParams ReadPrintParams(XmlElement element)
+        {
+            foreach (XmlNode child in element.ChildNodes)
+                if (child.LocalName == PRINT_PARAMS_ELEMENT)
+                    return (PrintParams)new System.Xml.Serialization.XmlSerializer(typeof(PrintParams), new System.Xml.Serialization.XmlRootAttribute(PRINT_PARAMS_ELEMENT)).Deserialize(new XmlNodeReader(child));
+            return null;
+        }
+
+        internal static void WritePrintParams(XmlElement element, PrintParams printParams)
+        {
+            if (printParams == null || printParams.Count == 0)
+                return;
+            var text = new StringWriter();
+            var namespaces = new System.Xml.Serialization.XmlSerializerNamespaces();
+            namespaces.Add(string.Empty, string.Empty);
+            new System.Xml.Serialization.XmlSerializer(typeof(PrintParams), new System.Xml.Serialization.XmlRootAttribute(PRINT_PARAMS_ELEMENT)).Serialize(text, printParams, namespaces);
+            var document = new XmlDocument();
+            document.LoadXml(text.ToString());
+            element.AppendChild(element.OwnerDocument.ImportNode(document.DocumentElement, true));
         }
 
         /// <summary>The document a CHDU message keeps: its request, and the UID and OKP of its stamp and response.</summary>
@@ -131,6 +165,20 @@ namespace PrireTia.WebClient
                 foreach (ReceiptItem item in items)
                     list.AppendChild(item.ToXml(document));
             }
+            if (payments.Count > 0)
+            {
+                XmlElement list = document.CreateElement("Payments");
+                root.AppendChild(list);
+                list.SetAttribute("change", change ?? "0");
+                foreach (var payment in payments)
+                {
+                    XmlElement element = document.CreateElement(PAYMENT_ELEMENT);
+                    element.SetAttribute("type", payment.Key.ToString());
+                    element.SetAttribute("amount", payment.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    list.AppendChild(element);
+                }
+            }
+            WritePrintParams(root, PrintParams);
             return document.OuterXml;
         }
     }
@@ -153,6 +201,7 @@ namespace PrireTia.WebClient
                 if (field != null && field.FieldType == typeof(string))
                     field.SetValue(this, attribute.Value);
             }
+            PrintParams = DataMessage.ReadPrintParams(element) ?? PrintParams;
         }
 
         internal XmlElement ToXml(XmlDocument document)
@@ -164,6 +213,7 @@ namespace PrireTia.WebClient
                 if (!string.IsNullOrEmpty(value))
                     element.SetAttribute(field.Name, value);
             }
+            DataMessage.WritePrintParams(element, PrintParams);
             return element;
         }
     }

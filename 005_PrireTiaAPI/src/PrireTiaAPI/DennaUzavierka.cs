@@ -3,6 +3,7 @@ using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Globalization;
+using PrireTia;
 using PrireTia.Print;
 
 namespace PrireTiaAPI
@@ -37,26 +38,26 @@ namespace PrireTiaAPI
         [XmlElement("PU")]
         public Int64 PredchadzajucaUzavierka { get; set; }
         [XmlElement("ZostP")]
-        public double PociatocnyZostatok { get; set; }
+        public decimal PociatocnyZostatok { get; set; }
         [XmlElement("ZostP2")]
-        public double PociatocnyZostatok_P2 { get; set; }
+        public decimal PociatocnyZostatok_P2 { get; set; }
         [XmlElement("ZostP3")]
-        public double PociatocnyZostatok_P3 { get; set; }
+        public decimal PociatocnyZostatok_P3 { get; set; }
         [XmlElement("ZostP4")]
-        public double PociatocnyZostatok_P4 { get; set; }
+        public decimal PociatocnyZostatok_P4 { get; set; }
         [XmlElement("ZostP5")]
-        public double PociatocnyZostatok_P5 { get; set; }
+        public decimal PociatocnyZostatok_P5 { get; set; }
 
         [XmlElement("ZostK")]
-        public double KonecnyZostatok { get; set; }
+        public decimal KonecnyZostatok { get; set; }
         [XmlElement("ZostK2")]
-        public double KonecnyZostatok_P2 { get; set; }
+        public decimal KonecnyZostatok_P2 { get; set; }
         [XmlElement("ZostK3")]
-        public double KonecnyZostatok_P3 { get; set; }
+        public decimal KonecnyZostatok_P3 { get; set; }
         [XmlElement("ZostK4")]
-        public double KonecnyZostatok_P4 { get; set; }
+        public decimal KonecnyZostatok_P4 { get; set; }
         [XmlElement("ZostK5")]
-        public double KonecnyZostatok_P5 { get; set; }
+        public decimal KonecnyZostatok_P5 { get; set; }
         [XmlElement("DatumNeprD")]
         public DateTime DatumPrvehoNeprihlDokladu { get; set; }
         [XmlElement("PocetP")]
@@ -93,8 +94,8 @@ namespace PrireTiaAPI
             // Per-currency totals are printed only when a payment configuration is given.
             if (PaymentConfig != null)
             {
-                var platidla1 = new Dictionary<string, double>();
-                var platidla2 = new Dictionary<string, double>();
+                var platidla1 = new Dictionary<string, decimal>();
+                var platidla2 = new Dictionary<string, decimal>();
                 // Payment types 1 to 5 are mapped to their balance fields by position.
                 for (int i = 1; i <= 5; i++)
                 {
@@ -106,8 +107,8 @@ namespace PrireTiaAPI
                         if (!platidla1.ContainsKey(pd.Currency))
                         {
                             // Both dictionaries always gain keys together, so they stay in step.
-                            platidla1.Add(pd.Currency, 0.00);
-                            platidla2.Add(pd.Currency, 0.00);
+                            platidla1.Add(pd.Currency, 0m);
+                            platidla2.Add(pd.Currency, 0m);
                         }
                         switch (i)
                         {

@@ -1,5 +1,4 @@
 #pragma warning disable 1591 // thanks, but we don't need documentation for this class
-using CHDUTypes;
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -117,6 +116,21 @@ namespace PrireTiaAPI
                 this.Pocet_P4 += (ms.Amount_P4 != 0) ? 1 : 0;
                 this.Pocet_P5 += (ms.Amount_P5 != 0) ? 1 : 0;
             }
+        }
+
+        internal void AddPayment(PrireTia.CHDU.MessageStamp ms)
+        {
+            CountNonZeroAmounts(ms);
+        }
+
+        internal void addStamp(PrireTia.CHDU.MessageStamp ms)
+        {
+            AddPayment(ms);
+        }
+
+        internal void prAddCount(PrireTia.CHDU.MessageStamp ms)
+        {
+            AddPayment(ms);
         }
     }
 }

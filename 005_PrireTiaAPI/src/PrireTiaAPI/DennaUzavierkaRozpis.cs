@@ -1,4 +1,5 @@
 using System;
+using PrireTia;
 using PrireTia.Print;
 using System.Globalization;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml.Serialization;
 using PrireTia;
-using PrireTia.Print.PrintSettings;
+using static PrireTia.Print.PrintSettings;
 
 namespace PrireTiaAPI
 {

@@ -4,7 +4,7 @@ namespace PrireTiaAPI
 
     /// <summary>
     /// Counts of unsent receipts and items, and the date of the oldest message; public read-only,
-    /// set only through the private setters.
+    /// set only through the protected setters.
     /// </summary>
     public class NeodoslaneStatus : TaxisStatus
     {
@@ -20,7 +20,7 @@ namespace PrireTiaAPI
             }
         }
 
-        private void SetPocetDokladov(int value)
+        protected void SetPocetDokladov(int value)
         {
             this.pocetDokladov = value;
         }
@@ -33,7 +33,7 @@ namespace PrireTiaAPI
             }
         }
 
-        private void SetPocetPoloh(int value)
+        protected void SetPocetPoloh(int value)
         {
             this.pocetPoloh = value;
         }
@@ -46,7 +46,7 @@ namespace PrireTiaAPI
             }
         }
 
-        private void SetDatumNajstarsejSpravy(DateTime value)
+        protected void SetDatumNajstarsejSpravy(DateTime value)
         {
             this.datumNajstarsejSpravy = value;
         }

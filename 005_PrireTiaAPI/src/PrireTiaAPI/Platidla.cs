@@ -73,7 +73,7 @@ namespace PrireTiaAPI
         /// capped at the sum of payment types that allow change. A negative total must match
         /// exactly. If validate is false, nothing is thrown and no change is set.
         /// </summary>
-        internal void ApplyPayments(bool validate, decimal total, string mode, PrireTia.Print.PrintSettings.PaymentDefs paymentDefs)
+        internal void ApplyPayments(bool validate, decimal total, string mode, global::PrireTia.Print.PrintSettings.PaymentDefs paymentDefs)
         {
             decimal sum = 0m;
             decimal changeAllowed = 0m;
@@ -99,7 +99,7 @@ namespace PrireTiaAPI
                 }
                 usedTypes[index] = true;
 
-                PrireTia.Print.PrintSettings.PaymentDef paymentDef = null;
+                global::PrireTia.Print.PrintSettings.PaymentDef paymentDef = null;
                 if (paymentDefs != null)
                 {
                     paymentDef = paymentDefs.GetPayment((int)platidlo.Typ);

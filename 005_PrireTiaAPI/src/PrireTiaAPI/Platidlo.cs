@@ -90,7 +90,7 @@ namespace PrireTiaAPI
         /// against the payment definition; then any missing one of Kurz or Hodnota is derived. If
         /// both are given, they are left as they are.
         /// </summary>
-        internal void ApplyRounding(bool validate, string mode, PrireTia.Print.PrintSettings.PaymentDef paymentDef)
+        internal void ApplyRounding(bool validate, string mode, global::PrireTia.Print.PrintSettings.PaymentDef paymentDef)
         {
             if (!this.HodnotaM.HasValue)
             {
@@ -114,9 +114,9 @@ namespace PrireTiaAPI
                 }
             }
 
-            if (paymentDef != null && PrireTia.WebClient.MessageUtils.getDecimalPlaces(this.HodnotaM.Value) > paymentDef.DecimalPlaces)
+            if (paymentDef != null && global::PrireTia.WebClient.MessageUtils.getDecimalPlaces(this.HodnotaM.Value) > paymentDef.DecimalPlaces)
             {
-                throw new PrireTiaException(-1, string.Format(StringResources.GetString(797374719), PrireTia.WebClient.MessageUtils.getDecimalPlaces(this.HodnotaM.Value), paymentDef.DecimalPlaces, (int)this.Typ));
+                throw new PrireTiaException(-1, string.Format(StringResources.GetString(797374719), global::PrireTia.WebClient.MessageUtils.getDecimalPlaces(this.HodnotaM.Value), paymentDef.DecimalPlaces, (int)this.Typ));
             }
 
             if (!this.Kurz.HasValue && !this.Hodnota.HasValue)

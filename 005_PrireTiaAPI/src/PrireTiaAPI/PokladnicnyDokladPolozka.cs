@@ -4,6 +4,7 @@ namespace PrireTiaAPI
     using System.Globalization;
     using System.Xml;
     using System.Xml.Serialization;
+    using PrireTia;
 
     [XmlRoot("Polozka")]
     public class PokladnicnyDokladPolozka

@@ -7,7 +7,7 @@ using System.Xml;
 using System.IO;
 using System.Threading;
 using System.Net;
-using Talterix.BosConnector;
+using static Talterix.BosConnector;
 using PrireTia;
 using System.Timers;
 
@@ -468,7 +468,7 @@ namespace PrireTiaAPI
             PrireTiaStatusResult st = prireTia.GetStatus();
             if (!st.ExistsAU)
             {
-                new PrireTiaAPIException("Na pokladnici nebola vykonana inicializacia pouzivatelskym kluc. taxis. Nie je mozne vykonat inicializaciu licencneho kluca pokym na pokladnici nebude inicializacny kluc.");
+                throw new PrireTiaAPIException("Na pokladnici nebola vykonana inicializacia pouzivatelskym kluc. taxis. Nie je mozne vykonat inicializaciu licencneho kluca pokym na pokladnici nebude inicializacny kluc.");
             }
 
             TaxisStatus tst = CheckClock(true);
@@ -489,12 +489,12 @@ namespace PrireTiaAPI
                 nsm.AddNamespace("nsInitialisation", "http://schemas.datacontract.org/2004/07/Talterix.BosConnector");
                 XmlNode xnDic = xd.SelectSingleNode(@"/nsInitialisation:TaxNumerator/nsInitialisation:CompanyTIN", nsm);
                 XmlNode xnDkp = xd.SelectSingleNode(@"/nsInitialisation:TaxNumerator/nsInitialisation:RegistrationKey", nsm);
-                if (xnDic == null || xnDkp == null || string.IsNullOrEmpty(xnDic.Value) || string.IsNullOrEmpty(xnDkp.Value))
+                if (xnDic == null || xnDkp == null || string.IsNullOrEmpty(xnDic.InnerText) || string.IsNullOrEmpty(xnDkp.InnerText))
                 {
                     throw new PrireTiaSvcException("Neplatny format licencneho kluca");
                 }
-                dic = xnDic.Value;
-                dkp = xnDkp.Value;
+                dic = xnDic.InnerText;
+                dkp = xnDkp.InnerText;
             }
             catch (Exception ex)
             {
@@ -502,11 +502,11 @@ namespace PrireTiaAPI
             }
             if (!string.IsNullOrEmpty(st.DIC) && st.DIC != dic)
             {
-                new PrireTiaAPIException("Zadali ste iny DIC nez je na pokladnici.");
+                throw new PrireTiaAPIException("Zadali ste iny DIC nez je na pokladnici.");
             }
             if (!string.IsNullOrEmpty(st.DKP) && st.DKP != dkp)
             {
-                new PrireTiaAPIException("Zadali ste iny DIC nez je na pokladnici.");
+                throw new PrireTiaAPIException("Zadali ste iny DIC nez je na pokladnici.");
             }
 
             PrireTiaLicencia tdl = null;

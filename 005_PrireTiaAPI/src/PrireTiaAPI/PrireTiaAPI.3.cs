@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.Validation;
 using PrireTia.WebClient;
 
 using PrireTiaAPI.Common;

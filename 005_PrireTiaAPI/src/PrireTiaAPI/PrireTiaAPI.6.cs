@@ -5,16 +5,11 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.TaxReceipt;
-using PrireTia.MICR;
 using PrireTia.Print;
-using PrireTia.Print.PrintSettings;
-using PrireTia.Erp;
-using PrireTia.CisDb;
+using static PrireTia.Print.PrintSettings;
 using System.Linq;
 using PrireTia.WebClient;
 using System.Reflection;
-using PrireTia.Util;
 
 namespace PrireTiaAPI
 {

@@ -1,16 +1,14 @@
-using Talterix.BosConnector;
+using static Talterix.BosConnector;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using PrireTia.AU;
+using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.Doklady;
 using PrireTia.Print;
-using PrireTia.Print.PrintSettings;
+using static PrireTia.Print.PrintSettings;
 using static PrireTiaAPI.PrireTiaAPI;
 using PrireTia.WebClient;
-using PrireTia.TaxisServer;
 using System.IO.Compression;
 using System.Timers;
 using System.Diagnostics;
@@ -156,7 +154,7 @@ namespace PrireTiaAPI
                         {
                             subject = mDef.Subject;
                         }
-                        subject = prireTia.ReplaceVariables(subject, string.Empty, prParams?.printOptions, null);
+                        subject = prireTia.ReplaceVariables(subject, string.Empty, prParams, null);
                         return SendToBos(mDef.MailTo, subject, attName);
                     }
                 }
@@ -672,7 +670,7 @@ namespace PrireTiaAPI
                 {
                     if (traceEvent != null)
                     {
-                        return traceEvent.EventType;
+                        return (PrireTiaAPITraceEventType)traceEvent.EventType;
                     }
                     else
                     {

@@ -1,4 +1,4 @@
-using Talterix.BosConnector;
+using static Talterix.BosConnector;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -16,10 +16,8 @@ using PrireTiaAPI.Common;
 
 using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.CHDU.Messages;
 using PrireTia.Common;
 using PrireTia.WebClient;
-using PrireTia.CHDU.LowLevel;
 
 namespace PrireTiaAPI
 {
@@ -989,6 +987,12 @@ namespace PrireTiaAPI
         private BosSetDataResponse SendBosRequest(ChduAction pocetSended)
         {
             return this.SendBosRequestWithValue(pocetSended, 0, string.Empty);
+        }
+
+        /// <summary>A report of the unsent documents' state: refreshing the sending time is an activity, saving the state a heartbeat.</summary>
+        private BosSetDataResponse SendBosRequest(ReportMode mode)
+        {
+            return this.SendBosRequest(mode == ReportMode.SaveState ? ChduAction.Heartbeat : ChduAction.Activity);
         }
 
         private Talterix.BosConnector.BosSetDataResponse SendBosRequestWithValue(ChduAction pocetSended, double sumaSended, string KonIntIdentifikator)

@@ -1,7 +1,7 @@
 using System;
-using System.Data.SqlClient;
 using System.Configuration;
 using PrireTia;
+using PrireTia.CHDU;
 using System.Web;
 
 
@@ -147,7 +147,7 @@ namespace PrireTiaAPI
 
                     PrireTiaAPIWatchDogSvcSettings wdSvcSettings = null;
 
-                    PrireTiaAPIWatchDogMode wdMode = PrireTiaAPIWatchDogMode.Off;
+                    PrireTiaAPIWatchDogMode wdMode = PrireTiaAPIWatchDogMode.None;
                     if (!String.IsNullOrEmpty(ConfigurationSettings.AppSettings[PrireTiaAPIGlobals.ConstWatchDogMode]))
                     {
                         wdMode = (PrireTiaAPIWatchDogMode)Enum.Parse(typeof(PrireTiaAPIWatchDogMode), ConfigurationSettings.AppSettings[PrireTiaAPIGlobals.ConstWatchDogMode]);

@@ -1,6 +1,5 @@
 using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.Port;
 
 namespace PrireTiaAPI
 {

@@ -1,7 +1,6 @@
 using System;
 using PrireTia;
 using PrireTia.CHDU;
-using PrireTia.Port;
 
 namespace PrireTiaAPI
 {

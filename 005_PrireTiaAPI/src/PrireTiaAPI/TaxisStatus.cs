@@ -1,10 +1,6 @@
 using System;
 using PrireTia;
-using PrireTia.Port;
-using System.Web.Script.Serialization;
 using Newtonsoft.Json;
-using PrireTia.Exceptions;
-using System.Web.UI.DataVisualization.Charting;
 
 namespace PrireTiaAPI
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 
@@ -9,9 +10,13 @@ namespace PrireTiaAPI.Common
     /// </summary>
     public static class NetworkTime
     {
+        /// <summary>Application settings naming another time server and its UDP port (a run points them at 127.0.0.1).</summary>
+        public const string TIME_SERVER_SETTING = "PrireTiaAPI.TimeServer";
+        public const string TIME_SERVER_PORT_SETTING = "PrireTiaAPI.TimeServerPort";
+
         public static DateTime GetNetworkTime()
         {
-            return GetNetworkTime("pool.ntp.org");
+            return GetNetworkTime(ConfigurationSettings.AppSettings[TIME_SERVER_SETTING] ?? "pool.ntp.org");
         }
 
         public static DateTime GetNetworkTime(string ntpServer)
@@ -29,7 +34,7 @@ namespace PrireTiaAPI.Common
                 var addresses = Dns.GetHostEntry(ntpServer).AddressList;
 
                 //The UDP port number assigned to NTP is 123
-                var ipEndPoint = new IPEndPoint(addresses[0], 123);
+                var ipEndPoint = new IPEndPoint(addresses[0], Convert.ToInt32(ConfigurationSettings.AppSettings[TIME_SERVER_PORT_SETTING] ?? "123"));
 
                 //NTP uses UDP
                 using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))

@@ -1,0 +1,26 @@
+namespace PrireTiaAPI
+{
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Cash out: a document of its own type whose amount and payments are negative.
+    /// </summary>
+    [XmlRoot("Vyber")]
+    public class VyberParams : RegisterReceiptRequest
+    {
+        public VyberParams() : base(StringResources.GetString(797375279))
+        {
+        }
+
+        public double Suma
+        {
+            get { return this.aed(); }
+            set { this.pd(value); }
+        }
+
+        public override string GetRestAction()
+        {
+            return "Vyber";
+        }
+    }
+}
