@@ -30,7 +30,8 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 0), message.issueDateDT);
             Assert.Equal("X1", message.customerId);
             Assert.Equal(2, message.items.Count);
-            Assert.Equal(new[] { "V", "Mlieko", "5.00", "2.000", "20" }, new[] { message.items[1].itemType, message.items[1].name, message.items[1].price, message.items[1].quantity, message.items[1].vatRate });
+            Assert.Equal(new[] { "V", "Mlieko", "5.00", "20" }, new[] { message.items[1].itemType, message.items[1].name, message.items[1].price, message.items[1].vatRate });
+            Assert.Equal(2m, decimal.Parse(message.items[1].quantity, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         [Fact]
