@@ -18,9 +18,10 @@ namespace Tests
         internal const string Identity = "<identity><dic>2020123456</dic><icDph>SK2020123456</icDph>" +
             "<corporateBodyFullName>Obchod s.r.o.</corporateBodyFullName><cashRegisterCode>88812345678900001</cashRegisterCode></identity>";
 
-        private readonly string folder = TestSupport.NewFolder();
+        internal readonly string folder = TestSupport.NewFolder();
         private readonly Process[] standIns;
         private readonly global::PrireTiaAPI.PrireTiaAPI api = new global::PrireTiaAPI.PrireTiaAPI();
+        internal global::PrireTiaAPI.PrireTiaAPI Api => api;
 
         public PrireTiaApiTests()
         {
@@ -62,17 +63,18 @@ namespace Tests
             Assert.True(engine.SetIdentityData(Identity).OK);
         }
 
-        internal PrireTiaAPIInitResult Init()
+        internal PrireTiaAPIInitResult Init(Action<PrireTiaAPISettings> adjust = null)
         {
             Register();
-
-            return api.Init(new PrireTiaAPISettings
+            var settings = new PrireTiaAPISettings
             {
                 DKP = "88812345678900001",
                 Heslo = "heslo",
                 PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
                 ChduSettings = new PrireTiaApiChduSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeout = 5000 },
-            });
+            };
+            adjust?.Invoke(settings);
+            return api.Init(settings);
         }
 
         private static PokladnicnyDokladParams Receipt(params Platidlo[] payments)
@@ -114,15 +116,7 @@ namespace Tests
         public void SessionWritesItsTraceFile()
         {
             string trace = Path.Combine(folder, "trace", "api.log");
-            Register();
-            api.Init(new PrireTiaAPISettings
-            {
-                DKP = "88812345678900001",
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
-                TraceFile = trace,
-                TraceLevel = 4,
-                ChduSettings = new PrireTiaApiChduSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeout = 5000 },
-            });
+            Init(settings => { settings.TraceFile = trace; settings.TraceLevel = 4; });
             api.Close();
 
             Assert.Contains("Init API", File.ReadAllText(Directory.GetFiles(Path.GetDirectoryName(trace))[0]));

@@ -141,9 +141,13 @@ namespace PrireTia
             return PrireTiaKeyStore.LoadFromXml(message.Request, password);
         }
 
+        /// <summary>Stores the authentication data; the first that a CHDU gets starts it (its StartCHDU message, the opening of its first day).</summary>
         public PrireTiaInitResult SetAuthData(string xml, string password)
         {
-            return StoreData(EMessageType.AuthData, xml, () => PrireTiaKeyStore.LoadFromXml(xml, password));
+            PrireTiaInitResult result = StoreData(EMessageType.AuthData, xml, () => PrireTiaKeyStore.LoadFromXml(xml, password));
+            if (result.OK && LastMessage(EMessageType.StartCHDU) == null)
+                ChduDriver.WriteMessage(new ChduMessage { Stamp = ChduDriver.CreateMessageStamp() }, EMessageType.StartCHDU);
+            return result;
         }
 
         /// <summary>Replaces the authentication data: the new key store must open with its password.</summary>
@@ -440,7 +444,14 @@ namespace PrireTia
 
         public string GetLastMessageRequest(EMessageType[] types)
         {
-            return ChduDriver.ReadLastMessage(types)?.Request;
+            try
+            {
+                return ChduDriver.ReadLastMessage(types).Request;
+            }
+            catch (PrireTiaException e) when (e.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
+            {
+                return null;
+            }
         }
 
         public ChduMessage GetMessage(long blockId)
@@ -493,6 +504,13 @@ namespace PrireTia
         {
             if ((options != PrireTiaPrintOptions.ToPrinter && options != PrireTiaPrintOptions.All) || string.IsNullOrEmpty(printer) || html == null)
                 return;
+            if (Settings.CheckPrinterStatus != null)
+            {
+                var status = new CheckPrinterStatusEventArgs(printer);
+                Settings.CheckPrinterStatus(this, status);
+                if (!status.IsReady)
+                    throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.NoPrinterReady, status.Message);
+            }
             lastPrinter = printer;
             string text = print.ReplaceControls(print.FixHTML(html));
             using (var file = new FileStream(printer, FileMode.Append))

@@ -29,7 +29,6 @@ namespace PrireTia.CHDU
         _0F = 0x0F,
         /// <summary>A location registered offline.</summary>
         _11 = 0x11,
-        Obnovenie = 0x12,
         PeriodCloseTry = 0x13,
         ClosurePrint = 0x14,
         KRJLogin = 0x15,
@@ -56,6 +55,8 @@ namespace PrireTia.CHDU
         Zlava2 = 0x29,
 
         // The same types under the API's names.
+        /// <summary>The CHDU's start: the opening of its first day.</summary>
+        Obnovenie = StartCHDU,
         DennaUzavierka = FinancialStatement,
         PeriodClose = TurnsFinancialStatement,
         MsgCorrection = CorrectedMessage,
