@@ -30,15 +30,16 @@ namespace PrireTiaAPI
         public const string ConstFsServiceTimeout = "FsServiceTimeout";
         public const string ConstCheckAU = "CheckAU";
 
-        public const string DefaultPrintTemplatesPath = "~/Templates";
+        public const string DefaultPrintTemplatesPath = "~/bin/templates";
         public const string DefaultChduConfigFile = "~/App_Data/Chdu.config";
 
-        // The module compares these with the lower-cased request path.
+        // The module compares these with the lower-cased request path; the pages' own paths must
+        // not hold RestUrl, or the module would route (or refuse) them as REST addresses.
         public const string RestUrl = "/rest";
         public const string ResetActionUrlHelp = "help";
         public const string SiteHelp = "~/Help.aspx";
-        public const string SiteProcessorRestApi = "~/RestProcessor.aspx?action=";
-        public const string SiteRestConfiguration = "~/RestConfiguration.aspx";
+        public const string SiteProcessorRestApi = "~/Processor.aspx?action=";
+        public const string SiteRestConfiguration = "~/Configuration.aspx";
 
         // REST actions of the parameter classes (the API's method names, as PostRestRequest sends them).
         public const string RestActionInfo = "GetDokladInfo";
