@@ -25,14 +25,20 @@ namespace Tests
 
         public PrireTiaApiTests()
         {
-            string data = Path.Combine(folder, "chdu.dat");
-            File.WriteAllText(data, "serial CHDU-0042\nfiscal 88812345\n");
             standIns = new[]
             {
-                Start(Path.Combine(TestSupport.OutputDir, "chdu"), "\"" + Path.Combine(folder, "COM9") + "\" \"" + data + "\""),
+                StartChdu(folder),
                 Start(Path.Combine(TestSupport.OutputDir, "timeserver"), ConfigurationManager.AppSettings[NetworkTime.TIME_SERVER_PORT_SETTING]),
                 Start("mono", "\"" + Path.Combine(TestSupport.OutputDir, "BosPortal.exe") + "\" " + new Uri(ConfigurationManager.AppSettings[DefsAPI.PORTAL_URL_SETTING]).Port),
             };
+        }
+
+        /// <summary>The CHDU stand-in on a pty linked as COM9 in the folder, with its data file beside it.</summary>
+        internal static Process StartChdu(string folder)
+        {
+            string data = Path.Combine(folder, "chdu.dat");
+            File.WriteAllText(data, "serial CHDU-0042\nfiscal 88812345\n");
+            return Start(Path.Combine(TestSupport.OutputDir, "chdu"), "\"" + Path.Combine(folder, "COM9") + "\" \"" + data + "\"");
         }
 
         internal static Process Start(string file, string arguments)

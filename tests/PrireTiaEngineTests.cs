@@ -15,8 +15,7 @@ namespace Tests
     /// </summary>
     public class PrireTiaEngineTests : IDisposable
     {
-        private const string Identity = "<identity><dic>2020123456</dic><icDph>SK2020123456</icDph>" +
-            "<corporateBodyFullName>Obchod s.r.o.</corporateBodyFullName><cashRegisterCode>88812345678900001</cashRegisterCode></identity>";
+        private const string Identity = PrireTiaApiTests.Identity;
 
         private readonly string folder = TestSupport.NewFolder();
         private readonly Process device;
@@ -24,14 +23,7 @@ namespace Tests
 
         public PrireTiaEngineTests()
         {
-            string data = Path.Combine(folder, "chdu.dat");
-            File.WriteAllText(data, "serial CHDU-0042\nfiscal 88812345\n");
-            device = Process.Start(new ProcessStartInfo(Path.Combine(TestSupport.OutputDir, "chdu"), "\"" + Path.Combine(folder, "COM9") + "\" \"" + data + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            Assert.StartsWith("ready ", device.StandardOutput.ReadLine());
+            device = PrireTiaApiTests.StartChdu(folder);
         }
 
         public void Dispose()
