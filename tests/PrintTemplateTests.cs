@@ -12,7 +12,7 @@ namespace Tests
 	/// </summary>
 	public class PrintTemplateTests
 	{
-		private static readonly string Templates = Path.Combine(TestSupport.OutputDir, "templates");
+		private static readonly string Templates = Path.Combine(TestSupport.OutputDir, "Templates");
 
 		private static readonly IdentityData Payer = new IdentityData(
 			"<identity><dic>2020123456</dic><icDph>SK2020123456</icDph><corporateBodyFullName>Obchod s.r.o.</corporateBodyFullName>" +

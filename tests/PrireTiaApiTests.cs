@@ -56,7 +56,7 @@ namespace Tests
             var engine = new Engine();
             Assert.True(engine.Initialize(new PrireTia.Settings
             {
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 ChduSettings = new PrireTia.CHDU.ChduDriverSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeOut = 5000 },
             }).OK);
             Assert.True(engine.SetIdentityData(Identity).OK);
@@ -70,7 +70,7 @@ namespace Tests
             {
                 DKP = "88812345678900001",
                 Heslo = "heslo",
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 ChduSettings = new PrireTiaApiChduSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeout = 5000 },
             });
         }
@@ -82,6 +82,59 @@ namespace Tests
             receipt.PridajPolozku(new PokladnicnyDokladPolozka(PokladnicnyDokladTypPolozky.K) { Nazov = "Mlieko", Cena = 5, Pocet = 2, SadzbaDPH = 20 });
             receipt.Platidla = new Platidla { PouzitePlatidla = payments };
             return receipt;
+        }
+
+        /// <summary>
+        /// A script on the model PrireTia_eKasa, behind the expiry check (FiscalBatchProcessingTests.RunScript).
+        /// The driver passes only DKP and Heslo; the CHDU's line is the application setting Port, COM9,
+        /// which Mono resolves in the working folder: this test's folder holds the CHDU stand-in's link.
+        /// </summary>
+        private static FiscalBatchProcessingTests.Run OnPrireTiaEKasa(string workingFolder, params string[] records)
+        {
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = workingFolder;
+            try { return FiscalBatchProcessingTests.RunScript(FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa, new[] { "DKP = 88812345678900001", "Heslo = heslo" }, records); }
+            finally { Environment.CurrentDirectory = current; }
+        }
+
+        /// <summary>The GUI's cash-in reaches the engine, whose licence check refuses it: the driver returns that code with its text.</summary>
+        [Fact]
+        public void CashInScriptOnPrireTiaEKasaComesBackWithTheLicenceRefusal()
+        {
+            Register();
+
+            FiscalBatchProcessingTests.Run run = OnPrireTiaEKasa(folder, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
+
+            Assert.Equal((int)PrireTia.PrireTiaErrorCode.Chdu.UndefinedLicense, run.Result);
+            Assert.Equal("4030: Unknown error !", run.Message);
+            Assert.Equal(string.Empty, run.Uid);
+        }
+
+        /// <summary>
+        /// The daily closure is made from the CHDU's documents of a past day; a CHDU that holds none
+        /// (no document passes the licence check) has no closure to print.
+        /// </summary>
+        [Fact]
+        public void DailyClosureScriptOnPrireTiaEKasaFindsNoDocumentsToClose()
+        {
+            Register();
+            long used = Engine.ChduDriver.GetUsedBlockCount();
+
+            FiscalBatchProcessingTests.Run run = OnPrireTiaEKasa(folder, "EOD\tZ");
+
+            Assert.Equal(4022, run.Result);
+            Assert.Equal("4022: Unknown error !", run.Message);
+            Assert.Equal(used, Engine.ChduDriver.GetUsedBlockCount());
+        }
+
+        /// <summary>Without the CHDU on its line the API's Init throws, which the driver reports as its exception code.</summary>
+        [Fact]
+        public void ScriptOnPrireTiaEKasaWithoutTheChduComesBackWithTheDriversError()
+        {
+            FiscalBatchProcessingTests.Run run = OnPrireTiaEKasa(TestSupport.NewFolder(), "EOD\tZ");
+
+            Assert.Equal(-2, run.Result);
+            Assert.Equal("Zlé vstupné hodnoty !", run.Message);
         }
 
         /// <summary>
@@ -118,7 +171,7 @@ namespace Tests
             api.Init(new PrireTiaAPISettings
             {
                 DKP = "88812345678900001",
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 TraceFile = trace,
                 TraceLevel = 4,
                 ChduSettings = new PrireTiaApiChduSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeout = 5000 },

@@ -46,7 +46,7 @@ namespace Tests
             return engine.Initialize(new Settings
             {
                 DKP = "88812345678900001",
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 ChduSettings = new ChduDriverSettings { PortName = Path.Combine(folder, port), PortReadTimeOut = 5000 },
             });
         }

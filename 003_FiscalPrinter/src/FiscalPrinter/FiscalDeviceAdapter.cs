@@ -173,9 +173,7 @@ namespace FiscalPrinter
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa:
-#if PRIRETIA_EKASA
 					this.m_fiscalPrinter = (object)new FiscalPrinterDriver5(this.m_logger);
-#endif
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Pegas:

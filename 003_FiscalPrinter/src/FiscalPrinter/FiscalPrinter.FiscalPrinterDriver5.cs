@@ -795,6 +795,56 @@ namespace FiscalPrinter
                 return ResultError;
             }
         }
+
+        /// <summary>
+        /// The state is the API's status, read as GetErrorStatus reads it, and the device time is
+        /// the PC clock, as ReadDateTime serves it. The driver is open once Init has made the API
+        /// ready.
+        /// </summary>
+        public int GetStatus()
+        {
+            return this.GetErrorStatus();
+        }
+
+        public int GetVersion()
+        {
+            logger.Log("GetFiscalPrinterState()", TerminalMode.Extended, LogSource);
+
+            return this.GetErrorStatus();
+        }
+
+        public bool GetIsOpen()
+        {
+            return driver != null && driver.Ready;
+        }
+
+        public DateTime GetDeviceTime()
+        {
+            return DateTime.Now;
+        }
+
+        public int ResetDevice()
+        {
+            logger.Log("ResetPrinter()", TerminalMode.Extended, LogSource);
+
+            logger.Log("Error ResetPrinter(): NotImplemented !", TerminalMode.Extended, LogSource);
+
+            return ResultOk;
+        }
+
+        /// <summary>
+        /// The payment type is the number a payment call passes (TypPlatidla 1 to 5); no name maps
+        /// to one, so the result is 0, no payment number.
+        /// </summary>
+        public int MapPaymentType(String paymentName)
+        {
+            logger.Log("GetPaymentNum(\"" + paymentName + "\")", TerminalMode.Extended, LogSource);
+
+            logger.Log("Error GetPaymentNum(): NotImplemented !", TerminalMode.Extended, LogSource);
+
+            return ResultOk;
+        }
+
         /// <summary>
         /// Maps a code to display text without touching the device, so it works even before
         /// Connect2. errorText is never null; unknown codes get the number followed by ": Unknown

@@ -1,15 +1,17 @@
+using System.Configuration;
 using PrireTia.CHDU;
 
 namespace PrireTiaAPI
 {
     /// <summary>
     /// The CHDU's settings as the API takes them; PrireTiaAPISettings.BuildDriverSettings copies
-    /// them into the engine's ChduDriverSettings.
+    /// them into the engine's ChduDriverSettings. The port defaults to the application setting
+    /// that the REST module reads it from (Port), for a caller that passes only DKP and Heslo.
     /// </summary>
     public class PrireTiaApiChduSettings
     {
         public string ConfigFile { get; set; }
-        public string PortName { get; set; }
+        public string PortName { get; set; } = ConfigurationManager.AppSettings[PrireTiaAPIGlobals.ConstPort];
         public int PortReadTimeout { get; set; }
         public int PortReadMode { get; set; }
         public string BackupPath { get; set; }
