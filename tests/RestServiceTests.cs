@@ -38,7 +38,7 @@ namespace Tests
             var engine = new Engine();
             Assert.True(engine.Initialize(new PrireTia.Settings
             {
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 ChduSettings = new PrireTia.CHDU.ChduDriverSettings { PortName = Path.Combine(folder, "COM9"), PortReadTimeOut = 5000 },
             }).OK);
             Assert.True(engine.SetIdentityData(PrireTiaApiTests.Identity).OK);
@@ -56,7 +56,7 @@ namespace Tests
                 DKP = "88812345678900001",
                 DIC = "2020123456",
                 Heslo = "heslo",
-                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "templates"),
+                PrintTemplatesPath = Path.Combine(TestSupport.OutputDir, "Templates"),
                 ChduSettings = new PrireTiaApiChduSettings { PortName = Path.Combine(folder, "COM9"), RepairChduMode = PrireTia.CHDU.ERepairChduMode.AllMessage, CheckExecutingCommand = true },
                 KontrolovatHodnotyPlatidiel = true,
                 AutoLoginOfflineDocuments = true,

@@ -30,7 +30,7 @@ namespace PrireTiaAPI
         public const string ConstFsServiceTimeout = "FsServiceTimeout";
         public const string ConstCheckAU = "CheckAU";
 
-        public const string DefaultPrintTemplatesPath = "~/bin/templates";
+        public const string DefaultPrintTemplatesPath = "~/bin/Templates";
         public const string DefaultChduConfigFile = "~/App_Data/Chdu.config";
 
         // The module compares these with the lower-cased request path; the pages' own paths must
