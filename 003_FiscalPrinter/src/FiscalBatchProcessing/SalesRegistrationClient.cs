@@ -99,7 +99,7 @@ namespace FiscalBatchProcessing
                 m_Režim = (p_RežimBežný == true) ? (Rezim.BEZNY) : (Rezim.ZJEDNODUSENY);
 
                 // Režim overovania
-                m_Overenie = (p_MÓD_Overenie == true) ? (Overeni.OVEROVACI) : (Overeni.NORMALNI);
+                m_Overenie = (p_MÓD_Overenie == true) ? (Overeni.OVEROVACI) : (Overeni.OSTRY);
 
                 // Testovacie/Produkčné prostredie
                 m_Produkčný = p_MÓD_Produkčný;

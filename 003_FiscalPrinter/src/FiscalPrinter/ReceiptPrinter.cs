@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using FiscalBatchProcessing;
 
 namespace FiscalPrinter
 {
@@ -10,6 +14,10 @@ namespace FiscalPrinter
     /// a sale/return, SendPluRecord, SendPluNumber and SendDepartmentPrice add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
+    /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
+    /// through SalesRegistrationClient, set up from the EET_ lines at Connect2. Every registered or
+    /// failed sale is written to FiscalBatchProcessing.eet beside the program, one line a sale:
+    /// number, date, total, BKP, PKP, FIK (empty while it waits), error code and text.
     /// </summary>
     internal class ReceiptPrinter : FiscalDeviceAdapter.IFiscalDevice
     {
@@ -17,6 +25,7 @@ namespace FiscalPrinter
         private const int ResultBadParameter = -1;
         private const int ResultNotSupported = -2;
         private const int ResultNoDocument = -3;
+        private const int ResultEetError = -4;
 
         private const string LogSource = "Printer";
 
@@ -24,6 +33,10 @@ namespace FiscalPrinter
         private readonly ReceiptBuilder store;
         private int deviceNumber;
         private bool documentOpen;
+        private bool saleOpen;
+        private SalesRegistrationClient eet;
+        private string eetError = string.Empty;
+        private readonly string eetFile = Path.ChangeExtension(typeof(ReceiptPrinter).Assembly.Location, ".eet");
 
         public ReceiptPrinter(Logger logger, ReceiptBuilder store)
         {
@@ -46,6 +59,7 @@ namespace FiscalPrinter
                 case ResultBadParameter: Message = "Nesprávny vstupný parameter !"; break;
                 case ResultNotSupported: Message = "Funkcia nie je podporovaná !"; break;
                 case ResultNoDocument: Message = "Doklad nie je otvorený !"; break;
+                case ResultEetError: Message = eetError; break;
                 default: Message = Code.ToString() + ": Unknown error !"; break;
             }
         }
@@ -56,7 +70,35 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int Connect2(List<string> Message) { return ResultOk; }
+        /// <summary>
+        /// Without the EET component nothing is set up. With it, the EET_ lines give the
+        /// parameters of Inicializovať (EET_DIC, EET_Prevadzka, EET_Pokladna, EET_Certifikat:
+        /// the serial number; EET_RezimBezny and EET_Produkcny "on" by default, EET_Overenie
+        /// "off"; EET_Timeout in ms) and EET_Server the address the requests go to instead of the
+        /// EET's own.
+        /// </summary>
+        public int Connect2(List<string> Message)
+        {
+            eet = null;
+            if (!Message.Any(line => line.IndexOf("Component = ", StringComparison.Ordinal) != -1 && line.IndexOf("EET", StringComparison.Ordinal) != -1))
+            {
+                return ResultOk;
+            }
+            EetRegisterRequest.ServerAddress = Setting(Message, "EET_Server", string.Empty);
+            int timeout;
+            int.TryParse(Setting(Message, "EET_Timeout", "5000"), out timeout);
+            eet = new SalesRegistrationClient();
+            if (!eet.Inicializovať(Setting(Message, "EET_RezimBezny", "on") == "on", Setting(Message, "EET_Produkcny", "on") == "on", Setting(Message, "EET_Overenie", "off") == "on",
+                Setting(Message, "EET_DIC", string.Empty), Setting(Message, "EET_Prevadzka", string.Empty), Setting(Message, "EET_Pokladna", string.Empty), Setting(Message, "EET_Certifikat", string.Empty), timeout))
+            {
+                eetError = eet.Vrátiť_ChybaPopis();
+                logger.Log("EET: " + eet.Vrátiť_ChybaKód() + " " + eetError, TerminalMode.Standard, LogSource);
+                eet = null;
+                return ResultEetError;
+            }
+            return ResultOk;
+        }
+
         public int Disconnect2() { return ResultOk; }
 
         public int GetDeviceFlag(out bool AvailabilityPresent)
@@ -65,8 +107,8 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int OpenOnlineSession(string Code) { return Begin("Pokladničný doklad", Code); }
-        public int OpenOnlineSession2(string Code) { return Begin("Vrátenie", Code); }
+        public int OpenOnlineSession(string Code) { return Begin("Pokladničný doklad", Code, true); }
+        public int OpenOnlineSession2(string Code) { return Begin("Vrátenie", Code, true); }
         public int ReadItemByCode(string Code) { return Begin("Vklad", Code); }
         public int ReadText(string Code) { return Begin("Výber", Code); }
         public int CloseOnlineSession(string Code) { return Begin("Úhrada faktúry", Code); }
@@ -113,7 +155,9 @@ namespace FiscalPrinter
         public int OpenDrawer3(string X_J_Data) { return ClearSale(0, X_J_Data); }
 
         /// <summary>
-        /// Ends the open document. A software printer gives no UID, OKP or QR code.
+        /// Ends the open document. A software printer gives no UID, OKP or QR code. With EET a sale
+        /// is registered and gets its FIK, PKP and BKP; one that fails keeps its PKP and BKP and
+        /// waits in the file for the EET script.
         /// </summary>
         public int ReadVersionInfo(bool NeedToClose, out string NumZReport, out string DateTime, out string Version)
         {
@@ -123,6 +167,15 @@ namespace FiscalPrinter
             if (!documentOpen) return ResultNoDocument;
             documentOpen = false;
             logger.Log("EndFiscalReceipt()", TerminalMode.Extended, LogSource);
+            if (saleOpen && eet != null)
+            {
+                decimal total = store.Details.Items.Sum(item => item.UnitPrice + item.Adjustments.Sum(adjustment => adjustment.Amount));
+                string[] sale = Register(true, new[] { store.Details.StoreAddress, FormatDate(store.Details.IssuedAt), total.ToString("0.00", CultureInfo.InvariantCulture) });
+                store.Details.Footer.Phone = sale[5];
+                store.Details.Footer.Website = sale[4];
+                store.Details.Footer.Header = sale[3];
+                File.AppendAllText(eetFile, string.Join("\t", sale) + Environment.NewLine);
+            }
             return ResultOk;
         }
 
@@ -158,9 +211,51 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
+        /// <summary>
+        /// With EET: RepeatedEvidenceReceipts sends the waiting sales again (not as first sending)
+        /// and fails with the last EET error while any still waits; EvidenceIntervalReport
+        /// ("ddMMyyyy\tddMMyyyy") prints the registered sales of each day in the interval.
+        /// </summary>
         public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature Feature, string Parameter, out string Result)
         {
             Result = string.Empty;
+            if (eet == null) return ResultNotSupported;
+            List<string[]> sales = File.Exists(eetFile) ? File.ReadAllLines(eetFile).Select(line => line.Split('\t')).ToList() : new List<string[]>();
+            switch (Feature)
+            {
+                case enmSpecialFeature.RepeatedEvidenceReceipts:
+                    sales = sales.Select(sale => sale[5].Length == 0 ? Register(false, sale) : sale).ToList();
+                    File.WriteAllLines(eetFile, sales.Select(sale => string.Join("\t", sale)));
+                    string[] waiting = sales.LastOrDefault(sale => sale[5].Length == 0);
+                    eetError = waiting == null ? string.Empty : waiting[7];
+                    return waiting == null ? ResultOk : ResultEetError;
+                case enmSpecialFeature.EvidenceIntervalReport:
+                    string[] dates = Parameter.Split('\t');
+                    DateTime from, to;
+                    if (dates.Length != 2
+                        || !System.DateTime.TryParseExact(dates[0], "ddMMyyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out from)
+                        || !System.DateTime.TryParseExact(dates[1], "ddMMyyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out to))
+                    {
+                        return ResultBadParameter;
+                    }
+                    var days = new SortedDictionary<DateTime, clsDay>();
+                    foreach (string[] sale in sales.Where(sale => sale[5].Length != 0))
+                    {
+                        DateTime date = ParseDate(sale[1]).Date;
+                        if (date < from || date > to) continue;
+                        clsDay day;
+                        if (!days.TryGetValue(date, out day))
+                        {
+                            days[date] = day = new clsDay { eet_DátumPrijatiaTržby = date };
+                        }
+                        day.eet_CelkováČiastkaTržby += decimal.Parse(sale[2], CultureInfo.InvariantCulture);
+                        day.eet_CelkovýPočetÚčteniek++;
+                    }
+                    Begin("Intervalová uzávierka EET", from.ToString("dd.MM.yyyy") + " - " + to.ToString("dd.MM.yyyy"));
+                    documentOpen = false;
+                    store.Details.Memo = string.Join(Environment.NewLine, days.Values.Select(day => string.Format(CultureInfo.InvariantCulture, "{0:dd.MM.yyyy} {1} {2:0.00}", day.eet_DátumPrijatiaTržby, day.eet_CelkovýPočetÚčteniek, day.eet_CelkováČiastkaTržby)));
+                    return ResultOk;
+            }
             return ResultNotSupported;
         }
 
@@ -177,12 +272,42 @@ namespace FiscalPrinter
         /// <summary>
         /// Starts a new document in the store: its title, its id and the time it was printed.
         /// </summary>
-        private int Begin(string title, string id)
+        private int Begin(string title, string id, bool sale = false)
         {
             logger.Log("Begin(\"" + title + "\", \"" + id + "\")", TerminalMode.Extended, LogSource);
             store.Details = new ReceiptBuilder.ReceiptData { StoreName = title, StoreAddress = id, IssuedAt = DateTime.Now };
             documentOpen = true;
+            saleOpen = sale;
             return ResultOk;
+        }
+
+        /// <summary>
+        /// Registers a sale (number, date, total) with EET and returns its line of the file: the
+        /// three, then BKP, PKP, FIK, error code and text.
+        /// </summary>
+        private string[] Register(bool first, string[] sale)
+        {
+            string protocol;
+            eet.EvidovaťTržbu_Neplátca(first, sale[0], ParseDate(sale[1]), double.Parse(sale[2], CultureInfo.InvariantCulture), out protocol);
+            eetError = eet.Vrátiť_ChybaPopis();
+            logger.Log("EET " + sale[0] + ": " + eet.Vrátiť_ChybaKód() + " " + eetError + " FIK " + eet.Vrátiť_FIK(), TerminalMode.Standard, LogSource);
+            return new[] { sale[0], sale[1], sale[2], eet.Vrátiť_BKP(), eet.Vrátiť_PKP(), eet.Vrátiť_FIK(), eet.Vrátiť_ChybaKód().ToString(CultureInfo.InvariantCulture), eetError.Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ') };
+        }
+
+        private static string Setting(List<string> lines, string name, string value)
+        {
+            string line = lines.LastOrDefault(l => l.StartsWith(name + " = ", StringComparison.Ordinal));
+            return line == null ? value : line.Substring(name.Length + 3);
+        }
+
+        private static string FormatDate(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd'T'HH:mm:sszzz", CultureInfo.InvariantCulture);
+        }
+
+        private static DateTime ParseDate(string text)
+        {
+            return System.DateTime.ParseExact(text, "yyyy-MM-dd'T'HH:mm:sszzz", CultureInfo.InvariantCulture);
         }
     }
 }
