@@ -171,6 +171,13 @@ namespace Tests
             Assert.Equal(5001, sent.ErrorCode);
         }
 
+        /// <summary>The session refuses a DKP other than the cash register code of the device's identity data.</summary>
+        [Fact]
+        public void SessionWithAnotherDkpIsRefused()
+        {
+            Assert.Throws<PrireTiaAPIException>(() => Init(settings => settings.DKP = "88812345678900002"));
+        }
+
         [Fact]
         public void SessionWritesItsTraceFile()
         {

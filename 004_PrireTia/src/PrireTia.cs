@@ -99,7 +99,7 @@ namespace PrireTia
 
         public PrireTiaStatusResult GetStatus()
         {
-            var status = new PrireTiaStatusResult { OK = true, DKP = Settings.DKP };
+            var status = new PrireTiaStatusResult { OK = true };
             try
             {
                 status.ChduPortName = Settings.ChduSettings?.PortName;
@@ -117,7 +117,10 @@ namespace PrireTia
                 status.WriteSU = info.StartChduID != -1;
                 IdentityData id = status.ExistsIU ? GetIdentityData(false) : null;
                 if (id != null)
+                {
                     status.DIC = id.getDic();
+                    status.DKP = id.getCashRegisterCode();
+                }
             }
             catch (Exception e)
             {
