@@ -113,6 +113,8 @@ namespace PrireTia
                 status.ExistsAU = LastMessage(EMessageType.AuthData) != null;
                 status.ExistsIU = LastMessage(EMessageType.IdentityData) != null;
                 status.WriteAU = status.ExistsAU;
+                if (status.ExistsAU)
+                    status.ExpirationDate = KeyStoreExpiration();
                 status.WriteIU = status.ExistsIU;
                 status.WriteSU = info.StartChduID != -1;
                 IdentityData id = status.ExistsIU ? GetIdentityData(false) : null;
@@ -142,6 +144,19 @@ namespace PrireTia
                 throw new PrireTiaException((int)PrireTiaErrorCode.Chdu.MissingAuthData, "Missing authentication data.");
             }
             return PrireTiaKeyStore.LoadFromXml(message.Request, password);
+        }
+
+        /// <summary>When the stored key store expires, as the session's password opens it; MinValue where it doesn't.</summary>
+        private DateTime KeyStoreExpiration()
+        {
+            try
+            {
+                return GetKeyStore(Settings.KeyStorePassword, true)?.ExpirationDate ?? DateTime.MinValue;
+            }
+            catch (PrireTiaException)
+            {
+                return DateTime.MinValue;
+            }
         }
 
         /// <summary>Stores the authentication data; the first that a CHDU gets starts it (its StartCHDU message, the opening of its first day).</summary>
