@@ -432,12 +432,12 @@ namespace PrireTia
         #endregion
 
         #region CHDU queries
-        /// <summary>The last message of a type, or null where the CHDU holds none.</summary>
-        private static ChduMessage LastMessage(EMessageType type)
+        /// <summary>The last message of the types, or null where the CHDU holds none.</summary>
+        private static ChduMessage LastMessage(params EMessageType[] types)
         {
             try
             {
-                return ChduDriver.ReadLastMessage(type);
+                return ChduDriver.ReadLastMessage(types);
             }
             catch (PrireTiaException e) when (e.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
             {
@@ -462,14 +462,7 @@ namespace PrireTia
 
         public string GetLastMessageRequest(EMessageType[] types)
         {
-            try
-            {
-                return ChduDriver.ReadLastMessage(types).Request;
-            }
-            catch (PrireTiaException e) when (e.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
-            {
-                return null;
-            }
+            return LastMessage(types)?.Request;
         }
 
         public ChduMessage GetMessage(long blockId)
