@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using FiscalBatchProcessing;
 using FiscalPrinter;
 using Xunit;
@@ -19,6 +20,17 @@ namespace Tests
         internal const string CashOut = "BFR\tFISREC\tCASHOUT\t1\t20240302_101112";
         internal const string Amount = "PRC\t12.500\t1\t";
         internal const string End = "EFR\t1";
+        internal const string Sale = "BFR\tFISREC\tSALE\t1\t20240302_101112";
+        internal const string Rolls = "ITM\tRozok\t2\t0.15\t0.30\t1";
+        internal const string Milk = "ITM\tMlieko\t1.5\t1.20\t1.80\t2";
+        internal const string Discount = "DSC\tZlava\t0.10\t2";
+        internal const string Card = "PAY\t2\t1.00\tKarta";
+        internal const string Cash = "PAY\t1\t5.00\tHotovost";
+
+        /// <summary>A sale of two lines, a discount on the second, paid by card and cash: its total is 2.00.</summary>
+        internal static readonly string[] SaleScript = { Sale, Rolls, Milk, Discount, Card, Cash, End };
+        internal static readonly string[] ReturnScript = { "BFR\tFISREC\tRETURN\t1\t20240302_101113", "ITM\tMlieko\t1\t1.20\t1.20\t2", "PAY\t1\t1.20\tHotovost", End };
+        internal static readonly string[] InvoiceScript = { "BFR\tFISREC\tINVOICE\t1\t20240302_101114", "ITM\tF2024001\t1\t50.00\t50.00\t1", "PAY\t1\t50.00\tHotovost", End };
 
         internal class Run
         {
@@ -44,6 +56,11 @@ namespace Tests
             }
             run.Validation = document.Validate();
             document.GetLastError(out run.Error);
+            // BatchHost checks the eKasa rules on these models only.
+            if (run.Validation == 0 && (model == enm_FiskalModel.Euro_eKasa || model == enm_FiskalModel.EFox_eKasa || model == enm_FiskalModel.FiskalPRO_eKasa))
+            {
+                run.Validation = document.ValidateEKasa(out run.Error);
+            }
             if (run.Validation != 0) return run;
             run.Result = run.Device.ReadLines(new List<string>(config));
             if (run.Result == 0)
@@ -136,6 +153,37 @@ namespace Tests
             Run run = OnPrinter(records);
             Assert.Equal(code, run.Validation);
             Assert.StartsWith(error, run.Error);
+        }
+
+        [Fact]
+        public void SaleScriptPrintsItsLinesDiscountAndPayments()
+        {
+            Run run = OnPrinter(SaleScript);
+            Assert.Equal(0, run.Validation);
+            Assert.Equal(0, run.Result);
+            Assert.Equal(new[] { "Pokladničný doklad", "20240302_101112" }, run.Store.GetReceipt().Split(new[] { Environment.NewLine }, StringSplitOptions.None).Take(2));
+            Assert.EndsWith(string.Join(Environment.NewLine, "Rozok 2 x 0.15 = 0.30", "Mlieko 1.5 x 1.20 = 1.80", "Zlava 0.10", "Karta 1.00", "Hotovost 5.00"), run.Store.GetReceipt());
+        }
+
+        [Theory]
+        [InlineData(-1212, "Record 2: ITM", Sale, "ITM\tRozok\t2\t0.15\t0.31\t1", Cash, End)]
+        [InlineData(-1213, "Record 2: ITM", Sale, "ITM\tRozok\t1\t0.155\t0.155\t1", Cash, End)]
+        [InlineData(-1200, "Record 1: BFR", Sale, Rolls, Milk, Card, End)]
+        [InlineData(-1201, "Record 5: PAY", Sale, Rolls, Milk, Cash, Card, End)]
+        [InlineData(-1, "Record 2: DSC", Sale, Discount, Rolls, Cash, End)]
+        public void SaleValidationNamesTheBrokenRecord(int code, string error, params string[] records)
+        {
+            Run run = OnPrinter(records);
+            Assert.Equal(code, run.Validation);
+            Assert.StartsWith(error, run.Error);
+        }
+
+        [Fact]
+        public void EKasaModelRefusesAnItemOnACashIn()
+        {
+            Run run = RunScript(enm_FiskalModel.Euro_eKasa, new string[0], CashIn, Amount, Rolls, End);
+            Assert.Equal(-114, run.Validation);
+            Assert.Equal("Typ dokladu: Úhrada faktúry, Vklad, Výber nesmie obsahovať položky ! Record 3: ITM<TAB>Rozok<TAB>2<TAB>0.15<TAB>0.30<TAB>1", run.Error);
         }
 
         [Fact]

@@ -140,7 +140,7 @@ namespace FiscalPrinter
                 lines.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.###} x {2:0.00} = {3:0.00}", item.Description, item.ExtendedPrice, item.Discount, item.UnitPrice));
                 lines.AddRange(item.Adjustments.Select(a => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", a.Reason, a.Amount)));
             }
-            lines.AddRange(this.Details.Payments.Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", p.MethodName, p.Amount)));
+            lines.AddRange(this.Details.Payments.Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.00}", p.MethodName, p.TenderedAmount)));
             lines.AddRange(this.Details.Taxes.Select(t => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.##}% {2:0.00} {3:0.00} {4:0.00}", t.TaxName, t.TaxableAmount, t.TaxRate, t.TaxAmount, t.GrossAmount)));
             lines.AddRange(new[] { this.Details.Memo, this.Details.Footer.Message, this.Details.Footer.Promotion, this.Details.Footer.Disclaimer });
             return string.Join(Environment.NewLine, lines.Where(l => !string.IsNullOrEmpty(l)));

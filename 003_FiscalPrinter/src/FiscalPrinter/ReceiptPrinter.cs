@@ -136,12 +136,12 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// The amount of a cash-in or cash-out, in currency units, kept as its payment.
+        /// The amount of a cash-in or cash-out, in currency units, kept as its payment and total.
         /// </summary>
         public int SellItem(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
         {
             if (!documentOpen) return ResultNoDocument;
-            store.AddPayment(sum, 0m, multipleDecimalDelimiters, store.Details.StoreName, cashboxLogDocNumber, string.Empty);
+            store.AddPayment(sum, sum, multipleDecimalDelimiters, store.Details.StoreName, cashboxLogDocNumber, string.Empty);
             return ResultOk;
         }
 
@@ -169,7 +169,10 @@ namespace FiscalPrinter
             logger.Log("EndFiscalReceipt()", TerminalMode.Extended, LogSource);
             if (saleOpen && eet != null)
             {
-                decimal total = store.Details.Items.Sum(item => item.UnitPrice + item.Adjustments.Sum(adjustment => adjustment.Amount));
+                // The lines as the drivers book them: a return's (type 3) negative, each less its
+                // discounts (adjustment type 1) and plus its surcharges.
+                decimal total = store.Details.Items.Sum(item => (item.ItemId == 3 ? -1 : 1)
+                    * (item.UnitPrice - item.Adjustments.Sum(adjustment => adjustment.ItemId == 1 ? adjustment.Amount : -adjustment.Amount)));
                 string[] sale = Register(true, new[] { store.Details.StoreAddress, FormatDate(store.Details.IssuedAt), total.ToString("0.00", CultureInfo.InvariantCulture) });
                 store.Details.Footer.Phone = sale[5];
                 store.Details.Footer.Website = sale[4];

@@ -8,16 +8,28 @@ namespace FiscalPrinter
     /// One FBDF script: records of TAB separated fields, added one command at a time, checked by
     /// Validate and played onto the device by Print in the order given. The records are those the
     /// GUI sends: BFR FISREC CASHIN|CASHOUT with PRC amounts and EFR; EOD Z|X; REP I from to; EET;
-    /// EET I from to. Dates are ddMMyyyy, amounts invariant decimals in currency units.
+    /// EET I from to; and the fiscal receipts: BFR FISREC SALE|RETURN|INVOICE with ITM lines
+    /// (name, quantity, unit price, price, VAT id), DSC discounts on the line before them (name,
+    /// amount, VAT id), PAY tenders (type, amount, name) and EFR. Dates are ddMMyyyy, amounts and
+    /// quantities invariant decimals in currency units; the drivers get them in thousandths.
     /// </summary>
     internal class ScriptDocument
     {
         private const int ResultOk = 0;
         private const int ErrorInvalidRecord = -1;
+        private const int ErrorInsufficientPayments = -1200;
+        private const int ErrorExcessPayments = -1201;
         private const int ErrorZeroItem = -1208;
         private const int ErrorZeroTotal = -1209;
         private const int ErrorDocumentNotCreated = -1210;
         private const int ErrorMissingEnd = -1211;
+        private const int ErrorPriceMismatch = -1212;
+        private const int ErrorRounding = -1213;
+        private const int ErrorInvoiceNumber = -112;
+        private const int ErrorItemsNotAllowed = -114;
+        private const int ErrorItemsMissing = -116;
+        private const int ErrorNegativePrice = -127;
+        private const int ErrorPositivePrice = -128;
 
         private readonly FiscalDeviceAdapter device;
         private readonly List<string[]> records = new List<string[]>();
@@ -52,18 +64,22 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Returns 0, or the code of the first broken rule; GetLastError then names the record.
+        /// A receipt's total is its lines less their discounts (a cash document's, its PRC
+        /// amounts); its payments must reach it, and none may follow once it is covered.
         /// </summary>
         public int Validate()
         {
             lastError = null;
             int open = -1;
             decimal total = 0m;
+            List<int> payments = new List<int>();
             for (int index = 0; index < records.Count; index++)
             {
                 string[] record = records[index];
-                // A PRC or EFR belongs inside a BFR, and every other record outside one.
-                bool inDocument = record[0] == "PRC" || record[0] == "EFR";
-                if (!IsWellFormed(record) || (open < 0 && inDocument))
+                // A line, discount, payment, PRC or EFR belongs inside a BFR, and every other
+                // record outside one; a discount follows the line it is given on.
+                bool inDocument = IsInDocument(record[0]);
+                if (!IsWellFormed(record) || (open < 0 && inDocument) || (record[0] == "DSC" && records[index - 1][0] != "ITM"))
                 {
                     return Fail(ErrorInvalidRecord, index);
                 }
@@ -76,6 +92,7 @@ namespace FiscalPrinter
                     case "BFR":
                         open = index;
                         total = 0m;
+                        payments.Clear();
                         break;
                     case "PRC":
                         decimal amount = Amount(record);
@@ -85,10 +102,61 @@ namespace FiscalPrinter
                         }
                         total += amount;
                         break;
+                    case "ITM":
+                        decimal price = Number(record[4]);
+                        if (price == 0m)
+                        {
+                            return Fail(ErrorZeroItem, index);
+                        }
+                        if (!IsInCents(price))
+                        {
+                            return Fail(ErrorRounding, index);
+                        }
+                        if (Math.Round(Number(record[2]) * Number(record[3]), 2, MidpointRounding.AwayFromZero) != price)
+                        {
+                            return Fail(ErrorPriceMismatch, index);
+                        }
+                        total += price;
+                        break;
+                    case "DSC":
+                        decimal discount = Number(record[2]);
+                        if (discount == 0m)
+                        {
+                            return Fail(ErrorZeroItem, index);
+                        }
+                        if (!IsInCents(discount))
+                        {
+                            return Fail(ErrorRounding, index);
+                        }
+                        total -= discount;
+                        break;
+                    case "PAY":
+                        if (!IsInCents(Number(record[2])))
+                        {
+                            return Fail(ErrorRounding, index);
+                        }
+                        payments.Add(index);
+                        break;
                     case "EFR":
                         if (total == 0m)
                         {
                             return Fail(ErrorZeroTotal, open);
+                        }
+                        if (IsReceipt(records[open]))
+                        {
+                            decimal paid = 0m;
+                            foreach (int payment in payments)
+                            {
+                                if (paid >= total)
+                                {
+                                    return Fail(ErrorExcessPayments, payment);
+                                }
+                                paid += Number(records[payment][2]);
+                            }
+                            if (paid < total)
+                            {
+                                return Fail(ErrorInsufficientPayments, open);
+                            }
                         }
                         open = -1;
                         break;
@@ -107,13 +175,60 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// The eKasa rules (-112 to -132 of the eKasa drivers) concern items, VAT breakdowns,
-        /// invoice and paragon numbers and buyer IDs. A cash-in or cash-out document carries its
-        /// amount in PRC and holds no items, so every record that Validate accepts meets them.
+        /// The eKasa rules (-112 to -132 of the eKasa drivers) that concern what the records carry:
+        /// an invoice payment names its invoice in its line (-112); an invoice payment, cash-in or
+        /// cash-out holds no items, discounts being items too (-114); a sale or return holds
+        /// items (-116); a sale's line has no negative price (-127), and a return's line (booked
+        /// negative) or a discount (booked negative) no positive one (-128). The message is the
+        /// eKasa driver's text and the record. The rules on fields no record carries (VAT
+        /// breakdowns, references, buyer and paragon numbers) are not checked.
         /// </summary>
         public int ValidateEKasa(out string message)
         {
             message = string.Empty;
+            int open = -1;
+            bool hasItems = false;
+            for (int index = 0; index < records.Count; index++)
+            {
+                string[] record = records[index];
+                string kind = open >= 0 ? records[open][2] : string.Empty;
+                int code = ResultOk;
+                int named = index;
+                switch (record[0])
+                {
+                    case "BFR":
+                        open = index;
+                        hasItems = false;
+                        break;
+                    case "ITM":
+                        hasItems = true;
+                        decimal price = Number(record[4]);
+                        code = kind == "INVOICE" ? (record[1].Length == 0 ? ErrorInvoiceNumber : ResultOk)
+                            : kind == "CASHIN" || kind == "CASHOUT" ? ErrorItemsNotAllowed
+                            : kind == "SALE" && price < 0m ? ErrorNegativePrice
+                            : kind == "RETURN" && price < 0m ? ErrorPositivePrice
+                            : ResultOk;
+                        break;
+                    case "DSC":
+                        code = kind == "INVOICE" || kind == "CASHIN" || kind == "CASHOUT" ? ErrorItemsNotAllowed
+                            : Number(record[2]) < 0m ? ErrorPositivePrice
+                            : ResultOk;
+                        break;
+                    case "EFR":
+                        code = kind == "INVOICE" && !hasItems ? ErrorInvoiceNumber
+                            : (kind == "SALE" || kind == "RETURN") && !hasItems ? ErrorItemsMissing
+                            : ResultOk;
+                        named = open;
+                        open = -1;
+                        break;
+                }
+                if (code != ResultOk)
+                {
+                    new FiscalPrinterDriver5(device.Connection).ReadErrorText(code, out message);
+                    message += " " + RecordText(named);
+                    return code;
+                }
+            }
             return ResultOk;
         }
 
@@ -131,6 +246,8 @@ namespace FiscalPrinter
             {
                 return ErrorDocumentNotCreated;
             }
+            string kind = string.Empty;
+            decimal total = 0m;
             foreach (string[] record in records)
             {
                 int result;
@@ -138,10 +255,34 @@ namespace FiscalPrinter
                 switch (record[0])
                 {
                     case "BFR":
-                        result = record[2] == "CASHIN" ? device.SendData(Field(record, 4)) : device.SendRequest(Field(record, 4));
+                        kind = record[2];
+                        total = 0m;
+                        string id = Field(record, 4);
+                        result = kind == "CASHIN" ? device.SendData(id)
+                            : kind == "CASHOUT" ? device.SendRequest(id)
+                            : kind == "SALE" ? device.SendText(id)
+                            : kind == "RETURN" ? device.SendCommand(id)
+                            : device.SendNotice(id);
                         break;
                     case "PRC":
                         result = device.PrintAmountLine(Amount(record), int.Parse(Field(record, 2), CultureInfo.InvariantCulture), Field(record, 3));
+                        break;
+                    case "ITM":
+                        // A return's lines are the drivers' negative lines (type 3) of a return
+                        // without a reference ("VO"); the others are positive lines (type 1).
+                        bool isReturn = kind == "RETURN";
+                        total += Number(record[4]);
+                        result = device.PrintFullReceipt(isReturn ? 3 : 1, record[1], Thousandths(record[4]), Thousandths(record[2]), Integer(record[5]),
+                            Thousandths(record[3]), string.Empty, string.Empty, string.Empty, isReturn ? "VO" : "K", string.Empty);
+                        break;
+                    case "DSC":
+                        total -= Number(record[2]);
+                        result = device.PrintShortReceipt(1, record[1], Thousandths(record[2]), Integer(record[3]), string.Empty, string.Empty);
+                        break;
+                    case "PAY":
+                        // The drivers take the document's total with each tender, negative for a
+                        // return, as its lines are booked.
+                        result = device.PrintTotals(device.ToScaledInt(kind == "RETURN" ? -total : total, 3), Thousandths(record[2]), Integer(record[1]), Field(record, 3), string.Empty, string.Empty);
                         break;
                     case "EFR":
                         result = device.ReadThreeTexts(Field(record, 1) == "1", out uid, out okp, out qr);
@@ -177,8 +318,23 @@ namespace FiscalPrinter
 
         private int Fail(int code, int index)
         {
-            lastError = "Record " + (index + 1) + ": " + string.Join("<TAB>", records[index]);
+            lastError = RecordText(index);
             return code;
+        }
+
+        private string RecordText(int index)
+        {
+            return "Record " + (index + 1) + ": " + string.Join("<TAB>", records[index]);
+        }
+
+        private static bool IsInDocument(string name)
+        {
+            return name == "PRC" || name == "ITM" || name == "DSC" || name == "PAY" || name == "EFR";
+        }
+
+        private static bool IsReceipt(string[] begin)
+        {
+            return begin[2] == "SALE" || begin[2] == "RETURN" || begin[2] == "INVOICE";
         }
 
         private static bool IsWellFormed(string[] record)
@@ -189,10 +345,16 @@ namespace FiscalPrinter
             switch (record[0])
             {
                 case "BFR":
-                    return record.Length >= 5 && record[1] == "FISREC" && (record[2] == "CASHIN" || record[2] == "CASHOUT");
+                    return record.Length >= 5 && record[1] == "FISREC" && (record[2] == "CASHIN" || record[2] == "CASHOUT" || IsReceipt(record));
                 case "PRC":
                     return record.Length >= 3 && decimal.TryParse(record[1], NumberStyles.Number, CultureInfo.InvariantCulture, out amount)
                         && int.TryParse(record[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
+                case "ITM":
+                    return record.Length >= 6 && IsNumber(record[2]) && IsNumber(record[3]) && IsNumber(record[4]) && IsNumber(record[5], NumberStyles.Integer);
+                case "DSC":
+                    return record.Length >= 4 && IsNumber(record[2]) && IsNumber(record[3], NumberStyles.Integer);
+                case "PAY":
+                    return record.Length >= 3 && IsNumber(record[1], NumberStyles.Integer) && IsNumber(record[2]);
                 case "EFR":
                     return record.Length >= 2 && (record[1] == "1" || record[1] == "0");
                 case "EOD":
@@ -214,6 +376,32 @@ namespace FiscalPrinter
         private static decimal Amount(string[] record)
         {
             return decimal.Parse(record[1], NumberStyles.Number, CultureInfo.InvariantCulture);
+        }
+
+        private static bool IsNumber(string text, NumberStyles style = NumberStyles.Number)
+        {
+            decimal number;
+            return decimal.TryParse(text, style, CultureInfo.InvariantCulture, out number);
+        }
+
+        private static decimal Number(string text)
+        {
+            return decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
+        }
+
+        private static bool IsInCents(decimal amount)
+        {
+            return decimal.Round(amount, 2) == amount;
+        }
+
+        private int Thousandths(string text)
+        {
+            return device.ToScaledInt(Number(text), 3);
+        }
+
+        private static int Integer(string text)
+        {
+            return int.Parse(text, CultureInfo.InvariantCulture);
         }
 
         private static bool TryDate(string text, out DateTime date)
