@@ -105,13 +105,15 @@ namespace Tests
             finally { Environment.CurrentDirectory = current; }
         }
 
-        /// <summary>The GUI's cash-in reaches the engine, whose licence check refuses it: the driver returns that code with its text.</summary>
-        [Fact]
-        public void CashInScriptOnPrireTiaEKasaComesBackWithTheLicenceRefusal()
+        /// <summary>The GUI's cash-in and a sale reach the engine, whose licence check refuses them: the driver returns that code with its text.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CashInOrSaleScriptOnPrireTiaEKasaComesBackWithTheLicenceRefusal(bool cashIn)
         {
             Register();
 
-            FiscalBatchProcessingTests.Run run = OnPrireTiaEKasa(folder, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
+            FiscalBatchProcessingTests.Run run = OnPrireTiaEKasa(folder, cashIn ? new[] { FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End } : FiscalBatchProcessingTests.SaleScript);
 
             Assert.Equal((int)PrireTia.PrireTiaErrorCode.Chdu.UndefinedLicense, run.Result);
             Assert.Equal("4030: Unknown error !", run.Message);
