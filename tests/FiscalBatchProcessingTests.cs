@@ -148,6 +148,11 @@ namespace Tests
         [InlineData(-1, "Record 1: PRC", Amount)]
         [InlineData(-1, "Record 1: EOD<TAB>Y", "EOD\tY")]
         [InlineData(-1, "Record 1: REP<TAB>I<TAB>32032024", "REP\tI\t32032024\t31032024")]
+        [InlineData(-1212, "Record 2: ITM", Sale, "ITM\tRozok\t2\t0.15\t0.31\t1", Cash, End)]
+        [InlineData(-1213, "Record 2: ITM", Sale, "ITM\tRozok\t1\t0.155\t0.155\t1", Cash, End)]
+        [InlineData(-1200, "Record 1: BFR", Sale, Rolls, Milk, Card, End)]
+        [InlineData(-1201, "Record 5: PAY", Sale, Rolls, Milk, Cash, Card, End)]
+        [InlineData(-1, "Record 2: DSC", Sale, Discount, Rolls, Cash, End)]
         public void ValidationNamesTheBrokenRecord(int code, string error, params string[] records)
         {
             Run run = OnPrinter(records);
@@ -163,19 +168,6 @@ namespace Tests
             Assert.Equal(0, run.Result);
             Assert.Equal(new[] { "Pokladničný doklad", "20240302_101112" }, run.Store.GetReceipt().Split(new[] { Environment.NewLine }, StringSplitOptions.None).Take(2));
             Assert.EndsWith(string.Join(Environment.NewLine, "Rozok 2 x 0.15 = 0.30", "Mlieko 1.5 x 1.20 = 1.80", "Zlava 0.10", "Karta 1.00", "Hotovost 5.00"), run.Store.GetReceipt());
-        }
-
-        [Theory]
-        [InlineData(-1212, "Record 2: ITM", Sale, "ITM\tRozok\t2\t0.15\t0.31\t1", Cash, End)]
-        [InlineData(-1213, "Record 2: ITM", Sale, "ITM\tRozok\t1\t0.155\t0.155\t1", Cash, End)]
-        [InlineData(-1200, "Record 1: BFR", Sale, Rolls, Milk, Card, End)]
-        [InlineData(-1201, "Record 5: PAY", Sale, Rolls, Milk, Cash, Card, End)]
-        [InlineData(-1, "Record 2: DSC", Sale, Discount, Rolls, Cash, End)]
-        public void SaleValidationNamesTheBrokenRecord(int code, string error, params string[] records)
-        {
-            Run run = OnPrinter(records);
-            Assert.Equal(code, run.Validation);
-            Assert.StartsWith(error, run.Error);
         }
 
         [Fact]
