@@ -82,6 +82,23 @@ namespace Tests
 			};
 		}
 
+		/// <summary>
+		/// The day's receipts: their count and their turnover.
+		/// </summary>
+		private static decimal[] Sales(enm_FiskalModel model)
+		{
+			if (model == enm_FiskalModel.Pegas)
+			{
+				string[] fields = Query(model, "E81", null);
+				return new[] { decimal.Parse(fields[1], CultureInfo.InvariantCulture), decimal.Parse(fields[2], CultureInfo.InvariantCulture) };
+			}
+			return new[]
+			{
+				decimal.Parse(Query(model, "getData", "46\t0")[0], CultureInfo.InvariantCulture),
+				decimal.Parse(Query(model, "getData", "3\t0")[0], CultureInfo.InvariantCulture),
+			};
+		}
+
 		private static int Closures(enm_FiskalModel model)
 		{
 			return model == enm_FiskalModel.Pegas
@@ -101,6 +118,21 @@ namespace Tests
 
 			Assert.Equal(0, run.Result);
 			Assert.Equal(new[] { before[0] + 1, before[1] + 12.5m }, Deposits(model));
+		}
+
+		[Theory]
+		[InlineData(enm_FiskalModel.EFox)]
+		[InlineData(enm_FiskalModel.EFox_eKasa)]
+		[InlineData(enm_FiskalModel.Pegas)]
+		public void SaleScriptBooksItsTotal(enm_FiskalModel model)
+		{
+			decimal[] before = Sales(model);
+
+			var run = FiscalBatchProcessingTests.RunScript(model, Config(model), FiscalBatchProcessingTests.SaleScript);
+
+			Assert.Equal(0, run.Validation);
+			Assert.Equal(0, run.Result);
+			Assert.Equal(new[] { before[0] + 1, before[1] + 2.00m }, Sales(model));
 		}
 
 		[Theory]

@@ -4,14 +4,21 @@
  * eKasaEFoxComm.dll, that of the EFox eKasa fiscal printer, as the driver EFoxFiscalPrinter (model
  * EFox_eKasa) calls it. Only the functions each driver calls, with the signatures of its DllImport
  * lines. It plays one printer on one line: it keeps the open document (a sale receipt, an invoice,
- * a deposit or a withdrawal, or a non-fiscal document), its lines and payments, the business day
- * (its start, receipt count, turnover, deposits and withdrawals by payment) and the number of daily
- * closures, and answers the text commands (SendCommand / GetLastCommandResponse) from that state.
+ * a deposit or a withdrawal, or a non-fiscal document), its lines, discounts and payments (as its
+ * line count, total and sum paid), the business day (its start, receipt count, turnover, deposits
+ * and withdrawals by payment) and the number of daily closures, and answers the text commands
+ * (SendCommand / GetLastCommandResponse) from that state.
+ * A receipt's lines come as the drivers pass them: kind, text, price (the line's amount), quantity,
+ * VAT and unit price; kind 1 is a sale line, kind 3 a negative line (a return's). A discount
+ * (ItemAdjustNum kind 1) lowers the total by its amount and follows a line; a payment (PaymentNum:
+ * the receipt's total as the driver has it, the amount and the payment's description) comes after
+ * the lines, and none once the receipt is paid. A receipt ends once its payments reach its total,
+ * whatever its sign; the total is added to the day's turnover.
  * eKasa only (#ifdef EKASA): the last registered document (its number, time, amount, UID and OKP)
  * and the getLastRegisteredReceiptInfo command, the protocol version (property 8), ports by name
  * ("COM3") in ConnectUSB and ConnectRS232, BeginReceipt(h, operation, kind, text) in place of
- * BeginSaleReceipt and BeginSimpleInvoice, and the extra parameters of SaleItemNum (its adjustment,
- * added to the line's amount) and ItemAdjustNum.
+ * BeginSaleReceipt and BeginSimpleInvoice, and the extra parameters of SaleItemNum and ItemAdjustNum
+ * (the VAT adjustment, texts).
  * Results as the driver reads them: Connect* give a handle, 0 when no line was opened
  * (GetLastComError tells why); the other functions and SendCommand give 0 or an error code,
  * negative for the library (-202 no such connection, -406 no reply to read), positive for the
@@ -136,7 +143,7 @@ static int begin(int kind)
 static int end_document(void)
 {
 	/* a document ends once it holds a line, a sale or an invoice once it is paid */
-	if (status != SALE || document_lines == 0 || ((document == DOC_SALE || document == DOC_INVOICE) && document_paid < document_total))
+	if (status != SALE || document_lines == 0 || ((document == DOC_SALE || document == DOC_INVOICE) && document_paid < llabs(document_total)))
 		return 207;
 	int payment = document_payment;
 	if (document == DOC_DEPOSIT || document == DOC_WITHDRAWAL)
@@ -494,26 +501,25 @@ int EndFiscalReceipt(int h, unsigned char print)
 	return h == 0 || h != handle ? -202 : end_document();
 }
 
-/* The item: its quantity (thousandths) times its unit price gives the line's amount. */
+/* The line: its price is its amount (thousandths), added for kind 1, taken off for kind 3. */
 #ifdef EKASA
-int SaleItemNum(int h, int kind, const char *text, int quantity, int price, int vat, int adjust, int adjustment, const char *text1, const char *text2, const char *text3, const char *text4)
+int SaleItemNum(int h, int kind, const char *text, int price, int quantity, int vat, int adjust, int unit_price, const char *text1, const char *text2, const char *text3, const char *text4)
 #else
-int SaleItemNum(int h, int kind, const char *text, int quantity, int price, int vat, int department, const char *info1, const char *info2, const char *info3)
+int SaleItemNum(int h, int kind, const char *text, int price, int quantity, int vat, int unit_price, const char *info1, const char *info2, const char *info3)
 #endif
 {
 	if (h == 0 || h != handle)
 		return -202;
-	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE))
+	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_paid > 0)
 		return 207;
-	document_total += (long long)quantity * price / 1000;
-#ifdef EKASA
-	document_total += adjustment;
-#endif
+	if (kind != 1 && kind != 3)
+		return 106;
+	document_total += kind == 1 ? price : -(long long)price;
 	document_lines++;
 	return saved(0);
 }
 
-/* An adjustment of the last item by a signed amount. */
+/* A discount (kind 1) on the line before it, by its amount. */
 #ifdef EKASA
 int ItemAdjustNum(int h, int kind, const char *text, int value, int vat, int adjust, const char *text1, const char *text2)
 #else
@@ -522,17 +528,20 @@ int ItemAdjustNum(int h, int kind, const char *text, int value, int vat, const c
 {
 	if (h == 0 || h != handle)
 		return -202;
-	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_lines == 0)
+	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_lines == 0 || document_paid > 0)
 		return 207;
-	document_total += value;
+	if (kind != 1)
+		return 106;
+	document_total -= value;
 	return saved(0);
 }
 
-int PaymentNum(int h, int type, int value, const char *description, const char *total, const char *rest)
+/* A payment of value (thousandths); total is the receipt's total as the driver passes it. */
+int PaymentNum(int h, int total, int value, const char *description, const char *text1, const char *text2)
 {
 	if (h == 0 || h != handle)
 		return -202;
-	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_lines == 0)
+	if (status != SALE || (document != DOC_SALE && document != DOC_INVOICE) || document_lines == 0 || document_paid >= llabs(document_total))
 		return 207;
 	if (value < 0)
 		return 214;

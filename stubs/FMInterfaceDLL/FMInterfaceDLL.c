@@ -4,11 +4,18 @@
  * the signatures of its DllImport lines; the first argument of each device call is the port index.
  * It plays one module on the opened port: its state as the driver reads it from F11 (S0 no selling
  * day, S1 day open, S2 sale body, S3 payment, S4 receipt end, S10 internal document, S20 deposit
- * or withdrawal), the open document with its lines and payments, the selling day (its start,
- * document count, turnover, deposits and withdrawals by payment), the cash in the drawer, the
- * journal use, the clock offset and the number of daily closures, and answers getVariable from
- * that state (';'-separated records: F11, F31-F36, F51, E11, E21, E51, E81, 1C1-1CG). It starts in
- * S1, a selling day open since the port was first opened.
+ * or withdrawal), the open document with its lines, discounts and payments (its total, the sum
+ * paid and the sum paid by each payment), the selling day (its start, document count, turnover,
+ * deposits and withdrawals by payment), the cash in the drawer, the journal use, the clock offset
+ * and the number of daily closures, and answers getVariable from that state (';'-separated
+ * records: F11, F31-F36, F51, E11, E21, E51, E81, 1C1-1CG). It starts in S1, a selling day open
+ * since the port was first opened.
+ * A receipt (a sale, a return or an invoice) takes its lines with the values in the places the
+ * driver fills: the line's price, its VAT letter, quantity and unit price; a sale line adds its
+ * price to the total, a return line takes it off, a discount takes its value off and follows a
+ * line. A payment gives the receipt's total as the driver has it and the amount paid; the receipt
+ * is paid (S4) once its payments reach its total, whatever its sign. Its end adds the total to the
+ * day's turnover and the cash kept (the cash paid less the change, or paid back) to the drawer.
  * Every function gives 0 or the module's error code: 52 for a command its state does not allow, 34
  * for an unknown payment, 66 for a wrong date, 96 for a wrong parameter, and 64 (no answer in
  * time) while no port is open.
@@ -19,6 +26,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <math.h>
 
 #define PAYMENTS 17
 
@@ -166,8 +174,9 @@ int paragonEnd(int aBitmap, int aReserved, int aType)
 	}
 	if (state == S4)
 	{
+		/* payment 1 is cash; the change, what is paid beyond the total, comes out of it */
 		turnover += document_total;
-		cash += paid[1]; /* payment 1 is cash */
+		cash += (document_total < 0 ? -paid[1] : paid[1]) - (document_paid - fabs(document_total));
 	}
 	documents++;
 	state = S1;
@@ -233,14 +242,16 @@ static int item(const char *aCaption, double aTotalPrice)
 	return saved();
 }
 
-int itemSale(int aItemArea, int aItemFlags, const char *aCaption, double aAmount, char aVatRate, double aPriceForUnit, double aTotalPrice, const char *aPluCode)
+/* The caller passes: port, 0, the caption, the line's price, the VAT letter, the quantity, the
+   unit price and the PLU code. */
+int itemSale(int aItemArea, int aItemFlags, const char *aCaption, double aPrice, char aVatRate, double aQuantity, double aPriceForUnit, const char *aPluCode)
 {
-	return item(aCaption, aTotalPrice);
+	return item(aCaption, aPrice);
 }
 
-int itemReturn(int aItemArea, int aItemFlags, const char *aCaption, double aAmount, char aVatRate, double aPriceForUnit, double aTotalPrice, const char *aPluCode)
+int itemReturn(int aItemArea, int aItemFlags, const char *aCaption, double aPrice, char aVatRate, double aQuantity, double aPriceForUnit, const char *aPluCode)
 {
-	return item(aCaption, -aTotalPrice);
+	return item(aCaption, -aPrice);
 }
 
 int itemDiscount2(int aItemArea, int aItemFlags, const char *aCaption, int aAmount, double aTotalDiscountValue, char aVatRate, double aBasePrice)
@@ -250,19 +261,20 @@ int itemDiscount2(int aItemArea, int aItemFlags, const char *aCaption, int aAmou
 	return item(aCaption, -aTotalDiscountValue);
 }
 
-/* The caller passes: port, 0, the payment's number, the amount, the exchange rate, 0 and the
+/* The caller passes: port, 0, the payment's number, the receipt's total, the amount, 0 and the
    payment's name. */
-int payment(int aType, int aAmount, int aOrdinalNumber, double aExchangeRate, double aAmountInCurrency, double aAmountPayed, const char *aPaymentText)
+int payment(int aType, int aAmount, int aOrdinalNumber, double aTotal, double aAmountPaid, double aReserved, const char *aPaymentText)
 {
 	if (!opened)
 		return 64;
-	if (state != S2 && state != S3)
+	if ((state != S2 && state != S3) || document_total == 0)
 		return 52;
 	if (aOrdinalNumber < 1 || aOrdinalNumber >= PAYMENTS)
 		return 34;
-	paid[aOrdinalNumber] += aExchangeRate;
-	document_paid += aExchangeRate;
-	state = document_paid >= document_total ? S4 : S3;
+	paid[aOrdinalNumber] += aAmountPaid;
+	document_paid += aAmountPaid;
+	/* amounts are in cents: half a cent absorbs the sums' binary error */
+	state = document_paid + 0.005 >= fabs(document_total) ? S4 : S3;
 	print(aPaymentText);
 	return saved();
 }
