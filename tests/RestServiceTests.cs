@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using PrireTiaAPI;
 using PrireTiaAPI.Common;
 using Xunit;
@@ -19,6 +20,7 @@ namespace Tests
     public class RestServiceTests : IDisposable
     {
         private const int Port = 18190;
+        private const string Time = @"\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d";
         private readonly string folder = TestSupport.NewFolder();
         private readonly string site = TestSupport.NewFolder();
         private readonly List<Process> processes = new List<Process>();
@@ -107,6 +109,16 @@ namespace Tests
             var today = new DennaUzavierkaPars { DatumOd = DateTime.Today, DatumDo = DateTime.Today };
             DennaUzavierkaStatus madeHere = local.DennaUzavierka(today), madeThere = remote.DennaUzavierka(today);
             Assert.Equal(madeHere.DenneUzavierky.Length, madeThere.DenneUzavierky.Length);
+        }
+
+        /// <summary>The templated text comes back as the local one, but for the time it was made (to the second).</summary>
+        [Fact]
+        public void TemplatedTextPrintedRemotelyComesBackAsTheLocalOne()
+        {
+            var text = new PrireTiaAPITlacTextParams { Text = "Dobrý deň", TlacVystup = TlacVystup.Preview };
+            string here = local.TlacTextuSablona(text), there = remote.TlacTextuSablona(text);
+            Assert.Contains("Dobrý deň", here);
+            Assert.Equal(Regex.Replace(here, Time, ""), Regex.Replace(there, Time, ""));
         }
 
         [Fact]

@@ -597,7 +597,7 @@ namespace PrireTiaAPI
 
                 TraceVerbose("Rest Api Response: " + rspData);
 
-                retVal = JsonHelper.Deserialize(rspData, respType);
+                retVal = respType == typeof(void) ? null : JsonHelper.Deserialize(rspData, respType);
             }
             catch (Exception ex)
             {

@@ -52,7 +52,8 @@ namespace PrireTiaAPI
 
         /// <summary>
         /// The members reachable as actions: one taking parameters that name their action
-        /// (IRestApiParams.GetRestAction), or one without parameters under its own name.
+        /// (IRestApiParams.GetRestAction), or one without parameters under its own name; and the two
+        /// the client posts under names of its own (PrintTemplatedText, PrintUnsentMessages).
         /// </summary>
         internal static Dictionary<String, MethodInfo> Actions()
         {
@@ -71,6 +72,8 @@ namespace PrireTiaAPI
                 if (action != null && (!actions.ContainsKey(action) || m.Name == action))
                     actions[action] = m;
             }
+            actions["PrintPlainTextTemplated"] = typeof(PrireTiaAPI).GetMethod("TlacTextuSablona");
+            actions["PrintUnsent"] = typeof(PrireTiaAPI).GetMethod("TlacNeodoslane");
             return actions;
         }
 
