@@ -87,6 +87,14 @@ namespace Tests
             Assert.True(info.JeNahrateIU);
         }
 
+        /// <summary>The CHDU's version is the one its stand-in was given (PrireTiaApiTests.StartChdu).</summary>
+        [Fact]
+        public void ChduInfoGivesTheChdusVersion()
+        {
+            session.Init();
+            Assert.Equal("2.13", Api.ChduInfo().Verzia);
+        }
+
         [Fact]
         public void KeyStoreWithAnotherPasswordIsRefused()
         {

@@ -37,7 +37,7 @@ namespace Tests
         internal static Process StartChdu(string folder)
         {
             string data = Path.Combine(folder, "chdu.dat");
-            File.WriteAllText(data, "serial CHDU-0042\nfiscal 88812345\n");
+            File.WriteAllText(data, "serial CHDU-0042\nfiscal 88812345\nversion 2.13\n");
             return Start(Path.Combine(TestSupport.OutputDir, "chdu"), "\"" + Path.Combine(folder, "COM9") + "\" \"" + data + "\"");
         }
 

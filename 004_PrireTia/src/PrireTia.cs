@@ -107,6 +107,7 @@ namespace PrireTia
                 status.IsConnectedChdu = true;
                 status.ChduId = ChduDriver.GetSerialNumber();
                 status.ChduExtSN = info.ExternalSerialNumber;
+                status.ChduVersion = info.Version;
                 status.ChduBlocks = ChduDriver.GetUsedBlockCount();
                 status.RegisterKey = info.RegisterKey;
                 status.LastReceiptDate = info.LastReceiptDate;

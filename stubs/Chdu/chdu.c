@@ -1,11 +1,11 @@
 /* Stand-in for the CHDU, the eKasa fiscal memory on its serial line (PrireTia.CHDU.ChduDriver).
    Usage: chdu <link> <data file>. Opens a pseudo-terminal pair and links its slave under <link>
    (the driver's PortName). The data file holds the device: lines "serial <s>", "fiscal <id>",
-   "baud <rate>", "printer <rate> <check 0|1>", "record <hex>" (the last stamp it took) and one
-   "block <type> <number> <flags> <hex>" per block; it is read at the start and rewritten after
-   each change. Commands and answers are text lines ending with a space and the sum of their bytes
-   modulo 256 in two hex digits:
-     INFO                          -> OK <serial> <fiscal id> <used blocks>
+   "version <firmware version>" (1.0 when not given), "baud <rate>", "printer <rate> <check 0|1>",
+   "record <hex>" (the last stamp it took) and one "block <type> <number> <flags> <hex>" per
+   block; it is read at the start and rewritten after each change. Commands and answers are text
+   lines ending with a space and the sum of their bytes modulo 256 in two hex digits:
+     INFO                          -> OK <serial> <fiscal id> <used blocks> <version>
      READ <id>                     -> OK <type> <number> <flags> <hex>
      WRITE <type> <number> <flags> <hex> -> OK <id>   (flag 1: the message's stamp, kept as record)
      RECORD                        -> OK <hex>
@@ -28,7 +28,7 @@
 
 typedef struct { int type, number, flags; char *hex; } Block;
 
-static char serial[64] = "", fiscal[64] = "", *record;
+static char serial[64] = "", fiscal[64] = "", version[64] = "1.0", *record;
 static Block *blocks;
 static long used, capacity;
 static long baud = 115200, printerBaud = 0;
@@ -56,7 +56,7 @@ static int load(void)
 		if (sscanf(line, "block %d %d %d %4095s", &type, &number, &flags, hex) == 4) addBlock(type, number, flags, hex);
 		else if (sscanf(line, "record %4095s", hex) == 1) record = copy(hex);
 		else if (sscanf(line, "printer %ld %d", &printerBaud, &printerCheck) == 2) continue;
-		else if (sscanf(line, "serial %63s", serial) == 1 || sscanf(line, "fiscal %63s", fiscal) == 1 || sscanf(line, "baud %ld", &baud) == 1) continue;
+		else if (sscanf(line, "serial %63s", serial) == 1 || sscanf(line, "fiscal %63s", fiscal) == 1 || sscanf(line, "version %63s", version) == 1 || sscanf(line, "baud %ld", &baud) == 1) continue;
 	}
 	fclose(file);
 	if (!record) record = copy("-");
@@ -70,7 +70,7 @@ static void save(void)
 	FILE *file;
 	snprintf(temp, sizeof temp, "%s.new", dataFile);
 	if (!(file = fopen(temp, "w"))) { perror(temp); return; }
-	fprintf(file, "serial %s\nfiscal %s\nbaud %ld\nprinter %ld %d\nrecord %s\n", serial, fiscal, baud, printerBaud, printerCheck, record);
+	fprintf(file, "serial %s\nfiscal %s\nversion %s\nbaud %ld\nprinter %ld %d\nrecord %s\n", serial, fiscal, version, baud, printerBaud, printerCheck, record);
 	for (i = 0; i < used; i++) fprintf(file, "block %d %d %d %s\n", blocks[i].type, blocks[i].number, blocks[i].flags, blocks[i].hex);
 	fclose(file);
 	rename(temp, dataFile);
@@ -97,7 +97,7 @@ static void execute(char *command, char *answer, size_t size)
 	char extra;
 	long id, rate, length;
 	int type, number, flags, check;
-	if (!strcmp(command, "INFO")) snprintf(answer, size, "OK %s %s %ld", serial, fiscal, used);
+	if (!strcmp(command, "INFO")) snprintf(answer, size, "OK %s %s %ld %s", serial, fiscal, used, version);
 	else if (!strcmp(command, "RECORD")) snprintf(answer, size, "OK %s", record);
 	else if (sscanf(command, "READ %ld %c", &id, &extra) == 1)
 	{

@@ -13,7 +13,7 @@ namespace PrireTia.CHDU
     /// <summary>
     /// The CHDU (the fiscal memory) on its serial line. One text line per command and per answer,
     /// each ending with a space and the sum of its bytes modulo 256 in two hex digits:
-    /// INFO -> OK serial fiscalId usedBlocks; READ id -> OK type number flags hex;
+    /// INFO -> OK serial fiscalId usedBlocks version; READ id -> OK type number flags hex;
     /// WRITE type number flags hex -> OK id; RECORD -> OK hex (the last stamp the CHDU took);
     /// BAUD rate, PBAUD rate, PCHECK 0|1 -> OK; a refusal is ERR code (PrireTiaErrorCode.Chdu).
     /// Flags: 1 the block holds the message's stamp, 2 the message was printed; "-" is no data.
@@ -240,6 +240,7 @@ namespace PrireTia.CHDU
             {
                 SerialNumber = info[1],
                 ExternalSerialNumber = info[2],
+                Version = info[4],
                 RegisterKey = info[2],
                 LastWriteBlock = info[3].StringToLong(0) - 1,
                 LastWriteDate = record.GetDate(),

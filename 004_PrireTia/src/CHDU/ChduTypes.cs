@@ -125,6 +125,7 @@ namespace PrireTia.CHDU
     {
         public string SerialNumber { get; set; }
         public string ExternalSerialNumber { get; set; }
+        public string Version { get; set; }
         public string RegisterKey { get; set; }
         public long LastWriteBlock { get; set; }
         public DateTime LastWriteDate { get; set; }
