@@ -53,7 +53,7 @@ namespace PrireTiaAPI
         /// <summary>
         /// The members reachable as actions: one taking parameters that name their action
         /// (IRestApiParams.GetRestAction), or one without parameters under its own name; and the two
-        /// the client posts under names of its own (PrintTemplatedText, PrintUnsentMessages).
+        /// the client posts under names of its own (PrintPlainTextTemplated, PrintUnsent).
         /// </summary>
         internal static Dictionary<String, MethodInfo> Actions()
         {
