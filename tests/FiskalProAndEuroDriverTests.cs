@@ -44,12 +44,13 @@ namespace Tests
             return File.ReadAllLines(file);
         }
 
-        private static decimal EuroCashIn()
+        /// <summary>The register's total of the day by its field name (Sales, Cash_In).</summary>
+        private static decimal EuroDayTotal(string field)
         {
             var value = new StringBuilder(256);
             Assert.Equal(1, ECR_Action("FISCAL_INFO", 0));
             ECR_HeadRemoveAll();
-            ECR_HeadAdd("Cash_In");
+            ECR_HeadAdd(field);
             Assert.Equal(1, ECR_Receive());
             ECR_DataGet(0, value, value.Capacity);
             return decimal.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture);
@@ -85,12 +86,41 @@ namespace Tests
             Assert.StartsWith("Z 1, SALES 0.00, CASH IN 12.50, CASH OUT 12.50", Journal().Last());
         }
 
+        /// <summary>
+        /// Two lines, a discount on the second, card and then cash: the printer closes the receipt
+        /// with the lines less the discount and the change the payments leave.
+        /// </summary>
+        [Fact]
+        public void FiskalProSaleIsJournaledWithItsLinesDiscountAndPayments()
+        {
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, SaleScript).Result);
+            Assert.Equal("SALE 2.00: Rozok 0.30, Mlieko 1.80, Zlava -0.10; Karta 1.00, Hotovost 5.00; CHANGE 4.00", Journal().Last());
+        }
+
+        /// <summary>
+        /// A return (a refund receipt of negative lines) and an invoice payment, each in its run, and
+        /// the day's closure after them: the day's sales are the invoice less the return.
+        /// </summary>
+        [Fact]
+        public void FiskalProReturnAndInvoicePaymentCloseInTheDay()
+        {
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, ReturnScript).Result);
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, InvoiceScript).Result);
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, "EOD\tZ").Result);
+            Assert.Equal(new[]
+            {
+                "REFUND -1.20: Mlieko -1.20; Hotovost 1.20; CHANGE 0.00",
+                "INVOICE 50.00: F2024001 50.00; Hotovost 50.00; CHANGE 0.00",
+                "Z 1, SALES 48.80, CASH IN 0.00, CASH OUT 0.00",
+            }, Journal());
+        }
+
         [Fact]
         public void EuroCashInReachesTheRegister()
         {
             Run run = RunScript(enm_FiskalModel.Euro, EuroConfig, CashIn, Amount, End);
             Assert.Equal(0, run.Result);
-            Assert.Equal(12.5m, EuroCashIn());
+            Assert.Equal(12.5m, EuroDayTotal("Cash_In"));
         }
 
         [Fact]
@@ -103,6 +133,17 @@ namespace Tests
             string count;
             Assert.Equal(0, run.Device.RunSpecialFeature(enmSpecialFeature.GetCountDailyReport, string.Empty, out count));
             Assert.Equal((before + 1).ToString(), count);
+        }
+
+        /// <summary>
+        /// The sale script: the register closes the receipt at the payment that covers it and books
+        /// its lines less the discount to the day.
+        /// </summary>
+        [Fact]
+        public void EuroSaleIsBookedToTheDay()
+        {
+            Assert.Equal(0, RunScript(enm_FiskalModel.Euro, EuroConfig, SaleScript).Result);
+            Assert.Equal(2.00m, EuroDayTotal("Sales"));
         }
 
         [Theory]

@@ -3,25 +3,25 @@
  * process. A message is a list of header names (ECR_HeadAdd, ';' separated) and a list of values
  * (ECR_DataAdd); ECR_Send carries out the record the values make, ECR_Action an action, and
  * ECR_Receive fills the values for the current headers from the next row of the last action's
- * answer. It keeps the configuration (ECR_ConfigSet), the open receipt with its total and
- * payments, the day's sales, cash-ins and cash-outs, the cash in the drawer, the receipt and
- * closure counters and the last error. Calls that report success return 1 (ECR_Action, ECR_Send,
- * ECR_Receive, ECR_ActionCorrect, ECR_TypeGet) or 0 (ECR_Open, ECR_OpenCorrect, ECR_Close); a
- * refused call returns 0 and leaves a positive code in ECR_ErrorCode and its text in
- * ECR_ErrorText (index -1: the last error). The register lives in ECR.state in the working folder,
- * read by ECR_Open and written after each change; without the file the register is new. Built to
- * ECR.dll by the BuildNativeStubs target.
+ * answer. It keeps the configuration (ECR_ConfigSet), the open receipt (its lines and payments
+ * counted, its total of lines less discounts and what is paid), the day's sales, cash-ins and
+ * cash-outs, the cash in the drawer, the receipt and closure counters and the last error. Calls
+ * that report success return 1 (ECR_Action, ECR_Send, ECR_Receive, ECR_ActionCorrect,
+ * ECR_TypeGet) or 0 (ECR_Open, ECR_OpenCorrect, ECR_Close); a refused call returns 0 and leaves a
+ * positive code in ECR_ErrorCode and its text in ECR_ErrorText (index -1: the last error). The
+ * register lives in ECR.state in the working folder, read by ECR_Open and written after each
+ * change; without the file the register is new. Built to ECR.dll by the BuildNativeStubs target.
  */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
-enum error { E_OK, E_CONFIG, E_TYPE, E_ACTION, E_NODATA, E_OPEN, E_NORECEIPT, E_RECORD, E_CASH };
+enum error { E_OK, E_CONFIG, E_TYPE, E_ACTION, E_NODATA, E_OPEN, E_NORECEIPT, E_RECORD, E_CASH, E_ORDER };
 
 static const char *texts[] = {
 	"OK", "The port or the register type is not configured.", "Unknown register type.",
 	"The register does not support the action.", "No data to receive.", "A receipt is open.",
-	"No receipt is open.", "Unknown record.", "Not enough cash in the drawer."
+	"No receipt is open.", "Unknown record.", "Not enough cash in the drawer.", "The record is out of order."
 };
 
 /* The one register type the stand-in plays, and the actions it supports. */
@@ -33,7 +33,7 @@ static char config[MAX][2][64];
 static char heads[MAX][64], data[MAX][256];
 static int head_count, data_count, config_count;
 static int last_error;
-static int receipt_open;
+static int receipt_open, lines, payments;
 static double total, paid, day_sales, day_cash_in, day_cash_out, drawer;
 static double report_sales, report_cash_in, report_cash_out;
 static int receipts, closures;
@@ -43,8 +43,9 @@ static int rows;
 /* The register's state as the file holds it: these variables in this order, as they are in memory. */
 #define KEPT(variable) { &variable, sizeof variable }
 static const struct { void *at; size_t size; } kept[] = {
-	KEPT(receipt_open), KEPT(total), KEPT(paid), KEPT(day_sales), KEPT(day_cash_in), KEPT(day_cash_out), KEPT(drawer),
-	KEPT(report_sales), KEPT(report_cash_in), KEPT(report_cash_out), KEPT(receipts), KEPT(closures),
+	KEPT(receipt_open), KEPT(lines), KEPT(payments), KEPT(total), KEPT(paid), KEPT(day_sales), KEPT(day_cash_in),
+	KEPT(day_cash_out), KEPT(drawer), KEPT(report_sales), KEPT(report_cash_in), KEPT(report_cash_out), KEPT(receipts),
+	KEPT(closures),
 };
 
 static void load(void)
@@ -208,7 +209,9 @@ static double field(const char *name)
 
 /* Records: 1/2 sale/return item (Price x Number), 14 invoice line (PLU_id 1 returns), 7
  * adjustment (PLU_id 1 takes Number off, 0 adds it), 5 payment, which closes the receipt once
- * the payments cover its total; Cash_In / Cash_Out move cash into or out of the drawer. */
+ * the payments cover its total; Cash_In / Cash_Out move cash into or out of the drawer. A receipt
+ * takes its lines and adjustments before its payments, and an adjustment or a payment after a
+ * line. */
 int ECR_Send(void)
 {
 	int type;
@@ -238,21 +241,28 @@ int ECR_Send(void)
 	if (!receipt_open)
 		return fail(E_NORECEIPT);
 	type = atoi(data[0]);
+	if ((type == 5 || type == 7) && lines == 0)
+		return fail(E_ORDER);
+	if (type != 5 && payments > 0)
+		return fail(E_ORDER);
 	switch (type)
 	{
 	case 1:
 	case 2:
 		amount = field("Price") * field("Number");
 		total += type == 1 ? amount : -amount;
+		lines++;
 		break;
 	case 14:
 		total += field("PLU_id") == 1 ? -field("Price") : field("Price");
+		lines++;
 		break;
 	case 7:
 		total += field("PLU_id") == 1 ? -field("Number") : field("Number");
 		break;
 	case 5:
 		paid += field("Price");
+		payments++;
 		if (paid + 0.0005 >= (total < 0 ? -total : total))
 		{
 			day_sales += total;
@@ -281,6 +291,7 @@ int ECR_Action(const char *sAction, int iMode)
 	if (strcmp(sAction, "Online") == 0)
 	{
 		receipt_open = 1;
+		lines = payments = 0;
 		total = paid = 0;
 		rows = 0;
 	}
@@ -347,5 +358,5 @@ int ECR_ErrorCode(void)
 void ECR_ErrorText(char *vVariable, int iLenVariable, int iErrIndex)
 {
 	int code = iErrIndex == -1 ? last_error : iErrIndex;
-	snprintf(vVariable, (size_t)iLenVariable, "%s", code >= 0 && code <= E_CASH ? texts[code] : "Unknown error.");
+	snprintf(vVariable, (size_t)iLenVariable, "%s", code >= 0 && code <= E_ORDER ? texts[code] : "Unknown error.");
 }

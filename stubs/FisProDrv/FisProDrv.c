@@ -1,10 +1,11 @@
 /* Stand-in for FisProDrv.dll, the FiskalPRO printer's native library, as the driver
  * FiskalPrinter (003_FiscalPrinter/src/FiscalPrinter/FiskalPrinter.cs) calls it. It plays the
- * device in the process: the open port, the open sale receipt or invoice with its total and
- * payments, the day's totals, the cash in the drawer, the document and closure counters and a
- * journal of what was printed. Each call returns 0 or one of the error codes the driver has texts
- * for: 4 no open port, 12 a call out of order, 15 a payment that does not cover the total or a
- * withdrawal beyond the drawer. fa_getJournal writes the journal, one document a line, into the
+ * device in the process: the open port, the open sale receipt, refund receipt or invoice with its
+ * lines, their discounts and its payments, the day's totals, the cash in the drawer, the document
+ * and closure counters and a journal of what was printed. Each call returns 0 or one of the error
+ * codes the driver has texts for: 4 no open port, 12 a call out of order, 15 a payment that does
+ * not cover the total or a withdrawal beyond the drawer. fa_getJournal writes the journal, one
+ * document a line (a receipt with its total, lines, discounts, payments and change), into the
  * file it is given. The device lives in FisProDrv.state in the working folder, read when the
  * port is opened and written after each change; without the file the device is new. Built to
  * FisProDrv.dll by the BuildNativeStubs target.
@@ -20,21 +21,28 @@
 
 enum document { NONE, SALE, REFUND, INVOICE };
 
+#define LINES 32
+#define PAYMENTS 8
+
 static char port[64];
 static int is_open;
 static enum document doc;
-static int lines, total_set;
-static double total, paid;
+/* The open document: its lines, each with the discount given on it, its payments and whether its
+ * total was printed. */
+static struct { char name[32]; double price; char discount_name[32]; double discount; } line[LINES];
+static struct { char name[32]; double amount; } payment[PAYMENTS];
+static int lines, payments, total_set;
 static double day_sales, day_cash_in, day_cash_out, drawer;
 static int documents, closures;
-static char journal[256][96];
+static char journal[256][256];
 static int journal_count;
 
 /* The device's state as the file holds it: these variables in this order, as they are in memory. */
 #define KEPT(variable) { &variable, sizeof variable }
 static const struct { void *at; size_t size; } kept[] = {
-	KEPT(doc), KEPT(lines), KEPT(total_set), KEPT(total), KEPT(paid), KEPT(day_sales), KEPT(day_cash_in),
-	KEPT(day_cash_out), KEPT(drawer), KEPT(documents), KEPT(closures), KEPT(journal), KEPT(journal_count),
+	KEPT(doc), KEPT(line), KEPT(lines), KEPT(payment), KEPT(payments), KEPT(total_set), KEPT(day_sales),
+	KEPT(day_cash_in), KEPT(day_cash_out), KEPT(drawer), KEPT(documents), KEPT(closures), KEPT(journal),
+	KEPT(journal_count),
 };
 
 static void load(void)
@@ -83,6 +91,56 @@ static int invoice_open(void)
 	return !is_open ? ERR_COMM : doc != INVOICE ? ERR_NOT_ALLOWED : OK;
 }
 
+/* The open document's total: its lines less their discounts. */
+static double document_total(void)
+{
+	double total = 0;
+	int i;
+	for (i = 0; i < lines; i++)
+		total += line[i].price - line[i].discount;
+	return total;
+}
+
+static double document_paid(void)
+{
+	double paid = 0;
+	int i;
+	for (i = 0; i < payments; i++)
+		paid += payment[i].amount;
+	return paid;
+}
+
+/* Starts a document of that kind with no lines and no payments. */
+static void begin(enum document kind)
+{
+	doc = kind;
+	lines = payments = total_set = 0;
+}
+
+/* Adds a line to the open document: 0, or 12 when its lines are full or its total was printed. */
+static int add_line(const char *name, double price)
+{
+	if (total_set || lines == LINES)
+		return ERR_NOT_ALLOWED;
+	snprintf(line[lines].name, sizeof line[0].name, "%s", name);
+	line[lines].price = price;
+	line[lines].discount_name[0] = '\0';
+	line[lines].discount = 0;
+	lines++;
+	return saved();
+}
+
+/* Adds a payment once the total was printed: 0, or 12 out of order or when the payments are full. */
+static int add_payment(const char *name, double amount)
+{
+	if (!total_set || payments == PAYMENTS)
+		return ERR_NOT_ALLOWED;
+	snprintf(payment[payments].name, sizeof payment[0].name, "%s", name);
+	payment[payments].amount = amount;
+	payments++;
+	return saved();
+}
+
 int fa_open(const char *communicationPort)
 {
 	if (communicationPort == NULL || *communicationPort == '\0')
@@ -109,9 +167,7 @@ int fa_saleBegin(int type)
 		return result;
 	if (type != 0 && type != 2)
 		return ERR_NOT_ALLOWED;
-	doc = type == 0 ? SALE : REFUND;
-	lines = total_set = 0;
-	total = paid = 0;
+	begin(type == 0 ? SALE : REFUND);
 	return saved();
 }
 
@@ -120,18 +176,16 @@ static int sale_open(void)
 	return !is_open ? ERR_COMM : doc == SALE || doc == REFUND ? OK : ERR_NOT_ALLOWED;
 }
 
+/* The line's amount is its price: the driver's quantity times unit price, negative on a refund.
+ * The driver gives the unit price in the place this declaration names discount; nothing is taken
+ * off the line for it (discounts come through fa_saleItemDiscount). */
 int fa_saleItem(const char *name, double price, char vatIndex, double quantity, double discount, const char *barcode)
 {
 	int result = sale_open();
-	if (result != OK)
-		return result;
-	if (total_set)
-		return ERR_NOT_ALLOWED;
-	lines++;
-	total += price;
-	return saved();
+	return result != OK ? result : add_line(name, price);
 }
 
+/* A discount on the last line, which it lowers by its amount. */
 int fa_saleItemDiscount(const char *name, int num, double discount, char sign)
 {
 	int result = sale_open();
@@ -139,7 +193,8 @@ int fa_saleItemDiscount(const char *name, int num, double discount, char sign)
 		return result;
 	if (total_set || lines == 0)
 		return ERR_NOT_ALLOWED;
-	total -= discount;
+	snprintf(line[lines - 1].discount_name, sizeof line[0].discount_name, "%s", name);
+	line[lines - 1].discount += discount;
 	return saved();
 }
 
@@ -154,27 +209,40 @@ int fa_saleTotal(double price)
 	return saved();
 }
 
+/* A payment of valuta at rate, named by cislo. */
 int fa_salePayment(int typ, double price, double valuta, double rate, const char *cislo)
 {
 	int result = sale_open();
-	if (result != OK)
-		return result;
-	if (!total_set)
-		return ERR_NOT_ALLOWED;
-	paid += valuta * rate;
-	return saved();
+	return result != OK ? result : add_payment(cislo, valuta * rate);
 }
 
-/* Closes the receipt once its payments cover its total (a refund's total is negative). */
+/* Closes the document once its payments cover its total (a refund's total is negative) and
+ * journals it: "SALE 2.00: Rozok 0.30, Mlieko 1.80, Zlava -0.10; Karta 1.00, Hotovost 5.00;
+ * CHANGE 4.00". */
 static int close_document(void)
 {
+	double total = document_total(), paid = document_paid();
 	double due = total < 0 ? -total : total;
+	char row[sizeof journal[0]];
+	size_t at;
+	int i;
 	if (!total_set || paid + 0.0005 < due)
 		return ERR_PAYMENT;
 	documents++;
 	day_sales += total;
 	drawer += total;
-	note("%s %.2f", doc == INVOICE ? "INVOICE" : doc == REFUND ? "REFUND" : "SALE", total);
+	at = (size_t)snprintf(row, sizeof row, "%s %.2f:", doc == INVOICE ? "INVOICE" : doc == REFUND ? "REFUND" : "SALE", total);
+	for (i = 0; i < lines && at < sizeof row; i++)
+	{
+		at += (size_t)snprintf(row + at, sizeof row - at, "%s %s %.2f", i == 0 ? "" : ",", line[i].name, line[i].price);
+		if (line[i].discount != 0 && at < sizeof row)
+			at += (size_t)snprintf(row + at, sizeof row - at, ", %s %.2f", line[i].discount_name, -line[i].discount);
+	}
+	for (i = 0; i < payments && at < sizeof row; i++)
+		at += (size_t)snprintf(row + at, sizeof row - at, "%s %s %.2f", i == 0 ? ";" : ",", payment[i].name, payment[i].amount);
+	if (at < sizeof row)
+		snprintf(row + at, sizeof row - at, "; CHANGE %.2f", paid > due ? paid - due : 0);
+	note("%s", row);
 	doc = NONE;
 	return saved();
 }
@@ -191,16 +259,10 @@ int fa_invoiceBegin(int type, const char *clientName, double price, const char *
 	if (!is_open)
 		return ERR_COMM;
 	if (doc == NONE)
-	{
-		doc = INVOICE;
-		lines = total_set = 0;
-		total = paid = 0;
-	}
-	if (doc != INVOICE || total_set)
+		begin(INVOICE);
+	if (doc != INVOICE)
 		return ERR_NOT_ALLOWED;
-	lines++;
-	total += type == 1 ? -price : price;
-	return saved();
+	return add_line(itemName, type == 1 ? -price : price);
 }
 
 int fa_invoiceTotal(double price)
@@ -217,12 +279,7 @@ int fa_invoiceTotal(double price)
 int fa_invoicePayment(const char *paymentName, double price, int rate, int sign)
 {
 	int result = invoice_open();
-	if (result != OK)
-		return result;
-	if (!total_set)
-		return ERR_NOT_ALLOWED;
-	paid += price;
-	return saved();
+	return result != OK ? result : add_payment(paymentName, price);
 }
 
 int fa_invoiceEnd(void)
@@ -297,7 +354,7 @@ int fa_printCopy(void)
 		return result;
 	if (journal_count == 0)
 		return ERR_NOT_ALLOWED;
-	note("COPY %.80s", journal[journal_count - 1]);
+	note("COPY %.240s", journal[journal_count - 1]);
 	return saved();
 }
 
