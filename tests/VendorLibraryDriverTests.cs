@@ -32,6 +32,17 @@ namespace Tests
             }
         }
 
+        /// <summary>The day's sales, in currency units.</summary>
+        private static decimal DaySales(enm_FiskalModel model)
+        {
+            switch (model)
+            {
+                case enm_FiskalModel.Euro_eKasa: return Elcom.ElcommLib.Register.DaySales;
+                case enm_FiskalModel.Nixdorf_eKasa: return FMSK.Device.DaySales / 100m;
+                default: return Custom.CeFCom.Device.DaySales / 100m;
+            }
+        }
+
         private static int Closures(enm_FiskalModel model)
         {
             switch (model)
@@ -82,6 +93,37 @@ namespace Tests
             {
                 Assert.Contains("Prijatá odpoveď zo zariadenia. (0001)", Log(run));
             }
+        }
+
+        /// <summary>
+        /// The sale script (two lines, a discount on the second, 1.00 by card and 5.00 in cash): the
+        /// device books a sale of 2.00 and keeps the cash less the 4.00 change.
+        /// </summary>
+        [Theory]
+        [InlineData(enm_FiskalModel.Euro_eKasa)]
+        [InlineData(enm_FiskalModel.Nixdorf_eKasa)]
+        [InlineData(enm_FiskalModel.KUBE)]
+        public void SaleIsBookedByTheDevice(enm_FiskalModel model)
+        {
+            Run run = Script(model, SaleScript);
+            Assert.Equal(0, run.Result);
+            Assert.Equal(2.00m, DaySales(model));
+            Assert.Equal(1.00m, Drawer(model));
+        }
+
+        /// <summary>
+        /// An invoice payment of 50.00 and a return of 1.20, both in cash, on Euro_eKasa: the register
+        /// books each as what it is, no sale, and the drawer keeps the difference.
+        /// </summary>
+        [Fact]
+        public void InvoicePaymentAndReturnAreBookedByTheRegister()
+        {
+            Assert.Equal(0, Script(enm_FiskalModel.Euro_eKasa, InvoiceScript).Result);
+            Assert.Equal(0, Script(enm_FiskalModel.Euro_eKasa, ReturnScript).Result);
+            Assert.Equal(50.00m, Elcom.ElcommLib.Register.DayInvoices);
+            Assert.Equal(1.20m, Elcom.ElcommLib.Register.DayRefunds);
+            Assert.Equal(0m, Elcom.ElcommLib.Register.DaySales);
+            Assert.Equal(48.80m, Elcom.ElcommLib.Register.CashInDrawer);
         }
 
         /// <summary>

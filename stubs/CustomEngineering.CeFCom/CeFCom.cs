@@ -2,10 +2,10 @@
 // can't be had: only what FiscalPrinterDriver2 calls. It plays the printer: CEFWrite takes a
 // command (four digits, then its fields), CEFRead gives the printer's reply to it, "ERRnnn" for a
 // refused one (the codes FiscalPrinterDriver2 describes). The printer (Device) keeps the open
-// document, its total and payments, the day's documents, sales and closures and the cash in the
-// drawer beyond the CeFCom object, which the driver makes anew on each connection: it lives in
-// CustomEngineering.CeFCom.state in the working folder. The library's
-// own results are 0 or the codes FiscalPrinterDriver2.GetErrorDescription names.
+// document, its lines, discounts, payments and total, the day's documents, sales and closures and
+// the cash in the drawer beyond the CeFCom object, which the driver makes anew on each connection:
+// it lives in CustomEngineering.CeFCom.state in the working folder. The library's own results are
+// 0 or the codes FiscalPrinterDriver2.GetErrorDescription names.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,20 +32,24 @@ namespace Custom.CeFCom
     {
         // 0 none, 1 receipt, 2 invoice, 3 other (non-fiscal) document.
         internal static int Document;
-        // In hundredths: the open document's total and payments, the day's sales, the drawer.
-        internal static long Total, Paid, DaySales, CashInDrawer;
+        // In hundredths: the open document's total, payments and the cash it takes, the day's sales,
+        // the drawer.
+        internal static long Total, Paid, Cash, DaySales, CashInDrawer;
+        // The open document's lines (department, text, amount; a void negative), discounts (text,
+        // amount) and payments (payment, text, amount).
+        internal static List<string> Lines = new List<string>(), Discounts = new List<string>(), Payments = new List<string>();
         internal static int Documents, Closures;
         internal static bool Buffered;
 
         /// <summary>
         /// The printer lives in CustomEngineering.CeFCom.state in the working folder, one field a
-        /// line (name=value), read when a port opens and written after each command; without the
-        /// file it is new.
+        /// line (name=value; a list, one line an entry), read when a port opens and written after
+        /// each command; without the file it is new.
         /// </summary>
         internal static void Load()
         {
-            Document = 0;
-            Total = Paid = DaySales = CashInDrawer = 0;
+            Open(0);
+            DaySales = CashInDrawer = 0;
             Documents = Closures = 0;
             Buffered = false;
             if (!File.Exists("CustomEngineering.CeFCom.state"))
@@ -56,6 +60,11 @@ namespace Custom.CeFCom
             {
                 int split = line.IndexOf('=');
                 FieldInfo field = typeof(Device).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                if (field.FieldType == typeof(List<string>))
+                {
+                    ((List<string>)field.GetValue(null)).Add(line.Substring(split + 1));
+                    continue;
+                }
                 field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
             }
         }
@@ -65,9 +74,24 @@ namespace Custom.CeFCom
             var lines = new List<string>();
             foreach (FieldInfo field in typeof(Device).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             {
+                if (field.GetValue(null) is List<string> entries)
+                {
+                    entries.ForEach(entry => lines.Add(field.Name + "=" + entry));
+                    continue;
+                }
                 lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
             }
             File.WriteAllLines("CustomEngineering.CeFCom.state", lines);
+        }
+
+        // A new document of the kind given (0: none) with nothing on it yet.
+        private static void Open(int document)
+        {
+            Document = document;
+            Total = Paid = Cash = 0;
+            Lines.Clear();
+            Discounts.Clear();
+            Payments.Clear();
         }
 
         /// <summary>The reply to one command.</summary>
@@ -116,39 +140,59 @@ namespace Custom.CeFCom
                 case "3001":
                 case "3101":
                     {
+                        // Type, (3101: the department,) the text and the amount: '1' sells (and opens
+                        // a receipt), '9' voids, '3' discounts, none of them after a payment; '8' is
+                        // the subtotal.
                         char type = command[4];
+                        string department = code == "3101" ? command.Substring(5, 2) : string.Empty;
+                        string text = Text(command, code == "3101" ? 7 : 5);
                         long amount = Amount(command);
-                        if (type == '1')
-                        {
-                            if (!open)
-                            {
-                                Document = 1;
-                                Total = Paid = 0;
-                            }
-                            Total += amount;
-                            return string.Empty;
-                        }
-                        if (type != '9' && type != '3' && type != '8')
+                        if (type != '1' && type != '9' && type != '3' && type != '8')
                         {
                             return "ERR011";
                         }
-                        if (!open)
+                        if ((type != '1' && !open) || (type != '8' && Paid > 0))
                         {
                             return "ERR005";
                         }
-                        Total -= type == '9' ? amount : 0;
-                        Paid += type == '3' ? amount : 0;
+                        if (!open)
+                        {
+                            Open(1);
+                        }
+                        if (type == '1' || type == '9')
+                        {
+                            long line = type == '1' ? amount : -amount;
+                            Total += line;
+                            Lines.Add(department + "\t" + text + "\t" + line);
+                        }
+                        if (type == '3')
+                        {
+                            Total -= amount;
+                            Discounts.Add(text + "\t" + -amount);
+                        }
                         return string.Empty;
                     }
                 case "3004":
                 case "3007":
-                    if (Document != 1 && Document != 2)
                     {
-                        return "ERR005";
+                        // 3004: the text and the amount paid, in cash; 3007: the payment (01 cash)
+                        // and its index, the text and the amount. A payment of 0 pays the rest; a
+                        // paid document takes no more.
+                        if (Document != 1 && Document != 2)
+                        {
+                            return "ERR005";
+                        }
+                        if (Paid > 0 && Paid >= Total)
+                        {
+                            return "ERR005";
+                        }
+                        string payment = code == "3004" ? "01" : command.Substring(4, 2);
+                        long amount = Amount(command) == 0 ? Total - Paid : Amount(command);
+                        Paid += amount;
+                        Cash += payment == "01" ? amount : 0;
+                        Payments.Add(payment + "\t" + Text(command, code == "3004" ? 4 : 8) + "\t" + amount);
+                        return string.Empty;
                     }
-                    // A payment of 0 pays the rest.
-                    Paid += Amount(command) == 0 ? Total - Paid : Amount(command);
-                    return string.Empty;
                 case "3011":
                     if (Document != 1 && Document != 2)
                     {
@@ -158,6 +202,8 @@ namespace Custom.CeFCom
                     {
                         return "ERR025";
                     }
+                    // What is paid beyond the total goes back in cash: the change.
+                    CashInDrawer += Cash - (Paid - Total);
                     Documents++;
                     DaySales += Total;
                     Document = 0;
@@ -168,8 +214,7 @@ namespace Custom.CeFCom
                     {
                         return "ERR005";
                     }
-                    Document = code == "7102" ? 2 : 3;
-                    Total = Paid = 0;
+                    Open(code == "7102" ? 2 : 3);
                     return string.Empty;
                 case "4003":
                 case "4004":
@@ -208,6 +253,12 @@ namespace Custom.CeFCom
         private static long Amount(string command)
         {
             return long.Parse(command.Substring(command.Length - 9), CultureInfo.InvariantCulture);
+        }
+
+        // A text field: two digits of length at the index given, then the text.
+        private static string Text(string command, int index)
+        {
+            return command.Substring(index + 2, int.Parse(command.Substring(index, 2), CultureInfo.InvariantCulture));
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for the vendor's managed library Elcom.ElcommLib (Elcomm.dll), which can't be had: only
 // what ElcomCashRegister calls. It plays one cash register (Register), whichever CCommLib reaches
-// it: the open receipt (its total and payments), the day's receipts, sales and closures and the
-// cash in the drawer, kept in Elcomm.state in the working folder; each CCommLib answers a call out
-// of order with its error value.
+// it: the open receipt (its lines, adjustments, payments and total), the day's receipts, sales,
+// refunds, invoice payments and closures and the cash in the drawer, kept in Elcomm.state in the
+// working folder; each CCommLib answers a call out of order with its error value.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,23 +34,30 @@ namespace Elcom.ElcommLib
 
     /// <summary>
     /// The cash register. It lives in Elcomm.state in the working folder, one field a line
-    /// (name=value), read on Connect and written after each change; without the file it is new.
+    /// (name=value; a list, one line an entry), read on Connect and written after each change;
+    /// without the file it is new.
     /// </summary>
     internal static class Register
     {
-        // The open receipt: its type (null when none is open), total, payments and the cash it moves
-        // into or out of the drawer.
+        // The open receipt: its type (null when none is open), total (what is to be paid, or on a
+        // refund paid back), payments and the cash it moves into or out of the drawer; its lines
+        // (command, text, VAT, amount), adjustments (sign and amount) and payments (amount, kind).
         internal static string ReceiptType;
         internal static decimal Total, Paid, Cash;
-        // The day: receipts and sales since the last closure, closures, cash in the drawer.
-        internal static decimal CashInDrawer, DaySales;
+        internal static List<string> Lines = new List<string>(), Adjustments = new List<string>(), Payments = new List<string>();
+        // The day: receipts, sales, refunds and invoice payments since the last closure, closures,
+        // cash in the drawer.
+        internal static decimal CashInDrawer, DaySales, DayRefunds, DayInvoices;
         internal static int Receipts, Closures;
         internal static bool HasLastReceipt;
 
         internal static void Load()
         {
             ReceiptType = null;
-            Total = Paid = Cash = CashInDrawer = DaySales = 0m;
+            Total = Paid = Cash = CashInDrawer = DaySales = DayRefunds = DayInvoices = 0m;
+            Lines.Clear();
+            Adjustments.Clear();
+            Payments.Clear();
             Receipts = Closures = 0;
             HasLastReceipt = false;
             if (!File.Exists("Elcomm.state"))
@@ -61,6 +68,11 @@ namespace Elcom.ElcommLib
             {
                 int split = line.IndexOf('=');
                 FieldInfo field = typeof(Register).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                if (field.FieldType == typeof(List<string>))
+                {
+                    ((List<string>)field.GetValue(null)).Add(line.Substring(split + 1));
+                    continue;
+                }
                 field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
             }
         }
@@ -70,7 +82,11 @@ namespace Elcom.ElcommLib
             var lines = new List<string>();
             foreach (FieldInfo field in typeof(Register).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             {
-                if (field.GetValue(null) != null)
+                if (field.GetValue(null) is List<string> entries)
+                {
+                    entries.ForEach(entry => lines.Add(field.Name + "=" + entry));
+                }
+                else if (field.GetValue(null) != null)
                 {
                     lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
                 }
@@ -166,6 +182,9 @@ namespace Elcom.ElcommLib
             }
             Register.ReceiptType = type;
             Register.Total = Register.Paid = Register.Cash = 0m;
+            Register.Lines.Clear();
+            Register.Adjustments.Clear();
+            Register.Payments.Clear();
             Register.Save();
             return eGRetVal.OK;
         }
@@ -173,8 +192,10 @@ namespace Elcom.ElcommLib
         /// <summary>
         /// One receipt line: the command, then its TAB separated fields. RA (amount) and PO (payment,
         /// -, amount) move cash in and out on an "inout" receipt; BR begins a sale or refund; SI, RI
-        /// and RC (text, quantity, VAT, -, price) and INV and RIN (text, amount) are items; PA (sign,
-        /// kind, amount) adjusts; PV (amount, payment) pays, an empty amount paying the rest.
+        /// and RC (text, quantity, VAT, -, price: the line is their product) and INV and RIN (text,
+        /// amount) are items, RC and RIN negative ones (on a refund, RI and RC are what is paid
+        /// back); PA (sign, kind, amount) adjusts; PV (amount, payment) pays, an empty amount paying
+        /// the rest. No item or adjustment follows a payment, and no payment a paid receipt.
         /// </summary>
         public eGRetVal ReceiptCommand(string command, string arguments)
         {
@@ -201,6 +222,10 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.BadCommand;
             }
+            if (Register.Paid != 0m && (command != "PV" || Register.Paid >= Register.Total))
+            {
+                return eGRetVal.BadCommand;
+            }
             string[] fields = (arguments ?? string.Empty).Split('\t');
             decimal amount;
             try
@@ -223,16 +248,19 @@ namespace Elcom.ElcommLib
                     case "RI":
                     case "RC":
                         amount = Number(fields[1]) * Number(fields[4]);
-                        Register.Total += command == "RC" ? -amount : amount;
+                        Register.Total += command == "RC" && Register.ReceiptType == "sale" ? -amount : amount;
+                        Register.Lines.Add(command + "\t" + fields[0] + "\t" + fields[2] + "\t" + Text(amount));
                         break;
                     case "INV":
                     case "RIN":
                         amount = Number(fields[1]);
                         Register.Total += command == "RIN" ? -amount : amount;
+                        Register.Lines.Add(command + "\t" + fields[0] + "\t\t" + Text(amount));
                         break;
                     case "PA":
                         amount = Number(fields[2]);
                         Register.Total += fields[0] == "-" ? -amount : amount;
+                        Register.Adjustments.Add(fields[0] + Text(amount));
                         break;
                     case "PV":
                         amount = fields[0].Length == 0 ? Register.Total - Register.Paid : Number(fields[0]);
@@ -241,6 +269,7 @@ namespace Elcom.ElcommLib
                         {
                             Register.Cash += Register.ReceiptType == "refund" ? -amount : amount;
                         }
+                        Register.Payments.Add(Text(amount) + "\t" + fields[1]);
                         break;
                 }
             }
@@ -266,8 +295,18 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.NotPaid;
             }
+            // What is paid beyond the total goes back in cash: the change.
+            if (Register.ReceiptType != "inout")
+            {
+                Register.Cash -= (Register.ReceiptType == "refund" ? -1 : 1) * (Register.Paid - Register.Total);
+            }
             Register.CashInDrawer += Register.Cash;
-            Register.DaySales += Register.ReceiptType == "refund" ? -Register.Total : Register.Total;
+            switch (Register.ReceiptType)
+            {
+                case "sale": Register.DaySales += Register.Total; break;
+                case "refund": Register.DayRefunds += Register.Total; break;
+                case "invoice": Register.DayInvoices += Register.Total; break;
+            }
             Register.Receipts++;
             Register.HasLastReceipt = true;
             Register.ReceiptType = null;
@@ -302,7 +341,7 @@ namespace Elcom.ElcommLib
             {
                 Register.Closures++;
                 Register.Receipts = 0;
-                Register.DaySales = 0m;
+                Register.DaySales = Register.DayRefunds = Register.DayInvoices = 0m;
                 Register.Save();
                 return eGRetVal.OK;
             }
@@ -335,6 +374,11 @@ namespace Elcom.ElcommLib
         private static decimal Number(string text)
         {
             return decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
+        }
+
+        private static string Text(decimal amount)
+        {
+            return amount.ToString(CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for the vendor's managed library FMSK.FiscalPrinterSK (FiscalPrinterSK.dll), which can't
 // be had: only what FiscalPrinterDriver4 calls. It plays the printer: the printer (Device) keeps its
-// state, the open receipt, the day's sales, documents and closures and the cash in the drawer
-// beyond the FiscalPrinterSK object, which the driver makes anew on each connection: it lives in
-// FiscalPrinterSK.state in the working folder. Every call
+// state, the open receipt (its lines, adjustments, payments and total), the day's sales, documents
+// and closures and the cash in the drawer beyond the FiscalPrinterSK object, which the driver makes
+// anew on each connection: it lives in FiscalPrinterSK.state in the working folder. Every call
 // returns 0 or a result code (the codes FiscalPrinterDriver4 describes), which GetResultCode_ and
 // GetErrorString_ then report.
 using System;
@@ -18,21 +18,28 @@ namespace FMSK
         // 1 idle, 2 fiscal receipt open, 3 non-fiscal document open.
         internal static int State = 1;
         internal static int ReceiptType = 4;
-        // The open receipt, in hundredths: its total, what is paid and the cash it moves.
+        // The open receipt, in hundredths: its total (negative when it pays back), what is paid and
+        // the cash it moves; its lines (text, VAT, amount), adjustments (kind, text, amount) and
+        // payments (amount, payment).
         internal static long Total, Paid, Cash;
+        internal static List<string> Lines = new List<string>(), Adjustments = new List<string>(), Payments = new List<string>();
         internal static long CashInDrawer, DaySales;
         internal static int Documents, Closures;
         internal static string LastReceipt, RefundReference;
 
         /// <summary>
         /// The printer lives in FiscalPrinterSK.state in the working folder, one field a line
-        /// (name=value), read on each claim and written after each change; without the file it is new.
+        /// (name=value; a list, one line an entry), read on each claim and written after each
+        /// change; without the file it is new.
         /// </summary>
         internal static void Load()
         {
             State = 1;
             ReceiptType = 4;
             Total = Paid = Cash = CashInDrawer = DaySales = 0;
+            Lines.Clear();
+            Adjustments.Clear();
+            Payments.Clear();
             Documents = Closures = 0;
             LastReceipt = RefundReference = null;
             if (!File.Exists("FiscalPrinterSK.state"))
@@ -43,6 +50,11 @@ namespace FMSK
             {
                 int split = line.IndexOf('=');
                 FieldInfo field = typeof(Device).GetField(line.Substring(0, split), BindingFlags.Static | BindingFlags.NonPublic);
+                if (field.FieldType == typeof(List<string>))
+                {
+                    ((List<string>)field.GetValue(null)).Add(line.Substring(split + 1));
+                    continue;
+                }
                 field.SetValue(null, Convert.ChangeType(line.Substring(split + 1), field.FieldType, CultureInfo.InvariantCulture));
             }
         }
@@ -52,7 +64,11 @@ namespace FMSK
             var lines = new List<string>();
             foreach (FieldInfo field in typeof(Device).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             {
-                if (field.GetValue(null) != null)
+                if (field.GetValue(null) is List<string> entries)
+                {
+                    entries.ForEach(entry => lines.Add(field.Name + "=" + entry));
+                }
+                else if (field.GetValue(null) != null)
                 {
                     lines.Add(field.Name + "=" + Convert.ToString(field.GetValue(null), CultureInfo.InvariantCulture));
                 }
@@ -237,6 +253,9 @@ namespace FMSK
             }
             Device.State = 2;
             Device.Total = Device.Paid = Device.Cash = 0;
+            Device.Lines.Clear();
+            Device.Adjustments.Clear();
+            Device.Payments.Clear();
             Device.RefundReference = null;
             Device.Save();
             return Result(Ok);
@@ -250,9 +269,14 @@ namespace FMSK
                 return result;
             }
             bool sale = Device.ReceiptType == 4 || Device.ReceiptType == 6;
-            if (sale && Device.Paid < Device.Total)
+            if (sale && Device.Paid < Math.Abs(Device.Total))
             {
                 return Result(NotPaid);
+            }
+            // What is paid beyond the total goes back in cash: the change.
+            if (sale)
+            {
+                Device.Cash -= Math.Sign(Device.Total) * (Device.Paid - Math.Abs(Device.Total));
             }
             Device.CashInDrawer += Device.ReceiptType == 1 ? Device.Total : Device.ReceiptType == 2 ? -Device.Total : Device.Cash;
             Device.DaySales += sale ? Device.Total : 0;
@@ -295,25 +319,28 @@ namespace FMSK
             return Check(2, false);
         }
 
-        /// <summary>Amounts in hundredths, quantities in thousandths.</summary>
-        public int PrintRecItem_(string text, long price, int quantity, int vat, long discount, string unit)
+        /// <summary>
+        /// A line: its price, quantity, VAT and unit price, amounts in hundredths, quantities in
+        /// thousandths. The line counts its unit price times its quantity (the price when no unit
+        /// price is given), so a negative unit price makes a negative line.
+        /// </summary>
+        public int PrintRecItem_(string text, long price, int quantity, int vat, long unitPrice, string unit)
         {
             int result = Check(2, true);
             if (result == Ok)
             {
-                Device.Total += price * quantity / 1000 - discount;
-                Device.Save();
+                result = Add(Device.Lines, text + "\t" + vat, Line(price, quantity, unitPrice));
             }
             return result;
         }
 
-        public int PrintRecItemRefund_(string text, long price, int quantity, int vat, long discount, string unit)
+        /// <summary>A line paid back (its reference comes first, DirectIO 158): it comes off the total.</summary>
+        public int PrintRecItemRefund_(string text, long price, int quantity, int vat, long unitPrice, string unit)
         {
             int result = Check(2, true);
             if (result == Ok)
             {
-                Device.Total -= price * quantity / 1000 - discount;
-                Device.Save();
+                result = Add(Device.Lines, text + "\t" + vat, -Line(price, quantity, unitPrice));
             }
             return result;
         }
@@ -330,12 +357,13 @@ namespace FMSK
             {
                 return Result(Illegal);
             }
-            Device.Total += kind == 1 ? -amount : amount;
-            Device.Save();
-            return result;
+            return Add(Device.Adjustments, kind + "\t" + text, kind == 1 ? -amount : amount);
         }
 
-        /// <summary>A payment of 0 pays the rest; payment "1" is cash.</summary>
+        /// <summary>
+        /// A payment of 0 pays the rest; payment "1" is cash. On a receipt whose total is negative
+        /// the payments are paid back. A paid receipt takes no more payments.
+        /// </summary>
         public int PrintRecTotal_(long total, long payment, string description)
         {
             int result = Check(2, true);
@@ -343,12 +371,18 @@ namespace FMSK
             {
                 return result;
             }
+            long due = Math.Abs(Device.Total);
+            if (Device.Paid != 0 && Device.Paid >= due)
+            {
+                return Result(WrongState);
+            }
             if (payment == 0)
             {
-                payment = Device.Total - Device.Paid;
+                payment = due - Device.Paid;
             }
             Device.Paid += payment;
-            Device.Cash += description == "1" ? payment : 0;
+            Device.Cash += description == "1" ? Math.Sign(Device.Total) * payment : 0;
+            Device.Payments.Add(payment + "\t" + description);
             Device.Save();
             return result;
         }
@@ -423,6 +457,24 @@ namespace FMSK
             {
                 return Result(WrongState);
             }
+            return Result(Ok);
+        }
+
+        private static long Line(long price, int quantity, long unitPrice)
+        {
+            return unitPrice == 0 ? price : (long)Math.Round(unitPrice * quantity / 1000m, MidpointRounding.AwayFromZero);
+        }
+
+        // A line or an adjustment of the open receipt, with the amount it adds; none follows a payment.
+        private int Add(List<string> entries, string entry, long amount)
+        {
+            if (Device.Paid != 0)
+            {
+                return Result(WrongState);
+            }
+            Device.Total += amount;
+            entries.Add(entry + "\t" + amount);
+            Device.Save();
             return Result(Ok);
         }
 
