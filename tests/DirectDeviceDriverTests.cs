@@ -97,6 +97,30 @@ namespace Tests
             }
         }
 
+        /// <summary>The device takes the total only as the lines less the discount, and closes the receipt only once it is paid.</summary>
+        [Fact]
+        public void FiskalProSaleIsBookedWithItsDiscountAndPayments()
+        {
+            using (var device = new StandIn("fiskalpro", "0"))
+            {
+                Run run = OnFiskalPro(device, FiscalBatchProcessingTests.SaleScript);
+                Assert.Equal(0, run.Result);
+                Assert.Equal("OKP-00000001", run.Okp);
+                Assert.Contains("lines=2 total=2.00 paid=6.00 sales=1/2.00 returns=0/0.00 open=-1 documents=1", device.State());
+            }
+        }
+
+        /// <summary>The return's line (item type VO) is booked negative, as the total the driver sends with its payment.</summary>
+        [Fact]
+        public void FiskalProReturnIsBookedNegative()
+        {
+            using (var device = new StandIn("fiskalpro", "0"))
+            {
+                Assert.Equal(0, OnFiskalPro(device, FiscalBatchProcessingTests.ReturnScript).Result);
+                Assert.Contains("lines=1 total=-1.20 paid=1.20 sales=0/0.00 returns=1/-1.20 open=-1 documents=1", device.State());
+            }
+        }
+
         /// <summary>
         /// The driver opens "COM" + the configured number, which Mono resolves in the working
         /// folder: the stand-in links its line there under that name.
