@@ -166,7 +166,22 @@ namespace Tests
             {
                 Run run = OnSerialLine(enm_FiskalModel.Posnet, folder, FiscalBatchProcessingTests.CashIn, FiscalBatchProcessingTests.Amount, FiscalBatchProcessingTests.End);
                 Assert.Equal(0, run.Result);
-                Assert.Equal("drawer=12.50 documents=1 closures=0 shift=0 period=0", device.State());
+                Assert.Equal("drawer=12.50 documents=1 closures=0 shift=0 period=0 sales=0/0.00 open=0 lines=0 value=0.00 paid=0.00", device.State());
+            }
+        }
+
+        /// <summary>
+        /// The sale is a transaction whose end the printer takes only with the lines' value less the
+        /// discount as its total, paid; the cash less the change stays in the drawer.
+        /// </summary>
+        [Fact]
+        public void PosnetSaleIsBookedWithItsDiscountAndPayments()
+        {
+            string folder = TestSupport.NewFolder();
+            using (var device = new StandIn("posnet", Path.Combine(folder, "COM7")))
+            {
+                Assert.Equal(0, OnSerialLine(enm_FiskalModel.Posnet, folder, FiscalBatchProcessingTests.SaleScript).Result);
+                Assert.Equal("drawer=1.00 documents=1 closures=0 shift=0 period=0 sales=1/2.00 open=0 lines=2 value=2.00 paid=6.00", device.State());
             }
         }
 
@@ -181,7 +196,7 @@ namespace Tests
                 Run run = OnSerialLine(enm_FiskalModel.Posnet, folder, "EOD\tZ");
                 Assert.Equal(382, run.Result);
                 Assert.Equal("Pokus o nulovú dennú uzávierku.", run.Message);
-                Assert.Equal("drawer=12.50 documents=0 closures=1 shift=0 period=0", device.State());
+                Assert.Equal("drawer=12.50 documents=0 closures=1 shift=0 period=0 sales=0/0.00 open=0 lines=0 value=0.00 paid=0.00", device.State());
             }
         }
     }
