@@ -103,7 +103,9 @@ namespace FiscalPrinter
                         total += amount;
                         break;
                     case "ITM":
-                        decimal price = Number(record[4]);
+                    case "DSC":
+                        // A line's price or a discount's amount: not zero, and in cents.
+                        decimal price = Number(record[record[0] == "ITM" ? 4 : 2]);
                         if (price == 0m)
                         {
                             return Fail(ErrorZeroItem, index);
@@ -112,23 +114,18 @@ namespace FiscalPrinter
                         {
                             return Fail(ErrorRounding, index);
                         }
-                        if (Math.Round(Number(record[2]) * Number(record[3]), 2, MidpointRounding.AwayFromZero) != price)
+                        if (record[0] == "DSC")
+                        {
+                            total -= price;
+                        }
+                        else if (Math.Round(Number(record[2]) * Number(record[3]), 2, MidpointRounding.AwayFromZero) != price)
                         {
                             return Fail(ErrorPriceMismatch, index);
                         }
-                        total += price;
-                        break;
-                    case "DSC":
-                        decimal discount = Number(record[2]);
-                        if (discount == 0m)
+                        else
                         {
-                            return Fail(ErrorZeroItem, index);
+                            total += price;
                         }
-                        if (!IsInCents(discount))
-                        {
-                            return Fail(ErrorRounding, index);
-                        }
-                        total -= discount;
                         break;
                     case "PAY":
                         if (!IsInCents(Number(record[2])))
