@@ -95,7 +95,7 @@ namespace FiscalPrinter
                         payments.Clear();
                         break;
                     case "PRC":
-                        decimal amount = Amount(record);
+                        decimal amount = Number(record[1]);
                         if (amount == 0m)
                         {
                             return Fail(ErrorZeroItem, index);
@@ -262,7 +262,7 @@ namespace FiscalPrinter
                             : device.SendNotice(id);
                         break;
                     case "PRC":
-                        result = device.PrintAmountLine(Amount(record), int.Parse(Field(record, 2), CultureInfo.InvariantCulture), Field(record, 3));
+                        result = device.PrintAmountLine(Number(record[1]), Integer(record[2]), Field(record, 3));
                         break;
                     case "ITM":
                         // A return's lines are the drivers' negative lines (type 3) of a return
@@ -337,21 +337,18 @@ namespace FiscalPrinter
         private static bool IsWellFormed(string[] record)
         {
             DateTime date;
-            decimal amount;
-            int number;
             switch (record[0])
             {
                 case "BFR":
                     return record.Length >= 5 && record[1] == "FISREC" && (record[2] == "CASHIN" || record[2] == "CASHOUT" || IsReceipt(record));
                 case "PRC":
-                    return record.Length >= 3 && decimal.TryParse(record[1], NumberStyles.Number, CultureInfo.InvariantCulture, out amount)
-                        && int.TryParse(record[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
+                    return record.Length >= 3 && IsNumber(record[1]) && IsInteger(record[2]);
                 case "ITM":
-                    return record.Length >= 6 && IsNumber(record[2]) && IsNumber(record[3]) && IsNumber(record[4]) && IsNumber(record[5], NumberStyles.Integer);
+                    return record.Length >= 6 && IsNumber(record[2]) && IsNumber(record[3]) && IsNumber(record[4]) && IsInteger(record[5]);
                 case "DSC":
-                    return record.Length >= 4 && IsNumber(record[2]) && IsNumber(record[3], NumberStyles.Integer);
+                    return record.Length >= 4 && IsNumber(record[2]) && IsInteger(record[3]);
                 case "PAY":
-                    return record.Length >= 3 && IsNumber(record[1], NumberStyles.Integer) && IsNumber(record[2]);
+                    return record.Length >= 3 && IsInteger(record[1]) && IsNumber(record[2]);
                 case "EFR":
                     return record.Length >= 2 && (record[1] == "1" || record[1] == "0");
                 case "EOD":
@@ -370,15 +367,16 @@ namespace FiscalPrinter
             return index < record.Length ? record[index] : string.Empty;
         }
 
-        private static decimal Amount(string[] record)
-        {
-            return decimal.Parse(record[1], NumberStyles.Number, CultureInfo.InvariantCulture);
-        }
-
-        private static bool IsNumber(string text, NumberStyles style = NumberStyles.Number)
+        private static bool IsNumber(string text)
         {
             decimal number;
-            return decimal.TryParse(text, style, CultureInfo.InvariantCulture, out number);
+            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number);
+        }
+
+        private static bool IsInteger(string text)
+        {
+            int number;
+            return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
         }
 
         private static decimal Number(string text)
