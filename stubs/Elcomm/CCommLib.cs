@@ -51,13 +51,20 @@ namespace Elcom.ElcommLib
         internal static int Receipts, Closures;
         internal static bool HasLastReceipt;
 
-        internal static void Load()
+        // A new receipt of the type given (null: none) with nothing on it yet.
+        internal static void Open(string type)
         {
-            ReceiptType = null;
-            Total = Paid = Cash = CashInDrawer = DaySales = DayRefunds = DayInvoices = 0m;
+            ReceiptType = type;
+            Total = Paid = Cash = 0m;
             Lines.Clear();
             Adjustments.Clear();
             Payments.Clear();
+        }
+
+        internal static void Load()
+        {
+            Open(null);
+            CashInDrawer = DaySales = DayRefunds = DayInvoices = 0m;
             Receipts = Closures = 0;
             HasLastReceipt = false;
             if (!File.Exists("Elcomm.state"))
@@ -180,11 +187,7 @@ namespace Elcom.ElcommLib
             {
                 return eGRetVal.BadArgument;
             }
-            Register.ReceiptType = type;
-            Register.Total = Register.Paid = Register.Cash = 0m;
-            Register.Lines.Clear();
-            Register.Adjustments.Clear();
-            Register.Payments.Clear();
+            Register.Open(type);
             Register.Save();
             return eGRetVal.OK;
         }

@@ -32,14 +32,21 @@ namespace FMSK
         /// (name=value; a list, one line an entry), read on each claim and written after each
         /// change; without the file it is new.
         /// </summary>
+        // The open receipt with nothing on it yet.
+        internal static void Open()
+        {
+            Total = Paid = Cash = 0;
+            Lines.Clear();
+            Adjustments.Clear();
+            Payments.Clear();
+        }
+
         internal static void Load()
         {
             State = 1;
             ReceiptType = 4;
-            Total = Paid = Cash = CashInDrawer = DaySales = 0;
-            Lines.Clear();
-            Adjustments.Clear();
-            Payments.Clear();
+            Open();
+            CashInDrawer = DaySales = 0;
             Documents = Closures = 0;
             LastReceipt = RefundReference = null;
             if (!File.Exists("FiscalPrinterSK.state"))
@@ -252,10 +259,7 @@ namespace FMSK
                 return result;
             }
             Device.State = 2;
-            Device.Total = Device.Paid = Device.Cash = 0;
-            Device.Lines.Clear();
-            Device.Adjustments.Clear();
-            Device.Payments.Clear();
+            Device.Open();
             Device.RefundReference = null;
             Device.Save();
             return Result(Ok);
