@@ -484,12 +484,12 @@ namespace FiscalPrinter
 
         public bool isPaperLow()
         {
-            return printFooter;
+            return deviceStatus == StatusPaperLow;
         }
 
         public bool isPaperOut()
         {
-            return printFooterNegativeTotal;
+            return deviceStatus == StatusPaperOut;
         }
 
         public string getFooterRewritingSymbol()
@@ -514,12 +514,12 @@ namespace FiscalPrinter
 
         public bool isPrintFooter()
         {
-            return printNegativeCopy;
+            return printFooter;
         }
 
         public bool isPrintFooterNegativeTotal()
         {
-            return printOriginalCopy;
+            return printFooterNegativeTotal;
         }
 
         public bool isCheckBoundItem()
@@ -625,7 +625,16 @@ namespace FiscalPrinter
             bool outFlag;
             int journalDays;
 
-            if (rs232Enabled)
+            if (tcpEnabled)
+            {
+                int hFP = ConnectTCP(ipAddress + ":" + portNumber.ToString());
+                if (hFP == 0) { return GetLastComError(0); }
+                connectionHandle = hFP;
+
+                logger.Log(DeviceName, "Komunikácia s fiškálom cez LAN otvorená na adrese a porte '" + ipAddress + ":" + portNumber + "'.");
+                connected = true;
+            }
+            else if (rs232Enabled)
             {
                 // The link address is fixed at 2. Error -204 states addresses below 2 are not
                 // supported.
@@ -682,7 +691,7 @@ namespace FiscalPrinter
             if (dailyClosureCount < 0)
             {
                 logger.Log(DeviceName, "   Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !");
-                return err;
+                return ResultError;
             }
 
             logger.Log(DeviceName, "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + dailyClosureCount + ".");
