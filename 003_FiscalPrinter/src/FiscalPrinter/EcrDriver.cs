@@ -254,12 +254,27 @@ namespace FiscalPrinter
 
                 // zdanenia
                 iErr = TaxesRead();
+                if (iErr == ERR_EREPEAT || iErr > ERR_OK)
+                {
+                    Disconnect2();
+                    return iErr;
+                }
 
                 // čísla uzávierky a dokladu
                 iErr = FiscalInfoRead();
+                if (iErr == ERR_EREPEAT || iErr > ERR_OK)
+                {
+                    Disconnect2();
+                    return iErr;
+                }
 
                 // výrobné číslo pokladnice
                 iErr = FMHeaderRead();
+                if (iErr == ERR_EREPEAT || iErr > ERR_OK)
+                {
+                    Disconnect2();
+                    return iErr;
+                }
 
                 // Zatvorenie pokladnice
                 iErr = Disconnect2();
@@ -512,8 +527,8 @@ namespace FiscalPrinter
                     }
 
                     m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-                    iErr = _ECR_Send();
-                    if (iErr == ERR_OK)
+                    int iSent = _ECR_Send();
+                    if (iSent <= ERR_OK)
                     {
                         // chyba komunikácie
                         iErr = _ECR_ErrorCode();
@@ -521,6 +536,7 @@ namespace FiscalPrinter
                         if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                         if (iErr > ERR_OK) return iErr;
+                        if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
                     }
                     return ERR_OK;
             }
@@ -563,8 +579,8 @@ namespace FiscalPrinter
             sLog = sLog + "Number = " + sQuantity;
 
             m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-            iErr = _ECR_Send();
-            if (iErr == ERR_OK)
+            int iSent = _ECR_Send();
+            if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -572,6 +588,7 @@ namespace FiscalPrinter
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
+                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
@@ -607,8 +624,8 @@ namespace FiscalPrinter
             }
 
             m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-            iErr = _ECR_Send();
-            if (iErr == ERR_OK)
+            int iSent = _ECR_Send();
+            if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -616,6 +633,7 @@ namespace FiscalPrinter
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
+                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
