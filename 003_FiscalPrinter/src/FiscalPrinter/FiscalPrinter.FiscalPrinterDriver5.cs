@@ -320,10 +320,12 @@ namespace FiscalPrinter
                     return status;
                 }
 
-                // Unlike the sale and return openers, this leaves roundingCash and the per-rate
-                // sums untouched. The invoice end step adds roundingCash to Suma, so it carries
-                // the value left by an earlier transaction unless VoidItem sets a new one.
+                // Unlike the sale and return openers, this leaves the per-rate sums untouched.
+                // The invoice end step adds roundingCash to Suma, so it is cleared here and only
+                // a VoidItem call for this document sets a new one.
                 receiptTotal = decimal.Zero;
+
+                roundingCash = null;
 
                 paymentCount = 0;
 
