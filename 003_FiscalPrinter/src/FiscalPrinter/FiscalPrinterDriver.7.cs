@@ -576,7 +576,7 @@ namespace FiscalPrinter {
                     logger.A("Error: Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !", TerminalMode.LegacyExtended, AppName);
                     logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
-                    return result;
+                    return -1;
                 }
                 logger.A(string.Concat(new object[] { "Počet denných uzávierok vo fiškálnej tlačiarni je : ", closureCount, "." }), TerminalMode.Extended, AppName);
                 bool closureDue;
