@@ -2160,10 +2160,10 @@ namespace FiscalPrinter
             {
                 return -1;
             }
-            string command = CmdJournalByDate.ToString();
+            string command = CmdClosingByOrderNumber.ToString();
             command += fromNumber.ToString("0000");
             command += toNumber.ToString("0000");
-            string responseCode = CmdJournalByDate.ToString();
+            string responseCode = CmdClosingByOrderNumber.ToString();
             logger.A("--> Odoslaný príkaz do zariadenia [5001: Daily closing print out by order number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
