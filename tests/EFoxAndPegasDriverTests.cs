@@ -135,6 +135,17 @@ namespace Tests
 			Assert.Equal(new[] { before[0] + 1, before[1] + 2.00m }, Sales(model));
 		}
 
+		[Fact]
+		public void PegasRefusesAnAmountRecordInASale()
+		{
+			decimal[] before = Deposits(enm_FiskalModel.Pegas);
+
+			var run = FiscalBatchProcessingTests.RunScript(enm_FiskalModel.Pegas, Config(enm_FiskalModel.Pegas), FiscalBatchProcessingTests.Sale, FiscalBatchProcessingTests.Amount, "PAY\t1\t12.50\tHotovost", FiscalBatchProcessingTests.End);
+
+			Assert.Equal(-1, run.Result);
+			Assert.Equal(before, Deposits(enm_FiskalModel.Pegas));
+		}
+
 		[Theory]
 		[InlineData(enm_FiskalModel.EFox)]
 		[InlineData(enm_FiskalModel.EFox_eKasa)]

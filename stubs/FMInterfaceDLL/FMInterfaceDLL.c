@@ -117,6 +117,11 @@ int openFMBaud(const char *aPortName, int aBaudRate)
 	return saved();
 }
 
+void closeFM(void)
+{
+	opened = 0;
+}
+
 int sellingDayBegin(int aBitmap, int aReserved)
 {
 	if (!opened)

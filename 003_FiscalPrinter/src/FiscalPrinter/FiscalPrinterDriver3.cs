@@ -920,6 +920,8 @@ namespace FiscalPrinter {
     
     public Int32 Disconnect2()
     {
+      closeFM();
+      roCommunicationPortConnected = false;
       return DEVICE_OK;
     }
 
@@ -963,7 +965,6 @@ namespace FiscalPrinter {
 
     public Int32 ReadFooterLines()
     {
-      roFooter.Clear();
       return DEVICE_OK;
     }
 
@@ -1482,8 +1483,8 @@ namespace FiscalPrinter {
 
       String loOpys;
       Int32 liTypeTransaction;
-      // Only cash-in and cash-out sessions may deposit. In any other state loRet is still 0, so
-      // the method returns DEVICE_OK after logging.
+      // Only cash-in and cash-out sessions may deposit. In any other state the method logs and
+      // returns DEVICE_ERROR.
       switch (roTypeTransaction)
       {
         case TT_CASH_IN:
@@ -1497,7 +1498,7 @@ namespace FiscalPrinter {
           break;
         default:
           eParent.A(PRODUCT_NAME, "PrintRecCash(...) - Error: " + "Nesprávny typ transakcie !");
-          return loRet;
+          return DEVICE_ERROR;
       }
 
       loRet = depositeInDrawer(roIndex, liUT, loOpys, liTypeTransaction, Convert.ToDouble(aSuma), aInformacia);
@@ -3010,11 +3011,10 @@ namespace FiscalPrinter {
         // totals stay 0.
         if (!string.IsNullOrEmpty(aData[1]))
         {
-          // The rate is parsed with the current culture, while the amounts use '.' as the decimal
-          // separator.
-          aVATRate = Double.Parse(aData[1]);
+          // The rate and the amounts use '.' as the decimal separator.
           System.Globalization.NumberFormatInfo popInfo = new System.Globalization.NumberFormatInfo();
           popInfo.NumberDecimalSeparator = ".";
+          aVATRate = Double.Parse(aData[1], popInfo);
           SalesTotal = decimal.Parse(aData[2], popInfo);
           TaxTotal = decimal.Parse(aData[3], popInfo);
           VatTotal = decimal.Parse(aData[4], popInfo);
