@@ -97,6 +97,13 @@ namespace Tests
             Assert.Equal("SALE 2.00: Rozok 0.30, Mlieko 1.80, Zlava -0.10; Karta 1.00, Hotovost 5.00; CHANGE 4.00", Journal().Last());
         }
 
+        [Fact]
+        public void FiskalProSaleAfterACashInInOneScriptIsJournaledWhole()
+        {
+            Assert.Equal(0, RunScript(enm_FiskalModel.FiskalPRO, FiskalProConfig, new[] { CashIn, Amount, End }.Concat(SaleScript).ToArray()).Result);
+            Assert.Equal("SALE 2.00: Rozok 0.30, Mlieko 1.80, Zlava -0.10; Karta 1.00, Hotovost 5.00; CHANGE 4.00", Journal().Last());
+        }
+
         /// <summary>
         /// A return (a refund receipt of negative lines) and an invoice payment, each in its run, and
         /// the day's closure after them: the day's sales are the invoice less the return.

@@ -269,11 +269,13 @@ namespace FiscalPrinter
 			// SellItem, so there is no document left to close.
 			if (m_intFiscalMode == const_enmMode_CashDeposit)
 			{
+				m_intFiscalMode = const_enmMode_StartUp;
 				return 0;
 			}
 
 			if (m_intFiscalMode == const_enmMode_CashWithdrawal)
 			{
+				m_intFiscalMode = const_enmMode_StartUp;
 				return 0;
 			}
 
