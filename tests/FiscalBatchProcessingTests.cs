@@ -203,6 +203,9 @@ namespace Tests
             Assert.Contains("<transactionId>20240302_101112</transactionId>", xml);
             Assert.Contains("<totalValue>12.500</totalValue>", xml);
             Assert.Contains("<paymentTyp>1</paymentTyp>", xml);
+            var document = new System.Xml.XmlDocument();
+            document.Load(Path.Combine(folder, "FiscalBatchProcessing.response"));
+            Assert.Equal("Vklad", document.SelectSingleNode("//header").InnerText);
         }
 
         [Fact]

@@ -105,9 +105,10 @@ namespace FiscalPrinter
             try
             {
                 string response = string.Empty;
+                bool serialized = true;
                 // This inner try catches any exception while building or serializing the receipt,
-                // including a null Response or Receipt. Such failures end up in the file rather
-                // than in the return value.
+                // including a null Response or Receipt. Such failures end up in the file and make
+                // the method return false.
                 try
                 {
                     FiscalBatchProcessing.xResponse ComResponse = new FiscalBatchProcessing.xResponse();
@@ -174,23 +175,30 @@ namespace FiscalPrinter
                     ComResponse.receipt.signatures.qr = Receipt.Details.Footer.Disclaimer;
                     ComResponse.receipt.footer = Receipt.Details.Memo;
                     System.Xml.Serialization.XmlSerializer serializer2 = new System.Xml.Serialization.XmlSerializer(typeof(FiscalBatchProcessing.xResponse));
-                    using (StringWriter stringWriter = new StringWriter())
+                    using (MemoryStream xmlStream = new MemoryStream())
                     {
-                        serializer2.Serialize(stringWriter, ComResponse);
-                        response = stringWriter.ToString();
+                        System.Xml.XmlWriterSettings xmlSettings = new System.Xml.XmlWriterSettings();
+                        xmlSettings.Encoding = System.Text.Encoding.Default;
+                        xmlSettings.Indent = true;
+                        using (System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(xmlStream, xmlSettings))
+                        {
+                            serializer2.Serialize(xmlWriter, ComResponse);
+                        }
+                        response = System.Text.Encoding.Default.GetString(xmlStream.ToArray()).TrimStart('\uFEFF');
                     }
                 }
                 catch (Exception ex)
                 {
                     // On a serialization failure, the exception message is written to the file in
-                    // place of the XML, and the method still returns true if that write succeeds.
+                    // place of the XML, and the method returns false.
                     response = ex.Message; //Error serializing the message to an XML-Format
+                    serialized = false;
                 }
 
                 if (!OpenFile()) return false;
                 if (!WriteText(response)) return false;
                 if (!CloseFile()) return false;
-                return true;
+                return serialized;
             }
             catch
             {
