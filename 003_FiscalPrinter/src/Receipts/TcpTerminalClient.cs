@@ -101,7 +101,7 @@ namespace Receipts
 
         /// <summary>
         /// Waits up to about 1000 polls of at least 1 ms each for the first byte, then reads
-        /// whatever is buffered at that moment.
+        /// until the line has stayed silent for as long again.
         /// </summary>
         private TerminalResult Receive(out string data)
         {
@@ -130,11 +130,24 @@ namespace Receipts
                 {
                     return new TerminalResult(eErrorTypes.Error, "Time out.");
                 }
-                // Reading stops as soon as the buffer is momentarily empty, so a reply arriving in
-                // several TCP segments can be cut short.
-                while ((stream.DataAvailable))
+                // Reading stops only after the buffer has stayed empty for the same wait period, so
+                // a reply arriving in several TCP segments is collected whole.
+                while (true)
                 {
-                    buffer.Add((byte)(stream.ReadByte()));
+                    while ((stream.DataAvailable))
+                    {
+                        buffer.Add((byte)(stream.ReadByte()));
+                    }
+                    waits = 0;
+                    while (!(stream.DataAvailable) && waits <= maxWaits)
+                    {
+                        Thread.Sleep(1);
+                        waits++;
+                    }
+                    if (!(stream.DataAvailable))
+                    {
+                        break;
+                    }
                 }
                 data = Encoding.ASCII.GetString(buffer.ToArray());
                 return new TerminalResult(eErrorTypes.Ok, "");
