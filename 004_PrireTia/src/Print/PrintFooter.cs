@@ -44,9 +44,9 @@ namespace PrireTia.Print
             {
                 if(!string.IsNullOrEmpty(dataMessage.okp))
                 {
-                    // On lines of 42 or less the OKP is split after 27 characters, so an OKP
-                    // shorter than 27 makes Substring throw.
-                    if(printSettings.LineLength > 42)
+                    // On lines of 42 or less the OKP is split after 27 characters; an OKP
+                    // of 27 or fewer characters is printed whole.
+                    if(printSettings.LineLength > 42 || dataMessage.okp.Length <= 27)
                     {
                         res += PrintDefinitions.NewLine + "Organizácia pre kódy: " + dataMessage.okp + "\r\n";
                     }
