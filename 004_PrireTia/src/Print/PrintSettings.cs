@@ -272,6 +272,10 @@ namespace PrireTia.Print
 			Validations.Clear();
 
 			validationIdsString = xr.GetAttribute(PrintDefinitions.Ids);
+			if (xr.IsEmptyElement)
+			{
+				return;
+			}
 
 			while (xr.Read())
 			{
