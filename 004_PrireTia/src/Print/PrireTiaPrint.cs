@@ -488,8 +488,8 @@ namespace PrireTia.Print
 
         internal static byte[] RemoveTaggedBytes (byte[] body, Encoding encoding)
         {
-            // encoding must not be null. Each pass removes from the first "<print>" to 9 bytes
-            // past the start of the first "</print>": begin 0 and end 10 remove 19 bytes. The loop
+            // encoding must not be null. Each pass removes from the first "<print>" to the end of
+            // the first "</print>", then the next "</print>" that closes the body. The loop
             // stops once either marker is absent.
             while (true) {
                 int beginPos = BytesTools.IndexOf (body, encoding.GetBytes ("<print>"));
@@ -499,7 +499,13 @@ namespace PrireTia.Print
                     break;
                 }
 
-                body = BytesTools.RemoveBytes (body, beginPos, endPos - beginPos + 9);
+                byte[] endTag = encoding.GetBytes ("</print>");
+                body = BytesTools.RemoveBytes (body, beginPos, endPos - beginPos + endTag.Length);
+
+                int closePos = BytesTools.IndexOf (body, endTag);
+                if (closePos != -1) {
+                    body = BytesTools.RemoveBytes (body, closePos, endTag.Length);
+                }
             }
 
             return body;
