@@ -49,6 +49,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EmptyElementsLeaveTheNextOnesRead()
+		{
+			var payer = new IdentityData("<identity><dic>2020123456</dic><icDph/><corporateBodyFullName>Obchod s.r.o.</corporateBodyFullName>" +
+				"<cashRegisterCode>88812345678900001</cashRegisterCode></identity>");
+			var settings = new PrintSettings("<printSettings><validations ids=\"PD\"/><paperRoll lineLength=\"32\"/></printSettings>");
+
+			Assert.Equal("Obchod s.r.o.", payer.getCorporateBodyFullName());
+			Assert.Equal(32, settings.LineLength);
+		}
+
+		[Fact]
 		public void MissingDefinitionGives2002()
 		{
 			PrireTiaPrint print = Load(Templates);

@@ -69,7 +69,7 @@ namespace PrireTia.WebClient
 					bool inOrganizationUnit = false;
 
 					while (reader.Read())
-						if (reader.NodeType == XmlNodeType.Element)
+						if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
 							switch (reader.LocalName)
 							{
 								case EEKasa.PARAM_DIC:
