@@ -103,7 +103,12 @@ namespace PrireTia.WebClient
 
         private string getAttribute(string str, string s)
         {
-            string str2 = str.Substring(this.cert.SubjectName.Name.IndexOf(s) + s.Length);
+            int idx = this.cert.SubjectName.Name.IndexOf(s);
+            if (idx == -1)
+            {
+                return string.Empty;
+            }
+            string str2 = str.Substring(idx + s.Length);
             if (!string.IsNullOrEmpty(str2))
             {
                 int num = str2.IndexOf(',');
@@ -204,6 +209,7 @@ namespace PrireTia.WebClient
                             ResourceStrings.Get(-332975964) + e.Message +ResourceStrings.Get(-332976125));
 
                     }
+                    throw;
                 }
             }
 
