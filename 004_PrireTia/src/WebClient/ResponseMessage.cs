@@ -142,7 +142,7 @@ namespace PrireTia.WebClient
                 var sx = new SignedXml(xd);
                 sx.LoadXml((XmlElement) nodeList[0]);
 
-                return sx.CheckSignature(x509, true);
+                return sx.CheckSignature(x509, false);
             }
             catch (Exception)
             {
