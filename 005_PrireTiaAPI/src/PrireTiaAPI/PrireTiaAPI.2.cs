@@ -1099,7 +1099,7 @@ namespace PrireTiaAPI
                 if (idL != null)
                 {
                     PrireTia.CHDU.MessageStamp msg = ReadMessageStamp2(chdu, idLine);
-                    if (msg.Date <= toDate)
+                    if (msg != null && msg.Date <= toDate)
                     {
                         result = idLine;
                         return result;      // vyhovuje posledna sprava
