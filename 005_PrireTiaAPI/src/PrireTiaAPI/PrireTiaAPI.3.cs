@@ -534,9 +534,9 @@ namespace PrireTiaAPI
             messageCreator.createXml(message);
 
             chduMessage.Request = messageCreator.body;
-            if (chduMessage.StartBlockIndex.MessageType == EMessageType._0B_INVOICE || chduMessage.StartBlockIndex.MessageType == EMessageType._0D_CREDIT_NOTE)
+            if (chduMessage.StartBlockIndex.MessageType == EMessageType._0B_INVOICE || chduMessage.StartBlockIndex.MessageType == EMessageType._0D_CREDIT_NOTE || chduMessage.StartBlockIndex.MessageType == EMessageType._1E || chduMessage.StartBlockIndex.MessageType == EMessageType._22)
                 chduMessage.StartBlockIndex.MessageType = EMessageType._20_REPAIR_COPY_OFFLINE;
-            else if (chduMessage.StartBlockIndex.MessageType == EMessageType._0F || chduMessage.StartBlockIndex.MessageType == EMessageType._11)
+            else if (chduMessage.StartBlockIndex.MessageType == EMessageType._0F || chduMessage.StartBlockIndex.MessageType == EMessageType._11 || chduMessage.StartBlockIndex.MessageType == EMessageType._1F || chduMessage.StartBlockIndex.MessageType == EMessageType._23)
                 chduMessage.StartBlockIndex.MessageType = EMessageType._21;
             MessageStamp stamp = chduMessage.Stamp;
             if (stamp != null)
