@@ -147,6 +147,10 @@ namespace PrireTiaAPI
                                     // start, so the next read lands before this message.
                                     startBlock = last.BlockId - last.MessageBlockNumber;
                                 }
+                                else
+                                {
+                                    startBlock--;
+                                }
                             }
 
                         }
@@ -164,7 +168,7 @@ namespace PrireTiaAPI
                                 }
 
                                 lastIndex = GetChduDriver().ReadBlockIndex(startBlock);
-                                if (i == Math.Abs(p.CisloSpravy) - 1) break;
+                                if (i == Math.Abs(p.CisloSpravy) - 1 && lastIndex != null && lastIndex.IsStampMessage && IsMessageTypeAllowed(lastIndex.MessageType, p.Filter)) break;
                                 startBlock++;
                             }
                         }
@@ -563,7 +567,7 @@ namespace PrireTiaAPI
                                 // becomes the block after it, and the opening balances are that
                                 // stamp's running totals. Example: closing day 12th, stamp dated
                                 // 11th at block 480 gives PrvyBlok 481.
-                                if (last.Date > stampBlock.Stamp.Date.Date)
+                                if (stampBlock.Stamp != null && last.Date > stampBlock.Stamp.Date.Date)
                                 {
                                     map.PrvyBlok = blockIndex + 1;
                                     map.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
@@ -577,7 +581,7 @@ namespace PrireTiaAPI
                             else if (financialStatementType == ETypeFinantialStatement.LastDay || financialStatementType == ETypeFinantialStatement.Off)
                             {
                                 DateTime last = map.DatumUzavierky;
-                                if (last.Date > stampBlock.Stamp.Date.Date)
+                                if (stampBlock.Stamp != null && last.Date > stampBlock.Stamp.Date.Date)
                                 {
                                     map.PrvyBlok = blockIndex + 1;
                                     map.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
