@@ -41,6 +41,20 @@ namespace Tests
             Assert.Equal(new byte[] { 27, 112, 0, 25, 250 }, new ArraySegment<byte>(printed, printed.Length - 5, 5));
         }
 
+        [Theory]
+        [InlineData("printer.prn", true)]
+        [InlineData("missing/printer.prn", false)]
+        public void IntervalClosureTellsWhetherItsPrintoutFailed(string printer, bool printed)
+        {
+            session.Init();
+            IntervalovaUzavierkaStatus status = Api.IntervalovaUzavierka(new IntervalovaUzavierkaPars
+            {
+                DatumOd = DateTime.Today, DatumDo = DateTime.Now, TlacVystup = TlacVystup.Tlacit, Printer = Path.Combine(session.folder, printer),
+            });
+            Assert.Equal(printed, status.OK);
+            Assert.NotNull(status.Uzavierka);
+        }
+
         [Fact]
         public void CopyOfABlockThatHoldsNoDocumentIsRefused()
         {

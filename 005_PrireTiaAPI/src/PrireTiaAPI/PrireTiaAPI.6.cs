@@ -348,8 +348,8 @@ namespace PrireTiaAPI
             IntervalovaUzavierkaStatus vUzavierkaStatus = new IntervalovaUzavierkaStatus();
             vUzavierkaStatus.Uzavierka = pUzavierka;
 
-            // Print failures are swallowed: the status is still returned with the closure, but
-            // HTML is left empty.
+            // Print failures return an error status that still carries the closure, with HTML
+            // left empty.
             if(pTlacVystup != TlacVystup.Nie)
             {
                 PrintParams localPars = new PrintParams();
@@ -372,6 +372,9 @@ namespace PrireTiaAPI
                 }
                 catch (Exception e)
                 {
+                    IntervalovaUzavierkaStatus vErrStatus = new IntervalovaUzavierkaStatus(e);
+                    vErrStatus.Uzavierka = pUzavierka;
+                    return vErrStatus;
                 }
             }
 
@@ -862,6 +865,13 @@ namespace PrireTiaAPI
                 vUzavierkaPars.TlacVystup = TlacVystup.Nie;
 
                 IntervalovaUzavierkaStatus ius = CreateIntervalovaUzavierka(vUzavierkaPars);
+                if (!ius.OK)
+                {
+                    vStatus.OK = false;
+                    vStatus.ErrorCode = ius.ErrorCode;
+                    vStatus.Message = ius.Message;
+                    return vStatus;
+                }
                 vStatus.Uzavierka = ius.Uzavierka;
 
                 // A preliminary closure is neither written to the journal nor emailed; it is only
