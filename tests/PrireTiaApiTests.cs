@@ -180,14 +180,24 @@ namespace Tests
             Assert.Throws<PrireTiaAPIException>(() => Init(settings => settings.DKP = "88812345678900002"));
         }
 
-        [Fact]
-        public void SessionWritesItsTraceFile()
+        [Theory]
+        [InlineData("trace")]
+        [InlineData("")]
+        public void SessionWritesItsTraceFile(string directory)
         {
-            string trace = Path.Combine(folder, "trace", "api.log");
-            Init(settings => { settings.TraceFile = trace; settings.TraceLevel = 4; });
-            api.Close();
+            string previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Init(settings => { settings.TraceFile = Path.Combine(directory, "api.log"); settings.TraceLevel = 4; });
+                api.Close();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = previous;
+            }
 
-            Assert.Contains("Init API", File.ReadAllText(Directory.GetFiles(Path.GetDirectoryName(trace))[0]));
+            Assert.Contains("Init API", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, directory), "api*")[0]));
         }
 
         [Fact]

@@ -1058,7 +1058,7 @@ namespace PrireTiaAPI
                 if (!string.IsNullOrEmpty(settings.TraceFile))
                 {
                     string directory = Path.GetDirectoryName(settings.TraceFile);
-                    if (!Directory.Exists(directory))
+                    if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                     {
                         Directory.CreateDirectory(directory);
                     }
@@ -1245,7 +1245,7 @@ namespace PrireTiaAPI
                                         prms.pass = this.KeyStoreId;
                                         prms.passOld = this.KeyStoreId;
                                         AuStatus resLoadAU = ImportAuRequest(prms);
-                                        if (resLoadAU != null)
+                                        if (resLoadAU != null && resLoadAU.OK)
                                         {
                                             // After a newer update file is stored the whole
                                             // session is initialised again with the same settings
