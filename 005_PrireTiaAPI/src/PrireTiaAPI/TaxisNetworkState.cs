@@ -32,29 +32,32 @@ namespace PrireTiaAPI
         /// Zostrojuje novu instanciu z vysledku testu pripojenia
         /// </summary>
         public TaxisNetworkState(PrireTiaAPI.PrireTiaAPITestPripojeniaResult testPripojenia)
+            : this()
         {
-            // A null test result leaves all fields at their defaults: times 0 and errors null, not
-            // -1 as in the parameterless constructor.
+            // A null test result leaves all fields at their defaults: times -1 and errors null, as
+            // in the parameterless constructor.
             if (testPripojenia != null)
             {
                 if (testPripojenia.TimeServer != null)
                 {
-                    // The elapsed time is copied even when the test failed, so a failed check can
-                    // still carry a non-negative time together with its error text.
+                    // The elapsed time is copied, but a failed check reports -1 together with its
+                    // error text.
                     this.tcpip = testPripojenia.TimeServer.ElapsedMilliseconds;
                     if (!testPripojenia.TimeServer.Ok)
                     {
+                        this.tcpip = -1;
                         this.tcpip_err = testPripojenia.TimeServer.Message;
                     }
                 }
 
                 // Each service is handled independently; a missing sub-result leaves that time at
-                // 0 and its error null.
+                // -1 and its error null.
                 if (testPripojenia.PrireTia != null)
                 {
                     this.taxis = testPripojenia.PrireTia.ElapsedMilliseconds;
                     if (!testPripojenia.PrireTia.Ok)
                     {
+                        this.taxis = -1;
                         this.taxis_err = testPripojenia.PrireTia.Message;
                     }
                 }
@@ -64,6 +67,7 @@ namespace PrireTiaAPI
                     this.fs = testPripojenia.FinancnaSprava.ElapsedMilliseconds;
                     if (!testPripojenia.FinancnaSprava.Ok)
                     {
+                        this.fs = -1;
                         this.fs_err = testPripojenia.FinancnaSprava.Message;
                     }
                 }
