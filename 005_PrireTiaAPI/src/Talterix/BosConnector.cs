@@ -351,8 +351,7 @@ namespace Talterix
                     }
                 }
 
-                // Not reached when reading throws; the response object is then left to be
-                // collected.
+                // When reading throws, the response is closed in the catch block below.
                 webResponse.Close();
 
                 long duration = stopwatch.ElapsedMilliseconds;
@@ -361,6 +360,11 @@ namespace Talterix
             {
                 stopwatch.Stop();
                 response.Message = ex.Message;
+
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
 
                 // StateCode 0 means success, 1 a non-web exception, 2 a web failure without an
                 // HTTP status, and the negated HTTP code for protocol errors, e.g. -404.
@@ -376,6 +380,11 @@ namespace Talterix
                         {
                             response.StateCode = -(int)wr.StatusCode; // -http-code numeric
                         }
+                    }
+
+                    if (wex.Response != null)
+                    {
+                        wex.Response.Close();
                     }
                 }
                 else
