@@ -51,8 +51,8 @@ namespace FiscalPrinter
             _ECR_DataAdd(sAmount);
 
             m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sHead + " = " + sAmount + ")"));
-            iErr = _ECR_Send();
-            if (iErr == ERR_OK)
+            int iSent = _ECR_Send();
+            if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -60,6 +60,7 @@ namespace FiscalPrinter
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
+                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
