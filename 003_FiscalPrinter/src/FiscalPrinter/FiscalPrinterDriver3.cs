@@ -878,12 +878,11 @@ namespace FiscalPrinter {
         return loRet;
       }
 
-      // Only a failed E11 read leaves the count negative. In that case loRet is DEVICE_OK, so this
-      // return reports success.
+      // Only a failed E11 read leaves the count negative.
       if (roCountDailyReport < 0)
       {
         eParent.A(PRODUCT_NAME, "   Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !");
-        return loRet;
+        return DEVICE_ERROR;
       }
       else
       {
