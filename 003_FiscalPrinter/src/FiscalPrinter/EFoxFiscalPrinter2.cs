@@ -600,9 +600,21 @@ namespace FiscalPrinter
 
 			int lnRes;
 
-			// This path never uses a LAN setting. When rbTYPE_RS232 is false it connects over USB,
-			// with the port number parsed from "COMn".
-			if (rbTYPE_RS232 == true)
+			// LAN is tried first, then RS232; when neither is configured, USB is used with the
+			// port parsed from "COMn".
+			if (rbTYPE_LAN)
+			{
+				lnRes = ConnectTCP(rsTYPE_LAN_IP + ":" + rnTYPE_LAN_PORT.ToString());
+				if (lnRes == CE_OK)
+				{
+					return GetLastComError(CE_OK);
+				}
+				rlEFOXHandle_Of_Connection = lnRes; // !!
+
+				roDialog.Log("EFox", "Komunikácia s fiškálom cez LAN otvorená na adrese a porte '" + rsTYPE_LAN_IP + ":" + rnTYPE_LAN_PORT + "'.");
+				rbCONNECTION_OF_EFOX_OPENED = true; // !!
+			}
+			else if (rbTYPE_RS232 == true)
 			{
 				// The Connect functions return a connection handle, and 0 means no connection was
 				// made. In that case the library's last communication error for handle 0 becomes
@@ -691,7 +703,7 @@ namespace FiscalPrinter
 			if (rnStatusDailyHistoryCount < 0)
 			{
 				roDialog.Log("EFox", "   Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !");
-				return lnRes; 
+				return CE_NOT_OK;
 			}
 			roDialog.Log("EFox", "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + rnStatusDailyHistoryCount + ".");
 
