@@ -417,6 +417,12 @@ namespace PrireTiaAPI
             {
                 TlacUzavierkyStatus us = PrintDennaUzavierka(vStatus.DennaUzavierka, Pars.TlacVystup, true, Pars.Printer);
                 vStatus.HTML = us.HTML;
+                if (!us.OK)
+                {
+                    vStatus.OK = false;
+                    vStatus.ErrorCode = us.ErrorCode;
+                    vStatus.Message = us.Message;
+                }
             }
 
             return vStatus;

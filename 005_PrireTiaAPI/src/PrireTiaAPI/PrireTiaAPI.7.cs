@@ -77,6 +77,12 @@ namespace PrireTiaAPI
                     {
                         var IU = PrintUzavierkaReport(res.Uzavierka, par.TlacVystup, StringResources.GetString(797352845), null, par.Printer);
                         res.HTML = IU.HTML;
+                        if (!IU.OK)
+                        {
+                            res.OK = false;
+                            res.ErrorCode = IU.ErrorCode;
+                            res.Message = IU.Message;
+                        }
                     }
                     // The summary of unreported documents uses the closure's own date range, so it
                     // covers exactly the same period as the copy.
