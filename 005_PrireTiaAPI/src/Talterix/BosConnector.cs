@@ -523,6 +523,11 @@ namespace Talterix
                 stopwatch.Stop();
                 response.Message = ex.Message;
 
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
+
                 if (ex is WebException)
                 {
                     WebException wex = (WebException)ex;
@@ -546,6 +551,11 @@ namespace Talterix
                             }
                             catch (Exception) {}
                         }
+                    }
+
+                    if (wex.Response != null)
+                    {
+                        wex.Response.Close();
                     }
                 }
                 else
