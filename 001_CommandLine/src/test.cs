@@ -13,7 +13,7 @@ namespace CommandLine
                 Console.WriteLine("Enter a argument.");
                 // Waits for a key so the operator can read the message before the process exits
                 // with -1.
-                ConsoleKeyInfo cki = Console.ReadKey();
+                Console.ReadKey();
                 Environment.Exit(-1);
                 return;
             }
@@ -21,7 +21,7 @@ namespace CommandLine
             System.Threading.Thread.Sleep(2000);
             Console.WriteLine(args[0]);
             Console.WriteLine("Argument parsed. Press a key...");
-            ConsoleKeyInfo cki2 = Console.ReadKey();
+            Console.ReadKey();
             Console.WriteLine("");
             Console.WriteLine("Communication with fiscal printer ...");
             System.Threading.Thread.Sleep(2000);
