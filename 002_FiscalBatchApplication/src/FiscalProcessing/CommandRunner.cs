@@ -200,9 +200,9 @@ namespace FiscalProcessing
     /// <summary>
     /// Vykonanie jednoznačno definovaného príkazu.
     /// </summary>
-    /// <param name="pDllName">Názov programu, ktorý bude použitý pre vykonanie príkazu</param>
+    /// <param name="pProgramName">Názov programu, ktorý bude použitý pre vykonanie príkazu</param>
     /// <param name="pParameters">Definičný text príkazu v FBDF</param>
-    public void RunProcess(string pDllName, string pParameters)
+    public void RunProcess(string pProgramName, string pParameters)
     {
       // Reset on each call so a reused runner does not see the previous run's flag or elapsed
       // time.
@@ -210,7 +210,7 @@ namespace FiscalProcessing
       this.exited = false;
       try
       {
-        process.StartInfo.FileName = pDllName;
+        process.StartInfo.FileName = pProgramName;
         // The whole command is wrapped in double quotes so its tabs stay inside one argument. The
         // command text therefore must not contain a double quote of its own.
         process.StartInfo.Arguments = "\"" + pParameters + "\"";
@@ -226,7 +226,7 @@ namespace FiscalProcessing
       }
       catch (Exception ex)
       {
-        MessageBox.Show("An error occurred trying to start process \"{0}\":\n" + ex.Message, pDllName);
+        MessageBox.Show("An error occurred trying to start process \"{0}\":\n" + ex.Message, pProgramName);
         // When Start fails nothing waits, so the caller's read of ExitCode throws and ends in its
         // own catch.
         return;
