@@ -19,7 +19,7 @@ namespace FiscalProcessing
     private const byte LineFeed = 0x0A;       // 10d
     private const byte CarriageReturn = 0x0D; // 13d
     private const char Tabulator = '\t';
-    private const char VerticalTabulator = '|';
+    private const char VerticalBar = '|';
 
     private int iDelayTime; // pre počítanie času po exec.operácie
     private bool exited;    // či skončil proces
@@ -52,10 +52,10 @@ namespace FiscalProcessing
         // Records are joined by '|' and their fields by tabs, and are sent in this order: BFR with
         // the CASHIN or CASHOUT kind and a 15-character yyyyMMdd_HHmmss stamp, then PRC with the
         // amount, then EFR.
-        reportText = "BFR" + Tabulator + "FISREC" + Tabulator + pParam + Tabulator + "1" + Tabulator + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + VerticalTabulator; // Pred CashOut alebo CashIn vždy záznam FISREC o vkladoch či výberoch hotovosti
+        reportText = "BFR" + Tabulator + "FISREC" + Tabulator + pParam + Tabulator + "1" + Tabulator + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + VerticalBar; // Pred CashOut alebo CashIn vždy záznam FISREC o vkladoch či výberoch hotovosti
         // InvariantCulture keeps a dot as the decimal separator whatever the Windows locale, and
         // three decimals are always written: 12.5 becomes "12.500" and 1234 becomes "1234.000".
-        reportText += "PRC" + Tabulator + Amount.ToString("0.000", CultureInfo.InvariantCulture) + Tabulator + "1" + Tabulator + VerticalTabulator;
+        reportText += "PRC" + Tabulator + Amount.ToString("0.000", CultureInfo.InvariantCulture) + Tabulator + "1" + Tabulator + VerticalBar;
         reportText += "EFR" + Tabulator + "1";
 
         // Spustenie FiscalBatchProcessing v samostatnom procese
