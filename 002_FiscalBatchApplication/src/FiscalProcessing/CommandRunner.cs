@@ -31,7 +31,7 @@ namespace FiscalProcessing
     {
       try
       {
-        string reportText = string.Empty; // Reťazec, ktorý sa použije ako parameter príkazu
+        string commandText = string.Empty; // Reťazec, ktorý sa použije ako parameter príkazu
         string receiptKind = string.Empty; // Parameter pre hotovostné vklady/výbery
 
         // Only 'I' and 'O' are accepted. Anything else, including the blank the form starts with,
@@ -52,14 +52,14 @@ namespace FiscalProcessing
         // Records are joined by '|' and their fields by tabs, and are sent in this order: BFR with
         // the CASHIN or CASHOUT kind and a 15-character yyyyMMdd_HHmmss stamp, then PRC with the
         // amount, then EFR.
-        reportText = "BFR" + Tabulator + "FISREC" + Tabulator + receiptKind + Tabulator + "1" + Tabulator + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + VerticalBar; // Pred CashOut alebo CashIn vždy záznam FISREC o vkladoch či výberoch hotovosti
+        commandText = "BFR" + Tabulator + "FISREC" + Tabulator + receiptKind + Tabulator + "1" + Tabulator + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + VerticalBar; // Pred CashOut alebo CashIn vždy záznam FISREC o vkladoch či výberoch hotovosti
         // InvariantCulture keeps a dot as the decimal separator whatever the Windows locale, and
         // three decimals are always written: 12.5 becomes "12.500" and 1234 becomes "1234.000".
-        reportText += "PRC" + Tabulator + Amount.ToString("0.000", CultureInfo.InvariantCulture) + Tabulator + "1" + Tabulator + VerticalBar;
-        reportText += "EFR" + Tabulator + "1";
+        commandText += "PRC" + Tabulator + Amount.ToString("0.000", CultureInfo.InvariantCulture) + Tabulator + "1" + Tabulator + VerticalBar;
+        commandText += "EFR" + Tabulator + "1";
 
         // Spustenie FiscalBatchProcessing v samostatnom procese
-        RunProcess("FiscalBatchProcessing", reportText);
+        RunProcess("FiscalBatchProcessing", commandText);
 
         // Zobrazenie informácie ak je chyba
         if (this.process.ExitCode != 0)
