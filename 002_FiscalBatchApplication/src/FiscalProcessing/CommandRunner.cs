@@ -146,11 +146,11 @@ namespace FiscalProcessing
     {
       try
       {
-        string pReportText = string.Empty;  // Text príkazu pre FiscalBatchProcessing
-        pReportText = "EET";
+        string commandText = string.Empty;  // Text príkazu pre FiscalBatchProcessing
+        commandText = "EET";
 
         // Spustenie FiscalBatchProcessing v samostatnom procese
-        RunProcess("FiscalBatchProcessing", pReportText);
+        RunProcess("FiscalBatchProcessing", commandText);
 
         if (this.process.ExitCode != 0) // Zobrazenie informácie ak je chyba
         {
