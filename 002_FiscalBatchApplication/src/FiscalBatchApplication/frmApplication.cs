@@ -213,7 +213,7 @@ namespace FiscalBatchApplication
       // exePath
       string exePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "FiscalBatchApplication.exe");
       // processingPath
-      string dllPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "FiscalBatchProcessing.exe");
+      string processingPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "FiscalBatchProcessing.exe");
 
       string infoString = string.Empty;
       try
@@ -231,7 +231,7 @@ namespace FiscalBatchApplication
           infoString += Environment.NewLine;
 
         // Info FiscalBatchProcessing
-        versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(dllPath);
+        versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(processingPath);
         if (versionInfo.FileVersion != null)
           infoString += "FiscalBatchProcessing ver." + versionInfo.FileVersion.ToString();
 
