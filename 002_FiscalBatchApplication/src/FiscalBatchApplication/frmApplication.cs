@@ -119,7 +119,7 @@ namespace FiscalBatchApplication
     private void btnMakeCashInOut_Click(object sender, EventArgs e)
     {
       // Vytvorenie objektu pre volanie FiscalBatchProcessing
-      CommandRunner process = new CommandRunner();
+      CommandRunner runner = new CommandRunner();
       // Radio buttons in one group box exclude each other and rdbCashIn starts checked, so 'I' or
       // 'O' normally replaces the blank.
       char cashOperation = ' ';
@@ -136,7 +136,7 @@ namespace FiscalBatchApplication
         return;
       }
 
-      if (process.CashOperation(cashOperation, amount))
+      if (runner.CashOperation(cashOperation, amount))
         MessageBox.Show("Príkaz prebehol úspešne.", "Fiscal Batch Application", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
@@ -148,9 +148,9 @@ namespace FiscalBatchApplication
     private void btnRepeatedEvidenceReceipts_EET_Click(object sender, EventArgs e)
     {
       // Vytvorenie objektu pre volanie FiscalBatchProcessing
-      CommandRunner process = new CommandRunner();
+      CommandRunner runner = new CommandRunner();
 
-      if (process.RepeatUnregisteredReceipts())
+      if (runner.RepeatUnregisteredReceipts())
         MessageBox.Show("Příkaz proběhl úspěšně.", "Fiscal Batch Application", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
@@ -162,9 +162,9 @@ namespace FiscalBatchApplication
     private void btnPrintIntervalReport_EET_Click(object sender, EventArgs e)
     {
       // Vytvorenie objektu pre volanie FiscalBatchProcessing
-      CommandRunner process = new CommandRunner();
+      CommandRunner runner = new CommandRunner();
 
-      if (process.SendEetInterval(this.dtpDátumOd_EET.Value, this.dtpDátumDo_EET.Value))
+      if (runner.SendEetInterval(this.dtpDátumOd_EET.Value, this.dtpDátumDo_EET.Value))
         MessageBox.Show("Příkaz proběhl úspěšně.", "Fiscal Batch Application", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
@@ -176,7 +176,7 @@ namespace FiscalBatchApplication
     private void btnMakeReport_Click(object sender, EventArgs e)
     {
       // Vytvorenie objektu pre volanie FiscalBatchProcessing
-      CommandRunner process = new CommandRunner();
+      CommandRunner runner = new CommandRunner();
       // rdbBalanceX starts checked in the same group, so 'X' is sent unless the daily closure is
       // chosen.
       char typeOfReport = ' ';
@@ -185,7 +185,7 @@ namespace FiscalBatchApplication
       if (this.rdbBalanceZ.Checked) typeOfReport = 'Z'; // Daný typ výstupu
       if (this.rdbBalanceX.Checked) typeOfReport = 'X'; // Daný typ výstupu
 
-      if (process.RunClosure(typeOfReport))
+      if (runner.RunClosure(typeOfReport))
         MessageBox.Show("Príkaz prebehol úspešne.", "Fiscal Batch Application", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
@@ -197,9 +197,9 @@ namespace FiscalBatchApplication
     private void btnPrintIntervalReport_Click(object sender, EventArgs e)
     {
       // Vytvorenie objektu pre volanie FiscalBatchProcessing
-      CommandRunner process = new CommandRunner();
+      CommandRunner runner = new CommandRunner();
 
-      if (process.PrintPeriodReport(this.dtpDátumOd.Value, this.dtpDátumDo.Value))
+      if (runner.PrintPeriodReport(this.dtpDátumOd.Value, this.dtpDátumDo.Value))
         MessageBox.Show("Příkaz proběhl úspěšně.", "Fiscal Batch Application", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
