@@ -223,7 +223,7 @@ namespace FiscalBatchApplication
         // A file without version resources gives a null FileVersion, and its line is left out. A
         // missing file throws, and the empty catch then shows no box at all.
         if (versionInfo.FileVersion != null)
-          infoString = "FiscalBatchApplication ver." + versionInfo.FileVersion.ToString();
+          infoString = "FiscalBatchApplication ver." + versionInfo.FileVersion;
 
         // The line break is added only after a first entry, so a box showing only the processing
         // version has no leading empty line.
@@ -233,7 +233,7 @@ namespace FiscalBatchApplication
         // Info FiscalBatchProcessing
         versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(processingPath);
         if (versionInfo.FileVersion != null)
-          infoString += "FiscalBatchProcessing ver." + versionInfo.FileVersion.ToString();
+          infoString += "FiscalBatchProcessing ver." + versionInfo.FileVersion;
 
         MessageBox.Show(infoString, "O aplikácii");
       }
