@@ -159,7 +159,7 @@ namespace PrireTia.Print
 			{
 				// Every failure while parsing is reported as error 2008. The original message is
 				// appended, and the original exception type and stack trace are dropped.
-				throw new PrireTiaException(2008, PrintDefinitions.Exception + ex.Message);
+				throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.SettingsFileParseError, PrintDefinitions.Exception + ex.Message);
 			}
 		}
 
@@ -616,7 +616,7 @@ namespace PrireTia.Print
 				Index = index;
 				if (index < 1 || index > 5)
 				{
-					throw new PrireTiaException(2011, string.Format(PrintDefinitions.PaymentIndexWrong, index));
+					throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.InvalidPaymentIndex, string.Format(PrintDefinitions.PaymentIndexWrong, index));
 				}
 				Payment = string.Empty;
 				Currency = string.Empty;
@@ -631,13 +631,13 @@ namespace PrireTia.Print
 				{
 					if (index < 1 || index > 5)
 					{
-						throw new PrireTiaException(2011, string.Format(PrintDefinitions.PaymentIndexIncorrect, index));
+						throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.InvalidPaymentIndex, string.Format(PrintDefinitions.PaymentIndexIncorrect, index));
 					}
 					Index = index;
 				}
 				else
 				{
-					throw new PrireTiaException(2011, PrintDefinitions.PaymentIndexEmpty);
+					throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.InvalidPaymentIndex, PrintDefinitions.PaymentIndexEmpty);
 				}
 
 				Payment = xmlReader.GetAttribute(PrintDefinitions.Payment);

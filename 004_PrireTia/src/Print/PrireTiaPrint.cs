@@ -324,7 +324,7 @@ namespace PrireTia.Print
                 }
                 if (!pd.Items.ContainsKey(idxItemType) )
                 {
-                    throw new PrireTiaException(2003, "Neznámy ItemType " + idxItemType);
+                    throw new PrireTiaException((int)PrireTiaErrorCode.PrintEngine.ItemDefinitionNotExists, "Neznámy ItemType " + idxItemType);
                 }
                 sb.Append(pd.Items[idxItemType].GetContent(pd, dataMessage, dataMessage.items[idx], id, pd.Definitions.Settings, kopia, neplatneZaznamenanie));
             }
