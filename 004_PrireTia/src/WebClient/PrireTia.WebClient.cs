@@ -160,7 +160,7 @@ namespace PrireTia.WebClient
 
 			// Check validity
 			if (String.IsNullOrEmpty(dic) || String.IsNullOrEmpty(cashRegisterCode))
-				throw new PrireTiaException(1000, "DIC daňového subjektu/Kód pokladne: Parameter musí byť vyplnený");
+				throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError, "DIC daňového subjektu/Kód pokladne: Parameter musí byť vyplnený");
 
 			// IČO is optional, but when present it must parse as an unsigned 64-bit number.
 			// Letters, a minus sign, or a value above 18446744073709551615 are rejected.
@@ -171,7 +171,7 @@ namespace PrireTia.WebClient
 				}
 				catch (Exception)
 				{
-					throw new PrireTiaException(1000, "IČO daňového subjektu: Parametr nemá korektne XML byť celé číslo");
+					throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError, "IČO daňového subjektu: Parametr nemá korektne XML byť celé číslo");
 				}
 		}
 

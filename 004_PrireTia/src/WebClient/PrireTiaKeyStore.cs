@@ -191,21 +191,21 @@ namespace PrireTia.WebClient
                 {
                     if (e is XmlException)
                     {
-                        throw new PrireTiaException(1000,
+                        throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError,
                             ResourceStrings.Get(-332974285) + e.Message +ResourceStrings.Get(-332958129));
 
                     }
                     else if (e.InnerException != null || e.InnerException is XmlException)
                     {
 
-                        throw new PrireTiaException(1000,
+                        throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError,
                             ResourceStrings.Get(-332974285) + e.InnerException.Message +ResourceStrings.Get(-332958129));
 
 
                     }
                     else if (e is CryptographicException)
                     {
-                        throw new PrireTiaException(1000,
+                        throw new PrireTiaException((int)PrireTiaErrorCode.WebClient.InputParseError,
                             ResourceStrings.Get(-332975964) + e.Message +ResourceStrings.Get(-332976125));
 
                     }
