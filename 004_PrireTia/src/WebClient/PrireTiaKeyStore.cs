@@ -126,9 +126,9 @@ namespace PrireTia.WebClient
         }
 
         //Base 64 string representation: Data
-        private void decodeKeyStore(string alias)
+        private void decodeKeyStore(string password)
         {
-            this.cert = new X509Certificate2(Convert.FromBase64String(this.Data), alias, X509KeyStorageFlags.Exportable);
+            this.cert = new X509Certificate2(Convert.FromBase64String(this.Data), password, X509KeyStorageFlags.Exportable);
             X509Chain chain = new X509Chain();
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
             chain.Build(this.cert);
