@@ -33,8 +33,8 @@ namespace PrireTia.WebClient
         public PrireTiaKeyStore(X509Certificate2 cert)
         {
             this.cert = cert;
-            RSACryptoServiceProvider root = (RSACryptoServiceProvider)this.cert.PrivateKey;
-            RSAParameters parameters = root.ExportParameters(true);
+            RSACryptoServiceProvider privateKey = (RSACryptoServiceProvider)this.cert.PrivateKey;
+            RSAParameters parameters = privateKey.ExportParameters(true);
             CspParameters par = new CspParameters();
             par.ProviderName = ResourceStrings.Get(-332974162);
             this.key = new RSACryptoServiceProvider(par);
