@@ -101,14 +101,14 @@ namespace PrireTia.WebClient
             }
         }
 
-        private string getAttribute(string str, string s)
+        private string getAttribute(string subject, string attribute)
         {
-            int idx = this.cert.SubjectName.Name.IndexOf(s);
+            int idx = this.cert.SubjectName.Name.IndexOf(attribute);
             if (idx == -1)
             {
                 return string.Empty;
             }
-            string str2 = str.Substring(idx + s.Length);
+            string str2 = subject.Substring(idx + attribute.Length);
             if (!string.IsNullOrEmpty(str2))
             {
                 int num = str2.IndexOf(',');
