@@ -108,21 +108,21 @@ namespace PrireTia.WebClient
             {
                 return string.Empty;
             }
-            string str2 = subject.Substring(idx + attribute.Length);
-            if (!string.IsNullOrEmpty(str2))
+            string value = subject.Substring(idx + attribute.Length);
+            if (!string.IsNullOrEmpty(value))
             {
-                int num = str2.IndexOf(',');
-                if (num != -1)
+                int end = value.IndexOf(',');
+                if (end != -1)
                 {
-                    str2 = str2.Substring(0, num);
+                    value = value.Substring(0, end);
                 }
-                num = str2.IndexOf(' ');
-                if (num != -1)
+                end = value.IndexOf(' ');
+                if (end != -1)
                 {
-                    str2 = str2.Substring(0, num);
+                    value = value.Substring(0, end);
                 }
             }
-            return str2;
+            return value;
         }
 
         //Base 64 string representation: Data
