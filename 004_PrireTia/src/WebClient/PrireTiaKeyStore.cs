@@ -273,8 +273,8 @@ namespace PrireTia.WebClient
         }
         public static string CreateDigestValue(string str)
         {
-            SHA256Managed hashstring = new SHA256Managed();
-            byte[] tmpHash = hashstring.ComputeHash(Encoding.UTF8.GetBytes(str));
+            SHA256Managed sha256 = new SHA256Managed();
+            byte[] tmpHash = sha256.ComputeHash(Encoding.UTF8.GetBytes(str));
             return Convert.ToBase64String(tmpHash);
         }
 
