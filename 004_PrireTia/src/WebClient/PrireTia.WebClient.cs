@@ -54,8 +54,8 @@ namespace PrireTia.WebClient
 			{				
 				// Parses the taxpayer and branch data. Each value is taken from the node right
 				// after its start tag, so only a text child gives the element's content.
-				using (StringReader position = new StringReader(xml))
-				using (XmlTextReader reader = new XmlTextReader(position))
+				using (StringReader stringReader = new StringReader(xml))
+				using (XmlTextReader reader = new XmlTextReader(stringReader))
 				{
 					// Whitespace nodes are skipped so that the Read() after a start tag lands on
 					// the text node and not on indentation.
