@@ -13,46 +13,46 @@ namespace PrireTia.WebClient
 
         }
 
-        public void startTag(string s1)
+        public void startTag(string name)
         {
             if (!closed) writer.Write(ResourceStrings.Get(-332960655));
             writer.Write('<');
-            writer.Write(s1);
+            writer.Write(name);
             closed = false;
         }
 
-        public void attribute(string s1, string s2)
+        public void attribute(string name, string value)
         {
-            if (s2 == null) return;
+            if (value == null) return;
 
             writer.Write(' ');
-            writer.Write(s1);
+            writer.Write(name);
             writer.Write(ResourceStrings.Get(-332975231));
-            writer.Write(s2.Replace(ResourceStrings.Get(-332975224), ResourceStrings.Get(-332975216)).Replace(ResourceStrings.Get(-332969913), ResourceStrings.Get(-332975204)).Replace(ResourceStrings.Get(-332960674), ResourceStrings.Get(-332975189)));
+            writer.Write(value.Replace(ResourceStrings.Get(-332975224), ResourceStrings.Get(-332975216)).Replace(ResourceStrings.Get(-332969913), ResourceStrings.Get(-332975204)).Replace(ResourceStrings.Get(-332960674), ResourceStrings.Get(-332975189)));
             writer.Write('"');
         }
 
-        public void text(string s)
+        public void text(string value)
         {
             if (!closed)
             {
                 writer.Write(ResourceStrings.Get(-332960655));
                 closed = true;
             }
-            writer.Write(s);
+            writer.Write(value);
         }
 
-        public void xml(string s)
+        public void xml(string value)
         {
             if (!closed)
             {
                 writer.Write(ResourceStrings.Get(-332960655));
                 closed = true;
             }
-            writer.Write(s);
+            writer.Write(value);
         }
 
-        public void endTag(string s1)
+        public void endTag(string name)
         {
             if (!closed)
             {
@@ -60,7 +60,7 @@ namespace PrireTia.WebClient
                 closed = true;
             }
             writer.Write(ResourceStrings.Get(-332960647));
-            writer.Write(s1);
+            writer.Write(name);
             writer.Write('>');
         }
 
