@@ -112,9 +112,9 @@ namespace PrireTia.Print
                 throw new PrireTiaException(ErrorCodes.FileNotFound, "Chýba súbor definícií " + printSettingsFile + "'");
             }
 
-            string validateSql = Path.Combine(path, PrireTia.VALIDATE_XML);
-            if(File.Exists(validateSql))
-                ConfigFileLoader.Load(validateSql);
+            string validateFile = Path.Combine(path, PrireTia.VALIDATE_XML);
+            if(File.Exists(validateFile))
+                ConfigFileLoader.Load(validateFile);
 
 
             string xml = File.ReadAllText(printSettingsFile);
