@@ -245,7 +245,7 @@ namespace PrireTia.CHDU
                 LastWriteBlock = info[3].StringToLong(0) - 1,
                 LastWriteDate = record.GetDate(),
                 FailCounts = record.GetFailCounts(),
-                OldestFailBlock = record.GetOldestFailBlockID(),
+                OldestFailBlock = record.GetOldestFailBlock(),
                 LastReceiptNumber = record.GetLastReceiptNumber(),
                 LastReceiptDate = record.GetLastReceiptDate(),
                 StartChduID = record.GetStartChduID(),

@@ -90,7 +90,7 @@ namespace PrireTia.CHDU
 
         public long GetLastFailBlockID() { return last == null ? -1 : last.LastFailBlock; }
         public int GetFailCounts() { return last == null ? 0 : last.FailCounts; }
-        public DateTime GetOldestFailBlockID() { return last == null ? DateTime.MinValue : last.OldestFailBlock; }
+        public DateTime GetOldestFailBlock() { return last == null ? DateTime.MinValue : last.OldestFailBlock; }
         public int GetLastReceiptNumber() { return last == null ? 0 : last.LastReceiptNumber; }
         public DateTime GetLastReceiptDate() { return last == null ? DateTime.MinValue : last.LastReceiptDate; }
         public long GetIdentificationID() { return last == null ? -1 : last.IdentificationID; }

@@ -159,7 +159,7 @@ namespace PrireTia.CHDU
             LastFailBlock               = record.GetLastFailBlockID();
             BeforeFailBlock             = -1;
             FailCounts                  = record.GetFailCounts();
-            OldestFailBlock             = record.GetOldestFailBlockID();
+            OldestFailBlock             = record.GetOldestFailBlock();
             LastReceiptNumber           = record.GetLastReceiptNumber();
             LastReceiptDate             = record.GetLastReceiptDate();
             Date                        = DateTime.Now;
