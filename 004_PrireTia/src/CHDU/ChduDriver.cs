@@ -233,8 +233,7 @@ namespace PrireTia.CHDU
         public ChduStoredInfo GetChduStoredInfo()
         {
             string[] info = Command("INFO");
-            MessageStamp last = ReadRecord();
-            var record = new StampRecord(last);
+            var record = new StampRecord(ReadRecord());
             long lastFinancialStatement = record.GetLastFinancialStatement();
             return new ChduStoredInfo
             {
