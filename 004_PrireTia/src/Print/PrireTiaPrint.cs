@@ -465,10 +465,10 @@ namespace PrireTia.Print
                 if (encoding == null)
 					encoding = GetDefaultEncoding ();
 
-                byte[] prestr = encoding.GetBytes ("<print>" + tagName + "</print>");
-                byte[] epostr = encoding.GetBytes ("</print>");
+                byte[] prefix = encoding.GetBytes ("<print>" + tagName + "</print>");
+                byte[] suffix = encoding.GetBytes ("</print>");
 
-                return prestr.Concat (body).Concat (epostr).ToArray ();
+                return prefix.Concat (body).Concat (suffix).ToArray ();
             }
 
             return body;
