@@ -82,8 +82,7 @@ namespace PrireTia.WebClient
             }
 
             PrireTia.TraceInfo(ResourceStrings.Get(-332975717) + url);
-            WebRequest request = WebRequest.Create(url);
-            var httpWebRequest = (HttpWebRequest) request;
+            var httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
             if (timeOut > 0)
             {
                 httpWebRequest.Timeout = timeOut;
