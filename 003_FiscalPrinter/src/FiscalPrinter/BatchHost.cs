@@ -1084,7 +1084,7 @@ namespace FiscalPrinter
             if (documentNotCreated)
             {
                 // Zarátavanie nevytvorených dokladov
-                deviceAdapter.Port = deviceAdapter.Port + 1;
+                deviceAdapter.CountDailyReport = deviceAdapter.CountDailyReport + 1;
             }
             return 0;
         }

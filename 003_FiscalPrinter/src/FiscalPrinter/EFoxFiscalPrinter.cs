@@ -422,12 +422,12 @@ namespace FiscalPrinter
             return dailyClosureDue;
         }
 
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             return dailyClosureCount;
         }
 
-        public void SetDeviceNumber(int value)
+        public void SetCountDailyReport(int value)
         {
             dailyClosureCount = value;
         }

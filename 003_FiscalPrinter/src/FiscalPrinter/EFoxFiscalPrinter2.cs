@@ -418,12 +418,12 @@ namespace FiscalPrinter
 			get { return rbNEED_FISCAL_CLOSURE; }
 		}
 
-		public int GetDeviceNumber()
+		public int GetCountDailyReport()
 		{
 			return rnStatusDailyHistoryCount;
 		}
 
-		public void SetDeviceNumber(int lnValue)
+		public void SetCountDailyReport(int lnValue)
 		{
 			rnStatusDailyHistoryCount = lnValue;
 		}

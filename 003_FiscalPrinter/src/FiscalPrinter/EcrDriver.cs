@@ -57,12 +57,12 @@ namespace FiscalPrinter
         /// </summary>
         private int       m_country_code;
 
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             return m_iDeviceNumber;
         }
 
-        public void SetDeviceNumber(int iNumber)
+        public void SetCountDailyReport(int iNumber)
         {
             m_iDeviceNumber = iNumber;
         }
@@ -728,7 +728,7 @@ namespace FiscalPrinter
 
         #region Získané údaje z pokladnice
         /// <summary>
-        /// Reads the last Z report number into m_iDeviceNumber, which GetDeviceNumber returns, and
+        /// Reads the last Z report number into m_iDeviceNumber, which GetCountDailyReport returns, and
         /// the current receipt number into m_iPrintedCount. Unparsable values leave the previous
         /// values in place.
         /// </summary>

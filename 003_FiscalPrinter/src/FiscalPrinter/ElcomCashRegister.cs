@@ -36,12 +36,12 @@ namespace FiscalPrinter
 
 		private int statusFlags;
 
-		public int GetDeviceNumber()
+		public int GetCountDailyReport()
 		{
 			return deviceNumber;
 		}
 
-		public void SetDeviceNumber(int value)
+		public void SetCountDailyReport(int value)
 		{
 			deviceNumber = value;
 		}

@@ -20,8 +20,8 @@ namespace FiscalPrinter
 		/// </summary>
 		public interface IFiscalDevice
 		{
-			int GetDeviceNumber();
-			void SetDeviceNumber(int j);
+			int GetCountDailyReport();
+			void SetCountDailyReport(int count);
 
 			int GetStatus();
 			bool GetIsOpen();
@@ -237,10 +237,10 @@ namespace FiscalPrinter
 			get { return this.m_FiscalModel; }
 		}
 
-		public int Port
+		public int CountDailyReport
 		{
-			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceNumber(); }
-			set { ((IFiscalDevice)this.m_fiscalPrinter).SetDeviceNumber(value); }
+			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetCountDailyReport(); }
+			set { ((IFiscalDevice)this.m_fiscalPrinter).SetCountDailyReport(value); }
 		}
 
 		public int ReadStatus

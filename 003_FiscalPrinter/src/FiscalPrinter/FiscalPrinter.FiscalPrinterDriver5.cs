@@ -77,11 +77,11 @@ namespace FiscalPrinter
         private Decimal baseVatBasic;
 
         private int deviceNumber;
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             return this.deviceNumber;
         }
-        public void SetDeviceNumber(int value)
+        public void SetCountDailyReport(int value)
         {
             this.deviceNumber = value;
         }

@@ -24,9 +24,9 @@ namespace FiscalPrinter
     private int portNumber;
     private int portSpeed;
 
-    public int GetDeviceNumber() => this.deviceNumber;
+    public int GetCountDailyReport() => this.deviceNumber;
 
-    public void SetDeviceNumber(int j) => this.deviceNumber = j;
+    public void SetCountDailyReport(int j) => this.deviceNumber = j;
 
     public bool GetIsOpen() => throw new NotImplementedException();
 

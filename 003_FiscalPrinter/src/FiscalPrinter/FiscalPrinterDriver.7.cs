@@ -771,10 +771,10 @@ namespace FiscalPrinter {
                 return -2;
             }
         }
-        public int GetDeviceNumber() {
+        public int GetCountDailyReport() {
             return deviceNumber;
         }
-        public void SetDeviceNumber(int number) {
+        public void SetCountDailyReport(int number) {
             deviceNumber = number;
         }
         /// <summary>

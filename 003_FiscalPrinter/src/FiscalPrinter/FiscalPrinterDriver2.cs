@@ -278,12 +278,12 @@ namespace FiscalPrinter
         /// </summary>
         private const int CmdJournalByDateAndReceipt = 8002;
 
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             return deviceNumber;
         }
 
-        public void SetDeviceNumber(int number)
+        public void SetCountDailyReport(int number)
         {
             deviceNumber = number;
         }

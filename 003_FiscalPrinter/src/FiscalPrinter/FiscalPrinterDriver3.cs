@@ -485,12 +485,12 @@ namespace FiscalPrinter {
       }
     }
     //---------------------------------------------------------
-    public Int32 GetDeviceNumber()
+    public Int32 GetCountDailyReport()
     {
       return roCountDailyReport;
     }
 
-    public void SetDeviceNumber(Int32 value)
+    public void SetCountDailyReport(Int32 value)
     {
       roCountDailyReport = value;
     }

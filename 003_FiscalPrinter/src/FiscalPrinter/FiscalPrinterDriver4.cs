@@ -14,12 +14,12 @@ namespace FiscalPrinter
         /// These members throw NotSupportedException with no catch, so the caller receives the
         /// exception instead of a result code.
         /// </summary>
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             throw new NotSupportedException();
         }
 
-        public void SetDeviceNumber(int deviceNumber)
+        public void SetCountDailyReport(int deviceNumber)
         {
             throw new NotSupportedException();
         }

@@ -112,12 +112,12 @@ namespace FiscalPrinter
 		static extern int fa_getJournal (char mode, int number, [MarshalAs(UnmanagedType.LPStr)]string file, int fileLen);
 		#endregion
 
-		public int GetDeviceNumber()
+		public int GetCountDailyReport()
 		{
 			return m_intSaleDocNum;
 		}
 
-		public void SetDeviceNumber(int value)
+		public void SetCountDailyReport(int value)
 		{
 			m_intSaleDocNum = value;
 		}

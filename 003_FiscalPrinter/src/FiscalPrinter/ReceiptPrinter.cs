@@ -44,8 +44,8 @@ namespace FiscalPrinter
             this.store = store;
         }
 
-        public int GetDeviceNumber() { return deviceNumber; }
-        public void SetDeviceNumber(int j) { deviceNumber = j; }
+        public int GetCountDailyReport() { return deviceNumber; }
+        public void SetCountDailyReport(int j) { deviceNumber = j; }
         public int GetStatus() { return ResultOk; }
         public bool GetIsOpen() { return documentOpen; }
         public DateTime GetDeviceTime() { return DateTime.Now; }

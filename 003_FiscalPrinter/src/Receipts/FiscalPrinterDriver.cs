@@ -13,17 +13,17 @@ namespace Receipts {
         private const int addStatusErrOK = 0x14;
 
         /// <summary>
-        /// Holds whatever was last passed to SetDeviceNumber; it starts at 0 and is never
+        /// Holds whatever was last passed to SetCountDailyReport; it starts at 0 and is never
         /// validated.
         /// </summary>
         private int anStatus;
 
-        public int GetDeviceNumber()
+        public int GetCountDailyReport()
         {
             return anStatus;
         }
 
-        public void SetDeviceNumber(int value)
+        public void SetCountDailyReport(int value)
         {
             anStatus = value;
         }
