@@ -243,7 +243,7 @@ namespace FiscalPrinter
 			set { ((IFiscalDevice)this.m_fiscalPrinter).SetCountDailyReport(value); }
 		}
 
-		public int ReadStatus
+		public int Status
 		{
 			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetStatus(); }
 		}
