@@ -657,7 +657,7 @@ namespace FiscalPrinter
                 connected = true;
             }
 
-            err = GetVersion();
+            err = ReadStatus();
             if (err != 0) { return err; }
 
             int status = deviceStatus;
@@ -671,7 +671,7 @@ namespace FiscalPrinter
                     err = PerformResetPrinter();
                     if (err != 0) { return err; }
 
-                    err = GetVersion();
+                    err = ReadStatus();
                     if (err != 0) { return err; }
 
                     if (deviceStatus == StatusCleared)
@@ -793,7 +793,7 @@ namespace FiscalPrinter
                 connected = true;
             }
 
-            err = GetVersion();
+            err = ReadStatus();
             if (err != 0) { return err; }
 
             int status = deviceStatus;
@@ -819,7 +819,7 @@ namespace FiscalPrinter
                         }
                     }
 
-                    err = GetVersion();
+                    err = ReadStatus();
                     if (err != 0) { return err; }
 
                     if (deviceStatus == StatusCleared)
@@ -3289,7 +3289,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int GetVersion()
+        public int ReadStatus()
         {
             string str;
             int err = SendCommand("getProperty", "1", out str);

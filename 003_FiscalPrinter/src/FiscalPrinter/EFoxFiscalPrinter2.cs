@@ -644,12 +644,12 @@ namespace FiscalPrinter
 			}
 
 			// 1. Nacitame status fiskalu !!
-			lnRes = GetVersion();
+			lnRes = ReadStatus();
 			if (lnRes != CE_OK)
 				return lnRes;
 			//
 			int lnStatusOfPrinter = rnDEVICE_STATUS;
-			// The status comes from GetVersion. Every known state other than PS_READY (an open
+			// The status comes from ReadStatus. Every known state other than PS_READY (an open
 			// receipt, a non-fiscal document, a report, or states 7 and 8) is cleared with
 			// ResetPrinter, and the status is read again. After the reset the new state is only
 			// logged, and opening goes on whatever it is. Values outside 1 to 8 are logged and not
@@ -674,7 +674,7 @@ namespace FiscalPrinter
 					if (lnRes != CE_OK)
 						return lnRes;
 				
-					lnRes = this.GetVersion(); // Nacitame status fiskalu
+					lnRes = this.ReadStatus(); // Nacitame status fiskalu
 					if (lnRes != CE_OK)
 						return lnRes;
 					
@@ -829,7 +829,7 @@ namespace FiscalPrinter
 			}
 
 			// 1. Nacitame status fiskalu !!
-			lnRes = GetVersion();
+			lnRes = ReadStatus();
 			if (lnRes != CE_OK)
 				return lnRes;
 			//
@@ -854,7 +854,7 @@ namespace FiscalPrinter
 					if (lnRes != CE_OK)
 						return lnRes;
 				
-					lnRes = this.GetVersion(); // Nacitame status fiskalu
+					lnRes = this.ReadStatus(); // Nacitame status fiskalu
 					if (lnRes != CE_OK)
 						return lnRes;
 					
@@ -3691,7 +3691,7 @@ namespace FiscalPrinter
 		//  vole_obtainPropertyStatus !!!
 		// /summary>
 
-		public int GetVersion()
+		public int ReadStatus()
 		{
 			int lnRetVal;
 

@@ -141,7 +141,7 @@ namespace FiscalPrinter
             return m_datDateTime;
         }
 
-        public int GetVersion()
+        public int ReadStatus()
         {
             return ERR_OK;
         }

@@ -790,7 +790,7 @@ namespace FiscalPrinter
 			throw new NotSupportedException();
 		}
 
-		public int GetVersion()
+		public int ReadStatus()
 		{
 			return NotSupported("GetFiscalPrinterState()");
 		}

@@ -28,7 +28,7 @@ namespace FiscalPrinter
 			DateTime GetDeviceTime();
 
 			void ReadErrorText(int Code, out string Message);
-			int GetVersion();
+			int ReadStatus();
 			int ReadDateTime(byte secondType, out DateTime aDateTime);
 			int Disconnect2();
 
@@ -263,9 +263,9 @@ namespace FiscalPrinter
 			((IFiscalDevice)this.m_fiscalPrinter).ReadErrorText(Code, out Message);
 		}
 
-		public int ReadErrorCode()
+		public int ReadStatus()
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).GetVersion();
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadStatus();
 		}
 
 		public int ReadDateByCode(byte secondType, out DateTime aDateTime)

@@ -808,7 +808,7 @@ namespace FiscalPrinter
             return this.GetErrorStatus();
         }
 
-        public int GetVersion()
+        public int ReadStatus()
         {
             logger.Log("GetFiscalPrinterState()", TerminalMode.Extended, LogSource);
 

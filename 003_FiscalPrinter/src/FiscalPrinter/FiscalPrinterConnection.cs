@@ -286,7 +286,7 @@ namespace FiscalPrinter
       }
     }
 
-    public int GetVersion() => throw new NotImplementedException();
+    public int ReadStatus() => throw new NotImplementedException();
 
     public int MapPaymentType(string j) => throw new NotImplementedException();
 

@@ -300,7 +300,7 @@ namespace FiscalPrinter {
         /// it with a driver code: 2, 5 and 8 become 7; 3 and 4 become 6; 6 becomes 9; 7 becomes 11;
         /// 9 becomes 12; 10 becomes 8. State -1 becomes -1.
         /// </summary>
-        public int GetVersion() {
+        public int ReadStatus() {
             try {
                 logger.A(string.Format("Start _FiskalPRO_FiscalState()", new object[0]), TerminalMode.Extended, AppName);
                 int result;
@@ -557,7 +557,7 @@ namespace FiscalPrinter {
 
                 // This refreshes fiscalState. A non-zero result, including -1 for an unknown
                 // device state, aborts the connection.
-                result = this.GetVersion();
+                result = this.ReadStatus();
                 if (result != 0) {
                     logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();

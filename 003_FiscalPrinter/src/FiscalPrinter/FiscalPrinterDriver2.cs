@@ -3060,7 +3060,7 @@ namespace FiscalPrinter
             text = GetErrorDescription(errorCode);
         }
 
-        public int GetVersion()
+        public int ReadStatus()
         {
             throw new NotSupportedException();
         }

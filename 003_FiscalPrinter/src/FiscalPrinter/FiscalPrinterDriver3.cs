@@ -852,7 +852,7 @@ namespace FiscalPrinter {
       roCommunicationPortConnected = true;
 
       // 1. Zistenie stavu fiškálnej tlačiarne
-      loRet = this.GetVersion();
+      loRet = this.ReadStatus();
       if (loRet != DEVICE_OK)
       {
         return loRet;
@@ -1678,7 +1678,7 @@ namespace FiscalPrinter {
           }
       }
 
-      Int32 loRet = this.GetVersion();
+      Int32 loRet = this.ReadStatus();
       if (loRet != DEVICE_OK)
       {
         return loRet;
@@ -4001,7 +4001,7 @@ namespace FiscalPrinter {
       aErrorDescription = this.GetErrorDescription(aErrorCode);
     }
 
-    public Int32 GetVersion()
+    public Int32 ReadStatus()
     {
       try
       {

@@ -25,7 +25,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// This returns the value cached by the last GetVersion call and does not query the
+        /// This returns the value cached by the last ReadStatus call and does not query the
         /// printer.
         /// </summary>
         public int GetStatus()
@@ -306,7 +306,7 @@ namespace FiscalPrinter
         {
             try
             {
-                int flag = this.GetVersion();
+                int flag = this.ReadStatus();
                 if (flag != ResultOk)
                 {
                     return flag;
@@ -334,7 +334,7 @@ namespace FiscalPrinter
                             {
                                 return flag;
                             }
-                            flag = this.GetVersion();
+                            flag = this.ReadStatus();
                             if (flag != ResultOk)
                             {
                                 return flag;
@@ -874,7 +874,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int GetVersion()												// GetFiscalPrinterState
+        public int ReadStatus()												// GetFiscalPrinterState
         {
             try
             {
@@ -1071,7 +1071,7 @@ namespace FiscalPrinter
                 // The receipt state is cleared before the state check, so the value does not
                 // depend on whether a reset happens.
                 receiptState = StateUnknown;
-                flag = this.GetVersion();
+                flag = this.ReadStatus();
                 if (flag != ResultOk)
                 {
                     return flag;
@@ -1102,7 +1102,7 @@ namespace FiscalPrinter
                             }
                             // The state is read again after the reset so that printerState holds
                             // the value after the reset, not the one that caused it.
-                            flag = this.GetVersion();
+                            flag = this.ReadStatus();
                             if (flag != ResultOk)
                             {
                                 return flag;

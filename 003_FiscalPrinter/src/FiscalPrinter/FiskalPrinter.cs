@@ -918,7 +918,7 @@ namespace FiscalPrinter
 			return DateTime.Now;
 		}
 
-		public int GetVersion()
+		public int ReadStatus()
 		{
 			return 0;
 		}

@@ -49,7 +49,7 @@ namespace FiscalPrinter
         public int GetStatus() { return ResultOk; }
         public bool GetIsOpen() { return documentOpen; }
         public DateTime GetDeviceTime() { return DateTime.Now; }
-        public int GetVersion() { return ResultOk; }
+        public int ReadStatus() { return ResultOk; }
 
         public void ReadErrorText(int Code, out string Message)
         {

@@ -158,7 +158,7 @@ namespace Receipts {
             psErrorText = (nErrorCode == addStatusOk) ? "OK" : nErrorCode.ToString() + ": Unknown error !";
         }
 
-        public int GetVersion()
+        public int ReadStatus()
         {
             return addStatusOk;
         }
