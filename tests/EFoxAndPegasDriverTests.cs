@@ -172,7 +172,7 @@ namespace Tests
 
 			string message;
 			Assert.Equal(code, device.ReadThreeTexts(true, out _, out _, out _));
-			device.ReadText(code, out message);
+			device.ReadErrorText(code, out message);
 			device.ReadSerial();
 
 			Assert.Equal(text, message);

@@ -68,7 +68,7 @@ namespace Tests
                 run.Result = document.Print(out run.Uid, out run.Okp, out run.Qr);
                 run.ReturnValue = document.GetReturnValue();
             }
-            run.Device.ReadText(run.Result, out run.Message);
+            run.Device.ReadErrorText(run.Result, out run.Message);
             run.Device.ReadSerial();
             return run;
         }

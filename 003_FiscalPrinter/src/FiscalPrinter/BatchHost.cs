@@ -1050,7 +1050,7 @@ namespace FiscalPrinter
                 if (result != 0)
                 {
                     // ERROR                
-                    deviceAdapter.ReadText(result, out comment);
+                    deviceAdapter.ReadErrorText(result, out comment);
                     deviceAdapter.ReadSerial();
                     return result;
                 }
@@ -1073,7 +1073,7 @@ namespace FiscalPrinter
             if (result != 0)
             {
                 // ERROR                
-                deviceAdapter.ReadText(result, out comment);
+                deviceAdapter.ReadErrorText(result, out comment);
                 deviceAdapter.ReadSerial();
                 return result;
             }

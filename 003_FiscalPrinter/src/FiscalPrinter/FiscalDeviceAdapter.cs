@@ -258,7 +258,7 @@ namespace FiscalPrinter
 			get { return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceTime(); }
 		}
 
-		public void ReadText(int Code, out string Message)
+		public void ReadErrorText(int Code, out string Message)
 		{
 			((IFiscalDevice)this.m_fiscalPrinter).ReadErrorText(Code, out Message);
 		}
