@@ -29,7 +29,7 @@ namespace FiscalPrinter
 
 			void ReadErrorText(int Code, out string Message);
 			int ReadStatus();
-			int ReadDateTime(byte secondType, out DateTime aDateTime);
+			int ReadDateTime(byte dateType, out DateTime aDateTime);
 			int Disconnect2();
 
 			int Connect2(List<string> Message);
@@ -268,9 +268,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).ReadStatus();
 		}
 
-		public int ReadDateByCode(byte secondType, out DateTime aDateTime)
+		public int ReadDateTime(byte dateType, out DateTime aDateTime)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadDateTime(secondType, out aDateTime);
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReadDateTime(dateType, out aDateTime);
 		}
 
 		public int ReadSerial()
