@@ -173,7 +173,7 @@ namespace Tests
 			string message;
 			Assert.Equal(code, device.ReadThreeTexts(true, out _, out _, out _));
 			device.ReadErrorText(code, out message);
-			device.ReadSerial();
+			device.Close();
 
 			Assert.Equal(text, message);
 		}

@@ -69,7 +69,7 @@ namespace Tests
                 run.ReturnValue = document.GetReturnValue();
             }
             run.Device.ReadErrorText(run.Result, out run.Message);
-            run.Device.ReadSerial();
+            run.Device.Close();
             return run;
         }
 

@@ -1051,7 +1051,7 @@ namespace FiscalPrinter
                 {
                     // ERROR                
                     deviceAdapter.ReadErrorText(result, out comment);
-                    deviceAdapter.ReadSerial();
+                    deviceAdapter.Close();
                     return result;
                 }
             }
@@ -1074,13 +1074,13 @@ namespace FiscalPrinter
             {
                 // ERROR                
                 deviceAdapter.ReadErrorText(result, out comment);
-                deviceAdapter.ReadSerial();
+                deviceAdapter.Close();
                 return result;
             }
             bool flag = false;
             result = deviceAdapter.ReadFlag(out flag);
             logger.Log("Print: Close()", TerminalMode.Standard, "");
-            deviceAdapter.ReadSerial();
+            deviceAdapter.Close();
             if (documentNotCreated)
             {
                 // Zarátavanie nevytvorených dokladov

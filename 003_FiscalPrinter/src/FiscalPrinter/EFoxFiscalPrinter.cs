@@ -889,7 +889,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int Disconnect2()
+        public int Close()
         {
             // The closure-due flag is refreshed while the link is still open. A failure here keeps
             // the old value and does not stop the disconnect.

@@ -919,7 +919,7 @@ namespace FiscalPrinter
 		//  vole_DestroyConnection !
 		// /summary>
 
-		public int Disconnect2()
+		public int Close()
 		{
 			bool lbRetVal;
 			// The flag is read before closing because it needs the open handle. Only a successful

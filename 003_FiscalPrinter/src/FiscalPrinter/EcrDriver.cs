@@ -244,7 +244,7 @@ namespace FiscalPrinter
                 _ECR_DataGet(2, vVariable, vVariable.Capacity);
                 int value = 0;
                 // An unparsable TAX_Max aborts with ERR_CANCEL. In that case TaxesRead,
-                // FiscalInfoRead, FMHeaderRead and Disconnect2 are not reached.
+                // FiscalInfoRead, FMHeaderRead and Close are not reached.
                 if (!int.TryParse(vVariable.ToString().Replace(",", "."), out value))
                 {
                     return ERR_CANCEL;
@@ -256,7 +256,7 @@ namespace FiscalPrinter
                 iErr = TaxesRead();
                 if (iErr == ERR_EREPEAT || iErr > ERR_OK)
                 {
-                    Disconnect2();
+                    Close();
                     return iErr;
                 }
 
@@ -264,7 +264,7 @@ namespace FiscalPrinter
                 iErr = FiscalInfoRead();
                 if (iErr == ERR_EREPEAT || iErr > ERR_OK)
                 {
-                    Disconnect2();
+                    Close();
                     return iErr;
                 }
 
@@ -272,12 +272,12 @@ namespace FiscalPrinter
                 iErr = FMHeaderRead();
                 if (iErr == ERR_EREPEAT || iErr > ERR_OK)
                 {
-                    Disconnect2();
+                    Close();
                     return iErr;
                 }
 
                 // Zatvorenie pokladnice
-                iErr = Disconnect2();
+                iErr = Close();
             }
             return ERR_OK;
         }
@@ -344,7 +344,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Closes the line. A zero result is resolved through ErrorCode the same way as in Connect.
         /// </summary>
-        public int Disconnect2()
+        public int Close()
         {
             int iErr;
             // uzatvorenie komunikácie s pokladnicou

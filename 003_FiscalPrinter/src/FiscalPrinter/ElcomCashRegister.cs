@@ -128,7 +128,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int Disconnect2()
+		public int Close()
 		{
 			try
 			{

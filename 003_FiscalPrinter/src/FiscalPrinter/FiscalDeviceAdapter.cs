@@ -30,7 +30,7 @@ namespace FiscalPrinter
 			void ReadErrorText(int Code, out string Message);
 			int ReadStatus();
 			int ReadDateTime(byte dateType, out DateTime aDateTime);
-			int Disconnect2();
+			int Close();
 
 			int Connect2(List<string> Message);
 			int GetDeviceFlag(out bool AvailabilityPresent);
@@ -273,9 +273,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).ReadDateTime(dateType, out aDateTime);
 		}
 
-		public int ReadSerial()
+		public int Close()
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).Disconnect2();
+			return ((IFiscalDevice)this.m_fiscalPrinter).Close();
 		}
 
 		public int ReadLines(List<string> Message)

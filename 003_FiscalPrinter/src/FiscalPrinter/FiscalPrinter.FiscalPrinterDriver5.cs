@@ -362,7 +362,7 @@ namespace FiscalPrinter
         /// Only drops the reference; no driver call is made. Until Connect2 runs again, every
         /// method that reaches the driver throws on the null reference and reports ResultException.
         /// </summary>
-        public int Disconnect2()
+        public int Close()
         {
             try
             {

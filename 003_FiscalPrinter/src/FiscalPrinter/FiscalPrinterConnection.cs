@@ -182,7 +182,7 @@ namespace FiscalPrinter
 
     public int SetMode(int j) => throw new NotImplementedException();
 
-    public int Disconnect2()
+    public int Close()
     {
       this.logger.A("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, "FT4000");
       int num = this.ClosePort();

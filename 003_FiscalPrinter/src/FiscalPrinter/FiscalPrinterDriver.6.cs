@@ -1036,7 +1036,7 @@ namespace FiscalPrinter
         }
 
         //-------------------Close----------------------------------
-        public int Disconnect2()
+        public int Close()
         {
             try
             {

@@ -2889,7 +2889,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int Disconnect2()
+        public int Close()
         {
             logger.A("Ukončenie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "Custom KUBE");
             int result = CloseCommunication();

@@ -917,7 +917,7 @@ namespace FiscalPrinter {
 
     //-------------------------------------------------------------------------------
     
-    public Int32 Disconnect2()
+    public Int32 Close()
     {
       closeFM();
       roCommunicationPortConnected = false;

@@ -59,7 +59,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// The finalizer is empty, so the printer is released only through Disconnect2.
+        /// The finalizer is empty, so the printer is released only through Close.
         /// </summary>
         ~FiscalPrinterDriver4()
         {
@@ -302,7 +302,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int Disconnect2()												// close
+        public int Close()												// close
         {
             try
             {

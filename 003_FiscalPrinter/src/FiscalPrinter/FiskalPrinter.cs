@@ -229,7 +229,7 @@ namespace FiscalPrinter
 		/// Metóda pre ukončenie komunikácie s fiškálnou tlačiarňou.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int Disconnect2()
+		public int Close()
 		{
 			m_objLogData.Append("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, const_strLogDataTopic);
 			// Any non-zero result from fa_close is returned without being translated or logged.

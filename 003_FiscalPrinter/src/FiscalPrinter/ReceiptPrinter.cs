@@ -99,7 +99,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int Disconnect2() { return ResultOk; }
+        public int Close() { return ResultOk; }
 
         public int GetDeviceFlag(out bool AvailabilityPresent)
         {

@@ -28,7 +28,7 @@ namespace Receipts {
             anStatus = value;
         }
 
-        public int Disconnect2()
+        public int Close()
         {
             return addStatusOk;
         }
