@@ -168,7 +168,7 @@ namespace Tests
 		{
 			var logger = new Logger(TestSupport.NewFolder(), "test.log", enmLogLevels.All);
 			var device = new FiscalDeviceAdapter(logger, new ReceiptBuilder(logger), model, string.Empty);
-			Assert.Equal(0, device.ReadLines(new List<string>(Config(model))));
+			Assert.Equal(0, device.Open(new List<string>(Config(model))));
 
 			string message;
 			Assert.Equal(code, device.ReadThreeTexts(true, out _, out _, out _));

@@ -62,7 +62,7 @@ namespace Tests
                 run.Validation = document.ValidateEKasa(out run.Error);
             }
             if (run.Validation != 0) return run;
-            run.Result = run.Device.ReadLines(new List<string>(config));
+            run.Result = run.Device.Open(new List<string>(config));
             if (run.Result == 0)
             {
                 run.Result = document.Print(out run.Uid, out run.Okp, out run.Qr);

@@ -1046,7 +1046,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("Print: Open()", TerminalMode.Extended, "");
-                result = this.deviceAdapter.ReadLines(this.configLines);
+                result = this.deviceAdapter.Open(this.configLines);
                 if (result != 0)
                 {
                     // ERROR                

@@ -757,7 +757,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int Connect2(List<string> config)
+        public int Open(List<string> config)
         {
             // These defaults are set before parsing, so the configuration can override them on
             // every connect.
@@ -3940,7 +3940,7 @@ namespace FiscalPrinter
                     }
                 }
                 string key = "TaxPayer = ";
-                // This can only clear taxPayer. Connect2 sets it to true before parsing, so a
+                // This can only clear taxPayer. Open sets it to true before parsing, so a
                 // missing line means a tax payer. InitFiscalPrinter does not reset it.
                 if (text.Contains(key) && text.Substring(key.Length).ToUpper().Contains("FALSE"))
                 {

@@ -10,7 +10,7 @@ namespace FiscalPrinter
 	/// <summary>
 	/// Adapter over EFoxComm.dll for one printer connection per instance. Methods return CE_OK (0)
 	/// on success; any other int is a library or device code that ReadErrorText can describe. Most
-	/// state is filled by OpenFromConfig or Connect2 and read back through the properties.
+	/// state is filled by OpenFromConfig or Open and read back through the properties.
 	/// </summary>
 	internal class EFoxFiscalPrinter2 : FiscalDeviceAdapter.IFiscalDevice
 	{
@@ -782,7 +782,7 @@ namespace FiscalPrinter
 		//  vole_CreateConnectionForCommunication !
 		// /summary>
 
-		public int Connect2(List<string> lasWorkVariables)
+		public int Open(List<string> lasWorkVariables)
 		{
 			SeparatorLine = string.Empty;
 			ParseSettings(lasWorkVariables);
@@ -962,7 +962,7 @@ namespace FiscalPrinter
 			
 			// "3" is what the sale path sends to beginFiscalReceipt, and "4" is what the refund
 			// path sends. A failure after the receipt has begun returns without endFiscalReceipt,
-			// leaving the printer in a receipt state. The next OpenFromConfig or Connect2 resets
+			// leaving the printer in a receipt state. The next OpenFromConfig or Open resets
 			// such a state.
 			lnRetVal = this.SendAndReadResponse("beginFiscalReceipt", "3" + "\t" + lsText, out lsData);
 			if (lnRetVal != CE_OK)
@@ -2972,7 +2972,7 @@ namespace FiscalPrinter
 
 			// "0" turns the lookup off, and "1" turns it on and reloads the names. Any other value
 			// returns CE_NOT_OK and leaves the previous setting, which stops OpenFromConfig and
-			// Connect2.
+			// Open.
 			string lsValue = lsRetBuffer.Split(new char[]{'\t'})[1];
 			if (lsValue == "0")
 			{
@@ -4295,7 +4295,7 @@ namespace FiscalPrinter
 				if (lsLogLine.Contains("CashierName = "))
 				{
 					// 14 is the length of "CashierName = ". The rest of the line, spaces included,
-					// becomes the name. OpenFromConfig and Connect2 send it with setPOSID only
+					// becomes the name. OpenFromConfig and Open send it with setPOSID only
 					// when it is not empty.
 					rsCashierName = lsLogLine.Substring(14);
 				}
@@ -4479,7 +4479,7 @@ namespace FiscalPrinter
 				if (lsLogLine.Contains("HeaderBitmap = "))
 				{
 					// 15 and 16 are the lengths of "HeaderBitmap = " and "TrailerBitmap = ". Text
-					// that does not parse gives 0, and Connect2 sends these numbers unchecked.
+					// that does not parse gives 0, and Open sends these numbers unchecked.
 					if (Int32.TryParse(lsLogLine.Substring(15), out gnHeaderBitmapNumber) == false)
 						gnHeaderBitmapNumber = 0;
 				}

@@ -52,7 +52,7 @@ namespace FiscalPrinter
         private int               m_iOnlineMode           = 0;
         private int             m_iPrintedCount          = 0;
         /// <summary>
-        /// Holds the TAX_Max value read in Connect2. TaxMax returns it, and TaxesRead uses it as
+        /// Holds the TAX_Max value read in Open. TaxMax returns it, and TaxesRead uses it as
         /// the Id of the auxiliary-code tax row.
         /// </summary>
         private int       m_country_code;
@@ -68,7 +68,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// Returns zero until Connect2 has read TAX_Max from the device.
+        /// Returns zero until Open has read TAX_Max from the device.
         /// </summary>
         public int TaxMax()
         {
@@ -79,7 +79,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Defaults are fiscal mode on and language 1051. ReadConfigurationValues may overwrite
-        /// both when Connect2 runs.
+        /// both when Open runs.
         /// </summary>
         public EcrDriver(Logger oManger, string sConfigCR)
         {
@@ -99,7 +99,7 @@ namespace FiscalPrinter
         /// line again. Returns ERR_OK, ERR_EREPEAT when the device reports a cancel, a positive
         /// device error code, or ERR_EINIT minus a code.
         /// </summary>
-        public int Connect2(List<string> sConfigText)
+        public int Open(List<string> sConfigText)
         {
             int iErr;
             StringBuilder vVariable = new StringBuilder(2048);

@@ -65,7 +65,7 @@ namespace FiscalPrinter
 			country = "SK";
 		}
 
-		public int Connect2(List<string> configuration)
+		public int Open(List<string> configuration)
 		{
 			try
 			{

@@ -32,7 +32,7 @@ namespace FiscalPrinter
 			int ReadDateTime(byte dateType, out DateTime aDateTime);
 			int Close();
 
-			int Connect2(List<string> Message);
+			int Open(List<string> configuration);
 			int GetDeviceFlag(out bool AvailabilityPresent);
 			int OpenOnlineSession(string Code);
 			int OpenOnlineSession2(string Code);
@@ -278,9 +278,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).Close();
 		}
 
-		public int ReadLines(List<string> Message)
+		public int Open(List<string> configuration)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).Connect2(Message);
+			return ((IFiscalDevice)this.m_fiscalPrinter).Open(configuration);
 		}
 
 		public int ReadFlag(out bool AvailabilityPresent)

@@ -7,7 +7,7 @@ using PrireTiaAPI;
 namespace FiscalPrinter
 {
     /// <summary>
-    /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Connect2, then one begin
+    /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Open, then one begin
     /// method (sale, return, invoice payment, cash-in, cash-out), then lines and payments, then
     /// ReadVersionInfo to send the document. Non-fiscal text uses EndReceipt, OpenDrawer3 and
     /// SetPrintMode. Integer amounts and quantities arrive in thousandths.
@@ -359,7 +359,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// Only drops the reference; no driver call is made. Until Connect2 runs again, every
+        /// Only drops the reference; no driver call is made. Until Open runs again, every
         /// method that reaches the driver throws on the null reference and reports ResultException.
         /// </summary>
         public int Close()
@@ -849,7 +849,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Maps a code to display text without touching the device, so it works even before
-        /// Connect2. errorText is never null; unknown codes get the number followed by ": Unknown
+        /// Open. errorText is never null; unknown codes get the number followed by ": Unknown
         /// error !".
         /// </summary>
         public void ReadErrorText(int errorCode, out String errorText)
@@ -1102,7 +1102,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// Reads the live device status. Failures, including a null driver before Connect2, come
+        /// Reads the live device status. Failures, including a null driver before Open, come
         /// back as ResultException with the exception message instead of an exception.
         /// </summary>
         public void GetPrinterStatus(out int errorCode, out String errorMessage)
@@ -1278,7 +1278,7 @@ namespace FiscalPrinter
         /// fails, so later calls go to it. Init warnings are logged and count as success. A null
         /// configuration list throws inside ReadConfiguration and returns ResultException.
         /// </summary>
-        public int Connect2(List<String> configuration)
+        public int Open(List<String> configuration)
         {
             try
             {
@@ -1870,7 +1870,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Warnings count as ResultOk. A non-OK status returns the driver's code unchanged. Before
-        /// Connect2 the driver is null and the result is ResultException.
+        /// Open the driver is null and the result is ResultException.
         /// </summary>
         private int GetErrorStatus()
         {

@@ -86,7 +86,7 @@ namespace FiscalPrinter
       this.logger.A("--> Odoslaný príkaz do zariadenia [Communication_Close()].", TerminalMode.Extended, "FT4000");
       try
       {
-        // If Connect2 never reached OpenPort, serialPort is null here. The resulting exception is
+        // If Open never reached OpenPort, serialPort is null here. The resulting exception is
         // caught and returned as -2.
         this.serialPort.Close();
         this.serialPort.Dispose();
@@ -316,7 +316,7 @@ namespace FiscalPrinter
       }
     }
 
-    public int Connect2(List<string> j)
+    public int Open(List<string> j)
     {
       this.ParsePortSettings(j);
       // Initialize always returns 0, so this check never ends the call early.
@@ -359,7 +359,7 @@ namespace FiscalPrinter
     private bool ParsePortSettings(List<string> j)
     {
       // Both values are reset so a missing or rejected line leaves 0. Initialize then turns a
-      // speed of 0 into 9600, and port 0 becomes "COM0". Connect2 ignores the false return, so a
+      // speed of 0 into 9600, and port 0 becomes "COM0". Open ignores the false return, so a
       // parse failure still goes on to open a port.
       this.portNumber = 0;
       this.portSpeed = 0;

@@ -491,7 +491,7 @@ namespace FiscalPrinter {
         /// closing is due, and settings. Once the session is open, every later failure closes it
         /// again before returning, so the caller never has to close after a non-zero result.
         /// </summary>
-        public int Connect2(List<string> parameters) {
+        public int Open(List<string> parameters) {
             try {
                 logger.A("Open()", TerminalMode.Extended, AppName);
 

@@ -3105,7 +3105,7 @@ namespace FiscalPrinter
         /// printing. Each step needs the previous one, and the first non-zero result is returned at
         /// once.
         /// </summary>
-        public int Connect2(List<string> parameters)
+        public int Open(List<string> parameters)
         {
             ParseInitialParameters(parameters);
             // Exactly one transport must be chosen. Both set, or neither set, fails before any

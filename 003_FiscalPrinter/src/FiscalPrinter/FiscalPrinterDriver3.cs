@@ -816,7 +816,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 Connect2(List<string> aOptions)
+    public Int32 Open(List<string> aOptions)
     {
       this.HeaderLine = String.Empty;
 
@@ -2290,7 +2290,7 @@ namespace FiscalPrinter {
           return DEVICE_ERROR;
         }
         // The device value is decremented by one before it is stored, e.g. a reply of "124" stores
-        // 123. A failed read leaves -1, which Connect2 and ReadSpecialFeature test for.
+        // 123. A failed read leaves -1, which Open and ReadSpecialFeature test for.
         roCountDailyReport = Convert.ToInt32(loData[1]) - 1;
       }
       catch (Exception ex)

@@ -311,7 +311,7 @@ namespace FiscalPrinter
                 {
                     return flag;
                 }
-                // The same state handling as in Connect2 runs before release. A failed state read
+                // The same state handling as in Open runs before release. A failed state read
                 // or reset returns early, and the printer is not released.
                 switch (this.printerState)
                 {
@@ -358,7 +358,7 @@ namespace FiscalPrinter
                 if (this.printer != null)
                 {
                     // Once printer is null, any method that uses it fails inside its try block and
-                    // returns ResultException until Connect2 runs again.
+                    // returns ResultException until Open runs again.
                     this.printer = null;
                 }
                 return ResultOk;
@@ -1052,7 +1052,7 @@ namespace FiscalPrinter
             return ResultException;
         }
         
-        public int Connect2(List<string> listVariant)						// open
+        public int Open(List<string> listVariant)						// open
         {
             int flag;
 

@@ -501,7 +501,7 @@ namespace FiscalPrinter
 		/// </summary>
 		/// <param name="objSettings">Inicializačné riadky s parametrami pre fiškálnu pokladnicu.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int Connect2(List<string> objSettings)
+		public int Open(List<string> objSettings)
 		{
 			// The bool result of ParseInitString is ignored, so a rejected setting still opens the
 			// port with whatever values were reset or parsed before the failure.
@@ -1042,7 +1042,7 @@ namespace FiscalPrinter
 						}
 						m_intComPortNum = intComPortNum;
                         
-                        // A bare "COMn" with no baud rate leaves m_blnUseCOM false, so Connect2
+                        // A bare "COMn" with no baud rate leaves m_blnUseCOM false, so Open
                         // takes the USB branch for it; only "COMn:baud" selects RS232.
                         m_blnUseCOM = false;
 					}
@@ -1093,7 +1093,7 @@ namespace FiscalPrinter
 									return false;
 								}
 							}
-							// Only the address is handed to fa_open in Connect2; the port kept in
+							// Only the address is handed to fa_open in Open; the port kept in
 							// m_intLanPortNum appears in the log message alone.
 							m_strLanIPAddress = str_IP_or_COM[0];
 

@@ -15,7 +15,7 @@ namespace FiscalPrinter
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
-    /// through SalesRegistrationClient, set up from the EET_ lines at Connect2. Every registered or
+    /// through SalesRegistrationClient, set up from the EET_ lines at Open. Every registered or
     /// failed sale is written to FiscalBatchProcessing.eet beside the program, one line a sale:
     /// number, date, total, BKP, PKP, FIK (empty while it waits), error code and text.
     /// </summary>
@@ -77,7 +77,7 @@ namespace FiscalPrinter
         /// "off"; EET_Timeout in ms) and EET_Server the address the requests go to instead of the
         /// EET's own.
         /// </summary>
-        public int Connect2(List<string> Message)
+        public int Open(List<string> Message)
         {
             eet = null;
             if (!Message.Any(line => line.IndexOf("Component = ", StringComparison.Ordinal) != -1 && line.IndexOf("EET", StringComparison.Ordinal) != -1))

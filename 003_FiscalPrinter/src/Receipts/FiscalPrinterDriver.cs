@@ -33,7 +33,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int Connect2(System.Collections.Generic.List<string> lstPayload)
+        public int Open(System.Collections.Generic.List<string> lstPayload)
         {
             return addStatusOk;
         }
