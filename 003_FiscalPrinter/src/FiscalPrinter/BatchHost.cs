@@ -1078,7 +1078,7 @@ namespace FiscalPrinter
                 return result;
             }
             bool flag = false;
-            result = deviceAdapter.ReadFlag(out flag);
+            result = deviceAdapter.GetDailyBalanceRequired(out flag);
             logger.Log("Print: Close()", TerminalMode.Standard, "");
             deviceAdapter.Close();
             if (documentNotCreated)

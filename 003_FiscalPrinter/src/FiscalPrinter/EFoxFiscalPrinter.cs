@@ -697,7 +697,7 @@ namespace FiscalPrinter
             logger.Log(DeviceName, "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + dailyClosureCount + ".");
 
             dailyClosureDue = false;
-            err = GetDeviceFlag(out outFlag);
+            err = GetDailyBalanceRequired(out outFlag);
             if (err != 0) { return err; }
 
             if (outFlag == true)
@@ -896,7 +896,7 @@ namespace FiscalPrinter
             bool b_x;
             int err;
 
-            err = GetDeviceFlag(out b_x);
+            err = GetDailyBalanceRequired(out b_x);
             if (err == 0)
             {
                 dailyClosureDue = b_x;
@@ -3214,7 +3214,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int GetDeviceFlag(out bool result)
+        public int GetDailyBalanceRequired(out bool result)
         {
             result = false;
             // The start is reset first, so a closed business day reports DateTime.MinValue.

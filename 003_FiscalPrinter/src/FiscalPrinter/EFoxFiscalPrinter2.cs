@@ -708,10 +708,10 @@ namespace FiscalPrinter
 			roDialog.Log("EFox", "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + rnStatusDailyHistoryCount + ".");
 
 			rbNEED_FISCAL_CLOSURE = false;
-			// GetDeviceFlag also sets rbPrinterRegistrated and gdtRegistrationDate, which
+			// GetDailyBalanceRequired also sets rbPrinterRegistrated and gdtRegistrationDate, which
 			// GetIsOpen, GetDeviceTime and BuildFinancialSummary read. The flag is cleared first,
 			// so an unregistered printer never reports a pending closure.
-			lnRetVal = this.GetDeviceFlag(out lbRetVal);
+			lnRetVal = this.GetDailyBalanceRequired(out lbRetVal);
 			if (lnRetVal != CE_OK)
 				return lnRetVal;
 
@@ -924,7 +924,7 @@ namespace FiscalPrinter
 			bool lbRetVal;
 			// The flag is read before closing because it needs the open handle. Only a successful
 			// read updates rbNEED_FISCAL_CLOSURE.
-			int lnRetVal = this.GetDeviceFlag(out lbRetVal);
+			int lnRetVal = this.GetDailyBalanceRequired(out lbRetVal);
 			if (lnRetVal == CE_OK)
 			{
 				rbNEED_FISCAL_CLOSURE = lbRetVal;
@@ -1760,7 +1760,7 @@ namespace FiscalPrinter
 				string lsText = string.Empty;
 				ReadErrorText(lnRetVal, out lsText);
 			}
-			// "zatvorený" stays the business-day text unless GetDeviceFlag has found the printer
+			// "zatvorený" stays the business-day text unless GetDailyBalanceRequired has found the printer
 			// registered. The date comes from getDate 6.
 			String lsZ_Date_Text = "zatvorený";
 			if (rbPrinterRegistrated == true)
@@ -3590,7 +3590,7 @@ namespace FiscalPrinter
 		//  vole_obtainPropertyRegDate !
 		// /summary>
 
-		public int GetDeviceFlag(out bool lbRetVal)
+		public int GetDailyBalanceRequired(out bool lbRetVal)
 		{
 			// Property 3 must be "0" or "1"; any other value returns CE_NOT_OK. For "1", getDate 6
 			// gives the date stored as gdtRegistrationDate, and getDate 4 is compared with it.

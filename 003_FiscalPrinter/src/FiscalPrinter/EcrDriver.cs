@@ -372,7 +372,7 @@ namespace FiscalPrinter
         /// <summary>
         /// This device reports no print flag, so bOkPrint is always false.
         /// </summary>
-        public int GetDeviceFlag(out bool bOkPrint)
+        public int GetDailyBalanceRequired(out bool bOkPrint)
         {
             bOkPrint = false;
             return ERR_OK;

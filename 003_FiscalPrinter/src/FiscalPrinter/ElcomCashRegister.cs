@@ -153,7 +153,7 @@ namespace FiscalPrinter
 		/// <summary>
 		/// This always reports false and success, without querying the device.
 		/// </summary>
-		public int GetDeviceFlag(out bool flag)
+		public int GetDailyBalanceRequired(out bool flag)
 		{
 			flag = false;
 			return 0;

@@ -33,7 +33,7 @@ namespace FiscalPrinter
 			int Close();
 
 			int Open(List<string> configuration);
-			int GetDeviceFlag(out bool AvailabilityPresent);
+			int GetDailyBalanceRequired(out bool required);
 			int OpenOnlineSession(string Code);
 			int OpenOnlineSession2(string Code);
 
@@ -283,9 +283,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).Open(configuration);
 		}
 
-		public int ReadFlag(out bool AvailabilityPresent)
+		public int GetDailyBalanceRequired(out bool required)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).GetDeviceFlag(out AvailabilityPresent);
+			return ((IFiscalDevice)this.m_fiscalPrinter).GetDailyBalanceRequired(out required);
 		}
 
 		public int SendText(string Code)

@@ -759,7 +759,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Always reports that no daily balance is required.
         /// </summary>
-        public int GetDeviceFlag(out Boolean required)
+        public int GetDailyBalanceRequired(out Boolean required)
         {
             logger.Log("GetDailyBalanceRequired()", TerminalMode.Extended, LogSource);
 

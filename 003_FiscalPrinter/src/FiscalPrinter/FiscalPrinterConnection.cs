@@ -256,7 +256,7 @@ namespace FiscalPrinter
     /// <summary>
     /// The printer sends nothing back, so no closure is reported as due.
     /// </summary>
-    public int GetDeviceFlag(out bool j)
+    public int GetDailyBalanceRequired(out bool j)
     {
       j = false;
       return 0;

@@ -130,7 +130,7 @@ namespace FiscalPrinter {
         /// on day 5, it gives false whatever the times of day. If the device call fails, closureDue
         /// stays false.
         /// </summary>
-        public int GetDeviceFlag(out bool closureDue) {
+        public int GetDailyBalanceRequired(out bool closureDue) {
             closureDue = false;
             try {
                 logger.A("GetDailyBalanceRequired()", TerminalMode.Extended, AppName);
@@ -581,14 +581,14 @@ namespace FiscalPrinter {
                 logger.A(string.Concat(new object[] { "Počet denných uzávierok vo fiškálnej tlačiarni je : ", closureCount, "." }), TerminalMode.Extended, AppName);
                 bool closureDue;
 
-                result = this.GetDeviceFlag(out closureDue);
+                result = this.GetDailyBalanceRequired(out closureDue);
                 if (result != 0) {
                     logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return result;
                 }
                 // A due closing only produces a warning. The connection still succeeds, so callers
-                // that must block sales have to check GetDeviceFlag or dailyBalanceRequired.
+                // that must block sales have to check GetDailyBalanceRequired or dailyBalanceRequired.
                 if (closureDue) {
                     logger.A("Upozornenie: Je potrebné vykonať dennú fiškálnu uzávierku.", TerminalMode.Legacy, AppName);
                 }

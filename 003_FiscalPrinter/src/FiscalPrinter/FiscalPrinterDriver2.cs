@@ -3044,7 +3044,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int GetDeviceFlag(out bool flag)
+        public int GetDailyBalanceRequired(out bool flag)
         {
             flag = false;
             return 0;

@@ -2210,7 +2210,7 @@ namespace FiscalPrinter {
     #endregion
 
     //-------------------------------------------------------------------------------
-    public Int32 GetDeviceFlag(out Boolean aReturn)
+    public Int32 GetDailyBalanceRequired(out Boolean aReturn)
     {
       aReturn = false;
       // Reset first, so that a failed read leaves the open time as MinValue.

@@ -517,7 +517,7 @@ namespace FiscalPrinter
         /// <summary>
         /// This always reports false and ResultOk without asking the printer.
         /// </summary>
-        public int GetDeviceFlag(out bool ReallyCleared)						// getdailybalancerequired
+        public int GetDailyBalanceRequired(out bool ReallyCleared)						// getdailybalancerequired
         {
             logger.Log("Nixdorf eKasa", "GetDailyBalanceRequired()");
             ReallyCleared = false;

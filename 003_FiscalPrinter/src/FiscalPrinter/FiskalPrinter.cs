@@ -368,7 +368,7 @@ namespace FiscalPrinter
 		/// </summary>
 		/// <param name="blnCashOnDrawer">Logická premenná, ktorá informuje o tom, či je v pokladnici aspoň jedna bankovka na poskytnutie platby v hotovosti.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int GetDeviceFlag(out bool blnCashOnDrawer)
+		public int GetDailyBalanceRequired(out bool blnCashOnDrawer)
 		{
 			blnCashOnDrawer = false;
 

@@ -101,7 +101,7 @@ namespace FiscalPrinter
 
         public int Close() { return ResultOk; }
 
-        public int GetDeviceFlag(out bool AvailabilityPresent)
+        public int GetDailyBalanceRequired(out bool AvailabilityPresent)
         {
             AvailabilityPresent = false;
             return ResultOk;

@@ -42,7 +42,7 @@ namespace Receipts {
         /// Always reports the flag as false, so any branch taken only when the device flag is set
         /// never runs against this class.
         /// </summary>
-        public int GetDeviceFlag(out bool bResult)
+        public int GetDailyBalanceRequired(out bool bResult)
         {
             bResult = false;
             return addStatusOk;
