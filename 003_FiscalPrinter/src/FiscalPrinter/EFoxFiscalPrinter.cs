@@ -978,7 +978,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int OpenOnlineSession(string str)
+        public int BeginSaleReceipt(string str)
         {
             // receiptState becomes 1 here and 3 in CloseOnlineSession. Neither value is read
             // elsewhere.
@@ -990,7 +990,7 @@ namespace FiscalPrinter
 
         public int OpenOnlineSession2(string str)
         {
-            return OpenOnlineSession(str);
+            return BeginSaleReceipt(str);
         }
 
         public int CloseOnlineSession(string documentDescription)

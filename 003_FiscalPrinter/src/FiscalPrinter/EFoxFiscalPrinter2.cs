@@ -1023,7 +1023,7 @@ namespace FiscalPrinter
 		//  vole_OpenFiscalReceiptSale_feature !
 		// /summary>
 
-		public int OpenOnlineSession(string lsText)
+		public int BeginSaleReceipt(string lsText)
 		{
 			int lnRetVal = BeginSaleReceipt(rlEFOXHandle_Of_Connection, lsText);
 			if (lnRetVal != CE_OK)
@@ -1036,7 +1036,7 @@ namespace FiscalPrinter
 
 		public int OpenOnlineSession2(string lsText)
 		{
-			return this.OpenOnlineSession(lsText);
+			return this.BeginSaleReceipt(lsText);
 		}
 
 
@@ -1096,7 +1096,7 @@ namespace FiscalPrinter
 				return lnRetVal;
 
 			// Only operation type 3 moves rnReceiptState to 2, which SendDepartmentPrice checks
-			// before a payment. rnReceiptState is 1 after OpenOnlineSession and 3 after
+			// before a payment. rnReceiptState is 1 after BeginSaleReceipt and 3 after
 			// CloseOnlineSession.
 			if (lnOperationType == 3)
 			{

@@ -402,7 +402,7 @@ namespace FiscalPrinter
         /// The mode is set before the support checks, so it stays 1 even when the session is
         /// refused. SendPluRecord reads this mode to choose the record layout.
         /// </summary>
-        public int OpenOnlineSession(string sParameter)
+        public int BeginSaleReceipt(string sParameter)
         {
             m_iOnlineMode = 1;
             m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));
@@ -425,11 +425,11 @@ namespace FiscalPrinter
 
         public int OpenOnlineSession2(string sParameter)
         {
-            return OpenOnlineSession(sParameter);
+            return BeginSaleReceipt(sParameter);
         }
 
         /// <summary>
-        /// Uses the same "Online" action as OpenOnlineSession. Only m_iOnlineMode differs: 3
+        /// Uses the same "Online" action as BeginSaleReceipt. Only m_iOnlineMode differs: 3
         /// switches SendPluRecord to its closing record layout.
         /// </summary>
         public int CloseOnlineSession(string sParameter)

@@ -290,7 +290,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int OpenOnlineSession(string text)
+		public int BeginSaleReceipt(string text)
 		{
 			try
 			{

@@ -34,7 +34,7 @@ namespace FiscalPrinter
 
 			int Open(List<string> configuration);
 			int GetDailyBalanceRequired(out bool required);
-			int OpenOnlineSession(string Code);
+			int BeginSaleReceipt(string Code);
 			int OpenOnlineSession2(string Code);
 
 			int ReadItemByCode(string Code);
@@ -288,9 +288,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).GetDailyBalanceRequired(out required);
 		}
 
-		public int SendText(string Code)
+		public int BeginSaleReceipt(string Code)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).OpenOnlineSession(Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginSaleReceipt(Code);
 		}
 
 		public int SendCommand(string Code)

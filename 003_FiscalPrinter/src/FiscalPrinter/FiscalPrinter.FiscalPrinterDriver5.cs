@@ -259,7 +259,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Begins a sale receipt, with the same full reset as a return.
         /// </summary>
-        public int OpenOnlineSession(String extId)
+        public int BeginSaleReceipt(String extId)
         {
             try
             {

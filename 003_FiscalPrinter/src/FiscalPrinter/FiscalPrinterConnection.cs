@@ -174,7 +174,7 @@ namespace FiscalPrinter
 
     public int PrintReceipt() => throw new NotImplementedException();
 
-    public int OpenOnlineSession(string j) => throw new NotImplementedException();
+    public int BeginSaleReceipt(string j) => throw new NotImplementedException();
 
     public int OpenOnlineSession2(string j) => throw new NotImplementedException();
 

@@ -897,7 +897,7 @@ namespace FiscalPrinter
 
         //-------------------BeginSaleReceipt----------------------------------
         // Doklad
-        public int OpenOnlineSession(string receiptId)
+        public int BeginSaleReceipt(string receiptId)
         {
             // Sale opens type 0 under a new GUID, then prints receiptId as the internal document
             // number.

@@ -2858,7 +2858,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int OpenOnlineSession(string text)
+        public int BeginSaleReceipt(string text)
         {
             documentMode = 1;
             return 0;
@@ -2866,7 +2866,7 @@ namespace FiscalPrinter
 
         public int OpenOnlineSession2(string text)
         {
-            return OpenOnlineSession(text);
+            return BeginSaleReceipt(text);
         }
 
         /// <summary>

@@ -1217,7 +1217,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 OpenOnlineSession(String aDescription)
+    public Int32 BeginSaleReceipt(String aDescription)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;
@@ -1245,7 +1245,7 @@ namespace FiscalPrinter {
 
     public Int32 OpenOnlineSession2(String aDescription)
     {
-      return this.OpenOnlineSession(aDescription);
+      return this.BeginSaleReceipt(aDescription);
     }
 
     //-------------------------------------------------------------------------------

@@ -229,7 +229,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int OpenOnlineSession(string Nationality)							// beginsalereceipt
+        public int BeginSaleReceipt(string Nationality)							// beginsalereceipt
         {
             try
             {

@@ -164,7 +164,7 @@ namespace FiscalPrinter
 		/// Metóda pre otvorenie predajnej alebo stornovacej účtenky na fiškálnej tlačiarni.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int OpenOnlineSession(string strOpCode)
+		public int BeginSaleReceipt(string strOpCode)
 		{
 			m_blnSaleTotalPrinted = false;
 
@@ -208,7 +208,7 @@ namespace FiscalPrinter
 		/// <returns>Návratová hodnota typu int.</returns>
 		public int OpenOnlineSession2(string strOpCode)
 		{
-			return OpenOnlineSession(strOpCode);
+			return BeginSaleReceipt(strOpCode);
 		}
 
 		/// <summary>
@@ -586,7 +586,7 @@ namespace FiscalPrinter
 					}
 
 					// The flag is set even when the total was already printed, and it is cleared
-					// again only by the mode-setting methods or OpenOnlineSession.
+					// again only by the mode-setting methods or BeginSaleReceipt.
 					m_blnSaleTotalPrinted = true;
 
 					// For a negative total (a refund) the payment becomes its absolute value and
@@ -724,7 +724,7 @@ namespace FiscalPrinter
 					if (m_intFiscalMode == const_enmMode_StartUp)
 					{
 						m_intFiscalMode = const_enmMode_SaleReceipt;
-						intResult = OpenOnlineSession("");
+						intResult = BeginSaleReceipt("");
 						if (intResult != 0)
 						{
 							return intResult;
@@ -767,11 +767,11 @@ namespace FiscalPrinter
 
 				case 3:		// Storno
 					// A refund item as the first item opens a refund receipt, type 2 in
-					// OpenOnlineSession.
+					// BeginSaleReceipt.
 					if (m_intFiscalMode == const_enmMode_StartUp)
 					{
 						m_intFiscalMode = const_enmMode_StornoReceipt;
-						intResult = OpenOnlineSession("");
+						intResult = BeginSaleReceipt("");
 						if (intResult != 0)
 						{
 							return intResult;

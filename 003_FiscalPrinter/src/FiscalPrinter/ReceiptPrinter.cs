@@ -10,7 +10,7 @@ namespace FiscalPrinter
     /// <summary>
     /// The software printer (model Printer): no device, each document it is asked to print is
     /// written into the receipt store, which the response then returns. The operations follow the
-    /// drivers' mapping: ReadItemByCode/ReadText begin a cash-in/cash-out, OpenOnlineSession(2)
+    /// drivers' mapping: ReadItemByCode/ReadText begin a cash-in/cash-out, BeginSaleReceipt(2)
     /// a sale/return, SendPluRecord, SendPluNumber and SendDepartmentPrice add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
@@ -107,7 +107,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int OpenOnlineSession(string Code) { return Begin("Pokladničný doklad", Code, true); }
+        public int BeginSaleReceipt(string Code) { return Begin("Pokladničný doklad", Code, true); }
         public int OpenOnlineSession2(string Code) { return Begin("Vrátenie", Code, true); }
         public int ReadItemByCode(string Code) { return Begin("Vklad", Code); }
         public int ReadText(string Code) { return Begin("Výber", Code); }

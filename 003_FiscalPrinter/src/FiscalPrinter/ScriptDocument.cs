@@ -257,7 +257,7 @@ namespace FiscalPrinter
                         string id = Field(record, 4);
                         result = kind == "CASHIN" ? device.SendData(id)
                             : kind == "CASHOUT" ? device.SendRequest(id)
-                            : kind == "SALE" ? device.SendText(id)
+                            : kind == "SALE" ? device.BeginSaleReceipt(id)
                             : kind == "RETURN" ? device.SendCommand(id)
                             : device.SendNotice(id);
                         break;

@@ -48,16 +48,16 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int OpenOnlineSession(string psPortName)
+        public int BeginSaleReceipt(string psPortName)
         {
             return addStatusOk;
         }
 
         public int OpenOnlineSession2(string psPortName)
         {
-            // Shares the behaviour of OpenOnlineSession, so both open calls always succeed
+            // Shares the behaviour of BeginSaleReceipt, so both open calls always succeed
             // whatever port name is given.
-            return OpenOnlineSession(psPortName);
+            return BeginSaleReceipt(psPortName);
         }
 
         public int ClearSale(int lineLength, string psCommentary)
