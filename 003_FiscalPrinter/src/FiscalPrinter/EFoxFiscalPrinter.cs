@@ -988,7 +988,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int OpenOnlineSession2(string str)
+        public int BeginReturn(string str)
         {
             return BeginSaleReceipt(str);
         }

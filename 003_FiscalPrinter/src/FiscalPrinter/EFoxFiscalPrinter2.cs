@@ -1034,7 +1034,7 @@ namespace FiscalPrinter
 			return CE_OK;
 		}
 
-		public int OpenOnlineSession2(string lsText)
+		public int BeginReturn(string lsText)
 		{
 			return this.BeginSaleReceipt(lsText);
 		}

@@ -423,7 +423,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int OpenOnlineSession2(string sParameter)
+        public int BeginReturn(string sParameter)
         {
             return BeginSaleReceipt(sParameter);
         }

@@ -329,7 +329,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int OpenOnlineSession2(string text)
+		public int BeginReturn(string text)
 		{
 			try
 			{
@@ -449,7 +449,7 @@ namespace FiscalPrinter
 						break;
 					}
 					// A "V" flag marks an item returned against an earlier sale and is allowed
-					// only on a refund receipt opened by OpenOnlineSession2. Other negative items
+					// only on a refund receipt opened by BeginReturn. Other negative items
 					// go out as RC, which any open receipt accepts.
 					if (returnFlag == "V")
 					{

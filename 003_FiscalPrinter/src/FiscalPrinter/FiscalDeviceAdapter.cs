@@ -35,7 +35,7 @@ namespace FiscalPrinter
 			int Open(List<string> configuration);
 			int GetDailyBalanceRequired(out bool required);
 			int BeginSaleReceipt(string Code);
-			int OpenOnlineSession2(string Code);
+			int BeginReturn(string Code);
 
 			int ReadItemByCode(string Code);
 
@@ -293,9 +293,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginSaleReceipt(Code);
 		}
 
-		public int SendCommand(string Code)
+		public int BeginReturn(string Code)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).OpenOnlineSession2(Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginReturn(Code);
 		}
 
 		public int SendData(string Code)

@@ -214,7 +214,7 @@ namespace FiscalPrinter
         /// sums that the end step turns into the VAT breakdown. Only negative (type 3) lines are
         /// accepted in a return.
         /// </summary>
-        public int OpenOnlineSession2(String extId)
+        public int BeginReturn(String extId)
         {
             try
             {

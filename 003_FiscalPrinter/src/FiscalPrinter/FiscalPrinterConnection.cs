@@ -176,7 +176,7 @@ namespace FiscalPrinter
 
     public int BeginSaleReceipt(string j) => throw new NotImplementedException();
 
-    public int OpenOnlineSession2(string j) => throw new NotImplementedException();
+    public int BeginReturn(string j) => throw new NotImplementedException();
 
     public int CloseOnlineSession(string j) => throw new NotImplementedException();
 

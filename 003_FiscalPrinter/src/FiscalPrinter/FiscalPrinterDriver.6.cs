@@ -825,7 +825,7 @@ namespace FiscalPrinter
 
         //-------------------BeginReturn----------------------------------
         // Vratka
-        public int OpenOnlineSession2(string receiptId)
+        public int BeginReturn(string receiptId)
         {
             // Return opens type 2 under a new GUID and prints receiptId the same way as a sale.
             try

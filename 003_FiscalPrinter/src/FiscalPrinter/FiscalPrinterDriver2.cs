@@ -2864,7 +2864,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int OpenOnlineSession2(string text)
+        public int BeginReturn(string text)
         {
             return BeginSaleReceipt(text);
         }

@@ -1243,7 +1243,7 @@ namespace FiscalPrinter {
       return DEVICE_OK;
     }
 
-    public Int32 OpenOnlineSession2(String aDescription)
+    public Int32 BeginReturn(String aDescription)
     {
       return this.BeginSaleReceipt(aDescription);
     }

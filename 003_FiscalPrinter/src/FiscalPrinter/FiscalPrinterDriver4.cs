@@ -201,7 +201,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int OpenOnlineSession2(string Nationality)							// beginreturn
+        public int BeginReturn(string Nationality)							// beginreturn
         {
             try
             {

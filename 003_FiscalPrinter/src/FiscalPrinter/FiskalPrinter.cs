@@ -206,7 +206,7 @@ namespace FiscalPrinter
 		/// Metóda pre otvorenie predajnej účtenky.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int OpenOnlineSession2(string strOpCode)
+		public int BeginReturn(string strOpCode)
 		{
 			return BeginSaleReceipt(strOpCode);
 		}

@@ -108,7 +108,7 @@ namespace FiscalPrinter
         }
 
         public int BeginSaleReceipt(string Code) { return Begin("Pokladničný doklad", Code, true); }
-        public int OpenOnlineSession2(string Code) { return Begin("Vrátenie", Code, true); }
+        public int BeginReturn(string Code) { return Begin("Vrátenie", Code, true); }
         public int ReadItemByCode(string Code) { return Begin("Vklad", Code); }
         public int ReadText(string Code) { return Begin("Výber", Code); }
         public int CloseOnlineSession(string Code) { return Begin("Úhrada faktúry", Code); }

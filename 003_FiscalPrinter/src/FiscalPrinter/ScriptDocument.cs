@@ -258,7 +258,7 @@ namespace FiscalPrinter
                         result = kind == "CASHIN" ? device.SendData(id)
                             : kind == "CASHOUT" ? device.SendRequest(id)
                             : kind == "SALE" ? device.BeginSaleReceipt(id)
-                            : kind == "RETURN" ? device.SendCommand(id)
+                            : kind == "RETURN" ? device.BeginReturn(id)
                             : device.SendNotice(id);
                         break;
                     case "PRC":

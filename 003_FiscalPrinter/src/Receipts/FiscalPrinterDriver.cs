@@ -53,7 +53,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int OpenOnlineSession2(string psPortName)
+        public int BeginReturn(string psPortName)
         {
             // Shares the behaviour of BeginSaleReceipt, so both open calls always succeed
             // whatever port name is given.
