@@ -1001,7 +1001,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadItemByCode(string documentDescription)
+        public int BeginCashIn(string documentDescription)
         {
             int err;
             string strRes;

@@ -1054,7 +1054,7 @@ namespace FiscalPrinter
 
 
 
-		public int ReadItemByCode(string lsText)
+		public int BeginCashIn(string lsText)
 		{
 			int lnRetVal;
 			string lsData;

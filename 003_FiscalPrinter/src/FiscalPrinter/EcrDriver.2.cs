@@ -11,7 +11,7 @@ namespace FiscalPrinter
         /// Cash-in and cash-out use the mode numbers of the other documents (1 sale, 3 invoice): 4
         /// and 5. The device is reached only by SellItem, whose one record is the whole document.
         /// </summary>
-        public int ReadItemByCode(string sParameter)
+        public int BeginCashIn(string sParameter)
         {
             m_iOnlineMode = 4;
             return ERR_OK;

@@ -37,7 +37,7 @@ namespace FiscalPrinter
 			int BeginSaleReceipt(string Code);
 			int BeginReturn(string Code);
 
-			int ReadItemByCode(string Code);
+			int BeginCashIn(string Code);
 
 			int ReadText(string Code);
 
@@ -298,9 +298,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginReturn(Code);
 		}
 
-		public int SendData(string Code)
+		public int BeginCashIn(string Code)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadItemByCode(Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginCashIn(Code);
 		}
 
 		public int SendRequest(string Code)

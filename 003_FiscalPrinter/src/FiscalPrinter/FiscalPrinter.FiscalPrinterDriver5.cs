@@ -99,7 +99,7 @@ namespace FiscalPrinter
         /// tender list are reset. The amount comes from SellItem, and ReadVersionInfo sends the
         /// document through Vklad.
         /// </summary>
-        public int ReadItemByCode(String extId)
+        public int BeginCashIn(String extId)
         {
             try
             {

@@ -166,7 +166,7 @@ namespace FiscalPrinter
       return 0;
     }
 
-    public int ReadItemByCode(string j) => throw new NotImplementedException();
+    public int BeginCashIn(string j) => throw new NotImplementedException();
 
     public int ReadText(string j) => throw new NotImplementedException();
 

@@ -643,7 +643,7 @@ namespace FiscalPrinter
 
         //-------------------BeginCashIn----------------------------------
         // Vklad
-        public int ReadItemByCode(string cislo_dokladu)
+        public int BeginCashIn(string cislo_dokladu)
         {
             // Opens a cash-in document: type 20 under a new GUID, then prints the internal
             // document number. A device failure returns the device code after logging its text. An

@@ -32,7 +32,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Tracks which kind of document the host has started, and steers later calls. 1 means an
-        /// online session was opened, 3 an invoice was opened, 4 means ReadItemByCode ran, 5 means
+        /// online session was opened, 3 an invoice was opened, 4 means BeginCashIn ran, 5 means
         /// ReadText ran, and 2 is set after a voided line in department mode.
         /// </summary>
         private int documentMode;
@@ -2836,7 +2836,7 @@ namespace FiscalPrinter
             return command;
         }
 
-        public int ReadItemByCode(string code)
+        public int BeginCashIn(string code)
         {
             documentMode = 4;
             return 0;

@@ -1250,7 +1250,7 @@ namespace FiscalPrinter {
 
     //-------------------------------------------------------------------------------
 
-    public Int32 ReadItemByCode(String aDescription)
+    public Int32 BeginCashIn(String aDescription)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;

@@ -128,7 +128,7 @@ namespace FiscalPrinter
         /*== class public methods ========================================*/
         
 
-        public int ReadItemByCode(string Nationality)							// begincashin
+        public int BeginCashIn(string Nationality)							// begincashin
         {
             try
             {

@@ -138,7 +138,7 @@ namespace FiscalPrinter
 		/// Metóda pre začatie vkladu hotovosti.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int ReadItemByCode(string strOpCode)
+		public int BeginCashIn(string strOpCode)
 		{
 			// The mode flag drives what SellItem and ReadVersionInfo do later, and resetting
 			// m_blnSaleTotalPrinted makes the next payment print a fresh total.

@@ -255,7 +255,7 @@ namespace FiscalPrinter
                         kind = record[2];
                         total = 0m;
                         string id = Field(record, 4);
-                        result = kind == "CASHIN" ? device.SendData(id)
+                        result = kind == "CASHIN" ? device.BeginCashIn(id)
                             : kind == "CASHOUT" ? device.SendRequest(id)
                             : kind == "SALE" ? device.BeginSaleReceipt(id)
                             : kind == "RETURN" ? device.BeginReturn(id)

@@ -169,7 +169,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReadItemByCode(string psDocumentId)
+        public int BeginCashIn(string psDocumentId)
         {
             return addStatusOk;
         }
