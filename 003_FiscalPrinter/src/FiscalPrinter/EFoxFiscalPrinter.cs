@@ -1015,7 +1015,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadText(string documentDescription)
+        public int BeginCashOut(string documentDescription)
         {
             int err;
             string strRes;

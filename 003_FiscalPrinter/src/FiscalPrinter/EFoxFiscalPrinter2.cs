@@ -1069,7 +1069,7 @@ namespace FiscalPrinter
 
 
 
-		public int ReadText(string lsText)
+		public int BeginCashOut(string lsText)
 		{
 			int lnRetVal;
 			string lsData;

@@ -17,7 +17,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int ReadText(string sParameter)
+        public int BeginCashOut(string sParameter)
         {
             m_iOnlineMode = 5;
             return ERR_OK;

@@ -202,7 +202,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int ReadText(string text)
+		public int BeginCashOut(string text)
 		{
 			try
 			{
@@ -245,7 +245,7 @@ namespace FiscalPrinter
 					break;
 				}
 				// transactionType is set by whichever open call ran last: 4 for cash-in
-				// (BeginCashIn) and 5 for cash-out (ReadText). Cash-in sends only the amount
+				// (BeginCashIn) and 5 for cash-out (BeginCashOut). Cash-in sends only the amount
 				// with RA. Cash-out needs the payment name with PO, and that name is empty when
 				// paymentType is not 1, 2 or 3.
 				switch (transactionType)

@@ -39,7 +39,7 @@ namespace FiscalPrinter
 
 			int BeginCashIn(string Code);
 
-			int ReadText(string Code);
+			int BeginCashOut(string Code);
 
 			int CloseOnlineSession(string Code);
 
@@ -303,9 +303,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginCashIn(Code);
 		}
 
-		public int SendRequest(string Code)
+		public int BeginCashOut(string Code)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadText(Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginCashOut(Code);
 		}
 
 		public int SendNotice(string Code)

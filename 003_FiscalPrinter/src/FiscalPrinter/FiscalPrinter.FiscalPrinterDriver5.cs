@@ -146,7 +146,7 @@ namespace FiscalPrinter
         /// Begins a cash-out (withdrawal), with the same reset as cash-in. ReadVersionInfo sends
         /// the document through Vyber.
         /// </summary>
-        public int ReadText(String extId)
+        public int BeginCashOut(String extId)
         {
             try
             {

@@ -168,7 +168,7 @@ namespace FiscalPrinter
 
     public int BeginCashIn(string j) => throw new NotImplementedException();
 
-    public int ReadText(string j) => throw new NotImplementedException();
+    public int BeginCashOut(string j) => throw new NotImplementedException();
 
     public int EndReceipt() => throw new NotImplementedException();
 

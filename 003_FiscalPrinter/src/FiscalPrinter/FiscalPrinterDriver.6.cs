@@ -721,7 +721,7 @@ namespace FiscalPrinter
 
         //-------------------BeginCashOut----------------------------------
         // Vyber
-        public int ReadText(string cislo_dokladu)
+        public int BeginCashOut(string cislo_dokladu)
         {
             // Cash-out follows the same steps as cash-in, with document type 21 and yf 5.
             try

@@ -33,7 +33,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Tracks which kind of document the host has started, and steers later calls. 1 means an
         /// online session was opened, 3 an invoice was opened, 4 means BeginCashIn ran, 5 means
-        /// ReadText ran, and 2 is set after a voided line in department mode.
+        /// BeginCashOut ran, and 2 is set after a voided line in department mode.
         /// </summary>
         private int documentMode;
 
@@ -2842,7 +2842,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadText(string text)
+        public int BeginCashOut(string text)
         {
             documentMode = 5;
             return 0;

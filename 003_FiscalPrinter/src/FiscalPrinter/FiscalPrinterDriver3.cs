@@ -1279,7 +1279,7 @@ namespace FiscalPrinter {
 
     //-------------------------------------------------------------------------------
 
-    public Int32 ReadText(String aDescription)
+    public Int32 BeginCashOut(String aDescription)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;

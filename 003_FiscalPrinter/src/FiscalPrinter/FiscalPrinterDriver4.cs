@@ -156,7 +156,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ReadText(string Nationality)							// begincashout
+        public int BeginCashOut(string Nationality)							// begincashout
         {
             try
             {

@@ -152,7 +152,7 @@ namespace FiscalPrinter
 		/// Metóda pre začatie výberu hotovosti.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int ReadText(string strOpCode)
+		public int BeginCashOut(string strOpCode)
 		{
 			m_blnSaleTotalPrinted = false;
 			m_intFiscalMode = const_enmMode_CashWithdrawal;

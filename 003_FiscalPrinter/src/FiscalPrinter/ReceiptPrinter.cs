@@ -10,7 +10,7 @@ namespace FiscalPrinter
     /// <summary>
     /// The software printer (model Printer): no device, each document it is asked to print is
     /// written into the receipt store, which the response then returns. The operations follow the
-    /// drivers' mapping: BeginCashIn/ReadText begin a cash-in/cash-out, BeginSaleReceipt(2)
+    /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
     /// a sale/return, SendPluRecord, SendPluNumber and SendDepartmentPrice add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
@@ -110,7 +110,7 @@ namespace FiscalPrinter
         public int BeginSaleReceipt(string Code) { return Begin("Pokladničný doklad", Code, true); }
         public int BeginReturn(string Code) { return Begin("Vrátenie", Code, true); }
         public int BeginCashIn(string Code) { return Begin("Vklad", Code); }
-        public int ReadText(string Code) { return Begin("Výber", Code); }
+        public int BeginCashOut(string Code) { return Begin("Výber", Code); }
         public int CloseOnlineSession(string Code) { return Begin("Úhrada faktúry", Code); }
         public int EndReceipt() { return Begin("Nefiškálny doklad", string.Empty); }
 

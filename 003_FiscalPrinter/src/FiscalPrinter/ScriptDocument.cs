@@ -256,7 +256,7 @@ namespace FiscalPrinter
                         total = 0m;
                         string id = Field(record, 4);
                         result = kind == "CASHIN" ? device.BeginCashIn(id)
-                            : kind == "CASHOUT" ? device.SendRequest(id)
+                            : kind == "CASHOUT" ? device.BeginCashOut(id)
                             : kind == "SALE" ? device.BeginSaleReceipt(id)
                             : kind == "RETURN" ? device.BeginReturn(id)
                             : device.SendNotice(id);

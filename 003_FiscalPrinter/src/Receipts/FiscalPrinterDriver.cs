@@ -174,7 +174,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReadText(string psDocumentId)
+        public int BeginCashOut(string psDocumentId)
         {
             return addStatusOk;
         }
