@@ -980,7 +980,7 @@ namespace FiscalPrinter
 
         public int BeginSaleReceipt(string str)
         {
-            // receiptState becomes 1 here and 3 in CloseOnlineSession. Neither value is read
+            // receiptState becomes 1 here and 3 in BeginSimpleInvoice. Neither value is read
             // elsewhere.
             int err = BeginReceipt(connectionHandle, ItemOperation.Sale, ReceiptKind.Standard, str);
             if (err != 0) { return err; }
@@ -993,7 +993,7 @@ namespace FiscalPrinter
             return BeginSaleReceipt(str);
         }
 
-        public int CloseOnlineSession(string documentDescription)
+        public int BeginSimpleInvoice(string documentDescription)
         {
             int err = BeginReceipt(connectionHandle, ItemOperation.Discount, ReceiptKind.Standard, documentDescription);
             if (err != 0) { return err; }

@@ -1041,7 +1041,7 @@ namespace FiscalPrinter
 
 
 
-		public int CloseOnlineSession(string lsText)
+		public int BeginSimpleInvoice(string lsText)
 		{
 			int lnRetVal = BeginSimpleInvoice(rlEFOXHandle_Of_Connection, lsText);
 			if (lnRetVal != CE_OK)
@@ -1097,7 +1097,7 @@ namespace FiscalPrinter
 
 			// Only operation type 3 moves rnReceiptState to 2, which SendDepartmentPrice checks
 			// before a payment. rnReceiptState is 1 after BeginSaleReceipt and 3 after
-			// CloseOnlineSession.
+			// BeginSimpleInvoice.
 			if (lnOperationType == 3)
 			{
 			  rnReceiptState = 2;

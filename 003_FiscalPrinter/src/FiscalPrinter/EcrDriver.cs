@@ -432,7 +432,7 @@ namespace FiscalPrinter
         /// Uses the same "Online" action as BeginSaleReceipt. Only m_iOnlineMode differs: 3
         /// switches SendPluRecord to its closing record layout.
         /// </summary>
-        public int CloseOnlineSession(string sParameter)
+        public int BeginSimpleInvoice(string sParameter)
         {
             m_iOnlineMode = 3;
             m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));

@@ -356,7 +356,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int CloseOnlineSession(string text)
+		public int BeginSimpleInvoice(string text)
 		{
 			try
 			{

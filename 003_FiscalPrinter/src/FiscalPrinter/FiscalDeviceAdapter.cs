@@ -41,7 +41,7 @@ namespace FiscalPrinter
 
 			int BeginCashOut(string Code);
 
-			int CloseOnlineSession(string Code);
+			int BeginSimpleInvoice(string Code);
 
 			int ClearSale(int PaymentType, string PaymentTypeSum);
 
@@ -308,9 +308,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginCashOut(Code);
 		}
 
-		public int SendNotice(string Code)
+		public int BeginSimpleInvoice(string Code)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).CloseOnlineSession(Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginSimpleInvoice(Code);
 		}
 
 		public int SetTextField(int PaymentType, string PaymentTypeSum)

@@ -305,7 +305,7 @@ namespace FiscalPrinter
         /// Begins an invoice payment. invoiceNumber is emptied, so a line must supply it; the -112
         /// text in ReadErrorText covers an empty number.
         /// </summary>
-        public int CloseOnlineSession(String extId)
+        public int BeginSimpleInvoice(String extId)
         {
             try
             {

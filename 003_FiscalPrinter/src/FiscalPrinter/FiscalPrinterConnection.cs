@@ -178,7 +178,7 @@ namespace FiscalPrinter
 
     public int BeginReturn(string j) => throw new NotImplementedException();
 
-    public int CloseOnlineSession(string j) => throw new NotImplementedException();
+    public int BeginSimpleInvoice(string j) => throw new NotImplementedException();
 
     public int SetMode(int j) => throw new NotImplementedException();
 

@@ -970,7 +970,7 @@ namespace FiscalPrinter
 
         //-------------------BeginSimpleInvoice----------------------------------
         // Proforma faktura
-        public int CloseOnlineSession(string receiptId)
+        public int BeginSimpleInvoice(string receiptId)
         {
             // Unlike the other begin methods, this one calls no BeginSale and makes no new GUID,
             // so Y keeps the value from the previous document. Only the two message lines are

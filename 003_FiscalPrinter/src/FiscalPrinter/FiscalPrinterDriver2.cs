@@ -2873,7 +2873,7 @@ namespace FiscalPrinter
         /// Closing the online session opens an invoice document, and mode 3 is set only after the
         /// device accepted it. From then on, sales use 3001 and payments use 3004.
         /// </summary>
-        public int CloseOnlineSession(string text)
+        public int BeginSimpleInvoice(string text)
         {
             int result = OpenInvoiceDocument();
             if (result != 0)

@@ -1095,7 +1095,7 @@ namespace FiscalPrinter {
 
     //-------------------------------------------------------------------------------
 
-    public Int32 CloseOnlineSession(String aDescription)
+    public Int32 BeginSimpleInvoice(String aDescription)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;

@@ -255,7 +255,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int CloseOnlineSession(string Nationality)							// beginsimpleinvoice;
+        public int BeginSimpleInvoice(string Nationality)							// beginsimpleinvoice;
         {
             try
             {

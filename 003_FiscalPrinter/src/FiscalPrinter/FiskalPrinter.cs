@@ -215,7 +215,7 @@ namespace FiscalPrinter
 		/// Metóda pre otvorenie faktúry.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int CloseOnlineSession(string strOpCode)
+		public int BeginSimpleInvoice(string strOpCode)
 		{
 			// Setting invoice mode here makes the following SendPluRecord call start an invoice
 			// through fa_invoiceBegin instead of a sale item.

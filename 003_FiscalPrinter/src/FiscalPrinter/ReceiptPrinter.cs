@@ -111,7 +111,7 @@ namespace FiscalPrinter
         public int BeginReturn(string Code) { return Begin("Vrátenie", Code, true); }
         public int BeginCashIn(string Code) { return Begin("Vklad", Code); }
         public int BeginCashOut(string Code) { return Begin("Výber", Code); }
-        public int CloseOnlineSession(string Code) { return Begin("Úhrada faktúry", Code); }
+        public int BeginSimpleInvoice(string Code) { return Begin("Úhrada faktúry", Code); }
         public int EndReceipt() { return Begin("Nefiškálny doklad", string.Empty); }
 
         public int SendPluRecord(int PaymentMethod, string Quantity, int DepartmentNumber, int VatCode, int PriceCalcMethod, int PriceType, string Name, string Price, string Typed, string ProdCode = "", string Barcode = "")

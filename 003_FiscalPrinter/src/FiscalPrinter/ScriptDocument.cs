@@ -259,7 +259,7 @@ namespace FiscalPrinter
                             : kind == "CASHOUT" ? device.BeginCashOut(id)
                             : kind == "SALE" ? device.BeginSaleReceipt(id)
                             : kind == "RETURN" ? device.BeginReturn(id)
-                            : device.SendNotice(id);
+                            : device.BeginSimpleInvoice(id);
                         break;
                     case "PRC":
                         result = device.PrintAmountLine(Number(record[1]), Integer(record[2]), Field(record, 3));

@@ -179,7 +179,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int CloseOnlineSession(string psDocumentId)
+        public int BeginSimpleInvoice(string psDocumentId)
         {
             return addStatusOk;
         }
