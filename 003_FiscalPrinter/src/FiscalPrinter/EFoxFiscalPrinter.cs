@@ -938,7 +938,7 @@ namespace FiscalPrinter
             }
 
             if (!string.IsNullOrEmpty(cardSum))
-                err = ClearSale(2, cardSum);
+                err = PrintRecMessage(2, cardSum);
 
             err = SendCommand("endFiscalReceipt", "1", out strRes);
             if (err != 0)
@@ -967,7 +967,7 @@ namespace FiscalPrinter
             }
 
             if (!string.IsNullOrEmpty(cardSum))
-                err = ClearSale(2, cardSum);
+                err = PrintRecMessage(2, cardSum);
 
             err = SendCommand("endFiscalReceipt", "1", out strRes);
             if (err != 0)
@@ -1191,7 +1191,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ClearSale(int arg1, string str)
+        public int PrintRecMessage(int arg1, string str)
         {
             int err = PrintRecMessage(connectionHandle, (MessageKind)arg1, str);
             if (err != 0) { return err; }

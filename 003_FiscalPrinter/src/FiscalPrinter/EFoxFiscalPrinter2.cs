@@ -976,7 +976,7 @@ namespace FiscalPrinter
 			{
 				// The result of the currency message is not checked, so the receipt is ended even
 				// if the message failed.
-				lnRetVal = this.ClearSale(2, lsCurrencySymbol);
+				lnRetVal = this.PrintRecMessage(2, lsCurrencySymbol);
 			}
 
 			lnRetVal = this.SendAndReadResponse("endFiscalReceipt", "1", out lsData);
@@ -1007,7 +1007,7 @@ namespace FiscalPrinter
 			
 			if (String.IsNullOrEmpty(lsCurrencySymbol) == false)
 			{
-				lnRetVal = this.ClearSale(2, lsCurrencySymbol);
+				lnRetVal = this.PrintRecMessage(2, lsCurrencySymbol);
 			}
 
 			lnRetVal = this.SendAndReadResponse("endFiscalReceipt", "1", out lsData);
@@ -1167,7 +1167,7 @@ namespace FiscalPrinter
 
 
 
-		public int ClearSale(int lnOperationType, string str_0)
+		public int PrintRecMessage(int lnOperationType, string str_0)
 		{
 			int lnRetVal;
 			lnRetVal = PrintRecMessage(rlEFOXHandle_Of_Connection, lnOperationType, str_0);

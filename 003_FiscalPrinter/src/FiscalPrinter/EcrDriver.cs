@@ -642,7 +642,7 @@ namespace FiscalPrinter
         /// <summary>
         /// These operations have no device action here and always report success.
         /// </summary>
-        public int ClearSale(int iOpened, string sText)
+        public int PrintRecMessage(int iOpened, string sText)
         {
             return ERR_OK;
         }

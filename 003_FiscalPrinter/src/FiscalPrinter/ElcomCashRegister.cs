@@ -647,7 +647,7 @@ namespace FiscalPrinter
 		/// <summary>
 		/// This is a no-op that reports success, so callers see the call as done.
 		/// </summary>
-		public int ClearSale(int value, string text)
+		public int PrintRecMessage(int value, string text)
 		{
 			return 0;
 		}

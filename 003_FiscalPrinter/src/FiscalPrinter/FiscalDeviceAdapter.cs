@@ -43,7 +43,7 @@ namespace FiscalPrinter
 
 			int BeginSimpleInvoice(string Code);
 
-			int ClearSale(int PaymentType, string PaymentTypeSum);
+			int PrintRecMessage(int messageType, string message);
 
 			int SendPluRecord(
 			  int PaymentMethod,
@@ -313,9 +313,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginSimpleInvoice(Code);
 		}
 
-		public int SetTextField(int PaymentType, string PaymentTypeSum)
+		public int PrintRecMessage(int messageType, string message)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ClearSale(PaymentType, PaymentTypeSum);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintRecMessage(messageType, message);
 		}
 
 		/// <summary>

@@ -1487,7 +1487,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ClearSale(int messageType, String message)
+        public int PrintRecMessage(int messageType, String message)
         {
             try
             {

@@ -336,7 +336,7 @@ namespace FiscalPrinter
 
     public int SellItem(Decimal j, int k, string l) => throw new NotImplementedException();
 
-    public int ClearSale(int j, string k) => throw new NotImplementedException();
+    public int PrintRecMessage(int j, string k) => throw new NotImplementedException();
 
     public int ResetDevice() => throw new NotImplementedException();
 

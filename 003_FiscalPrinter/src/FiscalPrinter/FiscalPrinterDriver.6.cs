@@ -685,7 +685,7 @@ namespace FiscalPrinter
                 string _text = "Interné číslo dokladu: " + cislo_dokladu;
                 // The number line (type 2) goes first and the empty type 1 call follows. If the
                 // first one fails, the second is not sent.
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     // A failure here returns with the document from BeginSale already opened. This
@@ -699,7 +699,7 @@ namespace FiscalPrinter
 
                 _type = 1;
                 _text = string.Empty;
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
@@ -754,7 +754,7 @@ namespace FiscalPrinter
                 // Zatlac interne cislo dokladu
                 int _type = 2;
                 string _text = "Interné číslo dokladu: " + cislo_dokladu;
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
@@ -766,7 +766,7 @@ namespace FiscalPrinter
 
                 _type = 1;
                 _text = string.Empty;
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
@@ -861,7 +861,7 @@ namespace FiscalPrinter
                     // Zatlac interne cislo dokladu
                     int _type = 2;
                     string _text = "Interné číslo dokladu: " + receiptId;
-                    retVal = ClearSale(_type, _text);
+                    retVal = PrintRecMessage(_type, _text);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
@@ -873,7 +873,7 @@ namespace FiscalPrinter
 
                     _type = 1;
                     _text = string.Empty;
-                    retVal = ClearSale(_type, _text);
+                    retVal = PrintRecMessage(_type, _text);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
@@ -934,7 +934,7 @@ namespace FiscalPrinter
                     // Zatlac interne cislo dokladu
                     int _type = 2;
                     string _text = "Interné číslo dokladu: " + receiptId;
-                    retVal = ClearSale(_type, _text);
+                    retVal = PrintRecMessage(_type, _text);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
@@ -946,7 +946,7 @@ namespace FiscalPrinter
 
                     _type = 1;
                     _text = string.Empty;
-                    retVal = ClearSale(_type, _text);
+                    retVal = PrintRecMessage(_type, _text);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
@@ -986,7 +986,7 @@ namespace FiscalPrinter
                 // Zatlac interne cislo dokladu
                 int _type = 2;
                 string _text = "Interné číslo dokladu: " + receiptId;
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
@@ -998,7 +998,7 @@ namespace FiscalPrinter
 
                 _type = 1;
                 _text = string.Empty;
-                retVal = ClearSale(_type, _text);
+                retVal = PrintRecMessage(_type, _text);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;

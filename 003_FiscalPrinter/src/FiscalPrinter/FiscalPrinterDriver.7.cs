@@ -807,7 +807,7 @@ namespace FiscalPrinter {
         /// <summary>
         /// The message type is not sent; every message is one text line.
         /// </summary>
-        public int ClearSale(int messageType, string message) {
+        public int PrintRecMessage(int messageType, string message) {
             logger.A("PrintRecMessage(" + messageType.ToString() + ", \"" + message + "\")", TerminalMode.Extended, AppName);
             return PrintText(message);
         }

@@ -3239,7 +3239,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ClearSale(int number, string text)
+        public int PrintRecMessage(int number, string text)
         {
             return 0;
         }

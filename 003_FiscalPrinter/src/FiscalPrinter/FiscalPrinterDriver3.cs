@@ -1456,7 +1456,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 ClearSale(Int32 aPlatidlo, String aText)
+    public Int32 PrintRecMessage(Int32 aPlatidlo, String aText)
     {
       Int32 loRet = 0;
       Int32 liUT = 0;

@@ -1289,7 +1289,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int ClearSale(int subType, string lineText)					// printrecmessage
+        public int PrintRecMessage(int subType, string lineText)					// printrecmessage
         {
             try
             {

@@ -696,7 +696,7 @@ namespace FiscalPrinter
 		/// Metóda pre reset predaja.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int ClearSale(int intDrawerType, string strOpCode)
+		public int PrintRecMessage(int intDrawerType, string strOpCode)
 		{
 			return 0;
 		}

@@ -145,14 +145,14 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int ClearSale(int PaymentType, string PaymentTypeSum)
+        public int PrintRecMessage(int PaymentType, string PaymentTypeSum)
         {
             if (!documentOpen) return ResultNoDocument;
             store.Details.Memo = string.IsNullOrEmpty(store.Details.Memo) ? PaymentTypeSum : store.Details.Memo + Environment.NewLine + PaymentTypeSum;
             return ResultOk;
         }
 
-        public int OpenDrawer3(string X_J_Data) { return ClearSale(0, X_J_Data); }
+        public int OpenDrawer3(string X_J_Data) { return PrintRecMessage(0, X_J_Data); }
 
         /// <summary>
         /// Ends the open document. A software printer gives no UID, OKP or QR code. With EET a sale

@@ -60,7 +60,7 @@ namespace Receipts {
             return BeginSaleReceipt(psPortName);
         }
 
-        public int ClearSale(int lineLength, string psCommentary)
+        public int PrintRecMessage(int lineLength, string psCommentary)
         {
             return addStatusOk;
         }
