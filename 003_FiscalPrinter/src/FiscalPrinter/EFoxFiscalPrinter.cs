@@ -842,7 +842,7 @@ namespace FiscalPrinter
             try
             {
                 // VAT level names are read only for non-tax payers. Only the zero-level check in
-                // SendPluRecord and SendPluNumber needs them.
+                // SaleItem and SendPluNumber needs them.
                 if (!taxPayer)
                 {
                     logger.Log("Daňové hladiny:", TerminalMode.Extended, DeviceName);
@@ -1029,7 +1029,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SendPluRecord(int entityType, string itemDescription, int quantity, int intUnitPrice, int intVATRate, int adjustment,
+        public int SaleItem(int entityType, string itemDescription, int quantity, int intUnitPrice, int intVATRate, int adjustment,
             string department, string goodsCode, string additionalInformation, string reserved, string referenceNumber)
         {
             int err;
@@ -1178,7 +1178,7 @@ namespace FiscalPrinter
                 strDescr = paymentDescription;
             }
 
-            // Property 37 is sent only while receiptState is 2. SendPluRecord sets that state
+            // Property 37 is sent only while receiptState is 2. SaleItem sets that state
             // after an item with entityType 3.
             if ((receiptState == 2) && (roundingEnabled == true))
             {

@@ -1084,7 +1084,7 @@ namespace FiscalPrinter
 
 
 
-		public int SendPluRecord(int lnOperationType, string lsText, int lnAdjustmentValue, int lnVatId, int lnDepartment, int lnQuantity, string lsDumpInfo1, string lsDumpInfo2, string lsDumpInfo3, string lsDumpInfo4, string lsDumpInfo5)
+		public int SaleItem(int lnOperationType, string lsText, int lnAdjustmentValue, int lnVatId, int lnDepartment, int lnQuantity, string lsDumpInfo1, string lsDumpInfo2, string lsDumpInfo3, string lsDumpInfo4, string lsDumpInfo5)
 		{
 			// Item text is cut to 80 characters before it is passed to the library.
 			if (lsText.Length > 80)

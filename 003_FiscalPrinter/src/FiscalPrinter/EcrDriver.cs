@@ -400,7 +400,7 @@ namespace FiscalPrinter
         #region Online režim
         /// <summary>
         /// The mode is set before the support checks, so it stays 1 even when the session is
-        /// refused. SendPluRecord reads this mode to choose the record layout.
+        /// refused. SaleItem reads this mode to choose the record layout.
         /// </summary>
         public int BeginSaleReceipt(string sParameter)
         {
@@ -430,7 +430,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Uses the same "Online" action as BeginSaleReceipt. Only m_iOnlineMode differs: 3
-        /// switches SendPluRecord to its closing record layout.
+        /// switches SaleItem to its closing record layout.
         /// </summary>
         public int BeginSimpleInvoice(string sParameter)
         {
@@ -456,7 +456,7 @@ namespace FiscalPrinter
         /// device. Values must be added in the same order as the header names, because the library
         /// matches data to headers by position.
         /// </summary>
-        public int SendPluRecord(int iType, string sName, int iPrice, int iQuantity, int iTaxId, int iTotalPrice,
+        public int SaleItem(int iType, string sName, int iPrice, int iQuantity, int iTaxId, int iTotalPrice,
                                  string sExtra1, string sExtra2, string sExtra3, string sExtra4, string sExtra5)
         {
             int iErr;

@@ -335,7 +335,7 @@ namespace FiscalPrinter
 			{
 				logger.A(string.Format("BeginReturn(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
-				// Clearing the UID here starts the once-per-receipt BR logic in SendPluRecord over
+				// Clearing the UID here starts the once-per-receipt BR logic in SaleItem over
 				// for this new refund.
 				returnReceiptUid = string.Empty;
 				eGRetVal result = commLib.OpenReceipt("registration", "refund");
@@ -380,7 +380,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int SendPluRecord(int itemType, string description, int amount, int unitPrice, int vatRate, int quantity, string unit, string text1, string text2, string returnFlag, string originalReceiptUid)
+		public int SaleItem(int itemType, string description, int amount, int unitPrice, int vatRate, int quantity, string unit, string text1, string text2, string returnFlag, string originalReceiptUid)
 		{
 			try
 			{

@@ -45,18 +45,18 @@ namespace FiscalPrinter
 
 			int PrintRecMessage(int messageType, string message);
 
-			int SendPluRecord(
-			  int PaymentMethod,
-			  string Quantity,
-			  int DepartmentNumber,
-			  int VatCode,
-			  int PriceCalcMethod,
-			  int PriceType,
-			  string Name,
-			  string Price,
-			  string Typed,
-			  string ProdCode = "",
-			  string Barcode = "");
+			int SaleItem(
+			  int itemType,
+			  string name,
+			  int price,
+			  int quantity,
+			  int vatId,
+			  int unitPrice,
+			  string unitName,
+			  string text1,
+			  string text2,
+			  string eKasaItemType = "",
+			  string reference = "");
 
 			int SendPluNumber(
 			  int DepartmentNumber,
@@ -319,23 +319,23 @@ namespace FiscalPrinter
 		}
 
 		/// <summary>
-		/// The default ProdCode here is "K". It overrides the interface's "" default whenever a
+		/// The default eKasaItemType here is "K". It overrides the interface's "" default whenever a
 		/// caller leaves the argument out, because the adapter always passes an explicit value.
 		/// </summary>
-		public int PrintFullReceipt(
-		  int PaymentMethod,
-		  string Quantity,
-		  int DepartmentNumber,
-		  int VatCode,
-		  int PriceCalcMethod,
-		  int PriceType,
-		  string Name,
-		  string Price,
-		  string Typed,
-		  string ProdCode = "K",
-		  string Barcode = "")
+		public int SaleItem(
+		  int itemType,
+		  string name,
+		  int price,
+		  int quantity,
+		  int vatId,
+		  int unitPrice,
+		  string unitName,
+		  string text1,
+		  string text2,
+		  string eKasaItemType = "K",
+		  string reference = "")
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SendPluRecord(PaymentMethod, Quantity, DepartmentNumber, VatCode, PriceCalcMethod, PriceType, Name, Price, Typed, ProdCode, Barcode);
+			return ((IFiscalDevice)this.m_fiscalPrinter).SaleItem(itemType, name, price, quantity, vatId, unitPrice, unitName, text1, text2, eKasaItemType, reference);
 		}
 
 		public int PrintShortReceipt(

@@ -1473,7 +1473,7 @@ namespace FiscalPrinter
                 logger.Log("PrintRecCash(" + total.ToString() + ", " + paymentType.ToString() + "\"" + text + "\")", TerminalMode.Extended, LogSource);
 
                 // This replaces the running total instead of adding to it, and takes the amount in
-                // units, not thousandths. SendPluRecord rejects lines for cash-in and cash-out, so
+                // units, not thousandths. SaleItem rejects lines for cash-in and cash-out, so
                 // this call supplies the Suma for those documents.
                 receiptTotal = total;
 
@@ -1508,7 +1508,7 @@ namespace FiscalPrinter
         /// Adds one receipt line. type 1 is a positive line and type 3 a negative one. Prices,
         /// quantities and unit prices arrive in thousandths.
         /// </summary>
-        public int SendPluRecord(int type, String itemName, int priceValue, int quantityValue, int vatId, int unitPriceValue, String unitName, String text1, String text2, String itemType = "", String uid = "")
+        public int SaleItem(int type, String itemName, int priceValue, int quantityValue, int vatId, int unitPriceValue, String unitName, String text1, String text2, String itemType = "", String uid = "")
         {
             try
             {

@@ -340,7 +340,7 @@ namespace FiscalPrinter
 
     public int ResetDevice() => throw new NotImplementedException();
 
-    public int SendPluRecord(
+    public int SaleItem(
       int j,
       string k,
       int l,

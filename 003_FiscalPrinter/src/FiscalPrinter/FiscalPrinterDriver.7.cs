@@ -829,7 +829,7 @@ namespace FiscalPrinter {
         /// <summary>
         /// One receipt line. Price, quantity and unit price arrive in thousandths.
         /// </summary>
-        public int SendPluRecord(int type, string itemName, int priceValue, int quantityValue, int vatIndex, int unitPriceValue, string unitName, string text1, string text2, string itemType = "", string reference = "") {
+        public int SaleItem(int type, string itemName, int priceValue, int quantityValue, int vatIndex, int unitPriceValue, string unitName, string text1, string text2, string itemType = "", string reference = "") {
             try {
                 logger.A("SaleItem(" + type.ToString() + ", \"" + itemName + "\", " + priceValue.ToString() + ", " + quantityValue.ToString() + ", " + vatIndex.ToString() + ", " + unitPriceValue.ToString() + ", \"" + unitName + "\", \"" + itemType + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
                 return AddSaleItem(itemName, priceValue / 1000.0, GetVatLetter(vatIndex), quantityValue / 1000.0, unitPriceValue / 1000.0, unitName, itemType, reference);

@@ -3253,7 +3253,7 @@ namespace FiscalPrinter
         /// Record type 1 is a sale ('1') and type 3 a void ('9'). In invoice mode no department is
         /// sent. Type 4 and all other types send nothing and return 0.
         /// </summary>
-        public int SendPluRecord(int recordType, string description, int amount, int quantity, int department, int taxIndex, string text1, string text2, string text3, string text4, string text5)
+        public int SaleItem(int recordType, string description, int amount, int quantity, int department, int taxIndex, string text1, string text2, string text3, string text4, string text5)
         {
             switch (recordType)
             {

@@ -1307,7 +1307,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 SendPluRecord(Int32 aItemType, String aName, Int32 aAmount, Int32 aUnitPrice, Int32 aVAT, Int32 aSaleTotalPrice, String aPLU, String aCardserial, String aCardcode, String aDiscription, String aBarCodeEAN128)
+    public Int32 SaleItem(Int32 aItemType, String aName, Int32 aAmount, Int32 aUnitPrice, Int32 aVAT, Int32 aSaleTotalPrice, String aPLU, String aCardserial, String aCardcode, String aDiscription, String aBarCodeEAN128)
     {
       Int32 loRet = 0;
       Int32 liUT = 0;

@@ -1359,7 +1359,7 @@ namespace FiscalPrinter
             }
         }
          
-        public int SendPluRecord(int itemType, string itemText, int itemPrice, int itemQuantity, int itemVat, int discountAmount, string tax, string specialTax, string additionalText, string receiptType, string specialIndicator)	// saleitem
+        public int SaleItem(int itemType, string itemText, int itemPrice, int itemQuantity, int itemVat, int discountAmount, string tax, string specialTax, string additionalText, string receiptType, string specialIndicator)	// saleitem
         {
             try
             {

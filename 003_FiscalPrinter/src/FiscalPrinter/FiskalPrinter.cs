@@ -170,12 +170,12 @@ namespace FiscalPrinter
 
 			// Only sale and refund modes open a receipt on the device; in any other mode this
 			// returns 0 without a device call, and invoices are opened instead by the first item
-			// in SendPluRecord.
+			// in SaleItem.
 			if (m_intFiscalMode == const_enmMode_SaleReceipt)
 			{
 				m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleBegin(0).");
 				// Receipt type 0 opens a sale and type 2 a refund; each matches the mode set by
-				// SendPluRecord.
+				// SaleItem.
 				int intSaleFormatCodeResult = fa_saleBegin(0);
 				if (intSaleFormatCodeResult != 0)
 				{
@@ -217,7 +217,7 @@ namespace FiscalPrinter
 		/// <returns>Návratová hodnota typu int.</returns>
 		public int BeginSimpleInvoice(string strOpCode)
 		{
-			// Setting invoice mode here makes the following SendPluRecord call start an invoice
+			// Setting invoice mode here makes the following SaleItem call start an invoice
 			// through fa_invoiceBegin instead of a sale item.
 			m_blnSaleTotalPrinted = false;
 			m_intFiscalMode = const_enmMode_Invoice;
@@ -279,7 +279,7 @@ namespace FiscalPrinter
 				return 0;
 			}
 
-			// The mode is not set back to StartUp here after closing, so the next SendPluRecord
+			// The mode is not set back to StartUp here after closing, so the next SaleItem
 			// keeps using the current mode instead of opening a new document.
 			int resultEndRecord;
 
@@ -711,7 +711,7 @@ namespace FiscalPrinter
 		/// <param name="intItemUnitPrice">Jednotková cena (v tisícinách).</param>
 		/// <param name="strBarcode">Čiarový kód.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int SendPluRecord(int intItemType, string strItemName, int intItemCode, int intItemQnt, int intVatIndex, int intItemUnitPrice, string strBarcode, string strParam1, string strParam2, string strParam3, string strParam4)
+		public int SaleItem(int intItemType, string strItemName, int intItemCode, int intItemQnt, int intVatIndex, int intItemUnitPrice, string strBarcode, string strParam1, string strParam2, string strParam3, string strParam4)
 		{
 			int intResult;
 			double dblPrc;

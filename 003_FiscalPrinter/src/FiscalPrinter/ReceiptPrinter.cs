@@ -11,7 +11,7 @@ namespace FiscalPrinter
     /// The software printer (model Printer): no device, each document it is asked to print is
     /// written into the receipt store, which the response then returns. The operations follow the
     /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
-    /// a sale/return, SendPluRecord, SendPluNumber and SendDepartmentPrice add items, adjustments
+    /// a sale/return, SaleItem, SendPluNumber and SendDepartmentPrice add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
@@ -114,7 +114,7 @@ namespace FiscalPrinter
         public int BeginSimpleInvoice(string Code) { return Begin("Úhrada faktúry", Code); }
         public int EndReceipt() { return Begin("Nefiškálny doklad", string.Empty); }
 
-        public int SendPluRecord(int PaymentMethod, string Quantity, int DepartmentNumber, int VatCode, int PriceCalcMethod, int PriceType, string Name, string Price, string Typed, string ProdCode = "", string Barcode = "")
+        public int SaleItem(int PaymentMethod, string Quantity, int DepartmentNumber, int VatCode, int PriceCalcMethod, int PriceType, string Name, string Price, string Typed, string ProdCode = "", string Barcode = "")
         {
             if (!documentOpen) return ResultNoDocument;
             store.AddItem(PaymentMethod, Quantity, DepartmentNumber, VatCode, PriceCalcMethod, PriceType, Name, Price, Typed, ProdCode, Barcode);

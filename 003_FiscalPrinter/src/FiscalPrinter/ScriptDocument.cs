@@ -269,7 +269,7 @@ namespace FiscalPrinter
                         // without a reference ("VO"); the others are positive lines (type 1).
                         bool isReturn = kind == "RETURN";
                         total += Number(record[4]);
-                        result = device.PrintFullReceipt(isReturn ? 3 : 1, record[1], Thousandths(record[4]), Thousandths(record[2]), Integer(record[5]),
+                        result = device.SaleItem(isReturn ? 3 : 1, record[1], Thousandths(record[4]), Thousandths(record[2]), Integer(record[5]),
                             Thousandths(record[3]), string.Empty, string.Empty, string.Empty, isReturn ? "VO" : "K", string.Empty);
                         break;
                     case "DSC":

@@ -65,7 +65,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SendPluRecord(int reftype, string psCommentary, int cmntAlignment, int cmntFont, int cmntWeight, int cmntColorIdx, string Trigmsg, string strHlavicka, string strQRCode, string strCmtSpaceRed, string strTxtFormat)
+        public int SaleItem(int reftype, string psCommentary, int cmntAlignment, int cmntFont, int cmntWeight, int cmntColorIdx, string Trigmsg, string strHlavicka, string strQRCode, string strCmtSpaceRed, string strTxtFormat)
         {
             System.Windows.Forms.MessageBox.Show("Položka: " + psCommentary);
             return addStatusOk;
