@@ -842,7 +842,7 @@ namespace FiscalPrinter
             try
             {
                 // VAT level names are read only for non-tax payers. Only the zero-level check in
-                // SaleItem and SendPluNumber needs them.
+                // SaleItem and AdjustItem needs them.
                 if (!taxPayer)
                 {
                     logger.Log("Daňové hladiny:", TerminalMode.Extended, DeviceName);
@@ -1069,7 +1069,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SendPluNumber(int entityType, string itemDescription, int adjustmentValue, int intVATRate, string department, string goodsCode)
+        public int AdjustItem(int entityType, string itemDescription, int adjustmentValue, int intVATRate, string department, string goodsCode)
         {
             int err;
             PaymentType ttAdjust = PaymentType.Unspecified;

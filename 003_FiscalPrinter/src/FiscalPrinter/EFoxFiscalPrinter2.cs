@@ -1108,7 +1108,7 @@ namespace FiscalPrinter
 
 
 
-		public int SendPluNumber(int lnOperationType, string lsText, int lnAdjustmentValue, int lnVatId, string lsDumpInfo4, string lsDumpInfo5)
+		public int AdjustItem(int lnOperationType, string lsText, int lnAdjustmentValue, int lnVatId, string lsDumpInfo4, string lsDumpInfo5)
 		{
 			int lnRetVal = ItemAdjustNum(rlEFOXHandle_Of_Connection, lnOperationType, lsText, lnAdjustmentValue, lnVatId, lsDumpInfo4, lsDumpInfo5);
 

@@ -548,7 +548,7 @@ namespace FiscalPrinter
         /// other value leaves one value fewer than headers. Unit, tax and price are fixed at 0, 1
         /// and 0.
         /// </summary>
-        public int SendPluNumber(int iType, string sName, int iQuantity, int iValue, string sText1, string sText2)
+        public int AdjustItem(int iType, string sName, int iQuantity, int iValue, string sText1, string sText2)
         {
             int iErr;
             string sLog = string.Empty;

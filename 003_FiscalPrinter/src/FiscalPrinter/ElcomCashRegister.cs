@@ -530,7 +530,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int SendPluNumber(int adjustmentKind, string description, int amount, int percent, string text1, string text2)
+		public int AdjustItem(int adjustmentKind, string description, int amount, int percent, string text1, string text2)
 		{
 			try
 			{

@@ -58,13 +58,13 @@ namespace FiscalPrinter
 			  string eKasaItemType = "",
 			  string reference = "");
 
-			int SendPluNumber(
-			  int DepartmentNumber,
-			  string Quantity,
-			  int PriceType,
-			  int PriceCalcMethod,
-			  string Name,
-			  string Code);
+			int AdjustItem(
+			  int adjustmentType,
+			  string name,
+			  int amount,
+			  int vatId,
+			  string text1,
+			  string text2);
 
 			int AdjustTotal2(
 			  FiscalBatchProcessing.enmAdjustmentType type,
@@ -338,15 +338,15 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).SaleItem(itemType, name, price, quantity, vatId, unitPrice, unitName, text1, text2, eKasaItemType, reference);
 		}
 
-		public int PrintShortReceipt(
-		  int DepartmentNumber,
-		  string Quantity,
-		  int PriceType,
-		  int PriceCalcMethod,
-		  string Name,
-		  string Code)
+		public int AdjustItem(
+		  int adjustmentType,
+		  string name,
+		  int amount,
+		  int vatId,
+		  string text1,
+		  string text2)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SendPluNumber(DepartmentNumber, Quantity, PriceType, PriceCalcMethod, Name, Code);
+			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustItem(adjustmentType, name, amount, vatId, text1, text2);
 		}
 
 		public int ApplyAdjustment(

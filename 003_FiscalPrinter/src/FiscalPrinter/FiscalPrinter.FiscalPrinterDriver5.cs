@@ -1190,7 +1190,7 @@ namespace FiscalPrinter
         /// Adds a discount line. Only adjustmentType 1 is accepted; any other value returns
         /// ResultError. The transaction type is not checked here.
         /// </summary>
-        public int SendPluNumber(int adjustmentType, String itemName, int amount, int vatId, String text1, String text2)
+        public int AdjustItem(int adjustmentType, String itemName, int amount, int vatId, String text1, String text2)
         {
             try
             {

@@ -290,7 +290,7 @@ namespace FiscalPrinter
 
     public int MapPaymentType(string j) => throw new NotImplementedException();
 
-    public int SendPluNumber(int j, string k, int l, int m, string n, string o) => throw new NotImplementedException();
+    public int AdjustItem(int j, string k, int l, int m, string n, string o) => throw new NotImplementedException();
 
     public int AdjustTotal2(
       FiscalBatchProcessing.enmAdjustmentType j,

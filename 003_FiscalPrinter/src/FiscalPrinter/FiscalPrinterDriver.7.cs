@@ -444,7 +444,7 @@ namespace FiscalPrinter {
         /// so 2500 is sent as 2.5. Type 1 sends the value as it is and type 2 negates it. Any other
         /// type returns -1.
         /// </summary>
-        public int SendPluNumber(int adjustmentType, string text, int amount, int vatIndex, string note, string reference) {
+        public int AdjustItem(int adjustmentType, string text, int amount, int vatIndex, string note, string reference) {
             try {
                 logger.A("AdjustItem(" + adjustmentType.ToString() + ", \"" + text + "\", " + amount.ToString() + ", " + vatIndex.ToString() + ", \"" + note + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
 

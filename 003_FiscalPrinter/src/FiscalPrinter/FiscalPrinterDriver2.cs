@@ -3070,7 +3070,7 @@ namespace FiscalPrinter
             return 1;
         }
 
-        public int SendPluNumber(int number, string description, int amount, int quantity, string text1, string text2)
+        public int AdjustItem(int number, string description, int amount, int quantity, string text1, string text2)
         {
             // Amounts from the host are in thousandths, so 1500 becomes 1.500, which is sent as
             // 150 cents.

@@ -1396,7 +1396,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 SendPluNumber(Int32 aItemType, String aName, Int32 aSum, Int32 aVAT, String aDiscription, String aCardserial)
+    public Int32 AdjustItem(Int32 aItemType, String aName, Int32 aSum, Int32 aVAT, String aDiscription, String aCardserial)
     {
       Int32 loRet = 0;
       Int32 liUT = 0;

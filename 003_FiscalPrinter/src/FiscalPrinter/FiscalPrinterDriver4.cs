@@ -966,7 +966,7 @@ namespace FiscalPrinter
             return iresult;
         }
         
-        public int SendPluNumber(int itemType, string itemText, int count, int dep, string tax, string special)	// adjustitem
+        public int AdjustItem(int itemType, string itemText, int count, int dep, string tax, string special)	// adjustitem
         {
             try
             {
@@ -1156,11 +1156,11 @@ namespace FiscalPrinter
                 // PrintRecTotal_ fails. ReadVersionInfo will then not add its own closing total.
                 totalPrinted = true;
                 // The amount is scaled with the printer's amount decimal places, the same way as
-                // in SendPluNumber.
+                // in AdjustItem.
                 long unitPrice = (long)(suma1 * (decimal)Convert.ToInt32(Math.Pow(10, this.printer.GetAmountDecimalPlaces_())));
                 
                 // A negative payment amount is sent as zero, not as its absolute value as in
-                // SendPluNumber.
+                // AdjustItem.
                 if (unitPrice < 0)
                 {
                     unitPrice = 0;

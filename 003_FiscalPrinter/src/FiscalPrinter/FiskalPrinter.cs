@@ -470,7 +470,7 @@ namespace FiscalPrinter
 		/// <param name="intVatIndex">Index DPH.</param>
 		/// <param name="strDiscountSign">Znamienko zľavy.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int SendPluNumber(int intDiscount, string strSoldItemName, int intDiscountAmount, int intVatIndex, string strDiscountSign, string strOpCode)
+		public int AdjustItem(int intDiscount, string strSoldItemName, int intDiscountAmount, int intVatIndex, string strDiscountSign, string strOpCode)
 		{
 			// The incoming discount number is always replaced by 0 before it reaches the device.
 			intDiscount = 0;

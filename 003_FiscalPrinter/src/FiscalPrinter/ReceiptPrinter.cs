@@ -11,7 +11,7 @@ namespace FiscalPrinter
     /// The software printer (model Printer): no device, each document it is asked to print is
     /// written into the receipt store, which the response then returns. The operations follow the
     /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
-    /// a sale/return, SaleItem, SendPluNumber and SendDepartmentPrice add items, adjustments
+    /// a sale/return, SaleItem, AdjustItem and SendDepartmentPrice add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
@@ -121,7 +121,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int SendPluNumber(int DepartmentNumber, string Quantity, int PriceType, int PriceCalcMethod, string Name, string Code)
+        public int AdjustItem(int DepartmentNumber, string Quantity, int PriceType, int PriceCalcMethod, string Name, string Code)
         {
             if (!documentOpen) return ResultNoDocument;
             store.AddAdjustmentItem(DepartmentNumber, Quantity, PriceType, PriceCalcMethod, Name, Code);

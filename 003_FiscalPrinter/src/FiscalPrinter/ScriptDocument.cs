@@ -274,7 +274,7 @@ namespace FiscalPrinter
                         break;
                     case "DSC":
                         total -= Number(record[2]);
-                        result = device.PrintShortReceipt(1, record[1], Thousandths(record[2]), Integer(record[3]), string.Empty, string.Empty);
+                        result = device.AdjustItem(1, record[1], Thousandths(record[2]), Integer(record[3]), string.Empty, string.Empty);
                         break;
                     case "PAY":
                         // The drivers take the document's total with each tender, negative for a

@@ -71,7 +71,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SendPluNumber(int CashMessageType, string CashMessageData, int CashMessageAlignment, int CashMessageFont, string Trigmsg, string strTxtFormat)
+        public int AdjustItem(int CashMessageType, string CashMessageData, int CashMessageAlignment, int CashMessageFont, string Trigmsg, string strTxtFormat)
         {
             System.Windows.Forms.MessageBox.Show("Zľava: " + CashMessageData);
             return addStatusOk;
