@@ -1096,7 +1096,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal adjustmentValue, string adjustDescription, decimal? percentageDiscount = null,
+        public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal adjustmentValue, string adjustDescription, decimal? percentageDiscount = null,
             decimal? adjustAmount = null, decimal? taxBase = null, decimal? vatRate = null, decimal? calculatedTax = null)
         {
             try

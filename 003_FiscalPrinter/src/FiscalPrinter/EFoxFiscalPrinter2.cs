@@ -1120,7 +1120,7 @@ namespace FiscalPrinter
 
 
 
-		public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType aiType, decimal aiValue, string txtItem, decimal? val0 = null, decimal? val1 = null, decimal? val2 = null, decimal? val3 = null, decimal? val4 = null)
+		public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType aiType, decimal aiValue, string txtItem, decimal? val0 = null, decimal? val1 = null, decimal? val2 = null, decimal? val3 = null, decimal? val4 = null)
 		{
 			try
 			{
@@ -3703,7 +3703,7 @@ namespace FiscalPrinter
 
 			// Like most readers here, this one indexes the Split result and parses it directly. A
 			// reply that is too short or not numeric throws IndexOutOfRangeException or
-			// FormatException out of the caller. Only PayAmount, AdjustTotal2 and
+			// FormatException out of the caller. Only PayAmount, AdjustTotal and
 			// ReadSpecialFeature catch exceptions.
 			rnDEVICE_STATUS = Int32.Parse(lsRetBuffer.Split(new char[]{'\t'})[1]);
 

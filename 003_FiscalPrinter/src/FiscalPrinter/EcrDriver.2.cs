@@ -102,7 +102,7 @@ namespace FiscalPrinter
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }
 
-        public int AdjustTotal2(enmAdjustmentType eType, decimal dAmount, string sName, decimal? dValue1 = null, decimal? dValue2 = null, decimal? dValue3 = null, decimal? dValue4 = null, decimal? dValue5 = null)
+        public int AdjustTotal(enmAdjustmentType eType, decimal dAmount, string sName, decimal? dValue1 = null, decimal? dValue2 = null, decimal? dValue3 = null, decimal? dValue4 = null, decimal? dValue5 = null)
         {
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }

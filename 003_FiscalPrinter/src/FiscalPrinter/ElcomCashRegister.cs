@@ -584,7 +584,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int AdjustTotal2(enmAdjustmentType adjustmentType, decimal amount, string description, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
+		public int AdjustTotal(enmAdjustmentType adjustmentType, decimal amount, string description, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
 		{
 			try
 			{
@@ -859,7 +859,7 @@ namespace FiscalPrinter
 
 		/// <summary>
 		/// The members the library has no call for: the call is logged and -2 returned, as
-		/// AdjustTotal2 does.
+		/// AdjustTotal does.
 		/// </summary>
 		private int NotSupported(string call)
 		{

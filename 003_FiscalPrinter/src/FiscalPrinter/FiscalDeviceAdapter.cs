@@ -66,7 +66,7 @@ namespace FiscalPrinter
 			  string text1,
 			  string text2);
 
-			int AdjustTotal2(
+			int AdjustTotal(
 			  FiscalBatchProcessing.enmAdjustmentType type,
 			  decimal sum,
 			  string name,
@@ -349,7 +349,7 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustItem(adjustmentType, name, amount, vatId, text1, text2);
 		}
 
-		public int ApplyAdjustment(
+		public int AdjustTotal(
 		  FiscalBatchProcessing.enmAdjustmentType type,
 		  decimal sum,
 		  string name,
@@ -359,7 +359,7 @@ namespace FiscalPrinter
 		  decimal? f1Sum = null,
 		  decimal? f2Sum = null)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustTotal2(type, sum, name, m3Sum, m2Sum, m1Sum, f1Sum, f2Sum);
+			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustTotal(type, sum, name, m3Sum, m2Sum, m1Sum, f1Sum, f2Sum);
 		}
 
 		public int PrintTotals(

@@ -1257,7 +1257,7 @@ namespace FiscalPrinter
                 return ResultException;
             }
         }
-        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, String text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
+        public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, String text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
         {
             try
             {

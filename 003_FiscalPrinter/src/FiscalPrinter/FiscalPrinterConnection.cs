@@ -292,7 +292,7 @@ namespace FiscalPrinter
 
     public int AdjustItem(int j, string k, int l, int m, string n, string o) => throw new NotImplementedException();
 
-    public int AdjustTotal2(
+    public int AdjustTotal(
       FiscalBatchProcessing.enmAdjustmentType j,
       Decimal k,
       string l,

@@ -822,7 +822,7 @@ namespace FiscalPrinter {
             logger.A("PrintRecCash(" + amount.ToString() + ", " + paymentType.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
             return SaleTotal((double)amount);
         }
-        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, string text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null) {
+        public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, string text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null) {
             logger.A("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + text + ")", TerminalMode.Extended, AppName);
             return AdjustDocument((double)amount, text);
         }

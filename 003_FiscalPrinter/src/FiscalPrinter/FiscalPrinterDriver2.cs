@@ -3082,7 +3082,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int AdjustTotal2(enmAdjustmentType adjustmentType, decimal amount, string description, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
+        public int AdjustTotal(enmAdjustmentType adjustmentType, decimal amount, string description, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null)
         {
             try
             {

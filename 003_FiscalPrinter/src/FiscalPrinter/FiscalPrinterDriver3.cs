@@ -1421,7 +1421,7 @@ namespace FiscalPrinter {
     }
     
     // Adjust tender
-    public Int32 AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType aAdjustmentType, decimal aPercent, string aText,
+    public Int32 AdjustTotal(FiscalBatchProcessing.enmAdjustmentType aAdjustmentType, decimal aPercent, string aText,
       decimal? aEurAmount = null, decimal? aEurExchangeRate = null, decimal? aAmount = null, decimal? aEurRate = null, decimal? aDayRate = null)
     {
       try

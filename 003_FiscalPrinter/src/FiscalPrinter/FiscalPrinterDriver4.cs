@@ -1029,7 +1029,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType AdjustmentType, 
+        public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType AdjustmentType, 
             decimal Percent, 
             string strDescription,
             decimal? Total = null, 

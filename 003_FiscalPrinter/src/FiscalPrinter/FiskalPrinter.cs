@@ -975,7 +975,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int AdjustTotal2(enmAdjustmentType enmType, decimal decAmount, string strName, decimal? decValue1 = null, decimal? decValue2 = null, decimal? decValue3 = null, decimal? decValue4 = null, decimal? decValue5 = null)
+		public int AdjustTotal(enmAdjustmentType enmType, decimal decAmount, string strName, decimal? decValue1 = null, decimal? decValue2 = null, decimal? decValue3 = null, decimal? decValue4 = null, decimal? decValue5 = null)
 		{
 			return 0;
 		}

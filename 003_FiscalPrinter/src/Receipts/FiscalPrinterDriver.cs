@@ -77,7 +77,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int AdjustTotal2(FiscalBatchProcessing.enmAdjustmentType AdjustType, decimal AdjustValue, string AdjustDescription, decimal? amTotalPosAmount = null, decimal? amTotalZeroAmount = null, decimal? amTotalFirstAmount = null, decimal? amTotalSecondAmount = null, decimal? amTotalThirdAmount = null)
+        public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType AdjustType, decimal AdjustValue, string AdjustDescription, decimal? amTotalPosAmount = null, decimal? amTotalZeroAmount = null, decimal? amTotalFirstAmount = null, decimal? amTotalSecondAmount = null, decimal? amTotalThirdAmount = null)
         {
             System.Windows.Forms.MessageBox.Show("AdjustTotal: " + AdjustDescription);
             return addStatusOk;
