@@ -1062,7 +1062,7 @@ namespace FiscalPrinter
 
             err = SaleItemNum(connectionHandle, (SaleKind)entityType, itemDescription, quantity, intUnitPrice, intVATRate, ttAdjust, adjustment, department, referenceNumber, goodsCode, additionalInformation);
             if (err != 0) { return err; }
-            // receiptState 2 is read only by SendDepartmentPrice, to decide whether property 37 is
+            // receiptState 2 is read only by Payment, to decide whether property 37 is
             // sent.
             if (entityType == 3) { receiptState = 2; }
 
@@ -1111,7 +1111,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int SendDepartmentPrice(int entityType, int paymentValue, int paymentTypeIndex, string paymentDescription, string total, string rest)
+        public int Payment(int entityType, int paymentValue, int paymentTypeIndex, string paymentDescription, string total, string rest)
         {
             // Index 4 is folded into 3 before anything else. This happens ahead of the
             // cash-rounding comparison and ahead of the value sent as property 37 and as the

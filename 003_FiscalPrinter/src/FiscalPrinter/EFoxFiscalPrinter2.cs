@@ -1095,7 +1095,7 @@ namespace FiscalPrinter
 			if (lnRetVal != CE_OK)
 				return lnRetVal;
 
-			// Only operation type 3 moves rnReceiptState to 2, which SendDepartmentPrice checks
+			// Only operation type 3 moves rnReceiptState to 2, which Payment checks
 			// before a payment. rnReceiptState is 1 after BeginSaleReceipt and 3 after
 			// BeginSimpleInvoice.
 			if (lnOperationType == 3)
@@ -1135,7 +1135,7 @@ namespace FiscalPrinter
 
 
 
-		public int SendDepartmentPrice(int lnOperationType, int lnTaxId, int lnNumber, string str_0, string str_3, string str_5)
+		public int Payment(int lnOperationType, int lnTaxId, int lnNumber, string str_0, string str_3, string str_5)
 		{
 			int lnRetVal;
 			string lsValue;

@@ -597,7 +597,7 @@ namespace FiscalPrinter
         /// Sends a department record (type 5) with tax Id 0. A negative price is sent as 0 rather
         /// than as a negative amount.
         /// </summary>
-        public int SendDepartmentPrice(int iIndex, int iPrice, int iDepartmentId, string sName, string sText1, string sText2)
+        public int Payment(int iIndex, int iPrice, int iDepartmentId, string sName, string sText1, string sText2)
         {
             int iErr;
             string sLog = string.Empty;

@@ -601,7 +601,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int SendDepartmentPrice(int total, int paid, int paymentType, string text1, string text2, string text3)
+		public int Payment(int total, int paid, int paymentType, string text1, string text2, string text3)
 		{
 			try
 			{

@@ -76,13 +76,13 @@ namespace FiscalPrinter
 			  decimal? f1Sum = null,
 			  decimal? f2Sum = null);
 
-			int SendDepartmentPrice(
-			  int decimalDelimitersInQuantity,
-			  int qty,
-			  int batchNumber,
-			  string producer,
-			  string productName,
-			  string KTLZ);
+			int Payment(
+			  int total,
+			  int amount,
+			  int paymentType,
+			  string name,
+			  string text1,
+			  string text2);
 
 			int SellItem(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber);
 
@@ -362,15 +362,15 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).AdjustTotal(type, sum, name, m3Sum, m2Sum, m1Sum, f1Sum, f2Sum);
 		}
 
-		public int PrintTotals(
-		  int decimalDelimitersInQuantity,
-		  int qty,
-		  int batchNumber,
-		  string producer,
-		  string productName,
-		  string KTLZ)
+		public int Payment(
+		  int total,
+		  int amount,
+		  int paymentType,
+		  string name,
+		  string text1,
+		  string text2)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SendDepartmentPrice(decimalDelimitersInQuantity, qty, batchNumber, producer, productName, KTLZ);
+			return ((IFiscalDevice)this.m_fiscalPrinter).Payment(total, amount, paymentType, name, text1, text2);
 		}
 
 		public int PrintAmountLine(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)

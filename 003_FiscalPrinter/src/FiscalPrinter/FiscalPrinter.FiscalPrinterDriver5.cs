@@ -462,7 +462,7 @@ namespace FiscalPrinter
                             ExtId = externalId,
                             TlacVystup = TlacVystup.Tlacit
                         };
-                        // Tenders go out exactly as SendDepartmentPrice collected them, positive
+                        // Tenders go out exactly as Payment collected them, positive
                         // amounts only.
                         cashInParams.Platidla = new Platidla();
                         cashInParams.Platidla.PouzitePlatidla = payments.ToArray();
@@ -1365,7 +1365,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Collects one tender. paymentValue is in thousandths: 25000 is 25.00.
         /// </summary>
-        public int SendDepartmentPrice(int totalValue, int paymentValue, int paymentType, String paymentText, String extra1, String extra2)
+        public int Payment(int totalValue, int paymentValue, int paymentType, String paymentText, String extra1, String extra2)
         {
             try
             {

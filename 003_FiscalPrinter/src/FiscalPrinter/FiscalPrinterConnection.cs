@@ -330,7 +330,7 @@ namespace FiscalPrinter
 
     public int ReadItem(int j) => throw new NotImplementedException();
 
-    public int SendDepartmentPrice(int j, int k, int l, string m, string n, string o) => throw new NotImplementedException();
+    public int Payment(int j, int k, int l, string m, string n, string o) => throw new NotImplementedException();
 
     public int OpenDrawer3(string j) => throw new NotImplementedException();
 

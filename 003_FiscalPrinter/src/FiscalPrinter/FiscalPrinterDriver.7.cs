@@ -635,7 +635,7 @@ namespace FiscalPrinter {
         /// types do nothing and return 0. All amounts arrive in thousandths and are divided by
         /// 1000: 12345 becomes 12.345. The rate is always 1.0 here.
         /// </summary>
-        public int SendDepartmentPrice(int totalAmount, int paymentAmount, int paymentNumber, string paymentName, string extra1, string extra2) {
+        public int Payment(int totalAmount, int paymentAmount, int paymentNumber, string paymentName, string extra1, string extra2) {
             double rate = 1.0;
             try {
                 logger.A("PaymentNum(" + totalAmount.ToString() + ", " + paymentAmount.ToString() + ", " + paymentNumber.ToString() + ", \"" + paymentName + "\", \"" + extra1 + "\", \"" + extra2 + "\")", TerminalMode.Extended, AppName);

@@ -1232,7 +1232,7 @@ namespace FiscalPrinter
         internal int PrefixedPayment(byte paymentType, byte paymentIndex, string description, decimal amount)
         {
             // Payment type outside 1..30 and index outside 1..99 are replaced by 1. Index 0, which
-            // SendDepartmentPrice passes, therefore goes out as "01".
+            // Payment passes, therefore goes out as "01".
             if (paymentType < 1 || paymentType > 30)
             {
                 paymentType = 1;
@@ -3182,7 +3182,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int SendDepartmentPrice(int number, int amount, int paymentType, string description, string text1, string text2)
+        public int Payment(int number, int amount, int paymentType, string description, string text1, string text2)
         {
             // Negative amounts are sent as zero. In invoice mode (3) a paid payment is sent;
             // otherwise a prefixed payment of the given type is sent.

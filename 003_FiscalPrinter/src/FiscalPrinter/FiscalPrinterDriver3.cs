@@ -1438,7 +1438,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 SendDepartmentPrice(Int32 aUhrada, Int32 aExchangeRate, Int32 aPlatidlo, String aCurrencyShortcutName, String aText, String aDescription)
+    public Int32 Payment(Int32 aUhrada, Int32 aExchangeRate, Int32 aPlatidlo, String aCurrencyShortcutName, String aText, String aDescription)
     {
       Int32 loRet = 0;
       Int32 liUT = 0;

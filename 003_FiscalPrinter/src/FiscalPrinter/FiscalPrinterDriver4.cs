@@ -417,7 +417,7 @@ namespace FiscalPrinter
             {
                 logger.Log("Nixdorf eKasa", "EndFiscalReceipt()");
                 // Sale and return receipts start with totalPrinted false. If no payment was
-                // printed through SendDepartmentPrice, the receipt is closed with a zero total
+                // printed through Payment, the receipt is closed with a zero total
                 // against payment "1" first. Cash in, cash out and invoice receipts start with it
                 // true, so they skip this step.
                 if (!totalPrinted)
@@ -1143,7 +1143,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int SendDepartmentPrice(int bool_WithPrint, int money_AmountLocal, int RecPayNo, string string_CurrencyBuffer, string string_AmountBuffer, string SlipLine)	// paymentnum
+        public int Payment(int bool_WithPrint, int money_AmountLocal, int RecPayNo, string string_CurrencyBuffer, string string_AmountBuffer, string SlipLine)	// paymentnum
         {
             int flag;
             try

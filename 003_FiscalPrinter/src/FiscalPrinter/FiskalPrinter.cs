@@ -554,7 +554,7 @@ namespace FiscalPrinter
 		/// <param name="intPayType">Typ platby.</param>
 		/// <param name="strPayName">Názov platby.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int SendDepartmentPrice(int intSaleTotal, int intPayment, int intPayType, string strPayName, string strParam, string strOpCode)
+		public int Payment(int intSaleTotal, int intPayment, int intPayType, string strPayName, string strParam, string strOpCode)
 		{
 			int fa_result;
 			double dblRate = 1d;

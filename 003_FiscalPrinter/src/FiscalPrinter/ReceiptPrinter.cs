@@ -11,7 +11,7 @@ namespace FiscalPrinter
     /// The software printer (model Printer): no device, each document it is asked to print is
     /// written into the receipt store, which the response then returns. The operations follow the
     /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
-    /// a sale/return, SaleItem, AdjustItem and SendDepartmentPrice add items, adjustments
+    /// a sale/return, SaleItem, AdjustItem and Payment add items, adjustments
     /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
@@ -128,7 +128,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int SendDepartmentPrice(int decimalDelimitersInQuantity, int qty, int batchNumber, string producer, string productName, string KTLZ)
+        public int Payment(int decimalDelimitersInQuantity, int qty, int batchNumber, string producer, string productName, string KTLZ)
         {
             if (!documentOpen) return ResultNoDocument;
             store.AddPayment(decimalDelimitersInQuantity, qty, batchNumber, producer, productName, KTLZ);

@@ -279,7 +279,7 @@ namespace FiscalPrinter
                     case "PAY":
                         // The drivers take the document's total with each tender, negative for a
                         // return, as its lines are booked.
-                        result = device.PrintTotals(device.ToScaledInt(kind == "RETURN" ? -total : total, 3), Thousandths(record[2]), Integer(record[1]), Field(record, 3), string.Empty, string.Empty);
+                        result = device.Payment(device.ToScaledInt(kind == "RETURN" ? -total : total, 3), Thousandths(record[2]), Integer(record[1]), Field(record, 3), string.Empty, string.Empty);
                         break;
                     case "EFR":
                         result = device.ReadThreeTexts(Field(record, 1) == "1", out uid, out okp, out qr);

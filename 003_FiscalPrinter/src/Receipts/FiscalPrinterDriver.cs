@@ -83,7 +83,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SendDepartmentPrice(int CashMessageType, int nAmountIndex, int nPayType, string PayLabel, string PayMessage, string strHlavicka)
+        public int Payment(int CashMessageType, int nAmountIndex, int nPayType, string PayLabel, string PayMessage, string strHlavicka)
         {
             System.Windows.Forms.MessageBox.Show("Platidlo: " + PayLabel);
             return addStatusOk;
