@@ -1198,7 +1198,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SellItem(decimal cashValue, int whichTotalSum, string str)
+        public int PrintRecCash(decimal cashValue, int whichTotalSum, string str)
         {
             int err;
             string strRes;

@@ -1179,7 +1179,7 @@ namespace FiscalPrinter
 
 
 
-		public int SellItem(decimal lnPaymentValue, int lnPaymentMode, string str_3)
+		public int PrintRecCash(decimal lnPaymentValue, int lnPaymentMode, string str_3)
 		{
 			int lnRetVal;
 			string lsData;

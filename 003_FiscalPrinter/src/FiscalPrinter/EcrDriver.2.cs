@@ -9,7 +9,7 @@ namespace FiscalPrinter
         #region Vklad a výber hotovosti
         /// <summary>
         /// Cash-in and cash-out use the mode numbers of the other documents (1 sale, 3 invoice): 4
-        /// and 5. The device is reached only by SellItem, whose one record is the whole document.
+        /// and 5. The device is reached only by PrintRecCash, whose one record is the whole document.
         /// </summary>
         public int BeginCashIn(string sParameter)
         {
@@ -28,7 +28,7 @@ namespace FiscalPrinter
         /// other mode returns ERR_CANCEL without contacting the device. The amount is in currency
         /// units, with the culture's decimal comma replaced by a dot as in the other records.
         /// </summary>
-        public int SellItem(decimal dAmount, int iPaymentType, string sText)
+        public int PrintRecCash(decimal dAmount, int iPaymentType, string sText)
         {
             int iErr;
             string sHead;

@@ -226,7 +226,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int SellItem(decimal amount, int paymentType, string description)
+		public int PrintRecCash(decimal amount, int paymentType, string description)
 		{
 			try
 			{
@@ -608,7 +608,7 @@ namespace FiscalPrinter
 				logger.A(string.Format("PaymentNum(" + total + ", " + paid + ", " + paymentType + ", " + text1 + ", " + text2 + ", " + text3 + ")"), TerminalMode.Extended, "Euro_eKasa");
 				double paidValue = (double)paid / 1000.0;
 				string paymentName = string.Empty;
-				// Unlike SellItem, an unknown payment type here throws and returns -2 instead of
+				// Unlike PrintRecCash, an unknown payment type here throws and returns -2 instead of
 				// sending an empty payment name.
 				switch (paymentType)
 				{

@@ -84,7 +84,7 @@ namespace FiscalPrinter
 			  string text1,
 			  string text2);
 
-			int SellItem(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber);
+			int PrintRecCash(decimal amount, int paymentType, string text);
 
 			int VoidItem(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber);
 
@@ -373,9 +373,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).Payment(total, amount, paymentType, name, text1, text2);
 		}
 
-		public int PrintAmountLine(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
+		public int PrintRecCash(decimal amount, int paymentType, string text)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SellItem(sum, multipleDecimalDelimiters, cashboxLogDocNumber);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintRecCash(amount, paymentType, text);
 		}
 
 		/// <summary>

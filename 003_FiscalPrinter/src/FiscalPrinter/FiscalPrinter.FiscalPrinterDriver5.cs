@@ -96,7 +96,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Begins a cash-in (deposit). Only the total, the payment counters, the item list and the
-        /// tender list are reset. The amount comes from SellItem, and ReadVersionInfo sends the
+        /// tender list are reset. The amount comes from PrintRecCash, and ReadVersionInfo sends the
         /// document through Vklad.
         /// </summary>
         public int BeginCashIn(String extId)
@@ -1466,7 +1466,7 @@ namespace FiscalPrinter
                 return ResultException;
             }
         }
-        public int SellItem(Decimal total, int paymentType, String text)
+        public int PrintRecCash(Decimal total, int paymentType, String text)
         {
             try
             {

@@ -334,7 +334,7 @@ namespace FiscalPrinter
 
     public int OpenDrawer3(string j) => throw new NotImplementedException();
 
-    public int SellItem(Decimal j, int k, string l) => throw new NotImplementedException();
+    public int PrintRecCash(Decimal j, int k, string l) => throw new NotImplementedException();
 
     public int PrintRecMessage(int j, string k) => throw new NotImplementedException();
 

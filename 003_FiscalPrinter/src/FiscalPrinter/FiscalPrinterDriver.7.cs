@@ -818,7 +818,7 @@ namespace FiscalPrinter {
         /// <summary>
         /// The amount of a cash-in or cash-out, in currency units, is the document's total.
         /// </summary>
-        public int SellItem(decimal amount, int paymentType, string text) {
+        public int PrintRecCash(decimal amount, int paymentType, string text) {
             logger.A("PrintRecCash(" + amount.ToString() + ", " + paymentType.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
             return SaleTotal((double)amount);
         }

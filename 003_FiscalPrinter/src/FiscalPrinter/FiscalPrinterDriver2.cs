@@ -3219,7 +3219,7 @@ namespace FiscalPrinter
         /// Mode 4 sends a receive-in-account ('D') and mode 5 sends a paid-out ('P'). Quantity and
         /// description are not sent.
         /// </summary>
-        public int SellItem(decimal amount, int quantity, string description)
+        public int PrintRecCash(decimal amount, int quantity, string description)
         {
             int result = 0;
             char operationType = ' ';

@@ -1475,7 +1475,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 SellItem(Decimal aSuma, Int32 aInformacia, String aText)
+    public Int32 PrintRecCash(Decimal aSuma, Int32 aInformacia, String aText)
     {
       Int32 loRet = 0;
       Int32 liUT = 0;

@@ -1265,7 +1265,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int SellItem(decimal RecCashAmount, int recHeaderLines, string recPayNum)	// printreccash
+        public int PrintRecCash(decimal RecCashAmount, int recHeaderLines, string recPayNum)	// printreccash
         {
             try
             {

@@ -140,7 +140,7 @@ namespace FiscalPrinter
 		/// <returns>Návratová hodnota typu int.</returns>
 		public int BeginCashIn(string strOpCode)
 		{
-			// The mode flag drives what SellItem and ReadVersionInfo do later, and resetting
+			// The mode flag drives what PrintRecCash and ReadVersionInfo do later, and resetting
 			// m_blnSaleTotalPrinted makes the next payment print a fresh total.
 			m_blnSaleTotalPrinted = false;
 			m_intFiscalMode = const_enmMode_CashDeposit;
@@ -266,7 +266,7 @@ namespace FiscalPrinter
 			strCurrSummary = string.Empty;
 
 			// Cash deposits and withdrawals are finished by the single fa_moneyInOut call in
-			// SellItem, so there is no document left to close.
+			// PrintRecCash, so there is no document left to close.
 			if (m_intFiscalMode == const_enmMode_CashDeposit)
 			{
 				m_intFiscalMode = const_enmMode_StartUp;
@@ -657,7 +657,7 @@ namespace FiscalPrinter
 		/// </summary>
 		/// <param name="decAmount">Hodnota vkladu alebo výberu.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int SellItem(decimal decAmount, int intParam, string strOpCode)
+		public int PrintRecCash(decimal decAmount, int intParam, string strOpCode)
 		{
 			int intResultAmount;
 			// 0xFF stays when the mode is neither deposit nor withdrawal, with an empty name; the

@@ -12,7 +12,7 @@ namespace FiscalPrinter
     /// written into the receipt store, which the response then returns. The operations follow the
     /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
     /// a sale/return, SaleItem, AdjustItem and Payment add items, adjustments
-    /// and payments, SellItem the cash amount, ReadVersionInfo ends the document, PrintDailyReport
+    /// and payments, PrintRecCash the cash amount, ReadVersionInfo ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
     /// through SalesRegistrationClient, set up from the EET_ lines at Open. Every registered or
@@ -138,7 +138,7 @@ namespace FiscalPrinter
         /// <summary>
         /// The amount of a cash-in or cash-out, in currency units, kept as its payment and total.
         /// </summary>
-        public int SellItem(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
+        public int PrintRecCash(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
         {
             if (!documentOpen) return ResultNoDocument;
             store.AddPayment(sum, sum, multipleDecimalDelimiters, store.Details.StoreName, cashboxLogDocNumber, string.Empty);

@@ -262,7 +262,7 @@ namespace FiscalPrinter
                             : device.BeginSimpleInvoice(id);
                         break;
                     case "PRC":
-                        result = device.PrintAmountLine(Number(record[1]), Integer(record[2]), Field(record, 3));
+                        result = device.PrintRecCash(Number(record[1]), Integer(record[2]), Field(record, 3));
                         break;
                     case "ITM":
                         // A return's lines are the drivers' negative lines (type 3) of a return

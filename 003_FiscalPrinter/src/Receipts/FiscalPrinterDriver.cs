@@ -184,7 +184,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SellItem(decimal nCashValue, int nPayType, string psCommentary)
+        public int PrintRecCash(decimal nCashValue, int nPayType, string psCommentary)
         {
             return addStatusOk;
         }
