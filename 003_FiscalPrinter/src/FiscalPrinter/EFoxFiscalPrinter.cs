@@ -1223,7 +1223,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int VoidItem(int payCode, int paymentValue, string paymentName)
+        public int ReceiptRoundingCash(int payCode, int paymentValue, string paymentName)
         {
             try
             {

@@ -1225,7 +1225,7 @@ namespace FiscalPrinter
 
 
 
-		public int VoidItem(int lnOperationType, int lnNumber, string str_2)
+		public int ReceiptRoundingCash(int lnOperationType, int lnNumber, string str_2)
 		{
 			return CE_OK;
 		}

@@ -647,7 +647,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int VoidItem(int iOpened, int iRecordType, string sPresenterUnit)
+        public int ReceiptRoundingCash(int iOpened, int iRecordType, string sPresenterUnit)
         {
             return ERR_OK;
         }

@@ -652,7 +652,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int VoidItem(int value1, int value2, string text)
+		public int ReceiptRoundingCash(int value1, int value2, string text)
 		{
 			return 0;
 		}

@@ -86,7 +86,7 @@ namespace FiscalPrinter
 
 			int PrintRecCash(decimal amount, int paymentType, string text);
 
-			int VoidItem(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber);
+			int ReceiptRoundingCash(int total, int rounding, string text);
 
 			int ReadVersionInfo(
 			  bool NeedToClose,
@@ -379,11 +379,11 @@ namespace FiscalPrinter
 		}
 
 		/// <summary>
-		/// An omitted document number is passed to the driver as an empty string.
+		/// An omitted text is passed to the driver as an empty string.
 		/// </summary>
-		public int PrintCountLine(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber = "" )
+		public int ReceiptRoundingCash(int total, int rounding, string text = "" )
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).VoidItem( DepartmentNumber, FinDocNumber, cashboxLogDocNumber);
+			return ((IFiscalDevice)this.m_fiscalPrinter).ReceiptRoundingCash( total, rounding, text);
 		}
 
 		public int ReadThreeTexts(

@@ -322,7 +322,7 @@ namespace FiscalPrinter
 
                 // Unlike the sale and return openers, this leaves the per-rate sums untouched.
                 // The invoice end step adds roundingCash to Suma, so it is cleared here and only
-                // a VoidItem call for this document sets a new one.
+                // a ReceiptRoundingCash call for this document sets a new one.
                 receiptTotal = decimal.Zero;
 
                 roundingCash = null;
@@ -398,7 +398,7 @@ namespace FiscalPrinter
         /// payments, and printed as RoundingCash on sales and returns. Cash-in and cash-out ignore
         /// it.
         /// </summary>
-        public int VoidItem(int totalValue, int roundingValue, String text)
+        public int ReceiptRoundingCash(int totalValue, int roundingValue, String text)
         {
             try
             {

@@ -195,7 +195,7 @@ namespace FiscalPrinter
     /// <summary>
     /// This returns success without sending anything to the printer.
     /// </summary>
-    public int VoidItem(int j, int k, string l) => 0;
+    public int ReceiptRoundingCash(int j, int k, string l) => 0;
 
     public int ReadVersionInfo(
       bool j,

@@ -1085,7 +1085,7 @@ namespace FiscalPrinter
 
         //-------------------ReceiptRoundingCash----------------------------------
         // Zaokruhlenie dokladu
-        public int VoidItem(int cashReveived, int other, string text)
+        public int ReceiptRoundingCash(int cashReveived, int other, string text)
         {
             try
             {

@@ -2905,7 +2905,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int VoidItem(int first, int second, string text)
+        public int ReceiptRoundingCash(int first, int second, string text)
         {
             return 0;
         }

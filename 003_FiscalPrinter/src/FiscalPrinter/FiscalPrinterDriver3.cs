@@ -1511,7 +1511,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 VoidItem(Int32 aTypCislaRiadka, Int32 aCisloRiadka, String aText)
+    public Int32 ReceiptRoundingCash(Int32 aTypCislaRiadka, Int32 aCisloRiadka, String aText)
     {
       return DEVICE_OK;
     }

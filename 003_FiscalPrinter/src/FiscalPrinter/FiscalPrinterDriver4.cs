@@ -394,7 +394,7 @@ namespace FiscalPrinter
         /// <summary>
         /// Nothing is sent to the printer here. The call is logged and ResultOk is returned.
         /// </summary>
-        public int VoidItem(int intType, int intAmount, string Date)			// receiptroundingcash
+        public int ReceiptRoundingCash(int intType, int intAmount, string Date)			// receiptroundingcash
         {
             try
             {

@@ -246,7 +246,7 @@ namespace FiscalPrinter
 		/// Metóda pre rušenie položky.
 		/// </summary>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int VoidItem(int intItemIdx, int intItemQnt, string strOpCode)
+		public int ReceiptRoundingCash(int intItemIdx, int intItemQnt, string strOpCode)
 		{
 			return 0;
 		}

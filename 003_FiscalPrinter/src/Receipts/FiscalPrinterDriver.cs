@@ -89,7 +89,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int VoidItem(int nCreditType, int nAmountIndex, string Currency)
+        public int ReceiptRoundingCash(int nCreditType, int nAmountIndex, string Currency)
         {
             // Integer division: the amount index is divided by 1000 and truncated, so 2500 shows
             // as 2 and values below 1000 show as 0.
