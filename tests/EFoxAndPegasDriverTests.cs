@@ -171,7 +171,7 @@ namespace Tests
 			Assert.Equal(0, device.Open(new List<string>(Config(model))));
 
 			string message;
-			Assert.Equal(code, device.ReadThreeTexts(true, out _, out _, out _));
+			Assert.Equal(code, device.EndFiscalReceipt(true, out _, out _, out _));
 			device.ReadErrorText(code, out message);
 			device.Close();
 

@@ -806,12 +806,12 @@ namespace FiscalPrinter
                     if (err != 0)
                     {
                         // Error 226's own text says endFiscalReceipt must be called again. So the
-                        // pending receipt is finished through ReadVersionInfo, and start-up
+                        // pending receipt is finished through EndFiscalReceipt, and start-up
                         // continues only if that succeeds. Any other reset error ends start-up.
                         if (err == 226)
                         {
                             string uid, okp, other;
-                            if (ReadVersionInfo(true, out uid, out okp, out other) != 0) { return err; }
+                            if (EndFiscalReceipt(true, out uid, out okp, out other) != 0) { return err; }
                         }
                         else
                         {
@@ -1292,7 +1292,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadVersionInfo(bool isRepeatReq, out string cu_value, out string cuo_value, out string cur_value)
+        public int EndFiscalReceipt(bool isRepeatReq, out string cu_value, out string cuo_value, out string cur_value)
         {
             cu_value = string.Empty;
             cuo_value = string.Empty;

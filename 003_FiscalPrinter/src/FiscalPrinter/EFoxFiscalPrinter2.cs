@@ -1232,7 +1232,7 @@ namespace FiscalPrinter
 
 
 
-		public int ReadVersionInfo(bool lbTraining, out string lsText_0, out string lsText_1, out string lsText_2)
+		public int EndFiscalReceipt(bool lbTraining, out string lsText_0, out string lsText_1, out string lsText_2)
 		{
 			lsText_0 = string.Empty;
 			lsText_1 = string.Empty;

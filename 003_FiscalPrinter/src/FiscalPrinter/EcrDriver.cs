@@ -652,7 +652,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int ReadVersionInfo(bool bFlag, out string sOut1, out string sOut2, out string sOut3)
+        public int EndFiscalReceipt(bool bFlag, out string sOut1, out string sOut2, out string sOut3)
         {
             sOut1 = string.Empty;
             sOut2 = string.Empty;

@@ -657,7 +657,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int ReadVersionInfo(bool option, out string info1, out string info2, out string info3)
+		public int EndFiscalReceipt(bool option, out string info1, out string info2, out string info3)
 		{
 			info1 = string.Empty;
 			info2 = string.Empty;

@@ -88,11 +88,11 @@ namespace FiscalPrinter
 
 			int ReceiptRoundingCash(int total, int rounding, string text);
 
-			int ReadVersionInfo(
-			  bool NeedToClose,
-			  out string NumZReport,
-			  out string DateTime,
-			  out string Version);
+			int EndFiscalReceipt(
+			  bool print,
+			  out string uid,
+			  out string okp,
+			  out string qr);
 
 			int PrintDailyReport(string QR);
 
@@ -386,13 +386,13 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).ReceiptRoundingCash( total, rounding, text);
 		}
 
-		public int ReadThreeTexts(
-		  bool NeedToClose,
-		  out string NumZReport,
-		  out string DateTime,
-		  out string Version)
+		public int EndFiscalReceipt(
+		  bool print,
+		  out string uid,
+		  out string okp,
+		  out string qr)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadVersionInfo(NeedToClose, out NumZReport, out DateTime, out Version);
+			return ((IFiscalDevice)this.m_fiscalPrinter).EndFiscalReceipt(print, out uid, out okp, out qr);
 		}
 
 		public int SendTag(string QR)

@@ -9,7 +9,7 @@ namespace FiscalPrinter
     /// <summary>
     /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Open, then one begin
     /// method (sale, return, invoice payment, cash-in, cash-out), then lines and payments, then
-    /// ReadVersionInfo to send the document. Non-fiscal text uses EndReceipt, OpenDrawer3 and
+    /// EndFiscalReceipt to send the document. Non-fiscal text uses EndReceipt, OpenDrawer3 and
     /// SetPrintMode. Integer amounts and quantities arrive in thousandths.
     /// </summary>
     internal class FiscalPrinterDriver5 : FiscalDeviceAdapter.IFiscalDevice
@@ -96,7 +96,7 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Begins a cash-in (deposit). Only the total, the payment counters, the item list and the
-        /// tender list are reset. The amount comes from PrintRecCash, and ReadVersionInfo sends the
+        /// tender list are reset. The amount comes from PrintRecCash, and EndFiscalReceipt sends the
         /// document through Vklad.
         /// </summary>
         public int BeginCashIn(String extId)
@@ -143,7 +143,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// Begins a cash-out (withdrawal), with the same reset as cash-in. ReadVersionInfo sends
+        /// Begins a cash-out (withdrawal), with the same reset as cash-in. EndFiscalReceipt sends
         /// the document through Vyber.
         /// </summary>
         public int BeginCashOut(String extId)
@@ -435,7 +435,7 @@ namespace FiscalPrinter
         /// because the next begin call does that. A non-fiscal type falls to the default branch and
         /// returns ResultError.
         /// </summary>
-        public int ReadVersionInfo(bool option, out String receiptId, out String reserved, out String qrCode)
+        public int EndFiscalReceipt(bool option, out String receiptId, out String reserved, out String qrCode)
         {
             receiptId = string.Empty;
             reserved = string.Empty;

@@ -197,7 +197,7 @@ namespace FiscalPrinter
     /// </summary>
     public int ReceiptRoundingCash(int j, int k, string l) => 0;
 
-    public int ReadVersionInfo(
+    public int EndFiscalReceipt(
       bool j,
       out string k,
       out string l,

@@ -8,7 +8,7 @@ namespace FiscalPrinter {
         /// the device error code if a step fails, or -2 on an exception. The out strings start
         /// empty, so any early return leaves OKP and UID empty.
         /// </summary>
-        public int ReadVersionInfo(bool option, out string uid, out string okp, out string extra) {
+        public int EndFiscalReceipt(bool option, out string uid, out string okp, out string extra) {
             okp = string.Empty;
             uid = string.Empty;
             extra = string.Empty;

@@ -2914,7 +2914,7 @@ namespace FiscalPrinter
         /// Outside modes 4 and 5 this closes the current receipt and ejects it with no feed. In
         /// modes 4 and 5 no document was opened as a receipt, so nothing is sent.
         /// </summary>
-        public int ReadVersionInfo(bool flag, out string first, out string second, out string third)
+        public int EndFiscalReceipt(bool flag, out string first, out string second, out string third)
         {
             first = string.Empty;
             second = string.Empty;

@@ -1517,7 +1517,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 ReadVersionInfo(Boolean aValue, out String aHeader, out String aFooter, out String aEmail)
+    public Int32 EndFiscalReceipt(Boolean aValue, out String aHeader, out String aFooter, out String aEmail)
     {
       aHeader = String.Empty;
       aFooter = String.Empty;

@@ -408,7 +408,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int ReadVersionInfo(bool WithPrint, out string FiscalCode, out string FiscalSeqNo, out string FiscalDocNo)		// endfiscalreceipt
+        public int EndFiscalReceipt(bool WithPrint, out string FiscalCode, out string FiscalSeqNo, out string FiscalDocNo)		// endfiscalreceipt
         {
             FiscalCode = string.Empty;
             FiscalSeqNo = string.Empty;
@@ -1153,7 +1153,7 @@ namespace FiscalPrinter
                 // printer receives 500. RecPayNo is sent as its decimal text and not checked here.
                 decimal suma1 = (decimal)money_AmountLocal / 1000;
                 // This is set before the total is printed, so it stays true even when
-                // PrintRecTotal_ fails. ReadVersionInfo will then not add its own closing total.
+                // PrintRecTotal_ fails. EndFiscalReceipt will then not add its own closing total.
                 totalPrinted = true;
                 // The amount is scaled with the printer's amount decimal places, the same way as
                 // in AdjustItem.

@@ -140,7 +140,7 @@ namespace FiscalPrinter
 		/// <returns>Návratová hodnota typu int.</returns>
 		public int BeginCashIn(string strOpCode)
 		{
-			// The mode flag drives what PrintRecCash and ReadVersionInfo do later, and resetting
+			// The mode flag drives what PrintRecCash and EndFiscalReceipt do later, and resetting
 			// m_blnSaleTotalPrinted makes the next payment print a fresh total.
 			m_blnSaleTotalPrinted = false;
 			m_intFiscalMode = const_enmMode_CashDeposit;
@@ -259,7 +259,7 @@ namespace FiscalPrinter
 		/// <param name="strInvoiceNum">Reťazec s číslom faktúry. (OUTPUT)</param>
 		/// <param name="strCurrSummary">Reťazec so súhrnom mien. (OUTPUT)</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int ReadVersionInfo(bool blnSubTotalPrinted, out string strVatSummary, out string strInvoiceNum, out string strCurrSummary)
+		public int EndFiscalReceipt(bool blnSubTotalPrinted, out string strVatSummary, out string strInvoiceNum, out string strCurrSummary)
 		{
 			strVatSummary = string.Empty;
 			strInvoiceNum = string.Empty;

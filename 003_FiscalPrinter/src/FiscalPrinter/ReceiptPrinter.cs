@@ -12,7 +12,7 @@ namespace FiscalPrinter
     /// written into the receipt store, which the response then returns. The operations follow the
     /// drivers' mapping: BeginCashIn/BeginCashOut begin a cash-in/cash-out, BeginSaleReceipt(2)
     /// a sale/return, SaleItem, AdjustItem and Payment add items, adjustments
-    /// and payments, PrintRecCash the cash amount, ReadVersionInfo ends the document, PrintDailyReport
+    /// and payments, PrintRecCash the cash amount, EndFiscalReceipt ends the document, PrintDailyReport
     /// and PrintDateRangeReport print the closures. Amounts in int arrive in thousandths.
     /// With the EET component (a "Component = EET" line) each sale or return it ends is registered
     /// through SalesRegistrationClient, set up from the EET_ lines at Open. Every registered or
@@ -159,7 +159,7 @@ namespace FiscalPrinter
         /// is registered and gets its FIK, PKP and BKP; one that fails keeps its PKP and BKP and
         /// waits in the file for the EET script.
         /// </summary>
-        public int ReadVersionInfo(bool NeedToClose, out string NumZReport, out string DateTime, out string Version)
+        public int EndFiscalReceipt(bool NeedToClose, out string NumZReport, out string DateTime, out string Version)
         {
             NumZReport = string.Empty;
             DateTime = string.Empty;
@@ -182,7 +182,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int SetPrintMode(bool x) { return ReadVersionInfo(x, out _, out _, out _); }
+        public int SetPrintMode(bool x) { return EndFiscalReceipt(x, out _, out _, out _); }
 
         public int CancelReceipt()
         {

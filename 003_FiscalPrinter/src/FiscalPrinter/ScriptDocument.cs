@@ -282,7 +282,7 @@ namespace FiscalPrinter
                         result = device.Payment(device.ToScaledInt(kind == "RETURN" ? -total : total, 3), Thousandths(record[2]), Integer(record[1]), Field(record, 3), string.Empty, string.Empty);
                         break;
                     case "EFR":
-                        result = device.ReadThreeTexts(Field(record, 1) == "1", out uid, out okp, out qr);
+                        result = device.EndFiscalReceipt(Field(record, 1) == "1", out uid, out okp, out qr);
                         break;
                     case "EOD":
                         result = device.SendTag(record[1]);

@@ -97,7 +97,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReadVersionInfo(bool bOnlyAuthenticate, out string pscCertFP, out string pscCertCA, out string pscOCP)
+        public int EndFiscalReceipt(bool bOnlyAuthenticate, out string pscCertFP, out string pscCertCA, out string pscOCP)
         {
             // All three outputs are empty strings, so code that needs certificate data gets
             // nothing to check.
