@@ -94,7 +94,7 @@ namespace FiscalPrinter
 			  out string okp,
 			  out string qr);
 
-			int PrintDailyReport(string QR);
+			int PrintDailyReport(string reportType);
 
 			int PayAmount(string QR, int VatCode1, int VatCode2);
 
@@ -395,9 +395,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).EndFiscalReceipt(print, out uid, out okp, out qr);
 		}
 
-		public int SendTag(string QR)
+		public int PrintDailyReport(string reportType)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDailyReport(QR);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDailyReport(reportType);
 		}
 
 		public int PrintItem(string QR, int VatCode1, int VatCode2)

@@ -285,7 +285,7 @@ namespace FiscalPrinter
                         result = device.EndFiscalReceipt(Field(record, 1) == "1", out uid, out okp, out qr);
                         break;
                     case "EOD":
-                        result = device.SendTag(record[1]);
+                        result = device.PrintDailyReport(record[1]);
                         break;
                     case "REP":
                         // The interval report is the summary one ("S") that every driver knows.
