@@ -1602,7 +1602,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int PayAmount(string receiptType, int par, int par2)
+        public int PrintCopy(string receiptType, int par, int par2)
         {
             try
             {

@@ -1586,7 +1586,7 @@ namespace FiscalPrinter
 		//  vole_printCopy !
 		// /summary>
 
-		public int PayAmount(string lsCopyType, int lnFirst, int lnLast)
+		public int PrintCopy(string lsCopyType, int lnFirst, int lnLast)
 		{
 			try
 			{
@@ -3703,7 +3703,7 @@ namespace FiscalPrinter
 
 			// Like most readers here, this one indexes the Split result and parses it directly. A
 			// reply that is too short or not numeric throws IndexOutOfRangeException or
-			// FormatException out of the caller. Only PayAmount, AdjustTotal and
+			// FormatException out of the caller. Only PrintCopy, AdjustTotal and
 			// ReadSpecialFeature catch exceptions.
 			rnDEVICE_STATUS = Int32.Parse(lsRetBuffer.Split(new char[]{'\t'})[1]);
 

@@ -97,7 +97,7 @@ namespace FiscalPrinter
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }
 
-        public int PayAmount(string sCopyType, int iFrom, int iTo)
+        public int PrintCopy(string sCopyType, int iFrom, int iTo)
         {
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }

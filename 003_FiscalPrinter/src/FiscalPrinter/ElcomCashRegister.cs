@@ -684,7 +684,7 @@ namespace FiscalPrinter
 			}
 		}
 
-		public int PayAmount(string copyType, int value1, int value2)
+		public int PrintCopy(string copyType, int value1, int value2)
 		{
 			try
 			{

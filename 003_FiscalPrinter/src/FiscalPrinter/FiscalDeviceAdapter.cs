@@ -96,7 +96,7 @@ namespace FiscalPrinter
 
 			int PrintDailyReport(string reportType);
 
-			int PayAmount(string QR, int VatCode1, int VatCode2);
+			int PrintCopy(string copyType, int copyFrom, int copyTo);
 
 			int PrintDateRangeReport(DateTime date1, DateTime date2, string cashboxLogDocNumber);
 
@@ -400,9 +400,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDailyReport(reportType);
 		}
 
-		public int PrintItem(string QR, int VatCode1, int VatCode2)
+		public int PrintCopy(string copyType, int copyFrom, int copyTo)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).PayAmount(QR, VatCode1, VatCode2);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintCopy(copyType, copyFrom, copyTo);
 		}
 
 		public int ReadReportByDates(DateTime date1, DateTime date2, string cashboxLogDocNumber)

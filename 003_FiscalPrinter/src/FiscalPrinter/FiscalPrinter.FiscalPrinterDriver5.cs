@@ -1401,7 +1401,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int PayAmount(String typeCopy, int copyFrom, int copyTo)
+        public int PrintCopy(String typeCopy, int copyFrom, int copyTo)
         {
             try
             {

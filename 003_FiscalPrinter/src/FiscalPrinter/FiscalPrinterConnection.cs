@@ -213,7 +213,7 @@ namespace FiscalPrinter
 
     public int SetPrintMode(bool j) => throw new NotImplementedException();
 
-    public int PayAmount(string j, int k, int l) => throw new NotImplementedException();
+    public int PrintCopy(string j, int k, int l) => throw new NotImplementedException();
 
     /// <summary>
     /// j must be exactly "Z" or "X", and the comparison is case-sensitive. Any other value,

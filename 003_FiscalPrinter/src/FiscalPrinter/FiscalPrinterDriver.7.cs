@@ -734,7 +734,7 @@ namespace FiscalPrinter {
         /// reprints the given document number, sent as text, together with its kind. Any other
         /// value returns -1.
         /// </summary>
-        public int PayAmount(string copyType, int documentNumber, int documentKind) {
+        public int PrintCopy(string copyType, int documentNumber, int documentKind) {
             try {
                 logger.A("PrintCopyFiscalReceipt(\"" + copyType + "\", " + documentNumber.ToString() + ", " + documentKind.ToString() + ")", TerminalMode.Extended, AppName);
                 switch (copyType) {

@@ -2950,7 +2950,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int PayAmount(string text, int amount, int paymentType)
+        public int PrintCopy(string text, int amount, int paymentType)
         {
             throw new NotSupportedException();
         }

@@ -1556,7 +1556,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 PayAmount(String aDocument, int aReceiptID, int aType)
+    public Int32 PrintCopy(String aDocument, int aReceiptID, int aType)
     {
       Int32 loRet;
       try

@@ -1211,7 +1211,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int PayAmount(string ReceiptType, int headerLine, int duplicatesCount)			// printcopyfiscalreceipt
+        public int PrintCopy(string ReceiptType, int headerLine, int duplicatesCount)			// printcopyfiscalreceipt
         {
             try
             {

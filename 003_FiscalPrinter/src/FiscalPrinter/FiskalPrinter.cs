@@ -879,7 +879,7 @@ namespace FiscalPrinter
 		/// </summary>
 		/// <param name="strCopyType">Typ kópie. Musí byť LAST.</param>
 		/// <returns>Návratová hodnota typu int.</returns>
-		public int PayAmount(string strCopyType, int intDocFrom, int intDocTo)
+		public int PrintCopy(string strCopyType, int intDocFrom, int intDocTo)
 		{
 			if (strCopyType != "LAST")
 			{

@@ -264,7 +264,7 @@ namespace FiscalPrinter
 
         public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType type, decimal sum, string name, decimal? m3Sum = null, decimal? m2Sum = null, decimal? m1Sum = null, decimal? f1Sum = null, decimal? f2Sum = null) { return ResultNotSupported; }
         public int ReceiptRoundingCash(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber) { return ResultNotSupported; }
-        public int PayAmount(string QR, int VatCode1, int VatCode2) { return ResultNotSupported; }
+        public int PrintCopy(string QR, int VatCode1, int VatCode2) { return ResultNotSupported; }
         public int ResetDevice() { return ResultOk; }
         public int PrintReceipt() { return ResultOk; }
         public int SetMode(int PrintSeparator) { return ResultOk; }

@@ -189,7 +189,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int PayAmount(string psCopyType, int nCopyFrom, int nCopyTo)
+        public int PrintCopy(string psCopyType, int nCopyFrom, int nCopyTo)
         {
             return addStatusOk;
         }
