@@ -98,7 +98,7 @@ namespace FiscalPrinter
 
 			int PrintCopy(string copyType, int copyFrom, int copyTo);
 
-			int PrintDateRangeReport(DateTime date1, DateTime date2, string cashboxLogDocNumber);
+			int PrintDateRangeReport(DateTime date1, DateTime date2, string reportType);
 
 			int ResetDevice();
 			int EndReceipt();
@@ -405,9 +405,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintCopy(copyType, copyFrom, copyTo);
 		}
 
-		public int ReadReportByDates(DateTime date1, DateTime date2, string cashboxLogDocNumber)
+		public int PrintDateRangeReport(DateTime date1, DateTime date2, string reportType)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDateRangeReport(date1, date2,cashboxLogDocNumber);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDateRangeReport(date1, date2,reportType);
 		}
 
 		public int ReadBatchCount()

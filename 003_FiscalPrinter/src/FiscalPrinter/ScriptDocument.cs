@@ -289,7 +289,7 @@ namespace FiscalPrinter
                         break;
                     case "REP":
                         // The interval report is the summary one ("S") that every driver knows.
-                        result = device.ReadReportByDates(Date(record[2]), Date(record[3]), "S");
+                        result = device.PrintDateRangeReport(Date(record[2]), Date(record[3]), "S");
                         break;
                     default:
                         result = record.Length == 1
