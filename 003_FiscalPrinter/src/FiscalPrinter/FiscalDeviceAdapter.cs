@@ -410,7 +410,7 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintDateRangeReport(date1, date2,reportType);
 		}
 
-		public int ReadBatchCount()
+		public int ResetDevice()
 		{
 			return ((IFiscalDevice)this.m_fiscalPrinter).ResetDevice();
 		}
