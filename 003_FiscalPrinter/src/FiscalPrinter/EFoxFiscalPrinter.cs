@@ -1331,7 +1331,7 @@ namespace FiscalPrinter
             return err;
         }
 
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             int err = BeginNonFiscal(connectionHandle);
             if (err != 0) { return err; }

@@ -1247,7 +1247,7 @@ namespace FiscalPrinter
 
 
 
-		public int EndReceipt()
+		public int BeginNonFiscal()
 		{
 			int lnRetVal = BeginNonFiscal(rlEFOXHandle_Of_Connection);
 			if (lnRetVal != CE_OK)

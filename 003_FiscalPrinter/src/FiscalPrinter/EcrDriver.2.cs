@@ -146,7 +146,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             return ERR_OK;
         }

@@ -811,7 +811,7 @@ namespace FiscalPrinter
 			return NotSupported("ResetPrinter()");
 		}
 
-		public int EndReceipt()
+		public int BeginNonFiscal()
 		{
 			return NotSupported("BeginNonFiscal()");
 		}

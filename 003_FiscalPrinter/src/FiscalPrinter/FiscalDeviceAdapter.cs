@@ -101,7 +101,7 @@ namespace FiscalPrinter
 			int PrintDateRangeReport(DateTime date1, DateTime date2, string reportType);
 
 			int ResetDevice();
-			int EndReceipt();
+			int BeginNonFiscal();
 			int PrintReceipt();
 			int OpenDrawer3(string X_J_Data);
 
@@ -415,9 +415,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).ResetDevice();
 		}
 
-		public int ReadVersion()
+		public int BeginNonFiscal()
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).EndReceipt();
+			return ((IFiscalDevice)this.m_fiscalPrinter).BeginNonFiscal();
 		}
 
 		public int ReadSessionCount()

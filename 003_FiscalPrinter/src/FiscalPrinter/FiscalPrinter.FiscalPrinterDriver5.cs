@@ -9,7 +9,7 @@ namespace FiscalPrinter
     /// <summary>
     /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Open, then one begin
     /// method (sale, return, invoice payment, cash-in, cash-out), then lines and payments, then
-    /// EndFiscalReceipt to send the document. Non-fiscal text uses EndReceipt, OpenDrawer3 and
+    /// EndFiscalReceipt to send the document. Non-fiscal text uses BeginNonFiscal, OpenDrawer3 and
     /// SetPrintMode. Integer amounts and quantities arrive in thousandths.
     /// </summary>
     internal class FiscalPrinterDriver5 : FiscalDeviceAdapter.IFiscalDevice
@@ -187,7 +187,7 @@ namespace FiscalPrinter
         /// Begins non-fiscal printing with a fresh text buffer. No device status is checked.
         /// externalId is emptied, but the items and totals of any earlier receipt are kept.
         /// </summary>
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             try
             {
@@ -661,7 +661,7 @@ namespace FiscalPrinter
                            Convert.ToChar(66).ToString() +
                            Convert.ToChar(0).ToString();
 
-                // Requires EndReceipt to have created the buffer; otherwise the null buffer throws
+                // Requires BeginNonFiscal to have created the buffer; otherwise the null buffer throws
                 // and ResultException is returned. OtvorZasuvku false keeps the drawer closed. A
                 // false result from TlacTextu returns ResultError with no log entry.
                 PrireTiaAPITlacTextParams textParams = new PrireTiaAPITlacTextParams()
@@ -1446,7 +1446,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
         /// <summary>
-        /// Buffers one line for SetPrintMode. Requires EndReceipt first; otherwise the null buffer
+        /// Buffers one line for SetPrintMode. Requires BeginNonFiscal first; otherwise the null buffer
         /// throws and ResultException is returned.
         /// </summary>
         public int OpenDrawer3(String text)

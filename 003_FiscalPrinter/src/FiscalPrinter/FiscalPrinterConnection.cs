@@ -170,7 +170,7 @@ namespace FiscalPrinter
 
     public int BeginCashOut(string j) => throw new NotImplementedException();
 
-    public int EndReceipt() => throw new NotImplementedException();
+    public int BeginNonFiscal() => throw new NotImplementedException();
 
     public int PrintReceipt() => throw new NotImplementedException();
 

@@ -788,7 +788,7 @@ namespace FiscalPrinter
 
         //-------------------BeginNonFiscal----------------------------------
         // Nefiskalny
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             // Non-fiscal opens type 30 under a new GUID and prints no document number. x and yg
             // are left as they were.

@@ -2848,7 +2848,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             throw new NotSupportedException();
         }

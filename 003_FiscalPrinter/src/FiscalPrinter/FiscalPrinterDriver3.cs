@@ -978,7 +978,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 EndReceipt()
+    public Int32 BeginNonFiscal()
     {
       Int32 loRet = 0;
 

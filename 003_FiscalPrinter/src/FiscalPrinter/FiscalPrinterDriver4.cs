@@ -182,7 +182,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int EndReceipt()												// beginnonfiscal
+        public int BeginNonFiscal()												// beginnonfiscal
         {
             try
             {

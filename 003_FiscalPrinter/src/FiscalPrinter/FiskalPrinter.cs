@@ -930,7 +930,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int EndReceipt()
+		public int BeginNonFiscal()
 		{
 			return 0;
 		}

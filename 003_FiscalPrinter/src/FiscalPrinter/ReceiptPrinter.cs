@@ -112,7 +112,7 @@ namespace FiscalPrinter
         public int BeginCashIn(string Code) { return Begin("Vklad", Code); }
         public int BeginCashOut(string Code) { return Begin("Výber", Code); }
         public int BeginSimpleInvoice(string Code) { return Begin("Úhrada faktúry", Code); }
-        public int EndReceipt() { return Begin("Nefiškálny doklad", string.Empty); }
+        public int BeginNonFiscal() { return Begin("Nefiškálny doklad", string.Empty); }
 
         public int SaleItem(int PaymentMethod, string Quantity, int DepartmentNumber, int VatCode, int PriceCalcMethod, int PriceType, string Name, string Price, string Typed, string ProdCode = "", string Barcode = "")
         {

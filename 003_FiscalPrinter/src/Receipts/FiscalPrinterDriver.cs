@@ -113,7 +113,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int EndReceipt()
+        public int BeginNonFiscal()
         {
             return addStatusOk;
         }
