@@ -1338,7 +1338,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int PrintReceipt()
+        public int PrintHeaderLines()
         {
             // Header lines are printed padded to 42 characters and followed by one blank line.
             // That blank line is printed only when the list is not empty.
@@ -1383,7 +1383,7 @@ namespace FiscalPrinter
 
         public int CancelReceipt()
         {
-            // This mirrors PrintReceipt: a blank line first, then the non-empty footer lines
+            // This mirrors PrintHeaderLines: a blank line first, then the non-empty footer lines
             // padded to 42.
             if (trailerLines.Count > 0)
             {

@@ -1258,7 +1258,7 @@ namespace FiscalPrinter
 
 
 
-		public int PrintReceipt()
+		public int PrintHeaderLines()
 		{
 			foreach (string lsText in rasHeaderTextLines)
 			{
@@ -1305,7 +1305,7 @@ namespace FiscalPrinter
 
 		public int CancelReceipt()
 		{
-			// The blank separator row comes before the footer, mirroring PrintReceipt, where it
+			// The blank separator row comes before the footer, mirroring PrintHeaderLines, where it
 			// follows the header.
 			if (rasFooterTextLines.Count > 0)
 			{
@@ -1386,7 +1386,7 @@ namespace FiscalPrinter
 					{
 						lsRetBufferToFormat = lsRetBufferToFormat.Trim();
 						// Centres the trimmed text on a 42-character row. A 10-character line is
-						// padded to 26, giving 16 spaces on the left; PrintReceipt later pads the
+						// padded to 26, giving 16 spaces on the left; PrintHeaderLines later pads the
 						// right side to 42, adding 16 more. A line of 43 or more characters gets
 						// no left padding.
 						lsRetBufferToFormat = lsRetBufferToFormat.PadLeft(21 + lsRetBufferToFormat.Length / 2); // !!

@@ -156,7 +156,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int PrintReceipt()
+        public int PrintHeaderLines()
         {
             return ERR_OK;
         }

@@ -816,7 +816,7 @@ namespace FiscalPrinter
 			return NotSupported("BeginNonFiscal()");
 		}
 
-		public int PrintReceipt()
+		public int PrintHeaderLines()
 		{
 			return NotSupported("PrintHeader()");
 		}

@@ -102,7 +102,7 @@ namespace FiscalPrinter
 
 			int ResetDevice();
 			int BeginNonFiscal();
-			int PrintReceipt();
+			int PrintHeaderLines();
 			int OpenDrawer3(string X_J_Data);
 
 			int CancelReceipt();
@@ -420,9 +420,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).BeginNonFiscal();
 		}
 
-		public int ReadSessionCount()
+		public int PrintHeaderLines()
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).PrintReceipt();
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintHeaderLines();
 		}
 
 		public int SendLabel(string X_J_Data)

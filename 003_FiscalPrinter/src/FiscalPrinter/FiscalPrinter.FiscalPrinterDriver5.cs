@@ -1437,7 +1437,7 @@ namespace FiscalPrinter
 
             return ResultOk;
         }
-        public int PrintReceipt()
+        public int PrintHeaderLines()
         {
             logger.Log("PrintHeader()", TerminalMode.Extended, LogSource);
 

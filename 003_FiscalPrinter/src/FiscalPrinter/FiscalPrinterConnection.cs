@@ -172,7 +172,7 @@ namespace FiscalPrinter
 
     public int BeginNonFiscal() => throw new NotImplementedException();
 
-    public int PrintReceipt() => throw new NotImplementedException();
+    public int PrintHeaderLines() => throw new NotImplementedException();
 
     public int BeginSaleReceipt(string j) => throw new NotImplementedException();
 

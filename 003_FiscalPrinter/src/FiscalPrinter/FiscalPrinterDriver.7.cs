@@ -796,7 +796,7 @@ namespace FiscalPrinter {
         /// <summary>
         /// The device prints its own header and footer lines.
         /// </summary>
-        public int PrintReceipt() {
+        public int PrintHeaderLines() {
             logger.A("PrintHeader()", TerminalMode.Extended, AppName);
             return 0;
         }

@@ -2853,7 +2853,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int PrintReceipt()
+        public int PrintHeaderLines()
         {
             throw new NotSupportedException();
         }

@@ -1006,7 +1006,7 @@ namespace FiscalPrinter {
     }
     //-------------------------------------------------------------------------------
 
-    public Int32 PrintReceipt()
+    public Int32 PrintHeaderLines()
     {
       // Each header line is printed padded to 42 characters, followed by one blank 42-character
       // line whenever the list is not empty.

@@ -1558,7 +1558,7 @@ namespace FiscalPrinter
         /// <summary>
         /// This only logs and returns ResultOk; nothing is printed.
         /// </summary>
-        public int PrintReceipt()												// printheader
+        public int PrintHeaderLines()												// printheader
         {
             logger.Log("Nixdorf eKasa", "PrintHeader()");
             return ResultOk;

@@ -940,7 +940,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int PrintReceipt()
+		public int PrintHeaderLines()
 		{
 			return 0;
 		}

@@ -266,7 +266,7 @@ namespace FiscalPrinter
         public int ReceiptRoundingCash(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber) { return ResultNotSupported; }
         public int PrintCopy(string QR, int VatCode1, int VatCode2) { return ResultNotSupported; }
         public int ResetDevice() { return ResultOk; }
-        public int PrintReceipt() { return ResultOk; }
+        public int PrintHeaderLines() { return ResultOk; }
         public int SetMode(int PrintSeparator) { return ResultOk; }
         public int ReportSales(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
         public int MapPaymentType(string Lines) { return ResultOk; }

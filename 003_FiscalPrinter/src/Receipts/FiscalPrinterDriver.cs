@@ -118,7 +118,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int PrintReceipt()
+        public int PrintHeaderLines()
         {
             return addStatusOk;
         }
