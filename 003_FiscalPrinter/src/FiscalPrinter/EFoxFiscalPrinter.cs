@@ -1346,7 +1346,7 @@ namespace FiscalPrinter
             {
                 if (!string.IsNullOrEmpty(headerLine))
                 {
-                    int err = OpenDrawer3(headerLine.PadRight(42));
+                    int err = PrintNormal(headerLine.PadRight(42));
                     if (err != 0)
                     {
                         return err;
@@ -1355,7 +1355,7 @@ namespace FiscalPrinter
             }
             if (headerLines.Count > 0)
             {
-                int err = OpenDrawer3("".PadRight(42));
+                int err = PrintNormal("".PadRight(42));
                 if (err != 0)
                 {
                     return err;
@@ -1364,7 +1364,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int OpenDrawer3(string valuePrint)
+        public int PrintNormal(string valuePrint)
         {
             string val = valuePrint;
             // An empty text is replaced by one space, so PrintNormal never receives an empty
@@ -1387,7 +1387,7 @@ namespace FiscalPrinter
             // padded to 42.
             if (trailerLines.Count > 0)
             {
-                int err = OpenDrawer3("".PadRight(42));
+                int err = PrintNormal("".PadRight(42));
                 if (err != 0)
                 {
                     return err;
@@ -1397,7 +1397,7 @@ namespace FiscalPrinter
             {
                 if (!string.IsNullOrEmpty(footerLine))
                 {
-                    int err = OpenDrawer3(footerLine.PadRight(42));
+                    int err = PrintNormal(footerLine.PadRight(42));
                     if (err != 0)
                     {
                         return err;

@@ -1266,7 +1266,7 @@ namespace FiscalPrinter
 				{
 					// Empty entries are skipped, and every printed line is padded to the
 					// 42-character row.
-					int lnRes = this.OpenDrawer3(lsText.PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
+					int lnRes = this.PrintNormal(lsText.PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
 					if (lnRes != CE_OK)
 						return lnRes;
 				}
@@ -1275,7 +1275,7 @@ namespace FiscalPrinter
 			// was empty.
 			if ((rasHeaderTextLines.Count > 0))
 			{
-				int lnRes = this.OpenDrawer3("".PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
+				int lnRes = this.PrintNormal("".PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
 				if (lnRes != CE_OK)
 					return lnRes;
 			}
@@ -1285,7 +1285,7 @@ namespace FiscalPrinter
 
 
 
-		public int OpenDrawer3(string lsText)
+		public int PrintNormal(string lsText)
 		{
 			string lsTextToPrint = lsText;
 			// PrintNormal is never given an empty string; a single space is sent instead.
@@ -1309,7 +1309,7 @@ namespace FiscalPrinter
 			// follows the header.
 			if (rasFooterTextLines.Count > 0)
 			{
-				int lnRes = this.OpenDrawer3("".PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
+				int lnRes = this.PrintNormal("".PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
 				if (lnRes != CE_OK)
 					return lnRes;
 			}
@@ -1318,7 +1318,7 @@ namespace FiscalPrinter
 			{
 				if (String.IsNullOrEmpty(lsText) == false)
 				{
-					int lnRes = this.OpenDrawer3(lsText.PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
+					int lnRes = this.PrintNormal(lsText.PadRight(NUMBER_OF_CHARACTERS_PER_ROW));
 					if (lnRes != CE_OK)
 						return lnRes;
 				}

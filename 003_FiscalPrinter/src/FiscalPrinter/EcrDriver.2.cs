@@ -161,7 +161,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int OpenDrawer3(string sText)
+        public int PrintNormal(string sText)
         {
             return ERR_OK;
         }

@@ -821,7 +821,7 @@ namespace FiscalPrinter
 			return NotSupported("PrintHeader()");
 		}
 
-		public int OpenDrawer3(string text)
+		public int PrintNormal(string text)
 		{
 			return NotSupported("PrintNormal(" + text + ")");
 		}

@@ -103,7 +103,7 @@ namespace FiscalPrinter
 			int ResetDevice();
 			int BeginNonFiscal();
 			int PrintHeaderLines();
-			int OpenDrawer3(string X_J_Data);
+			int PrintNormal(string text);
 
 			int CancelReceipt();
 
@@ -425,9 +425,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintHeaderLines();
 		}
 
-		public int SendLabel(string X_J_Data)
+		public int PrintNormal(string text)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).OpenDrawer3(X_J_Data);
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintNormal(text);
 		}
 
 		public int ReadDailyTotal()

@@ -9,7 +9,7 @@ namespace FiscalPrinter
     /// <summary>
     /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Open, then one begin
     /// method (sale, return, invoice payment, cash-in, cash-out), then lines and payments, then
-    /// EndFiscalReceipt to send the document. Non-fiscal text uses BeginNonFiscal, OpenDrawer3 and
+    /// EndFiscalReceipt to send the document. Non-fiscal text uses BeginNonFiscal, PrintNormal and
     /// SetPrintMode. Integer amounts and quantities arrive in thousandths.
     /// </summary>
     internal class FiscalPrinterDriver5 : FiscalDeviceAdapter.IFiscalDevice
@@ -1449,7 +1449,7 @@ namespace FiscalPrinter
         /// Buffers one line for SetPrintMode. Requires BeginNonFiscal first; otherwise the null buffer
         /// throws and ResultException is returned.
         /// </summary>
-        public int OpenDrawer3(String text)
+        public int PrintNormal(String text)
         {
             try
             {

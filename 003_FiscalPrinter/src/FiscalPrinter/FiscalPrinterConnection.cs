@@ -332,7 +332,7 @@ namespace FiscalPrinter
 
     public int Payment(int j, int k, int l, string m, string n, string o) => throw new NotImplementedException();
 
-    public int OpenDrawer3(string j) => throw new NotImplementedException();
+    public int PrintNormal(string j) => throw new NotImplementedException();
 
     public int PrintRecCash(Decimal j, int k, string l) => throw new NotImplementedException();
 

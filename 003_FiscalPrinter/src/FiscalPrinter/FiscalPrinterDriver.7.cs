@@ -811,7 +811,7 @@ namespace FiscalPrinter {
             logger.A("PrintRecMessage(" + messageType.ToString() + ", \"" + message + "\")", TerminalMode.Extended, AppName);
             return PrintText(message);
         }
-        public int OpenDrawer3(string text) {
+        public int PrintNormal(string text) {
             logger.A("PrintNormal(\"" + text + "\")", TerminalMode.Extended, AppName);
             return PrintText(text);
         }

@@ -3210,7 +3210,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int OpenDrawer3(string text)
+        public int PrintNormal(string text)
         {
             throw new NotSupportedException();
         }

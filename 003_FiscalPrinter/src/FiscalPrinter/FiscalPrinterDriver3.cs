@@ -1014,7 +1014,7 @@ namespace FiscalPrinter {
       {
         if (!string.IsNullOrEmpty(footetLine))
         {
-          Int32 liRetVal = this.OpenDrawer3(footetLine.PadRight(42));
+          Int32 liRetVal = this.PrintNormal(footetLine.PadRight(42));
           if (liRetVal != DEVICE_OK)
           {
             return liRetVal;
@@ -1023,7 +1023,7 @@ namespace FiscalPrinter {
       }
       if (roHeaderLines.Count > 0)
       {
-        Int32 liRetVal = this.OpenDrawer3("".PadRight(42));
+        Int32 liRetVal = this.PrintNormal("".PadRight(42));
         if (liRetVal != DEVICE_OK)
         {
           return liRetVal;
@@ -1033,7 +1033,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 OpenDrawer3(String aText)
+    public Int32 PrintNormal(String aText)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;
@@ -1057,7 +1057,7 @@ namespace FiscalPrinter {
       // The footer starts with a blank 42-character line, but only when there are footer lines.
       if (roFooter.Count > 0)
       {
-        Int32 lResult = this.OpenDrawer3("".PadRight(42));
+        Int32 lResult = this.PrintNormal("".PadRight(42));
         if (lResult != DEVICE_OK)
         {
           return lResult;
@@ -1067,7 +1067,7 @@ namespace FiscalPrinter {
       {
         if (!string.IsNullOrEmpty(footerLine))
         {
-          Int32 liRetVal = this.OpenDrawer3(footerLine.PadRight(42));
+          Int32 liRetVal = this.PrintNormal(footerLine.PadRight(42));
           if (liRetVal != DEVICE_OK)
           {
             return liRetVal;

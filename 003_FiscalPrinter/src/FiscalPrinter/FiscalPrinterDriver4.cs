@@ -1245,7 +1245,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int OpenDrawer3(string text)										// printnormal
+        public int PrintNormal(string text)										// printnormal
         {
             try
             {

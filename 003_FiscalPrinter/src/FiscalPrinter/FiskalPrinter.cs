@@ -950,7 +950,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int OpenDrawer3(string strText)
+		public int PrintNormal(string strText)
 		{
 			return 0;
 		}

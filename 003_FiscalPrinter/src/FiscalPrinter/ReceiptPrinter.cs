@@ -152,7 +152,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int OpenDrawer3(string X_J_Data) { return PrintRecMessage(0, X_J_Data); }
+        public int PrintNormal(string X_J_Data) { return PrintRecMessage(0, X_J_Data); }
 
         /// <summary>
         /// Ends the open document. A software printer gives no UID, OKP or QR code. With EET a sale

@@ -123,7 +123,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int OpenDrawer3(string psPayMessageBody)
+        public int PrintNormal(string psPayMessageBody)
         {
             return addStatusOk;
         }
