@@ -1381,7 +1381,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             // This mirrors PrintHeaderLines: a blank line first, then the non-empty footer lines
             // padded to 42.

@@ -1303,7 +1303,7 @@ namespace FiscalPrinter
 
 
 
-		public int CancelReceipt()
+		public int PrintFooterLines()
 		{
 			// The blank separator row comes before the footer, mirroring PrintHeaderLines, where it
 			// follows the header.

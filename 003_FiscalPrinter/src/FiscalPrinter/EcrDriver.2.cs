@@ -113,7 +113,7 @@ namespace FiscalPrinter
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }
 
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }

@@ -826,7 +826,7 @@ namespace FiscalPrinter
 			return NotSupported("PrintNormal(" + text + ")");
 		}
 
-		public int CancelReceipt()
+		public int PrintFooterLines()
 		{
 			return NotSupported("PrintFooter()");
 		}

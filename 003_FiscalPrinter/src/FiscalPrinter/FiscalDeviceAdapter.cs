@@ -105,7 +105,7 @@ namespace FiscalPrinter
 			int PrintHeaderLines();
 			int PrintNormal(string text);
 
-			int CancelReceipt();
+			int PrintFooterLines();
 
 			int SetPrintMode(bool x);
 
@@ -430,9 +430,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintNormal(text);
 		}
 
-		public int ReadDailyTotal()
+		public int PrintFooterLines()
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).CancelReceipt();
+			return ((IFiscalDevice)this.m_fiscalPrinter).PrintFooterLines();
 		}
 
 		public int SetFlag(bool x)

@@ -1429,7 +1429,7 @@ namespace FiscalPrinter
                 return ResultException;
             }
         }
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             logger.Log("PrintFooter()", TerminalMode.Extended, LogSource);
 

@@ -209,7 +209,7 @@ namespace FiscalPrinter
       throw new NotImplementedException();
     }
 
-    public int CancelReceipt() => throw new NotImplementedException();
+    public int PrintFooterLines() => throw new NotImplementedException();
 
     public int SetPrintMode(bool j) => throw new NotImplementedException();
 

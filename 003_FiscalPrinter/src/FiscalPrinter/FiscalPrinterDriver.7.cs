@@ -800,7 +800,7 @@ namespace FiscalPrinter {
             logger.A("PrintHeader()", TerminalMode.Extended, AppName);
             return 0;
         }
-        public int CancelReceipt() {
+        public int PrintFooterLines() {
             logger.A("PrintFooter()", TerminalMode.Extended, AppName);
             return 0;
         }

@@ -2940,7 +2940,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             throw new NotSupportedException();
         }

@@ -1052,7 +1052,7 @@ namespace FiscalPrinter {
       return DEVICE_OK;
     }
 
-    public Int32 CancelReceipt()
+    public Int32 PrintFooterLines()
     {
       // The footer starts with a blank 42-character line, but only when there are footer lines.
       if (roFooter.Count > 0)

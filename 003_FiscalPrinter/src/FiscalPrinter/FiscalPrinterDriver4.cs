@@ -1567,7 +1567,7 @@ namespace FiscalPrinter
         /// <summary>
         /// This only logs and returns ResultOk; nothing is printed.
         /// </summary>
-        public int CancelReceipt()												// printfooter
+        public int PrintFooterLines()												// printfooter
         {
             logger.Log("Nixdorf eKasa", "PrintFooter()");
             return ResultOk;

@@ -945,7 +945,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int CancelReceipt()
+		public int PrintFooterLines()
 		{
 			return 0;
 		}

@@ -184,7 +184,7 @@ namespace FiscalPrinter
 
         public int SetPrintMode(bool x) { return EndFiscalReceipt(x, out _, out _, out _); }
 
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             if (!documentOpen) return ResultNoDocument;
             store.Details = new ReceiptBuilder.ReceiptData();

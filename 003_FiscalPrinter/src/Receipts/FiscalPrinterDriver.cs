@@ -128,7 +128,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int CancelReceipt()
+        public int PrintFooterLines()
         {
             return addStatusOk;
         }
