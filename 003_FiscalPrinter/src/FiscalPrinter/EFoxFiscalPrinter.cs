@@ -1407,7 +1407,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SetPrintMode(bool print)
+        public int EndNonFiscal(bool print)
         {
             int err = EndNonFiscal(connectionHandle, print);
             if (err != 0) { return err; }

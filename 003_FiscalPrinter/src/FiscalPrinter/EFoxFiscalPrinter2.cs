@@ -1329,7 +1329,7 @@ namespace FiscalPrinter
 
 
 
-		public int SetPrintMode(bool lbIsPossitive)
+		public int EndNonFiscal(bool lbIsPossitive)
 		{
 			int lnRetVal;
 			lnRetVal = EndNonFiscal(rlEFOXHandle_Of_Connection, lbIsPossitive);

@@ -151,7 +151,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int SetPrintMode(bool bPrint)
+        public int EndNonFiscal(bool bPrint)
         {
             return ERR_OK;
         }

@@ -831,7 +831,7 @@ namespace FiscalPrinter
 			return NotSupported("PrintFooter()");
 		}
 
-		public int SetPrintMode(bool print)
+		public int EndNonFiscal(bool print)
 		{
 			return NotSupported("EndNonFiscal(" + print + ")");
 		}

@@ -107,7 +107,7 @@ namespace FiscalPrinter
 
 			int PrintFooterLines();
 
-			int SetPrintMode(bool x);
+			int EndNonFiscal(bool print);
 
 			int SetMode(int PrintSeparator);
 
@@ -435,9 +435,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).PrintFooterLines();
 		}
 
-		public int SetFlag(bool x)
+		public int EndNonFiscal(bool print)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SetPrintMode(x);
+			return ((IFiscalDevice)this.m_fiscalPrinter).EndNonFiscal(print);
 		}
 
 		public int SetMode(int PrintSeparator)

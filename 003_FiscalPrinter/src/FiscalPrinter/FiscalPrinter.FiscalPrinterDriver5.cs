@@ -10,7 +10,7 @@ namespace FiscalPrinter
     /// Adapter between IFiscalDevice and PrireTiaAPI. Expected flow: Open, then one begin
     /// method (sale, return, invoice payment, cash-in, cash-out), then lines and payments, then
     /// EndFiscalReceipt to send the document. Non-fiscal text uses BeginNonFiscal, PrintNormal and
-    /// SetPrintMode. Integer amounts and quantities arrive in thousandths.
+    /// EndNonFiscal. Integer amounts and quantities arrive in thousandths.
     /// </summary>
     internal class FiscalPrinterDriver5 : FiscalDeviceAdapter.IFiscalDevice
     {
@@ -648,7 +648,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int SetPrintMode(bool cutPaper)
+        public int EndNonFiscal(bool cutPaper)
         {
             try
             {
@@ -1446,7 +1446,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
         /// <summary>
-        /// Buffers one line for SetPrintMode. Requires BeginNonFiscal first; otherwise the null buffer
+        /// Buffers one line for EndNonFiscal. Requires BeginNonFiscal first; otherwise the null buffer
         /// throws and ResultException is returned.
         /// </summary>
         public int PrintNormal(String text)

@@ -211,7 +211,7 @@ namespace FiscalPrinter
 
     public int PrintFooterLines() => throw new NotImplementedException();
 
-    public int SetPrintMode(bool j) => throw new NotImplementedException();
+    public int EndNonFiscal(bool j) => throw new NotImplementedException();
 
     public int PrintCopy(string j, int k, int l) => throw new NotImplementedException();
 

@@ -72,7 +72,7 @@ namespace FiscalPrinter {
         /// <summary>
         /// The flag only appears in the log. Every call ends a sale, whatever value is passed.
         /// </summary>
-        public int SetPrintMode(bool option) {
+        public int EndNonFiscal(bool option) {
             try {
                 logger.A("EndNonFiscal(" + (option ? "true" : "false") + ")", TerminalMode.Extended, AppName);
                 logger.A(string.Format("Start _FiskalPRO_SaleEnd().", new object[0]), TerminalMode.Extended, AppName);

@@ -2945,7 +2945,7 @@ namespace FiscalPrinter
             throw new NotSupportedException();
         }
 
-        public int SetPrintMode(bool enabled)
+        public int EndNonFiscal(bool enabled)
         {
             throw new NotSupportedException();
         }

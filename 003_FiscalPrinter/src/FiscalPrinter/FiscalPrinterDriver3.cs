@@ -1079,7 +1079,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 SetPrintMode(Boolean aInsertFooter)
+    public Int32 EndNonFiscal(Boolean aInsertFooter)
     {
       Int32 lResult = 0;
       Int32 liUT = 0;

@@ -453,7 +453,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int SetPrintMode(bool WithPrint)								// endnonfiscal
+        public int EndNonFiscal(bool WithPrint)								// endnonfiscal
         {
             try
             {

@@ -935,7 +935,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int SetPrintMode(bool blnPrint)
+		public int EndNonFiscal(bool blnPrint)
 		{
 			return 0;
 		}

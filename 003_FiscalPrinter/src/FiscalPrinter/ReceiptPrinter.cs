@@ -182,7 +182,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int SetPrintMode(bool x) { return EndFiscalReceipt(x, out _, out _, out _); }
+        public int EndNonFiscal(bool x) { return EndFiscalReceipt(x, out _, out _, out _); }
 
         public int PrintFooterLines()
         {

@@ -133,7 +133,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SetPrintMode(bool bToSerialPos)
+        public int EndNonFiscal(bool bToSerialPos)
         {
             return addStatusOk;
         }
