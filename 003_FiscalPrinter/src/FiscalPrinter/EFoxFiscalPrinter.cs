@@ -1525,7 +1525,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SetMode(int zone)
+        public int ClearDisplay(int zone)
         {
             int err;
             string str;

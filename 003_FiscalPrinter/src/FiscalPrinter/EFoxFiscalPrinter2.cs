@@ -1486,7 +1486,7 @@ namespace FiscalPrinter
 		//  vole_clearDisplay !
 		// /summary>
 
-		public int SetMode(int lnLineNumber)
+		public int ClearDisplay(int lnLineNumber)
 		{
 			string lsRetBuffer;
 			int lnRetVal = SendAndReadResponse("clearDisplay", lnLineNumber.ToString(), out lsRetBuffer);

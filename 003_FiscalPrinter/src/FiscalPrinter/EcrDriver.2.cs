@@ -166,7 +166,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int SetMode(int iDisplay)
+        public int ClearDisplay(int iDisplay)
         {
             return ERR_OK;
         }

@@ -836,7 +836,7 @@ namespace FiscalPrinter
 			return NotSupported("EndNonFiscal(" + print + ")");
 		}
 
-		public int SetMode(int row)
+		public int ClearDisplay(int row)
 		{
 			return NotSupported("ClearDisplay(" + row + ")");
 		}

@@ -109,7 +109,7 @@ namespace FiscalPrinter
 
 			int EndNonFiscal(bool print);
 
-			int SetMode(int PrintSeparator);
+			int ClearDisplay(int display);
 
 			int ReportSales(int VatCode1, int VatCode2, string Lines);
 
@@ -440,9 +440,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).EndNonFiscal(print);
 		}
 
-		public int SetMode(int PrintSeparator)
+		public int ClearDisplay(int display)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).SetMode(PrintSeparator);
+			return ((IFiscalDevice)this.m_fiscalPrinter).ClearDisplay(display);
 		}
 
 		public int SetModeWithText(int VatCode1, int VatCode2, string Lines)

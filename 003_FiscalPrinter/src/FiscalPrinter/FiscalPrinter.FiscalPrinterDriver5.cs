@@ -349,7 +349,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int SetMode(int display)
+        public int ClearDisplay(int display)
         {
             logger.Log("ClearDisplay(" + display.ToString() + ")", TerminalMode.Extended, LogSource);
 

@@ -180,7 +180,7 @@ namespace FiscalPrinter
 
     public int BeginSimpleInvoice(string j) => throw new NotImplementedException();
 
-    public int SetMode(int j) => throw new NotImplementedException();
+    public int ClearDisplay(int j) => throw new NotImplementedException();
 
     public int Close()
     {

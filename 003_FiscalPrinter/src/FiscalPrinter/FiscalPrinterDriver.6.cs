@@ -1020,7 +1020,7 @@ namespace FiscalPrinter
 
         //-------------------ClearDisplay----------------------------------
         // Cisti Display
-        public int SetMode(int displayId)
+        public int ClearDisplay(int displayId)
         {
             try
             {

@@ -2884,7 +2884,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int SetMode(int mode)
+        public int ClearDisplay(int mode)
         {
             throw new NotSupportedException();
         }

@@ -2763,7 +2763,7 @@ namespace FiscalPrinter {
     #region DISPLAY
 
     //-------------------------------------------------------------------------------
-    public Int32 SetMode(Int32 row)
+    public Int32 ClearDisplay(Int32 row)
     {
       // The device clears the whole display, so the row argument is ignored.
       eParent.A(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nepodporuje mazanie jednotlivých riadkov ! Zmaže vždy celý diplej !");

@@ -281,7 +281,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int SetMode(int lineType)									// cleardisplay
+        public int ClearDisplay(int lineType)									// cleardisplay
         {
             try
             {

@@ -955,7 +955,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int SetMode(int intDisplay)
+		public int ClearDisplay(int intDisplay)
 		{
 			return 0;
 		}

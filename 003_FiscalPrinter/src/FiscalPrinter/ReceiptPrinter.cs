@@ -267,7 +267,7 @@ namespace FiscalPrinter
         public int PrintCopy(string QR, int VatCode1, int VatCode2) { return ResultNotSupported; }
         public int ResetDevice() { return ResultOk; }
         public int PrintHeaderLines() { return ResultOk; }
-        public int SetMode(int PrintSeparator) { return ResultOk; }
+        public int ClearDisplay(int PrintSeparator) { return ResultOk; }
         public int ReportSales(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
         public int MapPaymentType(string Lines) { return ResultOk; }
         public int ReadItem(int x) { return ResultOk; }

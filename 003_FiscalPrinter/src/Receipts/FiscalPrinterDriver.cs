@@ -204,7 +204,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int SetMode(int nDisplay)
+        public int ClearDisplay(int nDisplay)
         {
             return addStatusOk;
         }
