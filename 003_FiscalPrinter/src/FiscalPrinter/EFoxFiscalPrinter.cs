@@ -1536,7 +1536,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReportSales(int row, int column, string str)
+        public int DisplayTextAt(int row, int column, string str)
         {
             int err;
             string strRes;

@@ -1502,7 +1502,7 @@ namespace FiscalPrinter
 		//  vole_displayTextAt !
 		// /summary>
 
-		public int ReportSales(int lnRow, int lnColumn, string lsText)
+		public int DisplayTextAt(int lnRow, int lnColumn, string lsText)
 		{
 			string lsRetBuffer;
 			int lnRetVal = SendAndReadResponse("displayTextAt", lnRow.ToString() + "\t" + lnColumn.ToString() + "\t" + lsText, out lsRetBuffer);

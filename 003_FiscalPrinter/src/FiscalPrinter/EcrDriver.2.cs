@@ -171,7 +171,7 @@ namespace FiscalPrinter
             return ERR_OK;
         }
 
-        public int ReportSales(int iRow, int iColumn, string sText)
+        public int DisplayTextAt(int iRow, int iColumn, string sText)
         {
             return ERR_OK;
         }

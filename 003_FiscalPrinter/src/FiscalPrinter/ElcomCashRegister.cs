@@ -841,7 +841,7 @@ namespace FiscalPrinter
 			return NotSupported("ClearDisplay(" + row + ")");
 		}
 
-		public int ReportSales(int row, int column, string text)
+		public int DisplayTextAt(int row, int column, string text)
 		{
 			return NotSupported("DisplayText(" + row + ", " + column + ", " + text + ")");
 		}

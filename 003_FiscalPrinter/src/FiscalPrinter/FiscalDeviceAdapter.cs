@@ -111,7 +111,7 @@ namespace FiscalPrinter
 
 			int ClearDisplay(int display);
 
-			int ReportSales(int VatCode1, int VatCode2, string Lines);
+			int DisplayTextAt(int row, int column, string text);
 
 			int MapPaymentType(string Lines);
 
@@ -445,9 +445,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).ClearDisplay(display);
 		}
 
-		public int SetModeWithText(int VatCode1, int VatCode2, string Lines)
+		public int DisplayTextAt(int row, int column, string text)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReportSales(VatCode1, VatCode2, Lines);
+			return ((IFiscalDevice)this.m_fiscalPrinter).DisplayTextAt(row, column, text);
 		}
 
 		public int SendMessage(string Lines)

@@ -383,7 +383,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ReportSales(int row, int column, String text)
+        public int DisplayTextAt(int row, int column, String text)
         {
             logger.Log("DisplayTextAt(" + row.ToString() + ", " + column.ToString() + ", \"" + text + "\")", TerminalMode.Extended, LogSource);
 

@@ -190,7 +190,7 @@ namespace FiscalPrinter
       return num != 0 ? num : 0;
     }
 
-    public int ReportSales(int j, int k, string l) => throw new NotImplementedException();
+    public int DisplayTextAt(int j, int k, string l) => throw new NotImplementedException();
 
     /// <summary>
     /// This returns success without sending anything to the printer.

@@ -1067,7 +1067,7 @@ namespace FiscalPrinter
         }
 
         //-------------------DisplayTextAt----------------------------------
-        public int ReportSales(int displayId, int row, string text)
+        public int DisplayTextAt(int displayId, int row, string text)
         {
             try
             {

@@ -2900,7 +2900,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReportSales(int first, int second, string text)
+        public int DisplayTextAt(int first, int second, string text)
         {
             throw new NotSupportedException();
         }

@@ -2787,7 +2787,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 ReportSales(Int32 row, Int32 col, string text)
+    public Int32 DisplayTextAt(Int32 row, Int32 col, string text)
     {
       eParent.A(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nie je podporovaný !");
       return DEVICE_OK;

@@ -370,7 +370,7 @@ namespace FiscalPrinter
             }
         }
         
-        public int ReportSales(int littleendian, int id, string date)			// displaytext
+        public int DisplayTextAt(int littleendian, int id, string date)			// displaytext
         {
             try
             {

@@ -960,7 +960,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int ReportSales(int intRow, int intColumn, string strText)
+		public int DisplayTextAt(int intRow, int intColumn, string strText)
 		{
 			return 0;
 		}

@@ -268,7 +268,7 @@ namespace FiscalPrinter
         public int ResetDevice() { return ResultOk; }
         public int PrintHeaderLines() { return ResultOk; }
         public int ClearDisplay(int PrintSeparator) { return ResultOk; }
-        public int ReportSales(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
+        public int DisplayTextAt(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
         public int MapPaymentType(string Lines) { return ResultOk; }
         public int ReadItem(int x) { return ResultOk; }
 

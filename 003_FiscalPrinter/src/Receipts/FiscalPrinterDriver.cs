@@ -209,7 +209,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReportSales(int nRow, int nColumn, string psText)
+        public int DisplayTextAt(int nRow, int nColumn, string psText)
         {
             return addStatusOk;
         }
