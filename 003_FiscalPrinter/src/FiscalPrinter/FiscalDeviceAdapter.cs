@@ -113,7 +113,7 @@ namespace FiscalPrinter
 
 			int DisplayTextAt(int row, int column, string text);
 
-			int MapPaymentType(string Lines);
+			int MapPaymentType(string paymentName);
 
 			int ReadItem(int x);
 
@@ -450,9 +450,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).DisplayTextAt(row, column, text);
 		}
 
-		public int SendMessage(string Lines)
+		public int MapPaymentType(string paymentName)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).MapPaymentType(Lines);
+			return ((IFiscalDevice)this.m_fiscalPrinter).MapPaymentType(paymentName);
 		}
 
 		public int SetOption(int x)
