@@ -1547,7 +1547,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadItem(int drawer)
+        public int OpenDrawer(int drawer)
         {
             int err;
             string str;

@@ -1518,7 +1518,7 @@ namespace FiscalPrinter
 		//  vole_openDrawer !
 		// /summary>
 
-		public int ReadItem(int lnDrawerNumber)
+		public int OpenDrawer(int lnDrawerNumber)
 		{
 			string lsRetBuffer;
 			int lnRetVal = SendAndReadResponse("openDrawer", lnDrawerNumber.ToString(), out lsRetBuffer);

@@ -118,7 +118,7 @@ namespace FiscalPrinter
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }
 
-        public int ReadItem(int iDrawer)
+        public int OpenDrawer(int iDrawer)
         {
             return ERR_EINIT - ERR_ENOIMPLEMENTED;
         }

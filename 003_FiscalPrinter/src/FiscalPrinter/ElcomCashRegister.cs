@@ -846,7 +846,7 @@ namespace FiscalPrinter
 			return NotSupported("DisplayText(" + row + ", " + column + ", " + text + ")");
 		}
 
-		public int ReadItem(int drawer)
+		public int OpenDrawer(int drawer)
 		{
 			return NotSupported("OpenDrawer(" + drawer + ")");
 		}

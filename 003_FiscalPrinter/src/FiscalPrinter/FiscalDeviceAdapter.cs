@@ -115,7 +115,7 @@ namespace FiscalPrinter
 
 			int MapPaymentType(string paymentName);
 
-			int ReadItem(int x);
+			int OpenDrawer(int drawer);
 
 			int ReadSpecialFeature(
 			  FiscalBatchProcessing.enmSpecialFeature Feature,
@@ -455,9 +455,9 @@ namespace FiscalPrinter
 			return ((IFiscalDevice)this.m_fiscalPrinter).MapPaymentType(paymentName);
 		}
 
-		public int SetOption(int x)
+		public int OpenDrawer(int drawer)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadItem(x);
+			return ((IFiscalDevice)this.m_fiscalPrinter).OpenDrawer(drawer);
 		}
 
 		public int RunSpecialFeature(

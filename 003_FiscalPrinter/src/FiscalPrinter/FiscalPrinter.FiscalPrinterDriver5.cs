@@ -1322,7 +1322,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ReadItem(int drawerType)
+        public int OpenDrawer(int drawerType)
         {
             try
             {

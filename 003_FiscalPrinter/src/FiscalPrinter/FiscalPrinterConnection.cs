@@ -328,7 +328,7 @@ namespace FiscalPrinter
       return num2 != 0 ? num2 : 0;
     }
 
-    public int ReadItem(int j) => throw new NotImplementedException();
+    public int OpenDrawer(int j) => throw new NotImplementedException();
 
     public int Payment(int j, int k, int l, string m, string n, string o) => throw new NotImplementedException();
 

@@ -611,7 +611,7 @@ namespace FiscalPrinter {
         /// Opens the cash drawer with the given number. Returns 0, the device error code, or -2 on
         /// an exception.
         /// </summary>
-        public int ReadItem(int drawerNumber) {
+        public int OpenDrawer(int drawerNumber) {
             try {
                 logger.A("OpenDrawer(" + drawerNumber.ToString() + ")", TerminalMode.Extended, AppName);
                 logger.A(string.Format("Start _FiskalPRO_OpenDrawer({0}).", drawerNumber), TerminalMode.Extended, AppName);

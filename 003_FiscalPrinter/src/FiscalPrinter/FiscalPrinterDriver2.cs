@@ -3177,7 +3177,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadItem(int index)
+        public int OpenDrawer(int index)
         {
             throw new NotSupportedException();
         }

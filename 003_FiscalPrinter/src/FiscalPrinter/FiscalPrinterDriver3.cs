@@ -2819,7 +2819,7 @@ namespace FiscalPrinter {
     #region DRAWER
 
     //-------------------------------------------------------------------------------
-    public Int32 ReadItem(Int32 type)
+    public Int32 OpenDrawer(Int32 type)
     {
       try
       {

@@ -1124,7 +1124,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ReadItem(int drawer)											// openDrawer
+        public int OpenDrawer(int drawer)											// openDrawer
         {
             try
             {

@@ -965,7 +965,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int ReadItem(int intDrawer)
+		public int OpenDrawer(int intDrawer)
 		{
 			return 0;
 		}

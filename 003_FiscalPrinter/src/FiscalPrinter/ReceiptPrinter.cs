@@ -270,7 +270,7 @@ namespace FiscalPrinter
         public int ClearDisplay(int PrintSeparator) { return ResultOk; }
         public int DisplayTextAt(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
         public int MapPaymentType(string Lines) { return ResultOk; }
-        public int ReadItem(int x) { return ResultOk; }
+        public int OpenDrawer(int x) { return ResultOk; }
 
         /// <summary>
         /// Starts a new document in the store: its title, its id and the time it was printed.

@@ -214,7 +214,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReadItem(int nDrawer)
+        public int OpenDrawer(int nDrawer)
         {
             return addStatusOk;
         }
