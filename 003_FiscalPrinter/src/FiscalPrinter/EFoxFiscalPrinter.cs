@@ -4213,7 +4213,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature eCmd, string toDir, out string fName)
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature eCmd, string toDir, out string fName)
         {
             fName = string.Empty;
 

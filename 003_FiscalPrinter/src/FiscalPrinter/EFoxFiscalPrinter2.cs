@@ -3704,7 +3704,7 @@ namespace FiscalPrinter
 			// Like most readers here, this one indexes the Split result and parses it directly. A
 			// reply that is too short or not numeric throws IndexOutOfRangeException or
 			// FormatException out of the caller. Only PrintCopy, AdjustTotal and
-			// ReadSpecialFeature catch exceptions.
+			// RunSpecialFeature catch exceptions.
 			rnDEVICE_STATUS = Int32.Parse(lsRetBuffer.Split(new char[]{'\t'})[1]);
 
 			return CE_OK;
@@ -4570,7 +4570,7 @@ namespace FiscalPrinter
 
 
 
-		public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature aeFeature, string lsParameter, out string lsResult)
+		public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature aeFeature, string lsParameter, out string lsResult)
 		{
 			lsResult = string.Empty;
 

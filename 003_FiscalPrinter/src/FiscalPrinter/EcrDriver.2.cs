@@ -70,7 +70,7 @@ namespace FiscalPrinter
         /// The counts are those FiscalInfoRead reads: the last Z report number and the current
         /// receipt number. Other features are not implemented for this register.
         /// </summary>
-        public int ReadSpecialFeature(enmSpecialFeature eFeature, string sParameter, out string sResult)
+        public int RunSpecialFeature(enmSpecialFeature eFeature, string sParameter, out string sResult)
         {
             int iErr;
             sResult = string.Empty;

@@ -851,7 +851,7 @@ namespace FiscalPrinter
 			return NotSupported("OpenDrawer(" + drawer + ")");
 		}
 
-		public int ReadSpecialFeature(enmSpecialFeature feature, string text, out string result)
+		public int RunSpecialFeature(enmSpecialFeature feature, string text, out string result)
 		{
 			result = string.Empty;
 			return NotSupported("SpecialFeature(" + feature + ", " + text + ")");

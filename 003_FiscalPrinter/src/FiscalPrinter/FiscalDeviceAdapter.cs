@@ -117,7 +117,7 @@ namespace FiscalPrinter
 
 			int OpenDrawer(int drawer);
 
-			int ReadSpecialFeature(
+			int RunSpecialFeature(
 			  FiscalBatchProcessing.enmSpecialFeature Feature,
 			  string Parameter,
 			  out string Result);
@@ -465,7 +465,7 @@ namespace FiscalPrinter
 		  string Parameter,
 		  out string Result)
 		{
-			return ((IFiscalDevice)this.m_fiscalPrinter).ReadSpecialFeature(Feature, Parameter, out Result);
+			return ((IFiscalDevice)this.m_fiscalPrinter).RunSpecialFeature(Feature, Parameter, out Result);
 		}
 
 

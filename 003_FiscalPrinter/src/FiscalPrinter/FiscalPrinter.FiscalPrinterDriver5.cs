@@ -1702,7 +1702,7 @@ namespace FiscalPrinter
         /// Driver maintenance features. The outcome text goes to result, and each feature catches
         /// its own exceptions.
         /// </summary>
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, String parameter, out String result)
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, String parameter, out String result)
         {
             result = string.Empty;
 

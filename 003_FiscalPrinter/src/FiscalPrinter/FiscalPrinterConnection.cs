@@ -416,7 +416,7 @@ namespace FiscalPrinter
       return true;
     }
 
-    public int ReadSpecialFeature(
+    public int RunSpecialFeature(
       FiscalBatchProcessing.enmSpecialFeature j,
       string k,
       out string l)

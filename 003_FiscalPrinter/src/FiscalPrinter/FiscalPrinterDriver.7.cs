@@ -842,7 +842,7 @@ namespace FiscalPrinter {
         /// The closure and receipt counts, the count of unsent receipts and the sending of them.
         /// Other features return -2.
         /// </summary>
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, string parameter, out string result) {
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, string parameter, out string result) {
             result = string.Empty;
             logger.A("SpecialFeature(" + feature.ToString() + ", \"" + parameter + "\")", TerminalMode.Extended, AppName);
             int count = 0, state, ret;

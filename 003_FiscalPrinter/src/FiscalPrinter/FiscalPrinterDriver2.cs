@@ -3400,7 +3400,7 @@ namespace FiscalPrinter
             return true;
         }
 
-        public int ReadSpecialFeature(enmSpecialFeature feature, string text, out string result)
+        public int RunSpecialFeature(enmSpecialFeature feature, string text, out string result)
         {
             throw new NotSupportedException();
         }

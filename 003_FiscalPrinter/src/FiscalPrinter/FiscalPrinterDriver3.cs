@@ -2290,7 +2290,7 @@ namespace FiscalPrinter {
           return DEVICE_ERROR;
         }
         // The device value is decremented by one before it is stored, e.g. a reply of "124" stores
-        // 123. A failed read leaves -1, which Open and ReadSpecialFeature test for.
+        // 123. A failed read leaves -1, which Open and RunSpecialFeature test for.
         roCountDailyReport = Convert.ToInt32(loData[1]) - 1;
       }
       catch (Exception ex)
@@ -4365,7 +4365,7 @@ namespace FiscalPrinter {
     }
 
     //-------------------------------------------------------------------------------
-    public Int32 ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature aFeature, String aOperationNumber, out String aFeatureValue)
+    public Int32 RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature aFeature, String aOperationNumber, out String aFeatureValue)
     {
       aFeatureValue = String.Empty;
 

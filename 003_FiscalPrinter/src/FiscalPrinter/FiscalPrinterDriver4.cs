@@ -1577,7 +1577,7 @@ namespace FiscalPrinter
         /// Each listed feature has its own catch. The outer catch only receives the default case
         /// and failures in the first log call.
         /// </summary>
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature specialFeature, string Input, out string Result)
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature specialFeature, string Input, out string Result)
         {
             Result = string.Empty;
             try

@@ -980,7 +980,7 @@ namespace FiscalPrinter
 			return 0;
 		}
 
-		public int ReadSpecialFeature(enmSpecialFeature enmFeature, string strParameter, out string strResult)
+		public int RunSpecialFeature(enmSpecialFeature enmFeature, string strParameter, out string strResult)
 		{
 			strResult = string.Empty;
 

@@ -219,7 +219,7 @@ namespace FiscalPrinter
         /// and fails with the last EET error while any still waits; EvidenceIntervalReport
         /// ("ddMMyyyy\tddMMyyyy") prints the registered sales of each day in the interval.
         /// </summary>
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature Feature, string Parameter, out string Result)
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature Feature, string Parameter, out string Result)
         {
             Result = string.Empty;
             if (eet == null) return ResultNotSupported;

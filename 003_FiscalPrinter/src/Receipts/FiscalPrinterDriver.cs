@@ -219,7 +219,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int ReadSpecialFeature(FiscalBatchProcessing.enmSpecialFeature eFeature, string psParameter, out string psResult)
+        public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature eFeature, string psParameter, out string psResult)
         {
             psResult = string.Empty;
             return addStatusOk;
