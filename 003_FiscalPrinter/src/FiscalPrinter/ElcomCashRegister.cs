@@ -73,9 +73,9 @@ namespace FiscalPrinter
 				// values were read before the bad line.
 				if (!ReadConfiguration(configuration))
 				{
-					logger.A(string.Format("ConfigurationRead() Error: Chyba v konfiguračnom súbore !"), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("ConfigurationRead() Error: Chyba v konfiguračnom súbore !"), TerminalMode.LegacyExtended, "Euro_eKasa");
 				}
-				logger.A(string.Format("Initialize(" + country + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("Initialize(" + country + ")"), TerminalMode.Extended, "Euro_eKasa");
 				// The order matters. Initialize must run first, then the register type is
 				// selected, then the port is set, and only then can Connect open the link. Each
 				// failure returns -1, and an exception returns -2.
@@ -84,19 +84,19 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("Initialize() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("Initialize() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
-				logger.A(string.Format("SetActiveCashRegister(" + cashRegisterType + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("SetActiveCashRegister(" + cashRegisterType + ")"), TerminalMode.Extended, "Euro_eKasa");
 				result = commLib.SetActiveCashRegister((eCashRegisterUID)cashRegisterType);
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("SetActiveCashRegister() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("SetActiveCashRegister() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
-				logger.A(string.Format("SetConfigValue(\"port\", COM" + comPort + ":" + baudRate + ",n,8,1)"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("SetConfigValue(\"port\", COM" + comPort + ":" + baudRate + ",n,8,1)"), TerminalMode.Extended, "Euro_eKasa");
 				// The port string has the form "COM3:38400,n,8,1", meaning no parity, 8 data bits
 				// and 1 stop bit.
 				result = commLib.SetConfigValue("port", "COM" + comPort + ":" + baudRate + ",n,8,1");
@@ -104,16 +104,16 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("SetConfigValue() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("SetConfigValue() error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
-				logger.A(string.Format("Connect(null, null)"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("Connect(null, null)"), TerminalMode.Extended, "Euro_eKasa");
 				result = commLib.Connect(null, null);
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("Connect() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("Connect() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				// After connecting, no receipt type is active, so item and payment calls are
@@ -123,7 +123,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("Open() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("Open() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -132,20 +132,20 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("Disconnect()"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("Disconnect()"), TerminalMode.Extended, "Euro_eKasa");
 				eGRetVal result = commLib.Disconnect();
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("Disconnect() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("Disconnect() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("Disconnect() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("Disconnect() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -182,7 +182,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("BeginCashIn(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("BeginCashIn(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
 				transactionType = 4;
 				eGRetVal result = commLib.OpenReceipt("registration", "inout");
@@ -190,14 +190,14 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("BeginCashIn() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("BeginCashIn() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("BeginCashIn() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("BeginCashIn() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -206,7 +206,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("BeginCashOut(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("BeginCashOut(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
 				transactionType = 5;
 				eGRetVal result = commLib.OpenReceipt("registration", "inout");
@@ -214,14 +214,14 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("BeginCashOut() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("BeginCashOut() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("BeginCashOut() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("BeginCashOut() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -230,7 +230,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("PrintRecCash(" + amount + ", " + paymentType + ", " + description + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("PrintRecCash(" + amount + ", " + paymentType + ", " + description + ")"), TerminalMode.Extended, "Euro_eKasa");
 				string paymentName = string.Empty;
 				switch (paymentType)
 				{
@@ -252,40 +252,40 @@ namespace FiscalPrinter
 				{
 				case 4:
 				{
-					logger.A(string.Format("ReceiptCommand(\"RA\", " + amount.ToString(CultureInfo.InvariantCulture) + "\t\t)"), TerminalMode.Extended, "Euro_eKasa");
+					logger.Log(string.Format("ReceiptCommand(\"RA\", " + amount.ToString(CultureInfo.InvariantCulture) + "\t\t)"), TerminalMode.Extended, "Euro_eKasa");
 					// The two trailing tabs fill the fields the device expects after the amount.
 					eGRetVal result = commLib.ReceiptCommand("RA", amount.ToString(CultureInfo.InvariantCulture) + "\t\t");
 					if (result != 0)
 					{
 						string errorText;
 						commLib.GetErrorText(result, out errorText);
-						logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 						return -1;
 					}
 					break;
 				}
 				case 5:
 				{
-					logger.A(string.Format("ReceiptCommand(\"PO\", " + paymentName + "\t\t" + amount.ToString(CultureInfo.InvariantCulture) + "\t\t)"), TerminalMode.Extended, "Euro_eKasa");
+					logger.Log(string.Format("ReceiptCommand(\"PO\", " + paymentName + "\t\t" + amount.ToString(CultureInfo.InvariantCulture) + "\t\t)"), TerminalMode.Extended, "Euro_eKasa");
 					eGRetVal result = commLib.ReceiptCommand("PO", paymentName + "\t\t" + amount.ToString(CultureInfo.InvariantCulture) + "\t\t");
 					if (result != 0)
 					{
 						string errorText;
 						commLib.GetErrorText(result, out errorText);
-						logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 						return -1;
 					}
 					break;
 				}
 				default:
-					logger.A(string.Format("PrintRecCash() Error: Funkcia volaná pre nesprávny typ transakcie !"), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("PrintRecCash() Error: Funkcia volaná pre nesprávny typ transakcie !"), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("PrintRecCash() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("PrintRecCash() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -294,26 +294,26 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("BeginSaleReceipt(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("BeginSaleReceipt(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
 				eGRetVal result = commLib.OpenReceipt("registration", "sale");
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("BeginSaleReceipt() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("BeginSaleReceipt() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				// A sale receipt sends BR with an empty argument right after it opens. The refund
 				// path delays BR until the first item, because only then is the original receipt
 				// UID known.
-				logger.A(string.Format("ReceiptCommand(\"BR\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("ReceiptCommand(\"BR\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
 				result = commLib.ReceiptCommand("BR", "");
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				// transactionType is set only after both commands succeed. If either fails, the
@@ -324,7 +324,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("BeginSaleReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("BeginSaleReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -333,7 +333,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("BeginReturn(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("BeginReturn(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
 				// Clearing the UID here starts the once-per-receipt BR logic in SaleItem over
 				// for this new refund.
@@ -343,7 +343,7 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("BeginReturn() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("BeginReturn() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				transactionType = 2;
@@ -351,7 +351,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("BeginReturn() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("BeginReturn() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -360,7 +360,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("BeginSimpleInvoice(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("BeginSimpleInvoice(" + text + ")"), TerminalMode.Extended, "Euro_eKasa");
 				receiptFlag = false;
 				transactionType = 3;
 				eGRetVal result = commLib.OpenReceipt("registration", "invoice");
@@ -368,14 +368,14 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("BeginSimpleInvoice() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("BeginSimpleInvoice() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("BeginSimpleInvoice() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("BeginSimpleInvoice() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -384,7 +384,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("SaleItem(" + itemType + ", " + description + ", " + amount + ", " + unitPrice + ", " + vatRate + ", " + quantity + ", " + unit + ", " + text1 + ", " + text2 + ", " + returnFlag + ", " + originalReceiptUid + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("SaleItem(" + itemType + ", " + description + ", " + amount + ", " + unitPrice + ", " + vatRate + ", " + quantity + ", " + unit + ", " + text1 + ", " + text2 + ", " + returnFlag + ", " + originalReceiptUid + ")"), TerminalMode.Extended, "Euro_eKasa");
 				// Amounts, prices and quantities arrive as integers scaled by 1000. For example,
 				// 12500 becomes 12.5 and 1000 becomes 1. They are formatted with the invariant
 				// culture so the device always receives a dot as the decimal separator.
@@ -398,13 +398,13 @@ namespace FiscalPrinter
 				case 1:
 					if (transactionType == 3)
 					{
-						logger.A(string.Format("ReceiptCommand(\"INV\", " + description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand(\"INV\", " + description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
 						eGRetVal invoiceResult = commLib.ReceiptCommand("INV", description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture));
 						if (invoiceResult != 0)
 						{
 							string errorText;
 							commLib.GetErrorText(invoiceResult, out errorText);
-							logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", invoiceResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", invoiceResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 					}
@@ -415,10 +415,10 @@ namespace FiscalPrinter
 						// sent to the device.
 						if (transactionType != 1)
 						{
-							logger.A(string.Format("SaleItem() Error: Neprípustná položka na doklade !"), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("SaleItem() Error: Neprípustná položka na doklade !"), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
-						logger.A(string.Format("ReceiptCommand(\"SI\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand(\"SI\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
 						// The SI, RI and RC field layout is description, quantity, VAT, empty,
 						// price, three empties, unit. Empty fields between tabs keep each value in
 						// its column, so the tab count must not change.
@@ -427,7 +427,7 @@ namespace FiscalPrinter
 						{
 							string errorText;
 							commLib.GetErrorText(result, out errorText);
-							logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 					}
@@ -437,13 +437,13 @@ namespace FiscalPrinter
 					// and an amount. Quantity, VAT rate and unit price are not used there.
 					if (transactionType == 3)
 					{
-						logger.A(string.Format("ReceiptCommand(\"RIN\", " + description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand(\"RIN\", " + description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
 						eGRetVal invoiceResult = commLib.ReceiptCommand("RIN", description + "\t" + amountValue.ToString(CultureInfo.InvariantCulture));
 						if (invoiceResult != 0)
 						{
 							string errorText;
 							commLib.GetErrorText(invoiceResult, out errorText);
-							logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", invoiceResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", invoiceResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 						break;
@@ -455,7 +455,7 @@ namespace FiscalPrinter
 					{
 						if (transactionType != 2)
 						{
-							logger.A(string.Format("SaleItem() Error: Neprípustná položka na doklade !"), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("SaleItem() Error: Neprípustná položka na doklade !"), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 						// The first returned item on a refund receipt sends BR with its original
@@ -464,28 +464,28 @@ namespace FiscalPrinter
 						if (string.IsNullOrEmpty(returnReceiptUid))
 						{
 							returnReceiptUid = originalReceiptUid;
-							logger.A(string.Format("ReceiptCommand(\"BR\", \"" + returnReceiptUid + "\")"), TerminalMode.Extended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand(\"BR\", \"" + returnReceiptUid + "\")"), TerminalMode.Extended, "Euro_eKasa");
 							eGRetVal beginResult = commLib.ReceiptCommand("BR", returnReceiptUid);
 							if (beginResult != 0)
 							{
 								string errorText;
 								commLib.GetErrorText(beginResult, out errorText);
-								logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", beginResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+								logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", beginResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 								return -1;
 							}
 						}
 						else if (returnReceiptUid != originalReceiptUid)
 						{
-							logger.A(string.Format("SaleItem() Error: Neprípustný UID identifikátor pôvodného predajného dokladu zápornej položky '" + description + "' pre vrátenie tovaru ! !"), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("SaleItem() Error: Neprípustný UID identifikátor pôvodného predajného dokladu zápornej položky '" + description + "' pre vrátenie tovaru ! !"), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
-						logger.A(string.Format("ReceiptCommand(\"RI\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand(\"RI\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
 						eGRetVal returnResult = commLib.ReceiptCommand("RI", description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit);
 						if (returnResult != 0)
 						{
 							string errorText;
 							commLib.GetErrorText(returnResult, out errorText);
-							logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", returnResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", returnResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 					}
@@ -497,23 +497,23 @@ namespace FiscalPrinter
 							// step exactly once, so this non-empty marker records that BR was
 							// already sent and keeps later items from sending it again.
 							returnReceiptUid = "°";
-							logger.A(string.Format("ReceiptCommand(\"BR\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand(\"BR\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
 							eGRetVal beginResult = commLib.ReceiptCommand("BR", "");
 							if (beginResult != 0)
 							{
 								string errorText;
 								commLib.GetErrorText(beginResult, out errorText);
-								logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", beginResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+								logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", beginResult, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 								return -1;
 							}
 						}
-						logger.A(string.Format("ReceiptCommand(\"RC\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand(\"RC\", " + description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit + ")"), TerminalMode.Extended, "Euro_eKasa");
 						eGRetVal result = commLib.ReceiptCommand("RC", description + "\t" + quantityValue.ToString(CultureInfo.InvariantCulture) + "\t" + vatRate.ToString(CultureInfo.InvariantCulture) + "\t\t" + priceValue.ToString(CultureInfo.InvariantCulture) + "\t\t\t" + unit);
 						if (result != 0)
 						{
 							string errorText;
 							commLib.GetErrorText(result, out errorText);
-							logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+							logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 							return -1;
 						}
 					}
@@ -525,7 +525,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("SaleItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("SaleItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -534,7 +534,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("AdjustItem(" + adjustmentKind + ", " + description + ", " + amount + ", " + percent + ", " + text1 + ", " + text2 + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("AdjustItem(" + adjustmentKind + ", " + description + ", " + amount + ", " + percent + ", " + text1 + ", " + text2 + ")"), TerminalMode.Extended, "Euro_eKasa");
 				// A zero adjustment is skipped entirely, so no PA command with a zero value ever
 				// reaches the device.
 				if (amount == 0)
@@ -548,26 +548,26 @@ namespace FiscalPrinter
 				{
 				case 1:
 				{
-					logger.A(string.Format("ReceiptCommand(\"PA\", -\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
+					logger.Log(string.Format("ReceiptCommand(\"PA\", -\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
 					eGRetVal result = commLib.ReceiptCommand("PA", "-\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture));
 					if (result != 0)
 					{
 						string errorText;
 						commLib.GetErrorText(result, out errorText);
-						logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 						return -1;
 					}
 					break;
 				}
 				case 2:
 				{
-					logger.A(string.Format("ReceiptCommand(\"PA\", +\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
+					logger.Log(string.Format("ReceiptCommand(\"PA\", +\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture) + ")"), TerminalMode.Extended, "Euro_eKasa");
 					eGRetVal result = commLib.ReceiptCommand("PA", "+\tv\t" + amountValue.ToString(CultureInfo.InvariantCulture));
 					if (result != 0)
 					{
 						string errorText;
 						commLib.GetErrorText(result, out errorText);
-						logger.A(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+						logger.Log(string.Format("ReceiptCommand() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 						return -1;
 					}
 					break;
@@ -579,7 +579,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("AdjustItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("AdjustItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -588,7 +588,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("AdjustTotal(" + adjustmentType + ", " + amount + ", " + description + ", " + value1 + ", " + value2 + ", " + value3 + ", " + value4 + ", " + value5 + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("AdjustTotal(" + adjustmentType + ", " + amount + ", " + description + ", " + value1 + ", " + value2 + ", " + value3 + ", " + value4 + ", " + value5 + ")"), TerminalMode.Extended, "Euro_eKasa");
 				throw new NotSupportedException();
 			}
 			catch (Exception ex)
@@ -596,7 +596,7 @@ namespace FiscalPrinter
 				Logger log = logger;
 				string text = "AdjustItem() Exception: {0} - {1} !";
 				int hResult = ex.HResult;
-				log.A(string.Format(text, hResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				log.Log(string.Format(text, hResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -605,7 +605,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("PaymentNum(" + total + ", " + paid + ", " + paymentType + ", " + text1 + ", " + text2 + ", " + text3 + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("PaymentNum(" + total + ", " + paid + ", " + paymentType + ", " + text1 + ", " + text2 + ", " + text3 + ")"), TerminalMode.Extended, "Euro_eKasa");
 				double paidValue = (double)paid / 1000.0;
 				string paymentName = string.Empty;
 				// Unlike PrintRecCash, an unknown payment type here throws and returns -2 instead of
@@ -626,20 +626,20 @@ namespace FiscalPrinter
 				}
 				// A paid amount of zero or less leaves the amount field empty, so the device is
 				// sent only the payment name for that payment.
-				logger.A(string.Format("ReceiptCommand(\"PV\", " + ((!(paidValue <= 0.0)) ? paidValue.ToString(CultureInfo.InvariantCulture) : "") + "\t" + paymentName + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("ReceiptCommand(\"PV\", " + ((!(paidValue <= 0.0)) ? paidValue.ToString(CultureInfo.InvariantCulture) : "") + "\t" + paymentName + ")"), TerminalMode.Extended, "Euro_eKasa");
 				eGRetVal result = commLib.ReceiptCommand("PV", ((!(paidValue <= 0.0)) ? paidValue.ToString(CultureInfo.InvariantCulture) : "") + "\t" + paymentName);
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("PaymentNum() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("PaymentNum() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("PaymentNum() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("PaymentNum() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -666,20 +666,20 @@ namespace FiscalPrinter
 			{
 				// This method closes the open receipt on the device. Its out parameters are always
 				// left empty.
-				logger.A(string.Format("CloseReceipt()"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("CloseReceipt()"), TerminalMode.Extended, "Euro_eKasa");
 				eGRetVal result = commLib.CloseReceipt();
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("CloseReceipt() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("CloseReceipt() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("CloseReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("CloseReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -699,7 +699,7 @@ namespace FiscalPrinter
 						// The -1 from PrintDuplicateReceipt2 is passed to the device error lookup
 						// as if it were a device code.
 						ReadErrorText(result, out errorText);
-						logger.A("Euro_eKasa", string.Format("PrintDuplicateReceipt(...) - Error: {0} - {1}", result, errorText));
+						logger.Log("Euro_eKasa", string.Format("PrintDuplicateReceipt(...) - Error: {0} - {1}", result, errorText));
 						return result;
 					}
 				}
@@ -714,7 +714,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A("Euro_eKasa", string.Format("PrintCopy({0}, ...) - Exception: {1} - {2}", copyType, ex.HResult, ex.Message));
+				logger.Log("Euro_eKasa", string.Format("PrintCopy({0}, ...) - Exception: {1} - {2}", copyType, ex.HResult, ex.Message));
 				return -2;
 			}
 			return 0;
@@ -724,21 +724,21 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("PrintDuplicateReceipt()"), TerminalMode.Extended, "Euro_eKasa");
-				logger.A(string.Format("MakeReport(\"PD\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("PrintDuplicateReceipt()"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("MakeReport(\"PD\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
 				eGRetVal result = commLib.MakeReport("PD", "", "", "");
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("MakeReport() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("MakeReport() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("PrintDuplicateReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("PrintDuplicateReceipt() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -747,7 +747,7 @@ namespace FiscalPrinter
 		{
 			try
 			{
-				logger.A(string.Format("EndOfDay(" + reportType + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("EndOfDay(" + reportType + ")"), TerminalMode.Extended, "Euro_eKasa");
 				string reportName = string.Empty;
 				// Only a Z report is printed. "X" returns -29102 and any other type returns
 				// -29101, and neither sends anything to the device.
@@ -761,21 +761,21 @@ namespace FiscalPrinter
 				default:
 					return -29101;
 				}
-				logger.A(string.Format("MakeReport(\"FINREPORT\", \"day\t" + reportName + "\tMode_R\tprint\", \"\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("MakeReport(\"FINREPORT\", \"day\t" + reportName + "\tMode_R\tprint\", \"\", \"\")"), TerminalMode.Extended, "Euro_eKasa");
 				// The FINREPORT argument is tab-separated as period, report name, mode, print.
 				eGRetVal result = commLib.MakeReport("FINREPORT", "day\t" + reportName + "\tMode_R\tprint", "", "");
 				if (result != 0)
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("MakeReport() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("MakeReport() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 					return -1;
 				}
 				return 0;
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("EndOfDay() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("EndOfDay() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 				return -2;
 			}
 		}
@@ -863,8 +863,8 @@ namespace FiscalPrinter
 		/// </summary>
 		private int NotSupported(string call)
 		{
-			logger.A(call, TerminalMode.Extended, "Euro_eKasa");
-			logger.A(call + " Error: Funkcia nie je podporovaná !", TerminalMode.LegacyExtended, "Euro_eKasa");
+			logger.Log(call, TerminalMode.Extended, "Euro_eKasa");
+			logger.Log(call + " Error: Funkcia nie je podporovaná !", TerminalMode.LegacyExtended, "Euro_eKasa");
 			return -2;
 		}
 
@@ -969,7 +969,7 @@ namespace FiscalPrinter
 			text = string.Empty;
 			try
 			{
-				logger.A(string.Format("GetFiscalPrinterError(" + errorCode + ")"), TerminalMode.Extended, "Euro_eKasa");
+				logger.Log(string.Format("GetFiscalPrinterError(" + errorCode + ")"), TerminalMode.Extended, "Euro_eKasa");
 				string deviceText;
 				// The int code is cast back to the library's result enum. The text is returned
 				// only when that lookup succeeds, and otherwise it stays empty.
@@ -978,7 +978,7 @@ namespace FiscalPrinter
 				{
 					string errorText;
 					commLib.GetErrorText(result, out errorText);
-					logger.A(string.Format("GetFiscalPrinterError() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
+					logger.Log(string.Format("GetFiscalPrinterError() Error: {0} - {1} !", result, errorText), TerminalMode.LegacyExtended, "Euro_eKasa");
 				}
 				else
 				{
@@ -987,7 +987,7 @@ namespace FiscalPrinter
 			}
 			catch (Exception ex)
 			{
-				logger.A(string.Format("GetFiscalPrinterError() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
+				logger.Log(string.Format("GetFiscalPrinterError() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, "Euro_eKasa");
 			}
 		}
 

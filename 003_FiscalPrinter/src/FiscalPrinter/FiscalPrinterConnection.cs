@@ -43,7 +43,7 @@ namespace FiscalPrinter
     {
       // A speed of zero or less falls back to 9600 baud, the same value as DefaultBaudRate.
       int num = k > 0 ? k : 9600;
-      this.logger.A(string.Concat("Initialize [comPortNumber = ", j.ToString(), ", comPortSpeed = ", (object) num, "]"), TerminalMode.Extended, "FT4000");
+      this.logger.Log(string.Concat("Initialize [comPortNumber = ", j.ToString(), ", comPortSpeed = ", (object) num, "]"), TerminalMode.Extended, "FT4000");
       this.portSettings = new FiscalPrinterConnection.PortSettings();
       this.portSettings.BaudRate = (uint) num;
       this.portSettings.DataBits = (byte) 8;
@@ -60,7 +60,7 @@ namespace FiscalPrinter
 
     private int OpenPort()
     {
-      this.logger.A("--> Otvorenie komunikácie [Communication_Open()].", TerminalMode.Extended, "FT4000");
+      this.logger.Log("--> Otvorenie komunikácie [Communication_Open()].", TerminalMode.Extended, "FT4000");
       try
       {
         // A new SerialPort is created on each open. ClosePort disposes it, so this object cannot
@@ -75,7 +75,7 @@ namespace FiscalPrinter
       }
       catch (Exception ex)
       {
-        this.logger.A("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
+        this.logger.Log("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
         return -2;
       }
       return 0;
@@ -83,7 +83,7 @@ namespace FiscalPrinter
 
     private int ClosePort()
     {
-      this.logger.A("--> Odoslaný príkaz do zariadenia [Communication_Close()].", TerminalMode.Extended, "FT4000");
+      this.logger.Log("--> Odoslaný príkaz do zariadenia [Communication_Close()].", TerminalMode.Extended, "FT4000");
       try
       {
         // If Open never reached OpenPort, serialPort is null here. The resulting exception is
@@ -93,7 +93,7 @@ namespace FiscalPrinter
       }
       catch (Exception ex)
       {
-        this.logger.A("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
+        this.logger.Log("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
         return -2;
       }
       return 0;
@@ -102,7 +102,7 @@ namespace FiscalPrinter
     private int WritePort(string j, out string k)
     {
       k = string.Empty;
-      this.logger.A("--> Odoslanie príkazu [Communication_Write()].", TerminalMode.Extended, "FT4000");
+      this.logger.Log("--> Odoslanie príkazu [Communication_Write()].", TerminalMode.Extended, "FT4000");
       // An empty command returns -1 (ResultError), so callers can tell it apart from a port
       // failure, which returns -2 (ResultException).
       if (string.IsNullOrEmpty(j))
@@ -117,7 +117,7 @@ namespace FiscalPrinter
       catch (Exception ex)
       {
         k = ex.Message;
-        this.logger.A("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
+        this.logger.Log("<-- Exception: " + ex.Message, TerminalMode.Extended, "FT4000");
         return -2;
       }
       return 0;
@@ -130,11 +130,11 @@ namespace FiscalPrinter
         // Sends the two bytes ESC 'd' with no STX/ETX framing and waits for no reply. A return of
         // 0 only means the bytes were written.
         string text = Convert.ToString('\u001B') + Convert.ToString('d');
-        this.logger.A("--> Odoslaný príkaz do zariadenia [ESC d]. (" + text + ")", TerminalMode.Extended, "FT4000");
+        this.logger.Log("--> Odoslaný príkaz do zariadenia [ESC d]. (" + text + ")", TerminalMode.Extended, "FT4000");
         string k;
         if (this.WritePort(text, out k) != 0)
         {
-          this.logger.A("<-- Chyba vo funkcii SendCommand: " + k, TerminalMode.Extended, "FT4000");
+          this.logger.Log("<-- Chyba vo funkcii SendCommand: " + k, TerminalMode.Extended, "FT4000");
           return -1;
         }
       }
@@ -151,11 +151,11 @@ namespace FiscalPrinter
       {
         // Sends ESC 'x', also unframed and unacknowledged, the same way as the Z report.
         string text = Convert.ToString('\u001B') + Convert.ToString('x');
-        this.logger.A("--> Odoslaný príkaz do zariadenia [ESC x]. (" + text + ")", TerminalMode.Extended, "FT4000");
+        this.logger.Log("--> Odoslaný príkaz do zariadenia [ESC x]. (" + text + ")", TerminalMode.Extended, "FT4000");
         string k;
         if (this.WritePort(text, out k) != 0)
         {
-          this.logger.A("<-- Chyba vo funkcii SendCommand: " + k, TerminalMode.Extended, "FT4000");
+          this.logger.Log("<-- Chyba vo funkcii SendCommand: " + k, TerminalMode.Extended, "FT4000");
           return -1;
         }
       }
@@ -184,7 +184,7 @@ namespace FiscalPrinter
 
     public int Close()
     {
-      this.logger.A("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, "FT4000");
+      this.logger.Log("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, "FT4000");
       int num = this.ClosePort();
       // Returns ClosePort's code unchanged, either 0 or -2.
       return num != 0 ? num : 0;
@@ -229,7 +229,7 @@ namespace FiscalPrinter
         {
           if (!(s == "X"))
           {
-            this.logger.A(string.Format("EndOfDay('{0}') - Error: {1}", (object) j, (object) "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.Extended, "FT4000");
+            this.logger.Log(string.Format("EndOfDay('{0}') - Error: {1}", (object) j, (object) "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.Extended, "FT4000");
             return -1;
           }
           num = this.PrintXReport();
@@ -245,7 +245,7 @@ namespace FiscalPrinter
       }
       catch (Exception ex)
       {
-        this.logger.A(string.Format("EndOfDay('{0}') - Exception: {1}", (object) j, (object) ex.Message), TerminalMode.Extended, "FT4000");
+        this.logger.Log(string.Format("EndOfDay('{0}') - Exception: {1}", (object) j, (object) ex.Message), TerminalMode.Extended, "FT4000");
         return -2;
       }
       return 0;
@@ -304,14 +304,14 @@ namespace FiscalPrinter
     {
       try
       {
-        this.logger.A(string.Format("AdjustTotal(" + j.ToString() + ", " + k.ToString() + ", " + l + ", " + m.ToString() + ", " + n.ToString() + ", " + (object) o + ", " + (object) p + ", " + q.ToString() + ")"), TerminalMode.Extended, "FT4000");
+        this.logger.Log(string.Format("AdjustTotal(" + j.ToString() + ", " + k.ToString() + ", " + l + ", " + m.ToString() + ", " + n.ToString() + ", " + (object) o + ", " + (object) p + ", " + q.ToString() + ")"), TerminalMode.Extended, "FT4000");
         // The throw is caught just below, so callers get -2 instead of an exception, unlike the
         // other operations that are not supported.
         throw new NotImplementedException();
       }
       catch (Exception ex)
       {
-        this.logger.A(string.Format("AdjustItem() Exception: {0} - {1} !", (object) ex.HResult.ToString(), (object) ex.Message), TerminalMode.Custom, "FT4000");
+        this.logger.Log(string.Format("AdjustItem() Exception: {0} - {1} !", (object) ex.HResult.ToString(), (object) ex.Message), TerminalMode.Custom, "FT4000");
         return -2;
       }
     }
@@ -323,7 +323,7 @@ namespace FiscalPrinter
       int num1 = this.Initialize(this.portNumber, this.portSpeed);
       if (num1 != 0)
         return num1;
-      this.logger.A("Vytváranie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "FT4000");
+      this.logger.Log("Vytváranie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "FT4000");
       int num2 = this.OpenPort();
       return num2 != 0 ? num2 : 0;
     }

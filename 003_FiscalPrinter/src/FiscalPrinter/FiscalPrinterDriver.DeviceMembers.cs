@@ -13,59 +13,59 @@ namespace FiscalPrinter {
             uid = string.Empty;
             extra = string.Empty;
             try {
-                logger.A("EndFiscalReceipt(" + (option ? "true" : "false") + ", \"" + uid + "\", \"" + extra + "\")", TerminalMode.Extended, AppName);
+                logger.Log("EndFiscalReceipt(" + (option ? "true" : "false") + ", \"" + uid + "\", \"" + extra + "\")", TerminalMode.Extended, AppName);
                 int result;
                 // Receipt types 1, 2, 4 and 5 are closed as sales and type 3 as an invoice. Any
                 // other type skips both and goes straight to reading the document info.
                 if (receiptType == 4 || receiptType == 5 || receiptType == 1 || receiptType == 2) {
-                    logger.A(string.Format("Start _FiskalPRO_SaleEnd().", new object[0]), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleEnd().", new object[0]), TerminalMode.Extended, AppName);
                     result = EndSale();
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A(string.Format("Error _FiskalPRO_SaleEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                         return result;
                     }
                 }
                 if (receiptType == 3) {
-                    logger.A(string.Format("Start _FiskalPRO_InvoiceEnd().", new object[0]), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_InvoiceEnd().", new object[0]), TerminalMode.Extended, AppName);
                     result = EndInvoice();
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A(string.Format("Error _FiskalPRO_InvoiceEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_InvoiceEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                         return result;
                     }
                 }
                 long receiptNumber;
-                logger.A(string.Format("Start _FiskalPRO_ReceiptInfo().", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_ReceiptInfo().", new object[0]), TerminalMode.Extended, AppName);
                 // This runs only after the sale or invoice has ended, so the OKP and UID it fills
                 // in belong to the receipt that was just closed.
                 result = this.GetDocumentInfo(out receiptNumber, out okp, out uid);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_ReceiptInfo(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_ReceiptInfo(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
-                logger.A(string.Format("_FiskalPRO_ReceiptInfo() pReceiptNo_eKasa: " + receiptNumber, new object[0]), TerminalMode.Extended, AppName);
-                logger.A(string.Format("_FiskalPRO_ReceiptInfo() pOKP_eKasa: \"" + okp + "\"", new object[0]), TerminalMode.Extended, AppName);
-                logger.A(string.Format("_FiskalPRO_ReceiptInfo() pUID_eKasa: \"" + uid + "\"", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("_FiskalPRO_ReceiptInfo() pReceiptNo_eKasa: " + receiptNumber, new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("_FiskalPRO_ReceiptInfo() pOKP_eKasa: \"" + okp + "\"", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("_FiskalPRO_ReceiptInfo() pUID_eKasa: \"" + uid + "\"", new object[0]), TerminalMode.Extended, AppName);
                 int state;
                 int subState;
-                logger.A(string.Format("Start _FiskalPRO_State().", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_State().", new object[0]), TerminalMode.Extended, AppName);
                 // The state is queried so that a device error after closing still reaches the
                 // caller. The state values themselves are not inspected here.
                 result = GetState(out state, out subState);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_State(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_State(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception EndFiscalReceipt(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception EndFiscalReceipt(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -74,52 +74,52 @@ namespace FiscalPrinter {
         /// </summary>
         public int EndNonFiscal(bool option) {
             try {
-                logger.A("EndNonFiscal(" + (option ? "true" : "false") + ")", TerminalMode.Extended, AppName);
-                logger.A(string.Format("Start _FiskalPRO_SaleEnd().", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log("EndNonFiscal(" + (option ? "true" : "false") + ")", TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_SaleEnd().", new object[0]), TerminalMode.Extended, AppName);
                 int result = EndSale();
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_SaleEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleEnd(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception EndNonFiscal(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception EndNonFiscal(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
         public int PrintDailyReport(string reportType) {
             try {
-                logger.A("EndOfDay(\"" + reportType + "\")", TerminalMode.Extended, AppName);
+                logger.Log("EndOfDay(\"" + reportType + "\")", TerminalMode.Extended, AppName);
                 // The report type must be exactly "Z" or "X", compared case-sensitively. Anything
                 // else returns -1 without contacting the device.
                 if (reportType == "Z") {
-                    logger.A(string.Format("Start _FiskalPRO_PrintReport('Z', 0)", new object[0]), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_PrintReport('Z', 0)", new object[0]), TerminalMode.Extended, AppName);
                     int result = this.PrintReport('Z', 0);
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A("Error _FiskalPRO_PrintReport('Z', 0): " + result + " - " + errorText + ".", TerminalMode.LegacyExtended, AppName);
+                        logger.Log("Error _FiskalPRO_PrintReport('Z', 0): " + result + " - " + errorText + ".", TerminalMode.LegacyExtended, AppName);
                         return result;
                     }
                 } else {
                     if (!(reportType == "X")) {
-                        logger.A("Error EndOfDay(): Incorrect input parameter (p_type) !", TerminalMode.LegacyExtended, AppName);
+                        logger.Log("Error EndOfDay(): Incorrect input parameter (p_type) !", TerminalMode.LegacyExtended, AppName);
                         return -1;
                     }
-                    logger.A(string.Format("Start _FiskalPRO_PrintReport('X', 0)", new object[0]), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_PrintReport('X', 0)", new object[0]), TerminalMode.Extended, AppName);
                     int result = this.PrintReport('X', 0);
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A("Error _FiskalPRO_PrintReport('X', 0): " + result + " - " + errorText + ".", TerminalMode.LegacyExtended, AppName);
+                        logger.Log("Error _FiskalPRO_PrintReport('X', 0): " + result + " - " + errorText + ".", TerminalMode.LegacyExtended, AppName);
                         return result;
                     }
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception EndOfDay(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception EndOfDay(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -133,8 +133,8 @@ namespace FiscalPrinter {
         public int GetDailyBalanceRequired(out bool closureDue) {
             closureDue = false;
             try {
-                logger.A("GetDailyBalanceRequired()", TerminalMode.Extended, AppName);
-                logger.A("Start _FiskalPRO_DeviceInfo()", TerminalMode.Extended, AppName);
+                logger.Log("GetDailyBalanceRequired()", TerminalMode.Extended, AppName);
+                logger.Log("Start _FiskalPRO_DeviceInfo()", TerminalMode.Extended, AppName);
                 DateTime deviceDate;
                 DateTime lastClosureDate;
                 bool closureRequired;
@@ -143,7 +143,7 @@ namespace FiscalPrinter {
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_DeviceInfo(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_DeviceInfo(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 if (!closureRequired) {
@@ -163,7 +163,7 @@ namespace FiscalPrinter {
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception GetDailyBalanceRequired(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception GetDailyBalanceRequired(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -175,7 +175,7 @@ namespace FiscalPrinter {
         public void ReadErrorText(int errorCode, out string description) {
             string text = string.Empty;
             description = string.Empty;
-            logger.A("GetFiscalPrinterError(" + errorCode.ToString() + ")", TerminalMode.Extended, AppName);
+            logger.Log("GetFiscalPrinterError(" + errorCode.ToString() + ")", TerminalMode.Extended, AppName);
             if (errorCode != 0) {
                 try {
                     switch (errorCode) {
@@ -285,9 +285,9 @@ namespace FiscalPrinter {
                             text = "Pre kód chyby '" + errorCode + "' nie je známy popis.";
                             break;
                     }
-                    logger.A("Error description: " + errorCode.ToString() + " - " + text, TerminalMode.Extended, AppName);
+                    logger.Log("Error description: " + errorCode.ToString() + " - " + text, TerminalMode.Extended, AppName);
                 } catch (Exception ex) {
-                    logger.A("Exception GetFiscalPrinterError(): " + ex.Message, TerminalMode.Custom, AppName);
+                    logger.Log("Exception GetFiscalPrinterError(): " + ex.Message, TerminalMode.Custom, AppName);
                 }
                 // This is assigned outside the try, so the caller still receives the text even if
                 // logging throws.
@@ -302,25 +302,25 @@ namespace FiscalPrinter {
         /// </summary>
         public int ReadStatus() {
             try {
-                logger.A(string.Format("Start _FiskalPRO_FiscalState()", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_FiscalState()", new object[0]), TerminalMode.Extended, AppName);
                 int result;
                 int fiscalStateValue;
                 result = GetFiscalState(out fiscalStateValue);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_FiscalState(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_FiscalState(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 fiscalState = fiscalStateValue;
-                logger.A(string.Format("Start _FiskalPRO_State()", new object[0]), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_State()", new object[0]), TerminalMode.Extended, AppName);
                 int state;
                 int subState;
                 result = GetState(out state, out subState);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_State(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_State(): " + result + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 // The states with warnings only (7 and 9) are logged at the Legacy level. The
@@ -329,55 +329,55 @@ namespace FiscalPrinter {
                 switch (state) {
                     case -1:
                         fiscalState = -1;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Nie je aktívny mód eKasy.", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Nie je aktívny mód eKasy.", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 0:
                         break;
                     case 2:
                         fiscalState = 7;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Certifikát nenájdený !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Certifikát nenájdený !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 3:
                         fiscalState = 6;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Identifikačné údaje nenájdené !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Identifikačné údaje nenájdené !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 4:
                         fiscalState = 6;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Chyba inicializáce (worm pamäť je odpojená) !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Chyba inicializáce (worm pamäť je odpojená) !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 5:
                         fiscalState = 7;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Neplatný certifikát !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Neplatný certifikát !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 6:
                         fiscalState = 9;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Zablokované z dôvodu chybného dokladu !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Zablokované z dôvodu chybného dokladu !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 7:
                         fiscalState = 11;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): OK, ale certifikátu bude končit platnosť.", state), TerminalMode.Legacy, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): OK, ale certifikátu bude končit platnosť.", state), TerminalMode.Legacy, AppName);
                         break;
                     case 8:
                         fiscalState = 7;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): Certifikátu vypršala platnosť !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): Certifikátu vypršala platnosť !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     case 9:
                         fiscalState = 12;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): OK, ale na CHDÚ dochádza miesto.", state), TerminalMode.Legacy, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): OK, ale na CHDÚ dochádza miesto.", state), TerminalMode.Legacy, AppName);
                         break;
                     case 10:
                         fiscalState = 8;
-                        logger.A(string.Format("_FiskalPRO_State() state({0}): CHDÚ je plné !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("_FiskalPRO_State() state({0}): CHDÚ je plné !", state), TerminalMode.LegacyExtended, AppName);
                         break;
                     // An unknown state returns -1 and leaves fiscalState at the raw value stored
                     // above.
                     default:
-                        logger.A(string.Format("Error _FiskalPRO_State(): Neznámy stav '{0}' !", state), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_State(): Neznámy stav '{0}' !", state), TerminalMode.LegacyExtended, AppName);
                         return -1;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception GetFiscalPrinterState(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception GetFiscalPrinterState(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -391,19 +391,19 @@ namespace FiscalPrinter {
         /// </summary>
         public int MapPaymentType(string paymentName) {
             try {
-                logger.A("GetPaymentNum(\"" + paymentName + "\")", TerminalMode.Extended, AppName);
+                logger.Log("GetPaymentNum(\"" + paymentName + "\")", TerminalMode.Extended, AppName);
                 int num = 1;
                 while (num <= paymentTypeCount) {
                     if (string.Compare(paymentNames[num], paymentName) == 0) {
-                        logger.A("Return GetPaymentNum(\"" + paymentName + "\"): " + num.ToString(), TerminalMode.Extended, AppName);
+                        logger.Log("Return GetPaymentNum(\"" + paymentName + "\"): " + num.ToString(), TerminalMode.Extended, AppName);
                         return num;
                     }
                     num++;
                 }
-                logger.A("Error GetPaymentNum(\"" + paymentName + "\"): Číslo typu platby podľa názvu typu platby nenájdené.", TerminalMode.Extended, AppName);
+                logger.Log("Error GetPaymentNum(\"" + paymentName + "\"): Číslo typu platby podľa názvu typu platby nenájdené.", TerminalMode.Extended, AppName);
                 return 10;
             } catch (Exception ex) {
-                logger.A("Exception GetPaymentNum(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception GetPaymentNum(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -414,9 +414,9 @@ namespace FiscalPrinter {
         public int PrintDateRangeReport(DateTime dateFrom, DateTime dateTo, string reportType) {
 
             try {
-                logger.A("IntervalReport(" + dateFrom.ToString() + ", " + dateTo.ToString() + ", \"" + reportType + "\")", TerminalMode.Extended, AppName);
+                logger.Log("IntervalReport(" + dateFrom.ToString() + ", " + dateTo.ToString() + ", \"" + reportType + "\")", TerminalMode.Extended, AppName);
                 if (!(reportType == "S") && !(reportType == "P")) {
-                    logger.A("Error IntervalReport(): Incorrect input parameter !", TerminalMode.Extended, AppName);
+                    logger.Log("Error IntervalReport(): Incorrect input parameter !", TerminalMode.Extended, AppName);
                     return -1;
                 }
                 int result;
@@ -425,17 +425,17 @@ namespace FiscalPrinter {
                 // is dropped, so the range covers whole days.
                 string fromText = dateFrom.ToString("yyyyMMdd");
                 string toText = dateTo.ToString("yyyyMMdd");
-                logger.A(string.Format("Start _FiskalPRO_PrintIntervalDate({0}, {1}).", fromText, toText), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_PrintIntervalDate({0}, {1}).", fromText, toText), TerminalMode.Extended, AppName);
                 result = PrintIntervalReport(fromText, toText);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_PrintIntervalDate({0}, {1}): " + result + " - " + errorText + ".", fromText, toText), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_PrintIntervalDate({0}, {1}): " + result + " - " + errorText + ".", fromText, toText), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception IntervalReport(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception IntervalReport(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -446,7 +446,7 @@ namespace FiscalPrinter {
         /// </summary>
         public int AdjustItem(int adjustmentType, string text, int amount, int vatIndex, string note, string reference) {
             try {
-                logger.A("AdjustItem(" + adjustmentType.ToString() + ", \"" + text + "\", " + amount.ToString() + ", " + vatIndex.ToString() + ", \"" + note + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
+                logger.Log("AdjustItem(" + adjustmentType.ToString() + ", \"" + text + "\", " + amount.ToString() + ", " + vatIndex.ToString() + ", \"" + note + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
 
                 int result;
 
@@ -456,33 +456,33 @@ namespace FiscalPrinter {
                 char vatLetter = this.GetVatLetter(vatIndex);
                 switch (adjustmentType) {
                     case 1:
-                        logger.A(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
                         result = this.AdjustItem2(value, text, vatLetter);
                         if (result != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(result, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_AdjustItem({0}, {1}, {2}): " + result + " - " + errorText + ".", value, text, vatLetter), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_AdjustItem({0}, {1}, {2}): " + result + " - " + errorText + ".", value, text, vatLetter), TerminalMode.LegacyExtended, AppName);
                             return result;
                         }
                         break;
                     case 2:
                         value = -1.0 * value;
-                        logger.A(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
                         result = this.AdjustItem2(value, text, vatLetter);
                         if (result != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(result, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_AdjustItem({0}, {1}, {2}): " + result + " - " + errorText + ".", value, text, vatLetter), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_AdjustItem({0}, {1}, {2}): " + result + " - " + errorText + ".", value, text, vatLetter), TerminalMode.LegacyExtended, AppName);
                             return result;
                         }
                         break;
                     default:
-                        logger.A("Error AdjustItem(): Incorrect input parameter (p_adjustmentType) !", TerminalMode.LegacyExtended, AppName);
+                        logger.Log("Error AdjustItem(): Incorrect input parameter (p_adjustmentType) !", TerminalMode.LegacyExtended, AppName);
                         return -1;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception AdjustItem(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception AdjustItem(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -493,44 +493,44 @@ namespace FiscalPrinter {
         /// </summary>
         public int Open(List<string> parameters) {
             try {
-                logger.A("Open()", TerminalMode.Extended, AppName);
+                logger.Log("Open()", TerminalMode.Extended, AppName);
 
                 // A configuration read failure is only logged. The connection still goes ahead
                 // with whatever values the fields already hold.
                 if (!this.ReadConfiguration(parameters)) {
-                    logger.A(string.Format("Error ConfigurationRead() !", new object[0]), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error ConfigurationRead() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                 }
                 // isBusy selects the LAN host. isReady selects the serial COM port. Otherwise the
                 // COM port number is passed for a USB connection. The serial and USB branches make
                 // the same call and differ only in the log text.
                 if (isBusy) {
-                    logger.A(string.Format("Start _FiskalPRO_Open({0}).", host), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_Open({0}).", host), TerminalMode.Extended, AppName);
                     int openResult;
 
                     openResult = InitSession(host);
                     if (openResult != 0) {
-                        logger.A(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                         return openResult;
                     }
-                    logger.A("Komunikácia s fiškálnou tlačiarňou cez LAN otvorená na adrese a porte '" + host + ":" + lanPort + "'.", TerminalMode.Extended, AppName);
+                    logger.Log("Komunikácia s fiškálnou tlačiarňou cez LAN otvorená na adrese a porte '" + host + ":" + lanPort + "'.", TerminalMode.Extended, AppName);
                 } else if (isReady) {
-                    logger.A(string.Format("Start _FiskalPRO_Open({0}).", comPort), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_Open({0}).", comPort), TerminalMode.Extended, AppName);
                     int openResult;
                     openResult = InitSession(comPort.ToString());
                     if (openResult != 0) {
-                        logger.A(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                         return openResult;
                     }
-                    logger.A(string.Concat("Komunikácia s fiškálnou tlačiarňou cez RS232 otvorená na porte 'COM", comPort, ":", baudRate, "'."), TerminalMode.Extended, AppName);
+                    logger.Log(string.Concat("Komunikácia s fiškálnou tlačiarňou cez RS232 otvorená na porte 'COM", comPort, ":", baudRate, "'."), TerminalMode.Extended, AppName);
                 } else {
-                    logger.A(string.Format("Start _FiskalPRO_Open({0}).", comPort), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_Open({0}).", comPort), TerminalMode.Extended, AppName);
                     int openResult;
                     openResult = InitSession(comPort.ToString());
                     if (openResult != 0) {
-                        logger.A(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_Open() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                         return openResult;
                     }
-                    logger.A(string.Concat(new object[] { "Komunikácia s fiškálnou tlačiarňou cez USB otvorená na porte 'COM", comPort, "'." }), TerminalMode.Extended, AppName);
+                    logger.Log(string.Concat(new object[] { "Komunikácia s fiškálnou tlačiarňou cez USB otvorená na porte 'COM", comPort, "'." }), TerminalMode.Extended, AppName);
                 }
                 string modeText = string.Empty;
                 int result;
@@ -553,48 +553,48 @@ namespace FiscalPrinter {
                         modeText += " - neznámy mód terminálu !";
                         break;
                 }
-                logger.A("Mód terminálu : " + modeText, TerminalMode.Extended, AppName);
+                logger.Log("Mód terminálu : " + modeText, TerminalMode.Extended, AppName);
 
                 // This refreshes fiscalState. A non-zero result, including -1 for an unknown
                 // device state, aborts the connection.
                 result = this.ReadStatus();
                 if (result != 0) {
-                    logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
+                    logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return result;
                 }
-                logger.A("Mód terminálu : " + (isFiscalized ? "" : "nie ") + "je v tréningovom móde.", TerminalMode.Extended, AppName);
+                logger.Log("Mód terminálu : " + (isFiscalized ? "" : "nie ") + "je v tréningovom móde.", TerminalMode.Extended, AppName);
                 int closureCount;
 
                 result = this.GetClosureCount(out closureCount);
                 if (result != 0) {
-                    logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
+                    logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return result;
                 }
                 if (closureCount < 0) {
-                    logger.A("Error: Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !", TerminalMode.LegacyExtended, AppName);
-                    logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
+                    logger.Log("Error: Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !", TerminalMode.LegacyExtended, AppName);
+                    logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return -1;
                 }
-                logger.A(string.Concat(new object[] { "Počet denných uzávierok vo fiškálnej tlačiarni je : ", closureCount, "." }), TerminalMode.Extended, AppName);
+                logger.Log(string.Concat(new object[] { "Počet denných uzávierok vo fiškálnej tlačiarni je : ", closureCount, "." }), TerminalMode.Extended, AppName);
                 bool closureDue;
 
                 result = this.GetDailyBalanceRequired(out closureDue);
                 if (result != 0) {
-                    logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
+                    logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return result;
                 }
                 // A due closing only produces a warning. The connection still succeeds, so callers
                 // that must block sales have to check GetDailyBalanceRequired or dailyBalanceRequired.
                 if (closureDue) {
-                    logger.A("Upozornenie: Je potrebné vykonať dennú fiškálnu uzávierku.", TerminalMode.Legacy, AppName);
+                    logger.Log("Upozornenie: Je potrebné vykonať dennú fiškálnu uzávierku.", TerminalMode.Legacy, AppName);
                 }
                 result = this.ReadSettings();
                 if (result != 0) {
-                    logger.A("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
+                    logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                     EndSession();
                     return result;
                 }
@@ -603,7 +603,7 @@ namespace FiscalPrinter {
                 receiptType = 0;
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception Open(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception Open(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -613,20 +613,20 @@ namespace FiscalPrinter {
         /// </summary>
         public int OpenDrawer(int drawerNumber) {
             try {
-                logger.A("OpenDrawer(" + drawerNumber.ToString() + ")", TerminalMode.Extended, AppName);
-                logger.A(string.Format("Start _FiskalPRO_OpenDrawer({0}).", drawerNumber), TerminalMode.Extended, AppName);
+                logger.Log("OpenDrawer(" + drawerNumber.ToString() + ")", TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_OpenDrawer({0}).", drawerNumber), TerminalMode.Extended, AppName);
                 int result;
 
                 result = this.OpenDrawer2(drawerNumber);
                 if (result != 0) {
                     string errorText = string.Empty;
                     this.ReadErrorText(result, out errorText);
-                    logger.A(string.Format("Error _FiskalPRO_OpenDrawer({0}): " + result + " - " + errorText + ".", drawerNumber), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_OpenDrawer({0}): " + result + " - " + errorText + ".", drawerNumber), TerminalMode.LegacyExtended, AppName);
                     return result;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception OpenDrawer(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception OpenDrawer(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -638,28 +638,28 @@ namespace FiscalPrinter {
         public int Payment(int totalAmount, int paymentAmount, int paymentNumber, string paymentName, string extra1, string extra2) {
             double rate = 1.0;
             try {
-                logger.A("PaymentNum(" + totalAmount.ToString() + ", " + paymentAmount.ToString() + ", " + paymentNumber.ToString() + ", \"" + paymentName + "\", \"" + extra1 + "\", \"" + extra2 + "\")", TerminalMode.Extended, AppName);
+                logger.Log("PaymentNum(" + totalAmount.ToString() + ", " + paymentAmount.ToString() + ", " + paymentNumber.ToString() + ", \"" + paymentName + "\", \"" + extra1 + "\", \"" + extra2 + "\")", TerminalMode.Extended, AppName);
                 if (receiptType == 1 || receiptType == 2) {
                     // The total is sent only before the first payment of a document. isWaiting
                     // then stays true, so a split payment sends the total once and each part as a
                     // separate payment. isWaiting is not cleared in this method, so the next
                     // document depends on it being reset elsewhere.
                     if (!isWaiting) {
-                        logger.A(string.Format("Start _FiskalPRO_SaleTotal({0}).", totalAmount / 1000.0), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_SaleTotal({0}).", totalAmount / 1000.0), TerminalMode.Extended, AppName);
                         int totalResult;
 
                         totalResult = this.SaleTotal(totalAmount / 1000.0);
                         if (totalResult != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(totalResult, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_SaleTotal({0}): " + totalResult + " - " + errorText + ".", totalAmount / 1000.0), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_SaleTotal({0}): " + totalResult + " - " + errorText + ".", totalAmount / 1000.0), TerminalMode.LegacyExtended, AppName);
                             return totalResult;
                         }
                     }
                     // This is set only after the total has succeeded. A failed total leaves it
                     // false, so a retry sends the total again.
                     isWaiting = true;
-                    logger.A(string.Format("Start _FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}).", new object[]
+                    logger.Log(string.Format("Start _FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}).", new object[]
                     {
                         paymentNumber,
                         totalAmount / 1000.0,
@@ -673,7 +673,7 @@ namespace FiscalPrinter {
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A(string.Format("Error _FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}): " + result + " - " + errorText + ".", new object[]
+                        logger.Log(string.Format("Error _FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}): " + result + " - " + errorText + ".", new object[]
                         {
                             paymentNumber,
                             totalAmount / 1000.0,
@@ -686,19 +686,19 @@ namespace FiscalPrinter {
                 }
                 if (receiptType == 3) {
                     if (!isWaiting) {
-                        logger.A(string.Format("Start _FiskalPRO_InvoiceTotal({0}).", totalAmount / 1000.0), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_InvoiceTotal({0}).", totalAmount / 1000.0), TerminalMode.Extended, AppName);
                         int totalResult;
 
                         totalResult = InvoiceTotal(totalAmount / 1000.0);
                         if (totalResult != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(totalResult, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_InvoiceTotal({0}): " + totalResult + " - " + errorText + ".", totalAmount / 1000.0), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_InvoiceTotal({0}): " + totalResult + " - " + errorText + ".", totalAmount / 1000.0), TerminalMode.LegacyExtended, AppName);
                             return totalResult;
                         }
                     }
                     isWaiting = true;
-                    logger.A(string.Format("Start _FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}).", new object[]
+                    logger.Log(string.Format("Start _FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}).", new object[]
                     {
                         paymentName,
                         (double)paymentAmount / 1000.0,
@@ -713,7 +713,7 @@ namespace FiscalPrinter {
                     if (result != 0) {
                         string errorText = string.Empty;
                         this.ReadErrorText(result, out errorText);
-                        logger.A(string.Format("Error _FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}): " + result + " - " + errorText + ".", new object[]
+                        logger.Log(string.Format("Error _FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}): " + result + " - " + errorText + ".", new object[]
                         {
                             paymentName,
                             (double)paymentAmount / 1000.0,
@@ -725,7 +725,7 @@ namespace FiscalPrinter {
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception PaymentNum(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception PaymentNum(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -736,38 +736,38 @@ namespace FiscalPrinter {
         /// </summary>
         public int PrintCopy(string copyType, int documentNumber, int documentKind) {
             try {
-                logger.A("PrintCopyFiscalReceipt(\"" + copyType + "\", " + documentNumber.ToString() + ", " + documentKind.ToString() + ")", TerminalMode.Extended, AppName);
+                logger.Log("PrintCopyFiscalReceipt(\"" + copyType + "\", " + documentNumber.ToString() + ", " + documentKind.ToString() + ")", TerminalMode.Extended, AppName);
                 switch (copyType) {
                     case "LAST":
-                        logger.A(string.Format("Start _FiskalPRO_PrintCopy().", new object[0]), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_PrintCopy().", new object[0]), TerminalMode.Extended, AppName);
                         int copyResult;
 
                         copyResult = PrintCopy();
                         if (copyResult != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(copyResult, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_PrintCopy(): " + copyResult + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_PrintCopy(): " + copyResult + " - " + errorText + ".", new object[0]), TerminalMode.LegacyExtended, AppName);
                             return copyResult;
                         }
                         break;
                     case "OTHER":
-                        logger.A(string.Format("Start _FiskalPRO_PrintDocumentCopy({0}, {1}).", documentNumber.ToString(), documentKind.ToString()), TerminalMode.Extended, AppName);
+                        logger.Log(string.Format("Start _FiskalPRO_PrintDocumentCopy({0}, {1}).", documentNumber.ToString(), documentKind.ToString()), TerminalMode.Extended, AppName);
                         int documentResult;
                         documentResult = this.PrintDocumentCopy(documentNumber.ToString(), documentKind);
                         if (documentResult != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(documentResult, out errorText);
-                            logger.A(string.Format("Error _FiskalPRO_PrintDocumentCopy({0}, {1}): " + documentResult + " - " + errorText + ".", documentNumber.ToString(), documentKind.ToString()), TerminalMode.LegacyExtended, AppName);
+                            logger.Log(string.Format("Error _FiskalPRO_PrintDocumentCopy({0}, {1}): " + documentResult + " - " + errorText + ".", documentNumber.ToString(), documentKind.ToString()), TerminalMode.LegacyExtended, AppName);
                             return documentResult;
                         }
                         break;
                     default:
-                        logger.A("Error PrintCopyFiscalReceipt(): Incorrect input parameter (p_typeCopy) !", TerminalMode.LegacyExtended, AppName);
+                        logger.Log("Error PrintCopyFiscalReceipt(): Incorrect input parameter (p_typeCopy) !", TerminalMode.LegacyExtended, AppName);
                         return -1;
                 }
                 return 0;
             } catch (Exception ex) {
-                logger.A("Exception PrintCopyFiscalReceipt(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception PrintCopyFiscalReceipt(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -786,44 +786,44 @@ namespace FiscalPrinter {
             return dateTime;
         }
         public int ReadDateTime(byte dateType, out DateTime dateTime) {
-            logger.A("GetDateTime(" + dateType.ToString() + ")", TerminalMode.Extended, AppName);
+            logger.Log("GetDateTime(" + dateType.ToString() + ")", TerminalMode.Extended, AppName);
             return GetDateTime2(out dateTime);
         }
         public int ResetDevice() {
-            logger.A("ResetPrinter()", TerminalMode.Extended, AppName);
+            logger.Log("ResetPrinter()", TerminalMode.Extended, AppName);
             return ResetPrinter();
         }
         /// <summary>
         /// The device prints its own header and footer lines.
         /// </summary>
         public int PrintHeaderLines() {
-            logger.A("PrintHeader()", TerminalMode.Extended, AppName);
+            logger.Log("PrintHeader()", TerminalMode.Extended, AppName);
             return 0;
         }
         public int PrintFooterLines() {
-            logger.A("PrintFooter()", TerminalMode.Extended, AppName);
+            logger.Log("PrintFooter()", TerminalMode.Extended, AppName);
             return 0;
         }
         /// <summary>
         /// The message type is not sent; every message is one text line.
         /// </summary>
         public int PrintRecMessage(int messageType, string message) {
-            logger.A("PrintRecMessage(" + messageType.ToString() + ", \"" + message + "\")", TerminalMode.Extended, AppName);
+            logger.Log("PrintRecMessage(" + messageType.ToString() + ", \"" + message + "\")", TerminalMode.Extended, AppName);
             return PrintText(message);
         }
         public int PrintNormal(string text) {
-            logger.A("PrintNormal(\"" + text + "\")", TerminalMode.Extended, AppName);
+            logger.Log("PrintNormal(\"" + text + "\")", TerminalMode.Extended, AppName);
             return PrintText(text);
         }
         /// <summary>
         /// The amount of a cash-in or cash-out, in currency units, is the document's total.
         /// </summary>
         public int PrintRecCash(decimal amount, int paymentType, string text) {
-            logger.A("PrintRecCash(" + amount.ToString() + ", " + paymentType.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
+            logger.Log("PrintRecCash(" + amount.ToString() + ", " + paymentType.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
             return SaleTotal((double)amount);
         }
         public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType adjustmentType, decimal amount, string text, decimal? value1 = null, decimal? value2 = null, decimal? value3 = null, decimal? value4 = null, decimal? value5 = null) {
-            logger.A("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + text + ")", TerminalMode.Extended, AppName);
+            logger.Log("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + text + ")", TerminalMode.Extended, AppName);
             return AdjustDocument((double)amount, text);
         }
         /// <summary>
@@ -831,10 +831,10 @@ namespace FiscalPrinter {
         /// </summary>
         public int SaleItem(int type, string itemName, int priceValue, int quantityValue, int vatIndex, int unitPriceValue, string unitName, string text1, string text2, string itemType = "", string reference = "") {
             try {
-                logger.A("SaleItem(" + type.ToString() + ", \"" + itemName + "\", " + priceValue.ToString() + ", " + quantityValue.ToString() + ", " + vatIndex.ToString() + ", " + unitPriceValue.ToString() + ", \"" + unitName + "\", \"" + itemType + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
+                logger.Log("SaleItem(" + type.ToString() + ", \"" + itemName + "\", " + priceValue.ToString() + ", " + quantityValue.ToString() + ", " + vatIndex.ToString() + ", " + unitPriceValue.ToString() + ", \"" + unitName + "\", \"" + itemType + "\", \"" + reference + "\")", TerminalMode.Extended, AppName);
                 return AddSaleItem(itemName, priceValue / 1000.0, GetVatLetter(vatIndex), quantityValue / 1000.0, unitPriceValue / 1000.0, unitName, itemType, reference);
             } catch (Exception ex) {
-                logger.A("Exception SaleItem(): " + ex.Message, TerminalMode.Custom, AppName);
+                logger.Log("Exception SaleItem(): " + ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -844,7 +844,7 @@ namespace FiscalPrinter {
         /// </summary>
         public int RunSpecialFeature(FiscalBatchProcessing.enmSpecialFeature feature, string parameter, out string result) {
             result = string.Empty;
-            logger.A("SpecialFeature(" + feature.ToString() + ", \"" + parameter + "\")", TerminalMode.Extended, AppName);
+            logger.Log("SpecialFeature(" + feature.ToString() + ", \"" + parameter + "\")", TerminalMode.Extended, AppName);
             int count = 0, state, ret;
             long number;
             string id, time;

@@ -370,11 +370,11 @@ namespace FiscalPrinter
 
         public int GetVersion2()
         {
-            logger.A("--> Odoslaný príkaz do zariadenia [Get_Version()].", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [Get_Version()].", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 string text = printer.CEFGetVersion();
-                logger.A("<-- Návratová hodnota po odoslaní príkazu. (" + text.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota po odoslaní príkazu. (" + text.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
             }
             catch
             {
@@ -389,13 +389,13 @@ namespace FiscalPrinter
         /// </summary>
         public int OpenCommunication()
         {
-            logger.A("--> Odoslaný príkaz do zariadenia [Communication_Open()].", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [Communication_Open()].", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 if (settings.Enabled)
                 {
                     int result = printer.CEFOpen((int)settings.BaudRate, (int)settings.DataBits, settings.StopBits, settings.Parity, settings.PortName, settings.Handshake, settings.DtrEnabled, settings.RtsEnabled);
-                    logger.A("<-- Návratová hodnota po odoslaní príkazu. (" + result.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                    logger.Log("<-- Návratová hodnota po odoslaní príkazu. (" + result.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                     if (result != 0)
                     {
                         return -1;
@@ -404,7 +404,7 @@ namespace FiscalPrinter
                 if (settings.IsEthernet)
                 {
                     int result2 = printer.CEFOpenEth(settings.IpAddress, settings.TcpPort);
-                    logger.A("<-- Návratová hodnota po odoslaní príkazu. (" + result2.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                    logger.Log("<-- Návratová hodnota po odoslaní príkazu. (" + result2.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                     if (result2 != 0)
                     {
                         return -1;
@@ -420,11 +420,11 @@ namespace FiscalPrinter
 
         internal int CloseCommunication()
         {
-            logger.A("--> Odoslaný príkaz do zariadenia [Communication_Close()].", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [Communication_Close()].", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int result = printer.CEFClose();
-                logger.A("<-- Návratová hodnota po odoslaní príkazu. (" + result.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota po odoslaní príkazu. (" + result.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (result != 0)
                 {
                     return -1;
@@ -446,19 +446,19 @@ namespace FiscalPrinter
             dateTime = DateTime.Now;
             string command = CmdDateTime.ToString();
             string responseCode = CmdDateTime.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1001: Date/timer]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1001: Date/timer]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -485,19 +485,19 @@ namespace FiscalPrinter
             total = 0;
             string command = CmdDailyTotal.ToString();
             string responseCode = CmdDailyTotal.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1004: Daily total]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1004: Daily total]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -523,19 +523,19 @@ namespace FiscalPrinter
             registerNumber = "";
             string command = CmdFiscalRegisterNumber.ToString();
             string responseCode = CmdFiscalRegisterNumber.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1008: Fiscal register number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1008: Fiscal register number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -559,19 +559,19 @@ namespace FiscalPrinter
             stepName = string.Empty;
             string command = CmdFiscalReceiptStep.ToString();
             string responseCode = CmdFiscalReceiptStep.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1012: Fiscal receipt step]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1012: Fiscal receipt step]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -626,19 +626,19 @@ namespace FiscalPrinter
             model = "";
             string command = CmdPrinterModel.ToString();
             string responseCode = CmdPrinterModel.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1013: Printer model and release]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1013: Printer model and release]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -663,19 +663,19 @@ namespace FiscalPrinter
             third = false;
             string command = CmdReceiptStatus.ToString();
             string responseCode = CmdReceiptStatus.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1016: Receipts and invoice status]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1016: Receipts and invoice status]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -711,19 +711,19 @@ namespace FiscalPrinter
             isFiscal = false;
             string command = CmdFirmwareType.ToString();
             string responseCode = CmdFirmwareType.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1020: Detect if 'fiscal' or 'no fiscal' firmware is running]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1020: Detect if 'fiscal' or 'no fiscal' firmware is running]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -752,19 +752,19 @@ namespace FiscalPrinter
             second = false;
             string command = CmdFiscalClosureType.ToString();
             string responseCode = CmdFiscalClosureType.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1022: Fiscal Closure Type]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1022: Fiscal Closure Type]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -795,19 +795,19 @@ namespace FiscalPrinter
             journalNumber = 0;
             string command = CmdLastClosingData.ToString();
             string responseCode = CmdLastClosingData.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1104: Last fiscal closing data and number of electronic journal]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1104: Last fiscal closing data and number of electronic journal]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -839,19 +839,19 @@ namespace FiscalPrinter
             flag6 = false;
             string command = CmdPrinterStatus.ToString();
             string responseCode = CmdPrinterStatus.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [1209: Printer status]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [1209: Printer status]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -892,19 +892,19 @@ namespace FiscalPrinter
             // off.
             command += value.ToString("0");
             string responseCode = CmdBufferedPrint.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3016: Buffered print out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3016: Buffered print out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -925,19 +925,19 @@ namespace FiscalPrinter
         {
             string command = CmdForceBufferedPrint.ToString();
             string responseCode = CmdForceBufferedPrint.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3020: Force buffered print out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3020: Force buffered print out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1011,19 +1011,19 @@ namespace FiscalPrinter
             // The cast truncates toward zero: 12.345 becomes 1234 cents, not 1235.
             command += ((int)(amount * 100m)).ToString("000000000");
             string responseCode = CmdFiscalOperation.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3001: Fiscal operation]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3001: Fiscal operation]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1065,19 +1065,19 @@ namespace FiscalPrinter
             command += description;
             command += ((int)(amount * 100m)).ToString("000000000");
             string responseCode = CmdFiscalOperationWithDepartment.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3101: Fiscal operation with selected department]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3101: Fiscal operation with selected department]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1108,19 +1108,19 @@ namespace FiscalPrinter
             command += Convert.ToUInt16(text.Length).ToString("00");
             command += text;
             string responseCode = CmdAdditionalLine.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3002: Additional line]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3002: Additional line]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1200,19 +1200,19 @@ namespace FiscalPrinter
             command += description;
             command += ((int)(amount * 100m)).ToString("000000000");
             string responseCode = CmdPaymentWithPaid.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3004: Payment with corresponding paid]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3004: Payment with corresponding paid]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1253,19 +1253,19 @@ namespace FiscalPrinter
             command += description;
             command += ((int)(amount * 100m)).ToString("000000000");
             string responseCode = CmdPrefixedPayment.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3007: Prefixed payment]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3007: Prefixed payment]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1294,19 +1294,19 @@ namespace FiscalPrinter
             command += Convert.ToUInt16(text.Length).ToString("00");
             command += text;
             string responseCode = CmdPaymentAdditionalLine.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3008: Additional line for payments]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3008: Additional line for payments]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1327,19 +1327,19 @@ namespace FiscalPrinter
         {
             string command = CmdReceiptClosing.ToString();
             string responseCode = CmdReceiptClosing.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3011: Receipt closing]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3011: Receipt closing]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1369,19 +1369,19 @@ namespace FiscalPrinter
             command += Convert.ToUInt16(text.Length).ToString("00");
             command += text;
             string responseCode = CmdCourtesyLines.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3012: Courtesy lines]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3012: Courtesy lines]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1409,19 +1409,19 @@ namespace FiscalPrinter
             string command = CmdReceiptEjection.ToString();
             command += feedLines.ToString("0");
             string responseCode = CmdReceiptEjection.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [3014: Receipt ejection with partial cut and feed]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [3014: Receipt ejection with partial cut and feed]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1444,19 +1444,19 @@ namespace FiscalPrinter
             command += "3";
             command += "000000000000";
             string responseCode = CmdInvoiceOpening.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7102: Invoice document opening]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7102: Invoice document opening]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1477,19 +1477,19 @@ namespace FiscalPrinter
         {
             string command = CmdLastInvoiceCopy.ToString();
             string responseCode = CmdLastInvoiceCopy.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7105: Print a copy of the last invoice]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7105: Print a copy of the last invoice]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1534,19 +1534,19 @@ namespace FiscalPrinter
                 command += position.ToString();
                 command += tones.Substring(position, 1);
                 string responseCode = CmdBuzzer.ToString();
-                logger.A("--> Odoslaný príkaz do zariadenia [3116: Buzzer activation]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("--> Odoslaný príkaz do zariadenia [3116: Buzzer activation]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
                 try
                 {
                     int writeResult = printer.CEFWrite(PrepareCommand(command));
-                    logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                    logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                     if (writeResult != 0)
                     {
                         return -1;
                     }
                     string response = string.Empty;
                     int readResult = printer.CEFRead(responseCode, out response);
-                    logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                    logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                    logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                    logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                     if (readResult != 0)
                     {
                         return -1;
@@ -1574,19 +1574,19 @@ namespace FiscalPrinter
             string command = CmdOtherDocumentsOpening.ToString();
             command += documentType.ToString();
             string responseCode = CmdOtherDocumentsOpening.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [4001: Other documents opening]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [4001: Other documents opening]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1622,19 +1622,19 @@ namespace FiscalPrinter
             command += text;
             command += ((int)(u_IMP * 100m)).ToString("000000000");
             string responseCode = CmdDescriptionLine.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [4003: Print out description line (not fiscal line or line of the invoice main part)]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [4003: Print out description line (not fiscal line or line of the invoice main part)]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1655,19 +1655,19 @@ namespace FiscalPrinter
         {
             string command = CmdNotFiscalDocumentClosure.ToString();
             string responseCode = CmdNotFiscalDocumentClosure.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [4004: Not fiscal document closure]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [4004: Not fiscal document closure]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1707,19 +1707,19 @@ namespace FiscalPrinter
             command += price.ToString("00000");
             command += taxIndex.ToString("00");
             string responseCode = CmdDepartmentsConfiguration.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7009: Departments configuration]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7009: Departments configuration]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1740,19 +1740,19 @@ namespace FiscalPrinter
         {
             string command = CmdDepartmentsReadOut.ToString();
             string responseCode = CmdDepartmentsReadOut.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [2103: Departments read out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [2103: Departments read out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1776,19 +1776,19 @@ namespace FiscalPrinter
             string command = CmdDisplay.ToString();
             command += text.ToString();
             string responseCode = CmdDisplay.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7007: Visualization on display]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7007: Visualization on display]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1815,19 +1815,19 @@ namespace FiscalPrinter
             string command = CmdOpenDrawer.ToString();
             command += drawer.ToString();
             string responseCode = CmdOpenDrawer.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7008: Open drawer]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7008: Open drawer]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1858,19 +1858,19 @@ namespace FiscalPrinter
             command += operationType.ToString();
             command += ((int)(amount * 100m)).ToString("000000000");
             string responseCode = CmdReceiveInAccount.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [7106: Receive in account / Paid out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [7106: Receive in account / Paid out]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1891,19 +1891,19 @@ namespace FiscalPrinter
         {
             string command = CmdDailyXClosing.ToString();
             string responseCode = CmdDailyXClosing.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [2003: Daily (X) closing execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [2003: Daily (X) closing execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1924,19 +1924,19 @@ namespace FiscalPrinter
         {
             string command = CmdDailyZClosing.ToString();
             string responseCode = CmdDailyZClosing.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [2002: Daily (Z) closing execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [2002: Daily (Z) closing execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1958,19 +1958,19 @@ namespace FiscalPrinter
             string command = CmdReportWithZeroSetting.ToString();
             command += "02";
             string responseCode = CmdReportWithZeroSetting.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [2202: Report execution with zero setting]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [2202: Report execution with zero setting]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -1992,19 +1992,19 @@ namespace FiscalPrinter
             string command = CmdReportExecution.ToString();
             command += "02";
             string responseCode = CmdReportExecution.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [2203: Report execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [2203: Report execution]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2039,19 +2039,19 @@ namespace FiscalPrinter
             command += fromNumber.ToString("0000");
             command += toNumber.ToString("0000");
             string responseCode = CmdClosingByOrderNumber.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [5001: Daily closing print out by order number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [5001: Daily closing print out by order number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2082,19 +2082,19 @@ namespace FiscalPrinter
             command += toDate.ToString("MM");
             command += toDate.ToString("yy");
             string responseCode = CmdClosingByDate.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [5002: Daily closing print out by date]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [5002: Daily closing print out by date]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2121,19 +2121,19 @@ namespace FiscalPrinter
             command += toDate.ToString("MM");
             command += toDate.ToString("yy");
             string responseCode = CmdClosingByDateRange.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [5002: Daily closing print out by date]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [5002: Daily closing print out by date]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2164,19 +2164,19 @@ namespace FiscalPrinter
             command += fromNumber.ToString("0000");
             command += toNumber.ToString("0000");
             string responseCode = CmdClosingByOrderNumber.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [5001: Daily closing print out by order number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [5001: Daily closing print out by order number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2212,19 +2212,19 @@ namespace FiscalPrinter
             command += receiptNumber.ToString("0000");
             command += "0";
             string responseCode = CmdJournalByDateAndReceipt.ToString();
-            logger.A("--> Odoslaný príkaz do zariadenia [8002: Electronic journal print out by date and receipt number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("--> Odoslaný príkaz do zariadenia [8002: Electronic journal print out by date and receipt number]. (" + command + ")", TerminalMode.Extended, "Custom KUBE");
             try
             {
                 int writeResult = printer.CEFWrite(PrepareCommand(command));
-                logger.A("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFWrite(). (" + writeResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
                 if (writeResult != 0)
                 {
                     return -1;
                 }
                 string response = string.Empty;
                 int readResult = printer.CEFRead(responseCode, out response);
-                logger.A("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
-                logger.A("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<-- Návratová hodnota príkazu CEFRead(). (" + readResult.ToString() + ")", TerminalMode.Extended, "Custom KUBE");
+                logger.Log("<<< Prijatá odpoveď zo zariadenia. (" + response + ") ... " + GetSignallingDescription(response), TerminalMode.Extended, "Custom KUBE");
                 if (readResult != 0)
                 {
                     return -1;
@@ -2891,7 +2891,7 @@ namespace FiscalPrinter
 
         public int Close()
         {
-            logger.A("Ukončenie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("Ukončenie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "Custom KUBE");
             int result = CloseCommunication();
             if (result != 0)
             {
@@ -2993,13 +2993,13 @@ namespace FiscalPrinter
                             break;
                         }
                     default:
-                        logger.A(string.Format("EndOfDay('{0}') - Error: {1}", (object)reportType, (object)"Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.LegacyExtended, "Custom KUBE");
+                        logger.Log(string.Format("EndOfDay('{0}') - Error: {1}", (object)reportType, (object)"Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.LegacyExtended, "Custom KUBE");
                         return -1;
                 }
             }
             catch (Exception ex)
             {
-                logger.A(string.Format("EndOfDay({0}) - Exception: {1}", (object)reportType, (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
+                logger.Log(string.Format("EndOfDay({0}) - Exception: {1}", (object)reportType, (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
                 return -2;
             }
             return 0;
@@ -3032,13 +3032,13 @@ namespace FiscalPrinter
                             break;
                         }
                     default:
-                        logger.A(string.Format("IntervalReport({0}, {1}, {2}) - Error: {3}", (object)fromDate.ToString(), (object)toDate.ToString(), (object)reportType, (object)"Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.LegacyExtended, "Custom KUBE");
+                        logger.Log(string.Format("IntervalReport({0}, {1}, {2}) - Error: {3}", (object)fromDate.ToString(), (object)toDate.ToString(), (object)reportType, (object)"Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."), TerminalMode.LegacyExtended, "Custom KUBE");
                         return -1;
                 }
             }
             catch (Exception ex)
             {
-                logger.A(string.Format("IntervalReport({0}, {1}, {2}) - Exception: {3}", (object)fromDate.ToString(), (object)toDate.ToString(), (object)reportType, (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
+                logger.Log(string.Format("IntervalReport({0}, {1}, {2}) - Exception: {3}", (object)fromDate.ToString(), (object)toDate.ToString(), (object)reportType, (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
                 return -2;
             }
             return 0;
@@ -3086,7 +3086,7 @@ namespace FiscalPrinter
         {
             try
             {
-                logger.A(string.Format("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + description + ", " + value1.ToString() + ", " + value2.ToString() + ", " + value3.ToString() + ", " + value4.ToString() + ", " + value5.ToString() + ")"), TerminalMode.Extended, "Custom KUBE");
+                logger.Log(string.Format("AdjustTotal(" + adjustmentType.ToString() + ", " + amount.ToString() + ", " + description + ", " + value1.ToString() + ", " + value2.ToString() + ", " + value3.ToString() + ", " + value4.ToString() + ", " + value5.ToString() + ")"), TerminalMode.Extended, "Custom KUBE");
                 throw new NotSupportedException();
             }
             catch (Exception ex)
@@ -3094,7 +3094,7 @@ namespace FiscalPrinter
                 Logger log = logger;
                 string text = "AdjustItem() Exception: {0} - {1} !";
                 int hResult = ex.HResult;
-                log.A(string.Format(text, (object)hResult.ToString(), (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
+                log.Log(string.Format(text, (object)hResult.ToString(), (object)ex.Message), TerminalMode.Custom, "Custom KUBE");
                 return -2;
             }
         }
@@ -3138,7 +3138,7 @@ namespace FiscalPrinter
             {
                 return result;
             }
-            logger.A("Vytváranie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "Custom KUBE");
+            logger.Log("Vytváranie komunikácie s fiškálnym modulom.", TerminalMode.Extended, "Custom KUBE");
             result = OpenCommunication();
             if (result != 0)
             {

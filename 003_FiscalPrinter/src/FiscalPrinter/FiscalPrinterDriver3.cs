@@ -838,16 +838,16 @@ namespace FiscalPrinter {
 
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_OpenBaudRate('COM" + roCommunicationPort + "', " + roCommunicationSpeed + ") - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_OpenBaudRate('COM" + roCommunicationPort + "', " + roCommunicationSpeed + ") - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_OpenBaudRate('COM" + roCommunicationPort + "', " + roCommunicationSpeed + ") - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "_Pegas_OpenBaudRate('COM" + roCommunicationPort + "', " + roCommunicationSpeed + ") - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
-      eParent.A(PRODUCT_NAME, "Komunikácia s fiškálom otvorená na porte 'COM" + roCommunicationPort + "'.");
+      eParent.Log(PRODUCT_NAME, "Komunikácia s fiškálom otvorená na porte 'COM" + roCommunicationPort + "'.");
       // Marked connected as soon as the port opens, even if the state checks below fail.
       roCommunicationPortConnected = true;
 
@@ -864,12 +864,12 @@ namespace FiscalPrinter {
         loRet = this.executeSetDateTime(DateTime.Now.ToString("ddMMyyyyHHmmss"));
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "Fiškálna tlačiareň je v stave S70 ! Nepodarilo sa nastavenie dátumu a času do fiškálnej tlačiarne.");
+          eParent.Log(PRODUCT_NAME, "Fiškálna tlačiareň je v stave S70 ! Nepodarilo sa nastavenie dátumu a času do fiškálnej tlačiarne.");
           return loRet;
         }
       }
 
-      eParent.A(PRODUCT_NAME, "Fiškálna tlačiareň je v stave 'S" + roFiscalPrinterState + "' - " + GetFiscalStateDescription(roFiscalPrinterState) + ".");
+      eParent.Log(PRODUCT_NAME, "Fiškálna tlačiareň je v stave 'S" + roFiscalPrinterState + "' - " + GetFiscalStateDescription(roFiscalPrinterState) + ".");
 
       // 2. Zistenie poctu dennych uzaverok
       loRet = this.ReadDailyClosureCount();
@@ -881,12 +881,12 @@ namespace FiscalPrinter {
       // Only a failed E11 read leaves the count negative.
       if (roCountDailyReport < 0)
       {
-        eParent.A(PRODUCT_NAME, "   Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !");
+        eParent.Log(PRODUCT_NAME, "   Nesprávne vyčítaný počet denných uzávierok z fiškálnej tlačiarne !");
         return DEVICE_ERROR;
       }
       else
       {
-        eParent.A(PRODUCT_NAME, "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + roCountDailyReport + ".");
+        eParent.Log(PRODUCT_NAME, "   Počet denných uzávierok vo fiškálnej tlačiarni je : " + roCountDailyReport + ".");
       }
 
       loRet = this.ReadBinJournalUsage();
@@ -901,7 +901,7 @@ namespace FiscalPrinter {
       {
         string ls = String.Empty;
         this.ReadErrorText(loRet, out ls);
-        eParent.A(PRODUCT_NAME, "   Pri načítaní hlavičky z fiškálnej tlačiarne nastala chyba : " + loRet + " - " + ls + ".");
+        eParent.Log(PRODUCT_NAME, "   Pri načítaní hlavičky z fiškálnej tlačiarne nastala chyba : " + loRet + " - " + ls + ".");
       }
       
       loRet = this.ReadFooterLines();
@@ -909,7 +909,7 @@ namespace FiscalPrinter {
       {
         string ls = String.Empty;
         this.ReadErrorText(loRet, out ls);
-        eParent.A(PRODUCT_NAME, "   Pri načítaní pätičky z fiškálnej tlačiarne nastala chyba : " + loRet + " - " + ls + ".");
+        eParent.Log(PRODUCT_NAME, "   Pri načítaní pätičky z fiškálnej tlačiarne nastala chyba : " + loRet + " - " + ls + ".");
       }
      
       return DEVICE_OK;
@@ -938,12 +938,12 @@ namespace FiscalPrinter {
           String[] pole = this.GetVariable(fcallName);
           if (pole == null)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('" + fcallName + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+            eParent.Log(PRODUCT_NAME, "GetVariable('" + fcallName + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
             return DEVICE_ERROR;
           }
           if (pole.Length != 2)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('" + fcallName + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + pole.Length + ").");
+            eParent.Log(PRODUCT_NAME, "GetVariable('" + fcallName + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + pole.Length + ").");
             return DEVICE_ERROR;
           }
           String value = pole[1];
@@ -954,7 +954,7 @@ namespace FiscalPrinter {
         }
         catch (Exception ex)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable(...) - Exception: " + ex.Message);
+          eParent.Log(PRODUCT_NAME, "GetVariable(...) - Exception: " + ex.Message);
           return DEVICE_EXCEPTION;
         }
       }
@@ -989,8 +989,8 @@ namespace FiscalPrinter {
       loRet = this.PrepareForBeginFiscalReceipt();
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(loRet));
-        eParent.A(PRODUCT_NAME, "BeginNonFiscal() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "BeginNonFiscal() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return loRet;
       }
 
@@ -999,7 +999,7 @@ namespace FiscalPrinter {
       loRet = paragonBegin(roIndex, liUT, liTU, 1, 0, 0, roHeaderBitmap);
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
       return DEVICE_OK;
@@ -1045,7 +1045,7 @@ namespace FiscalPrinter {
         lResult = printAnnouncement(roIndex, liUT, aText);
         if (lResult != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(lResult));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(lResult));
           return lResult;
         }
       }
@@ -1087,7 +1087,7 @@ namespace FiscalPrinter {
       lResult = paragonEnd(roIndex, liUT, roTrailerBitmap);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(lResult));
         return lResult;
       }
       return DEVICE_OK;
@@ -1105,14 +1105,14 @@ namespace FiscalPrinter {
       lResult = this.PrepareForBeginFiscalReceipt();
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
-        eParent.A(PRODUCT_NAME, "BeginSimpleInvoice() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "BeginSimpleInvoice() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return lResult;
       }
       lResult = paragonBegin(roIndex, liUT, liTU, 1, 0, 0, roHeaderBitmap);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
         return lResult;
       }
 
@@ -1138,7 +1138,7 @@ namespace FiscalPrinter {
           {
             if (pole.Length != 8)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + pole.Length + ").");
+              eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + pole.Length + ").");
               return DEVICE_ERROR;
             }
             fiscalPrinterState = Convert.ToInt32(pole[POS_F_STATE]);
@@ -1158,7 +1158,7 @@ namespace FiscalPrinter {
             lResult = sellingDayBegin(roIndex, 1);//Pokus o otvorenie predajneho dna
             if (lResult != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_SellingDayBegin(...) - Error: " + this.GetErrorDescription(lResult));
+              eParent.Log(PRODUCT_NAME, "_Pegas_SellingDayBegin(...) - Error: " + this.GetErrorDescription(lResult));
               return lResult;
             }
             break;
@@ -1167,7 +1167,7 @@ namespace FiscalPrinter {
             lResult = paragonEnd(roIndex, 0, 0);
             if (lResult != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(lResult));
+              eParent.Log(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(lResult));
               return lResult;
             }
             break;
@@ -1180,7 +1180,7 @@ namespace FiscalPrinter {
             lResult = destroyParagon(roIndex, 0, "Doklad zrušený ...");//Storno dokladu
             if (lResult != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_DestroyParagon(...) - Error: " + this.GetErrorDescription(lResult));
+              eParent.Log(PRODUCT_NAME, "_Pegas_DestroyParagon(...) - Error: " + this.GetErrorDescription(lResult));
               return lResult;
             }
             break;
@@ -1192,7 +1192,7 @@ namespace FiscalPrinter {
             lResult = setDateTime(roIndex, context);
             if (lResult != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_SetDateTime(...) - Error: " + this.GetErrorDescription(lResult));
+              eParent.Log(PRODUCT_NAME, "_Pegas_SetDateTime(...) - Error: " + this.GetErrorDescription(lResult));
               return lResult;
             }
             break;
@@ -1209,7 +1209,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -1227,14 +1227,14 @@ namespace FiscalPrinter {
       lResult = this.PrepareForBeginFiscalReceipt();
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
-        eParent.A(PRODUCT_NAME, "BeginSaleReceipt() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "BeginSaleReceipt() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return lResult;
       }
       lResult = paragonBegin(roIndex, liUT, liTU, 1, 0, 0, roHeaderBitmap);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
         return lResult;
       }
 
@@ -1260,15 +1260,15 @@ namespace FiscalPrinter {
       lResult = this.PrepareForBeginFiscalReceipt();
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
-        eParent.A(PRODUCT_NAME, "BeginCashIn() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "BeginCashIn() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return lResult;
       }
 
       lResult = paragonBegin(roIndex, liUT, liTU, 1, 0, 0, roHeaderBitmap);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
         return lResult;
       }
 
@@ -1289,15 +1289,15 @@ namespace FiscalPrinter {
       lResult = this.PrepareForBeginFiscalReceipt();
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
-        eParent.A(PRODUCT_NAME, "BeginCashOut() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "BeginCashOut() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return lResult;
       }
 
       lResult = paragonBegin(roIndex, liUT, liTU, 1, 0, 0, roHeaderBitmap);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonBegin(...) - Error: " + this.GetErrorDescription(lResult));
         return lResult;
       }
 
@@ -1333,7 +1333,7 @@ namespace FiscalPrinter {
           loRet = printAnnouncementNF(roIndex, liUT, aCardserial);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
             return loRet;
           }
         }
@@ -1345,7 +1345,7 @@ namespace FiscalPrinter {
           loRet = setPreline(roIndex, aCardserial);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_SetPreline(...) - Error: " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_SetPreline(...) - Error: " + this.GetErrorDescription(loRet));
             return loRet;
           }
         }
@@ -1354,7 +1354,7 @@ namespace FiscalPrinter {
           loRet = setPostline(roIndex, aCardcode);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_SetPreline(...) - Error: " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_SetPreline(...) - Error: " + this.GetErrorDescription(loRet));
             return loRet;
           }
         }
@@ -1369,7 +1369,7 @@ namespace FiscalPrinter {
           loRet = itemSale(roIndex, liUT, aName, (aAmount / 1000d), csDPH, (aUnitPrice / 1000d), (aSaleTotalPrice / 1000d), aPLU);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_ItemSale(...) - Error: " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_ItemSale(...) - Error: " + this.GetErrorDescription(loRet));
             return loRet;
           }
           break;
@@ -1377,7 +1377,7 @@ namespace FiscalPrinter {
           loRet = itemReturn(roIndex, liUT, aName, (aAmount / 1000d), csDPH, (aUnitPrice / 1000d), (aSaleTotalPrice / 1000d), aPLU);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_ItemReturn(...) - Error: " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_ItemReturn(...) - Error: " + this.GetErrorDescription(loRet));
             return loRet;
           }
           break;
@@ -1388,7 +1388,7 @@ namespace FiscalPrinter {
         loRet = printAnnouncementNF(roIndex, liUT, aCardcode);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
@@ -1413,7 +1413,7 @@ namespace FiscalPrinter {
       loRet = itemDiscount2(roIndex, liUT, aName, 0, (aSum / 1000d), csDPH, (aSum / 1000d));
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ItemDiscount2(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ItemDiscount2(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
 
@@ -1426,13 +1426,13 @@ namespace FiscalPrinter {
     {
       try
       {
-        eParent.A(String.Format("AdjustTotal(" + aAdjustmentType + ", " + aPercent + ", " + aText + ", " +
+        eParent.Log(String.Format("AdjustTotal(" + aAdjustmentType + ", " + aPercent + ", " + aText + ", " +
           aEurAmount + ", " + aEurExchangeRate + ", " + aAmount + ", " + aEurRate + ", " + aDayRate + ")"), TerminalMode.Extended, PRODUCT_NAME);
         return DEVICE_EXCEPTION;
       }
       catch (Exception ex)
       {
-        eParent.A(String.Format("AdjustItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, PRODUCT_NAME);
+        eParent.Log(String.Format("AdjustItem() Exception: {0} - {1} !", ex.HResult.ToString(), ex.Message), TerminalMode.Custom, PRODUCT_NAME);
         return DEVICE_EXCEPTION;
       }
     }
@@ -1449,7 +1449,7 @@ namespace FiscalPrinter {
 
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_Payment(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_Payment(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
       return DEVICE_OK;
@@ -1466,7 +1466,7 @@ namespace FiscalPrinter {
         loRet = printAnnouncementNF(roIndex, liUT, aText);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncementNF(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
@@ -1496,14 +1496,14 @@ namespace FiscalPrinter {
           liTypeTransaction = 1;
           break;
         default:
-          eParent.A(PRODUCT_NAME, "PrintRecCash(...) - Error: " + "Nesprávny typ transakcie !");
+          eParent.Log(PRODUCT_NAME, "PrintRecCash(...) - Error: " + "Nesprávny typ transakcie !");
           return DEVICE_ERROR;
       }
 
       loRet = depositeInDrawer(roIndex, liUT, loOpys, liTypeTransaction, Convert.ToDouble(aSuma), aInformacia);
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_DepositeInDrawer(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_DepositeInDrawer(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
 
@@ -1532,7 +1532,7 @@ namespace FiscalPrinter {
         loRet = printAnnouncementNF(roIndex, liUT, "Pokladník: " + roCashierName);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
@@ -1541,7 +1541,7 @@ namespace FiscalPrinter {
         loRet = printAnnouncementNF(roIndex, liUT, "Transakcia: " + roReceiptTypeDescription);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintAnnouncement(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
@@ -1549,7 +1549,7 @@ namespace FiscalPrinter {
       loRet = paragonEnd(roIndex, liUT, roTrailerBitmap);
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_ParagonEnd(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
       return DEVICE_OK;
@@ -1566,7 +1566,7 @@ namespace FiscalPrinter {
           loRet = repeatParagon(roIndex);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_RepeatParagon(...) - Error: " + loRet + " - " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_RepeatParagon(...) - Error: " + loRet + " - " + this.GetErrorDescription(loRet));
             return loRet;
           }
         }
@@ -1580,7 +1580,7 @@ namespace FiscalPrinter {
           loRet = printJournalStructU(1, query);
           if (loRet != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, "_Pegas_printJournalStructU(...) - Error: " + loRet + " - " + this.GetErrorDescription(loRet));
+            eParent.Log(PRODUCT_NAME, "_Pegas_printJournalStructU(...) - Error: " + loRet + " - " + this.GetErrorDescription(loRet));
             return loRet;
           }
         }
@@ -1591,7 +1591,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "PrintCopy(" + aDocument + ", ...) - Exception: " + ex.HResult + " - " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "PrintCopy(" + aDocument + ", ...) - Exception: " + ex.HResult + " - " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -1616,7 +1616,7 @@ namespace FiscalPrinter {
             loRet = repeatParagon(roIndex);
             if (loRet != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_RepeatParagon(...) - Error: " + this.GetErrorDescription(loRet));
+              eParent.Log(PRODUCT_NAME, "_Pegas_RepeatParagon(...) - Error: " + this.GetErrorDescription(loRet));
               return loRet;
             }
             break;
@@ -1628,14 +1628,14 @@ namespace FiscalPrinter {
             loRet = printJournalStructZ(roIndex, roCountDailyReport + 1, roCountDailyReport + 1);
             if (loRet != DEVICE_OK)
             {
-              eParent.A(PRODUCT_NAME, "_Pegas_printJournalStructZ(...) - Error: " + this.GetErrorDescription(loRet));
+              eParent.Log(PRODUCT_NAME, "_Pegas_printJournalStructZ(...) - Error: " + this.GetErrorDescription(loRet));
               return loRet;
             }
             break;
           }
         default:
           {
-            eParent.A(PRODUCT_NAME, "PrintDuplicateReceipt() - Error: " + "Nesprávny typ transakcie !");
+            eParent.Log(PRODUCT_NAME, "PrintDuplicateReceipt() - Error: " + "Nesprávny typ transakcie !");
             return loRet;
           }
       }
@@ -1652,7 +1652,7 @@ namespace FiscalPrinter {
       Int32 loRet = printJournalStructU(1, query);
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "_Pegas_printJournalStructU(...) - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "_Pegas_printJournalStructU(...) - Error: " + this.GetErrorDescription(loRet));
         return loRet;
       }
       return DEVICE_OK;
@@ -1673,7 +1673,7 @@ namespace FiscalPrinter {
           break;
         default:
           {
-            eParent.A(PRODUCT_NAME, "EndOfDay('" + aType + "') - Error: " + "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay').");
+            eParent.Log(PRODUCT_NAME, "EndOfDay('" + aType + "') - Error: " + "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay').");
             return DEVICE_ERROR;
           }
       }
@@ -1686,7 +1686,7 @@ namespace FiscalPrinter {
       // Closures are printed only in S1, an open selling day with no document in progress.
       if (roFiscalPrinterState != 1)
       {
-        eParent.A(PRODUCT_NAME, "EndOfDay(" + aType + ") - Error: " + "Dennú uzávierku nie je možné vytlačiť, pretože fiškálny modul nie je v stave S1.");
+        eParent.Log(PRODUCT_NAME, "EndOfDay(" + aType + ") - Error: " + "Dennú uzávierku nie je možné vytlačiť, pretože fiškálny modul nie je v stave S1.");
         return DEVICE_ERROR;
       }
       try
@@ -1695,13 +1695,13 @@ namespace FiscalPrinter {
         loRet = printReport_str(roIndex, aType, 1);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "EndOfDay(" + aType + ") - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "EndOfDay(" + aType + ") - Error: " + this.GetErrorDescription(loRet));
           return DEVICE_ERROR;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "EndOfDay(" + aType + ") - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "EndOfDay(" + aType + ") - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -1759,7 +1759,7 @@ namespace FiscalPrinter {
         liRetVal = this.ReadDateTime(6, out loFpcDate);
         if (liRetVal != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať dátum a čas z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+          eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať dátum a čas z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
         }
         loStartDateTime = loFpcDate.ToString("dd/MM/yyyy");
       }
@@ -1768,7 +1768,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadGrandTotal(out loGrandTotal);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať grand total z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať grand total z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       String loICO = String.Empty;
@@ -1776,7 +1776,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadIdentificationNumber(out loICO, out loDIC);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať identifikačné čísla z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať identifikačné čísla z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       int loSalesCashRcptCnt = 0;
@@ -1784,19 +1784,19 @@ namespace FiscalPrinter {
       liRetVal = this.readSalesCashRcptData(out loSalesCashRcptCnt, out loSalesCashRcptSum);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať údaje o úhradách faktúr v hotovosti z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať údaje o úhradách faktúr v hotovosti z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       liRetVal = this.ReadCashInCount();
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať počet vkladov a výberov hotovosti z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať počet vkladov a výberov hotovosti z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       liRetVal = this.ReadReceiptCount();
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať počet fiškálnych dokladov z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať počet fiškálnych dokladov z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
       //
       ls = ls + string.Empty.PadRight(42) + System.Environment.NewLine;
@@ -1838,7 +1838,7 @@ namespace FiscalPrinter {
         liRetVal = this.ReadVatRateTotals(aCorrectionChange, i, out loVatRate, out loSalesTotal, out loTaxTotal, out loVatTotal);
         if (liRetVal != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+          eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
         }
         // A rate of -1 means ReadVatRateTotals got no rate for this level (or failed), so the
         // level is left out.
@@ -1847,7 +1847,7 @@ namespace FiscalPrinter {
           liRetVal = this.ConvertIndexTaxLevel(i, out loIndex);
           if (liRetVal != DEVICE_OK)
           {
-            eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarila sa konverzia indexu daňovej hladiny č." + i.ToString() + "  z čísla na písmeno, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+            eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarila sa konverzia indexu daňovej hladiny č." + i.ToString() + "  z čísla na písmeno, nastala chyba : ", this.GetErrorDescription(liRetVal)));
           }
           if ((loSalesTotal != (decimal)0) || aCorrectionChange)
           {
@@ -1912,12 +1912,12 @@ namespace FiscalPrinter {
         liRetVal = this.ReadVatRateTotals(true, i, out loVatRate, out loSalesTotal, out loTaxTotal, out loVatTotal);
         if (liRetVal != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+          eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
         }
         liRetVal = this.ConvertIndexTaxLevel(i, out loIndex);
         if (liRetVal != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarila sa konverzia indexu daňovej hladiny č." + i.ToString() + "  z čísla na písmeno, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+          eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarila sa konverzia indexu daňovej hladiny č." + i.ToString() + "  z čísla na písmeno, nastala chyba : ", this.GetErrorDescription(liRetVal)));
         }
         if ((loSalesTotal != (decimal)0) || aCorrectionChange)
         {
@@ -1973,7 +1973,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadSpecialSales(out loNegRcptCnt);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o špeciálnych predajoch z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o špeciálnych predajoch z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
       if ((loNegRcptCnt != 0) || aCorrectionChange)
       {
@@ -1991,7 +1991,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadNegativeOperations(out negativeCashCorecRcptCnt, out negativeCashCorecRcptSum, out negativeOtherCorecRcptCnt, out negativeOtherCorecRcptSum, out negativeCntCorecRcptCnt, out negativeCntCorecRcptSum);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o záporných operáciách a neplatných dokladoch z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o záporných operáciách a neplatných dokladoch z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
       if ((negativeCntCorecRcptCnt != 0) || aCorrectionChange)
       {
@@ -2012,7 +2012,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadNegativeOperations(out loStornoItmsCnt, out loStornoItmsSum, out loRtrnItmsCnt, out loRtrnItmsSum, out loVoidCnt, out loVoidSum, out liRoundingCnt, out loRoundingSum);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o záporných operáciách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o záporných operáciách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
       if ((loStornoItmsCnt != 0) || aCorrectionChange)
       {
@@ -2036,7 +2036,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadDiscount(true, out loPosPerDocCnt, out loPosPerDocSum, out loNegPerDocCnt, out loNegPerDocSum, out loPosPerMerCnt, out loPosPerMerSum, out loNegPerMerCnt, out loNegPerMerSum);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o percentuálnych zľavách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o percentuálnych zľavách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       //hodnotove zlavy a prirazky
@@ -2051,7 +2051,7 @@ namespace FiscalPrinter {
       liRetVal = this.ReadDiscount(false, out loPosValDocCnt, out loPosValDocSum, out loNegValDocCnt, out loNegValDocSum, out loPosValMerCnt, out loPosValMerSum, out loNegValMerCnt, out loNegValMerSum);
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o hodnotových zľavách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+        eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o hodnotových zľavách z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
       }
 
       Int32 loDscntAllCnt = 0;
@@ -2153,7 +2153,7 @@ namespace FiscalPrinter {
         liRetVal = this.ReadTaxPaymentTypeValue(i, out loName, out loTransactionCnt, out loSales, out loCashInCnt, out loCashInSum, out loCashOutCnt, out loCashOutTtlSum);
         if (liRetVal != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
+          eParent.Log(PRODUCT_NAME, String.Format("GenerateReportX() - Error: {0} {1}", "Nepodarilo sa vyčítať info o totáloch daňovej hladiny č." + i.ToString() + " z fiškálnej tlačiarne, nastala chyba : ", this.GetErrorDescription(liRetVal)));
         }
         // Cash-out totals are negated here so that the balance below can be a plain sum.
         loCashOutTtlSum = loCashOutTtlSum * -1;
@@ -2222,19 +2222,19 @@ namespace FiscalPrinter {
         String[] pole = this.GetVariable("F11");
         if (pole == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (pole.Length != 8)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + pole.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + pole.Length + ").");
           return DEVICE_ERROR;
         }
         lsVal = pole[POS_F_STATE];
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetVariable('F11') - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2281,12 +2281,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("E11");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 3)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         // The device value is decremented by one before it is stored, e.g. a reply of "124" stores
@@ -2295,7 +2295,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountDailyReport(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountDailyReport(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2312,19 +2312,19 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("E21");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 2)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         roCountReceipt = Convert.ToInt32(loData[1]);
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountReceipt(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountReceipt(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2341,19 +2341,19 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("1CH");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 2)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         roCountCashIn = Convert.ToInt32(loData[1]);
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountCashIn(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountCashIn(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2370,19 +2370,19 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("1CH");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 2)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1CH') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         roCountCashOut = Convert.ToInt32(loData[1]);
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountCashOut(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountCashOut(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2399,19 +2399,19 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("E21");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 2)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 2, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         roCountCashInOut = Convert.ToInt32(loData[1]);
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountReceipt(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountReceipt(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2429,12 +2429,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("171");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('171') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('171') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 3)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('171') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('171') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         aRcptCnt = Convert.ToInt32(loData[2]);
@@ -2445,7 +2445,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetCountInvoice(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetCountInvoice(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2466,13 +2466,13 @@ namespace FiscalPrinter {
         loRet = printIntervalFPD(roIndex, liUT, lsFrom, lsTo);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintIntervalFPD(" + liUT + ", " + lsFrom + ", " + lsTo + ") - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintIntervalFPD(" + liUT + ", " + lsFrom + ", " + lsTo + ") - Error: " + this.GetErrorDescription(loRet));
           return DEVICE_ERROR;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "PrintReport(" + aFrom.ToString("ddMMyyyy") + ", " + aTo.ToString("ddMMyyyy") + ") - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "PrintReport(" + aFrom.ToString("ddMMyyyy") + ", " + aTo.ToString("ddMMyyyy") + ") - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2491,12 +2491,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("13F");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('13F') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('13F') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 4)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('13F') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('13F') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         // Only field 3, the count, is read.
@@ -2504,7 +2504,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadSpecialSales(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadSpecialSales(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2527,12 +2527,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("1D2");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1D2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1D2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 7)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1D2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 7, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1D2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 7, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         System.Globalization.NumberFormatInfo popInfo = new System.Globalization.NumberFormatInfo();
@@ -2546,7 +2546,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadNegativeOperations(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadNegativeOperations(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2573,12 +2573,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("1B2");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1B2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1B2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 9)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('1B2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 9, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('1B2') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 9, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         System.Globalization.NumberFormatInfo popInfo = new System.Globalization.NumberFormatInfo();
@@ -2594,7 +2594,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadNegativeOperations(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadNegativeOperations(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2629,12 +2629,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable(liSpValue);
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + liSpValue + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + liSpValue + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 9)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + liSpValue + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 9, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + liSpValue + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 9, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         System.Globalization.NumberFormatInfo popInfo = new System.Globalization.NumberFormatInfo();
@@ -2650,7 +2650,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadDiscount(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadDiscount(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2670,12 +2670,12 @@ namespace FiscalPrinter {
             pole = this.GetVariable("F21");
             if (pole == null)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+              eParent.Log(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
               return DEVICE_ERROR;
             }
             if (pole.Length != 12)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 12, prijatá dĺžka: " + pole.Length + ").");
+              eParent.Log(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 12, prijatá dĺžka: " + pole.Length + ").");
               return DEVICE_ERROR;
             }
             // If the text does not parse, TryParseExact sets aDateTime to DateTime.MinValue, and
@@ -2686,12 +2686,12 @@ namespace FiscalPrinter {
             pole = this.GetVariable("E51");
             if (pole == null)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('E51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+              eParent.Log(PRODUCT_NAME, "GetVariable('E51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
               return DEVICE_ERROR;
             }
             if (pole.Length != 3)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('E51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + pole.Length + ").");
+              eParent.Log(PRODUCT_NAME, "GetVariable('E51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + pole.Length + ").");
               return DEVICE_ERROR;
             }
             // The device sends date and time as two fields, which are joined before parsing.
@@ -2701,12 +2701,12 @@ namespace FiscalPrinter {
             pole = this.GetVariable("E81");
             if (pole == null)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('E81') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+              eParent.Log(PRODUCT_NAME, "GetVariable('E81') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
               return DEVICE_ERROR;
             }
             if (pole.Length != 5)
             {
-              eParent.A(PRODUCT_NAME, "GetVariable('F81') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + pole.Length + ").");
+              eParent.Log(PRODUCT_NAME, "GetVariable('F81') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + pole.Length + ").");
               return DEVICE_ERROR;
             }
             // Only the date is parsed for type 6, so the time part is midnight.
@@ -2718,7 +2718,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetDateTime('" + typeOfReport + "') - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetDateTime('" + typeOfReport + "') - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2735,13 +2735,13 @@ namespace FiscalPrinter {
         Int32 loRet = setDateTime(roIndex, aDateTime);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_SetDateTime(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_SetDateTime(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "SetDateTime('" + aDateTime + "') - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "SetDateTime('" + aDateTime + "') - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2753,7 +2753,7 @@ namespace FiscalPrinter {
       Int32 liRetVal = this.executeSetDateTime(aDateTime.ToString("ddMMyyyyHHmmss"));
       if (liRetVal != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "SetDateTime(" + aDateTime.ToString("ddMMyyyyHHmmss") + ") - Error: " + this.GetErrorDescription(liRetVal));
+        eParent.Log(PRODUCT_NAME, "SetDateTime(" + aDateTime.ToString("ddMMyyyyHHmmss") + ") - Error: " + this.GetErrorDescription(liRetVal));
         return liRetVal;
       }
 
@@ -2766,20 +2766,20 @@ namespace FiscalPrinter {
     public Int32 ClearDisplay(Int32 row)
     {
       // The device clears the whole display, so the row argument is ignored.
-      eParent.A(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nepodporuje mazanie jednotlivých riadkov ! Zmaže vždy celý diplej !");
+      eParent.Log(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nepodporuje mazanie jednotlivých riadkov ! Zmaže vždy celý diplej !");
 
       try
       {
         Int32 loRet = clearDisplay(roIndex, roItemArea, "");
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_ClearDisplay(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_ClearDisplay(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ClearDisplay() - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ClearDisplay() - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2789,7 +2789,7 @@ namespace FiscalPrinter {
     //-------------------------------------------------------------------------------
     public Int32 DisplayTextAt(Int32 row, Int32 col, string text)
     {
-      eParent.A(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nie je podporovaný !");
+      eParent.Log(PRODUCT_NAME, "ClearDisplay() - Príkaz pre túto fiškálnu tlačiareň nie je podporovaný !");
       return DEVICE_OK;
     }
 
@@ -2802,13 +2802,13 @@ namespace FiscalPrinter {
         Int32 loRet = printDisplay(roIndex, roItemArea, "", text1 + text2);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_PrintDisplay(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_PrintDisplay(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "DisplayText() - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "DisplayText() - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2834,19 +2834,19 @@ namespace FiscalPrinter {
             escapeSeqv += "~01~20~80";
             break;
           default:
-            eParent.A(PRODUCT_NAME, "OpenDrawer(" + type + ") - Error: " + "Parameter is out of range.");
+            eParent.Log(PRODUCT_NAME, "OpenDrawer(" + type + ") - Error: " + "Parameter is out of range.");
             return DEVICE_ERROR;
         }
         Int32 loRet = setEscapeSequence(roIndex, escapeSeqv);
         if (loRet != DEVICE_OK)
         {
-          eParent.A(PRODUCT_NAME, "_Pegas_SetEscapeSequence(...) - Error: " + this.GetErrorDescription(loRet));
+          eParent.Log(PRODUCT_NAME, "_Pegas_SetEscapeSequence(...) - Error: " + this.GetErrorDescription(loRet));
           return loRet;
         }
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "OpenDrawer(" + type + ") - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "OpenDrawer(" + type + ") - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2863,7 +2863,7 @@ namespace FiscalPrinter {
         {
           if (loData.Length != 4)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
+            eParent.Log(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
             return DEVICE_ERROR;
           }
 
@@ -2876,7 +2876,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetBinJournalInfo() - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetBinJournalInfo() - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2893,7 +2893,7 @@ namespace FiscalPrinter {
         {
           if (loData.Length != 12)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 12, prijatá dĺžka: " + loData.Length + ").");
+            eParent.Log(PRODUCT_NAME, "GetVariable('F21') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 12, prijatá dĺžka: " + loData.Length + ").");
             return DEVICE_ERROR;
           }
 
@@ -2908,7 +2908,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetBinJournalInfo() - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetBinJournalInfo() - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2928,7 +2928,7 @@ namespace FiscalPrinter {
       VATRate = -1;
       if (rate < 1 || rate > 5)
       {
-        eParent.A(PRODUCT_NAME, "ReadVatRate('" + rate + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
+        eParent.Log(PRODUCT_NAME, "ReadVatRate('" + rate + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
         return DEVICE_ERROR;
       }
 
@@ -2937,12 +2937,12 @@ namespace FiscalPrinter {
         String[] pole = this.GetVariable(index.ToString());
         if (pole == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + index + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + index + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (pole.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + index + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + pole.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + index + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + pole.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -2953,7 +2953,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadVatRate('" + rate + "', ...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadVatRate('" + rate + "', ...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -2988,7 +2988,7 @@ namespace FiscalPrinter {
 
       if (rate < 1 || rate > 5)
       {
-        eParent.A(PRODUCT_NAME, "ReadVatRateTotals('" + rate + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
+        eParent.Log(PRODUCT_NAME, "ReadVatRateTotals('" + rate + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
         return DEVICE_ERROR;
       }
 
@@ -2997,12 +2997,12 @@ namespace FiscalPrinter {
         String[] aData = this.GetVariable(liIndex);
         if (aData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + liIndex + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + liIndex + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (aData.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + liIndex + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + aData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + liIndex + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + aData.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -3021,7 +3021,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "ReadVatRateTotals('" + rate + "', ...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "ReadVatRateTotals('" + rate + "', ...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -3093,7 +3093,7 @@ namespace FiscalPrinter {
       // Only levels 1–5 are valid. They map to letters 'A'–'E' and the char is ' ' otherwise.
       if (index < 1 || index > 5)
       {
-        eParent.A(PRODUCT_NAME, "ConvertIndexTaxLevel('" + index + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
+        eParent.Log(PRODUCT_NAME, "ConvertIndexTaxLevel('" + index + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
         return DEVICE_ERROR;
       }
       switch (index)
@@ -3114,7 +3114,7 @@ namespace FiscalPrinter {
           bypass = 'E';
           break;
         default:
-          eParent.A(PRODUCT_NAME, "ConvertIndexTaxLevel('" + index + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
+          eParent.Log(PRODUCT_NAME, "ConvertIndexTaxLevel('" + index + "', ...) - Error: " + "Vstupný parameter mimo rozsah (1 ~ 5) !");
           return DEVICE_ERROR;
       }
 
@@ -3251,12 +3251,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("F11");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 8)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -3276,17 +3276,17 @@ namespace FiscalPrinter {
             loError = "Do zaplnenia fiskálnej pamäte zostáva 50 alebo menej denných uzávierok !";
             aInspectionStatus = 3;
           }
-          eParent.A(PRODUCT_NAME, "Fiškálna tlačiareň hlási potrebu servisného zásahu : " + loError);
+          eParent.Log(PRODUCT_NAME, "Fiškálna tlačiareň hlási potrebu servisného zásahu : " + loError);
         }
         String[] loData = this.GetVariable("F51");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 4)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F51') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
         if (Convert.ToInt32(loData[3]) < 14)
@@ -3296,7 +3296,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetInspectionRequest(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetInspectionRequest(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -3310,11 +3310,11 @@ namespace FiscalPrinter {
       lResult = confirmNote(roIndex);
       if (lResult != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "AffirmInspectionRequest(...) - Error: " + this.GetErrorDescription(lResult));
+        eParent.Log(PRODUCT_NAME, "AffirmInspectionRequest(...) - Error: " + this.GetErrorDescription(lResult));
         return DEVICE_ERROR;
       }
 
-      eParent.A(PRODUCT_NAME, "AffirmInspectionRequest(...) - Požiadavka potvrdená obsluhou !");
+      eParent.Log(PRODUCT_NAME, "AffirmInspectionRequest(...) - Požiadavka potvrdená obsluhou !");
 
       return DEVICE_OK;
     }
@@ -3378,12 +3378,12 @@ namespace FiscalPrinter {
           String[] aData = this.GetVariable(idx);
           if (aData == null)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+            eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
             return DEVICE_ERROR;
           }
           if (aData.Length != 6)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
+            eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
             return DEVICE_ERROR;
           }
 
@@ -3392,7 +3392,7 @@ namespace FiscalPrinter {
         }
         catch (Exception ex)
         {
-          eParent.A(PRODUCT_NAME, "GetFiscalPrinterState(...) - Exception: " + ex.Message);
+          eParent.Log(PRODUCT_NAME, "GetFiscalPrinterState(...) - Exception: " + ex.Message);
           return DEVICE_EXCEPTION;
         }
       }
@@ -3419,12 +3419,12 @@ namespace FiscalPrinter {
         String[] aData = this.GetVariable(idx);
         if (aData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (aData.Length != 6)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -3434,7 +3434,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetTaxPaymentTypeValue(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetTaxPaymentTypeValue(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -3462,12 +3462,12 @@ namespace FiscalPrinter {
         String[] aData = this.GetVariable(idx);
         if (aData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (aData.Length != 6)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 6, prijatá dĺžka: " + aData.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -3480,12 +3480,12 @@ namespace FiscalPrinter {
         String[] lgEA = this.GetVariable(idx);
         if (lgEA == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (lgEA.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + lgEA.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('" + idx + "') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + lgEA.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -3496,7 +3496,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetTaxPaymentTypeValue(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetTaxPaymentTypeValue(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -3507,7 +3507,7 @@ namespace FiscalPrinter {
     public Int32 GetLinkTransferTime2(out String aLinkTransferTime)
     {
       aLinkTransferTime = String.Empty;
-      eParent.A(PRODUCT_NAME, "GetLinkTransferTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "GetLinkTransferTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3515,7 +3515,7 @@ namespace FiscalPrinter {
     //-------------------------------------------------------------------------------
     public Int32 SetLinkTransferTime2(String aLinkTransferTime)
     {
-      eParent.A(PRODUCT_NAME, "SetLinkTransferTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "SetLinkTransferTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3524,7 +3524,7 @@ namespace FiscalPrinter {
     public Int32 GetExtendResponseTime2(out String aExtendResponseTime)
     {
       aExtendResponseTime = String.Empty;
-      eParent.A(PRODUCT_NAME, "GetExtendResponseTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "GetExtendResponseTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3532,7 +3532,7 @@ namespace FiscalPrinter {
     //-------------------------------------------------------------------------------
     public Int32 SetExtendResponseTime2(String aExtendResponseTime)
     {
-      eParent.A(PRODUCT_NAME, "SetExtendResponseTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "SetExtendResponseTime(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3540,32 +3540,32 @@ namespace FiscalPrinter {
     //-------------------------------------------------------------------------------
     public Int32 GetCompleteJournal(Int32 aReceiptID, String aFilePath)
     {
-      eParent.A(PRODUCT_NAME, "GetCompletJournal() - Funkcia nie je implementovaná pre túto fiškálnu tlačiareň.");
+      eParent.Log(PRODUCT_NAME, "GetCompletJournal() - Funkcia nie je implementovaná pre túto fiškálnu tlačiareň.");
 
       return DEVICE_OK;
     }
 
     public Int32 ExportBinJournal2()
     {
-      eParent.A(PRODUCT_NAME, "ExportBinJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "ExportBinJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
     public Int32 ClearBinJournal2()
     {
-      eParent.A(PRODUCT_NAME, "ClearBinJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "ClearBinJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
     public Int32 ExportTxtJournal2()
     {
-      eParent.A(PRODUCT_NAME, "ExportTxtJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "ExportTxtJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
     public Int32 ClearTxtJournal2()
     {
-      eParent.A(PRODUCT_NAME, "ClearTxtJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "ClearTxtJournal() - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3573,7 +3573,7 @@ namespace FiscalPrinter {
     public Int32 GetProgress2(out Int32 aProgress)
     {
       aProgress = -1;
-      eParent.A(PRODUCT_NAME, "GetProgress(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
+      eParent.Log(PRODUCT_NAME, "GetProgress(...) - Funkcia nie je podporovaná touto fiškálnou tlačiarňou.");
 
       return DEVICE_OK;
     }
@@ -3831,7 +3831,7 @@ namespace FiscalPrinter {
       {
         try
         {
-          eParent.A(PRODUCT_NAME, "GetVariable(" + query + ") - Return: " + loBuffer.ToString().Trim());
+          eParent.Log(PRODUCT_NAME, "GetVariable(" + query + ") - Return: " + loBuffer.ToString().Trim());
         }
         catch
         { }
@@ -4008,12 +4008,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("F11");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 8)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -4021,7 +4021,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetFiscalPrinterState(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetFiscalPrinterState(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4132,12 +4132,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("E31");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -4145,7 +4145,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4163,12 +4163,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("E31");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
         aICO = data[2];
@@ -4176,7 +4176,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetIdentifikacneCisla(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetIdentifikacneCisla(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4191,12 +4191,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("F71");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F71') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F71') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 3)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('F71') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('F71') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 3, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -4205,7 +4205,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4222,12 +4222,12 @@ namespace FiscalPrinter {
         String[] data = this.GetVariable("E31");
         if (data == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (data.Length != 5)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('E31') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 5, prijatá dĺžka: " + data.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -4237,7 +4237,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4252,8 +4252,8 @@ namespace FiscalPrinter {
       Int32 loRet = this.PrepareForBeginFiscalReceipt();
       if (loRet != DEVICE_OK)
       {
-        eParent.A(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(loRet));
-        eParent.A(PRODUCT_NAME, "ResetPrinter() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
+        eParent.Log(PRODUCT_NAME, "PrepareForParagonBegin() - Error: " + this.GetErrorDescription(loRet));
+        eParent.Log(PRODUCT_NAME, "ResetPrinter() - Error: " + "Fiškálna tlačiareň nie je pripravená na tlačenie dokladov.");
         return loRet;
       }
 
@@ -4310,7 +4310,7 @@ namespace FiscalPrinter {
         {
           if (data.Length != 8)
           {
-            eParent.A(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
+            eParent.Log(PRODUCT_NAME, "GetVariable('F11') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 8, prijatá dĺžka: " + data.Length + ").");
             return DEVICE_ERROR;
           }
 
@@ -4324,7 +4324,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetJournalBackupCard(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetJournalBackupCard(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4341,12 +4341,12 @@ namespace FiscalPrinter {
         String[] loData = this.GetVariable("011");
         if (loData == null)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('011') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
+          eParent.Log(PRODUCT_NAME, "GetVariable('011') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Zariadenie neodpovedá.");
           return DEVICE_ERROR;
         }
         if (loData.Length != 4)
         {
-          eParent.A(PRODUCT_NAME, "GetVariable('011') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
+          eParent.Log(PRODUCT_NAME, "GetVariable('011') - Error: " + "Chyba pri vyčítaní údajov z fiškálneho modulu metódou GetVariable. Chybná dĺžka paketu (očakávaná dĺžka: 4, prijatá dĺžka: " + loData.Length + ").");
           return DEVICE_ERROR;
         }
 
@@ -4357,7 +4357,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "GetSerialNumber(...) - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
 
@@ -4407,7 +4407,7 @@ namespace FiscalPrinter {
       }
       catch (Exception ex)
       {
-        eParent.A(PRODUCT_NAME, "SpecialFeature(" + aFeature + ", " + aOperationNumber + ", " + aFeatureValue + ") - Exception: " + ex.Message);
+        eParent.Log(PRODUCT_NAME, "SpecialFeature(" + aFeature + ", " + aOperationNumber + ", " + aFeatureValue + ") - Exception: " + ex.Message);
         return DEVICE_EXCEPTION;
       }
     }
