@@ -173,7 +173,7 @@ namespace FiscalPrinter
 			// in SaleItem.
 			if (m_intFiscalMode == const_enmMode_SaleReceipt)
 			{
-				m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleBegin(0).");
+				m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_SaleBegin(0).");
 				// Receipt type 0 opens a sale and type 2 a refund; each matches the mode set by
 				// SaleItem.
 				int intSaleFormatCodeResult = fa_saleBegin(0);
@@ -181,20 +181,20 @@ namespace FiscalPrinter
 				{
 					string strExternalFiskalMsg;
 					ReadErrorText(intSaleFormatCodeResult, out strExternalFiskalMsg);
-					m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleBegin(0) chyba: " + intSaleFormatCodeResult.ToString() + " - " + strExternalFiskalMsg + ".");
+					m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_SaleBegin(0) chyba: " + intSaleFormatCodeResult.ToString() + " - " + strExternalFiskalMsg + ".");
 					return intSaleFormatCodeResult;
 				}
 			}
 
 			if (m_intFiscalMode == const_enmMode_StornoReceipt)
 			{
-				m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleBegin(2).");
+				m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_SaleBegin(2).");
 				int intSaleFormatCodeResult = fa_saleBegin(2);
 				if (intSaleFormatCodeResult != 0)
 				{
 					string strExternalFiskalMsg;
 					ReadErrorText(intSaleFormatCodeResult, out strExternalFiskalMsg);
-					m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleBegin(2) chyba: " + intSaleFormatCodeResult.ToString() + " - " + strExternalFiskalMsg + ".");
+					m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_SaleBegin(2) chyba: " + intSaleFormatCodeResult.ToString() + " - " + strExternalFiskalMsg + ".");
 					return intSaleFormatCodeResult;
 				}
 			}
@@ -231,7 +231,7 @@ namespace FiscalPrinter
 		/// <returns>Návratová hodnota typu int.</returns>
 		public int Close()
 		{
-			m_objLogData.Append("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, const_strLogDataTopic);
+			m_objLogData.Log("Ukončenie komunikácie s fiškálnou tlačiarňou.", TerminalMode.Extended, const_strLogDataTopic);
 			// Any non-zero result from fa_close is returned without being translated or logged.
 			int intCloseResult = fa_close();
 			if (intCloseResult != 0)
@@ -291,7 +291,7 @@ namespace FiscalPrinter
 				{
 					string strExternalFiskalMsg;
 					ReadErrorText(resultEndRecord, out strExternalFiskalMsg);
-					m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_SaleEnd() chyba: " + resultEndRecord.ToString() + " - " + strExternalFiskalMsg + ".");
+					m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_SaleEnd() chyba: " + resultEndRecord.ToString() + " - " + strExternalFiskalMsg + ".");
 					return resultEndRecord;
 				}
 			}
@@ -304,7 +304,7 @@ namespace FiscalPrinter
 				{
 					string strExternalFiskalMsg;
 					ReadErrorText(resultEndRecord, out strExternalFiskalMsg);
-					m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_InvoiceEnd() chyba: " + resultEndRecord.ToString() + " - " + strExternalFiskalMsg + ".");
+					m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_InvoiceEnd() chyba: " + resultEndRecord.ToString() + " - " + strExternalFiskalMsg + ".");
 					return resultEndRecord;
 				}
 			}
@@ -331,7 +331,7 @@ namespace FiscalPrinter
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText (intReportResult, out strExternalFiskalMsg);
-							m_objLogData.Append (const_strLogDataTopic, string.Format ("_FiskalPRO_PrintReport({0}, {1}) chyba: " + intReportResult.ToString () + " - " + strExternalFiskalMsg + ".", 'Z', 0));
+							m_objLogData.Log (const_strLogDataTopic, string.Format ("_FiskalPRO_PrintReport({0}, {1}) chyba: " + intReportResult.ToString () + " - " + strExternalFiskalMsg + ".", 'Z', 0));
 							return intReportResult;
 						}
 						break;
@@ -341,7 +341,7 @@ namespace FiscalPrinter
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText (intReportResult2, out strExternalFiskalMsg);
-							m_objLogData.Append (const_strLogDataTopic, string.Format ("_FiskalPRO_PrintReport({0}, {1}) chyba: " + intReportResult2.ToString () + " - " + strExternalFiskalMsg + ".", 'X', 0));
+							m_objLogData.Log (const_strLogDataTopic, string.Format ("_FiskalPRO_PrintReport({0}, {1}) chyba: " + intReportResult2.ToString () + " - " + strExternalFiskalMsg + ".", 'X', 0));
 							return intReportResult2;
 						}
 						break;
@@ -349,14 +349,14 @@ namespace FiscalPrinter
 					// included, is logged and returns const_intErr_Uninit_Param (-1).
 					default:
 						// ReSharper disable LocalizableElement
-						m_objLogData.Append (const_strLogDataTopic, string.Format ("EndOfDay('{0}') - Error: {1}", strMode, "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."));
+						m_objLogData.Log (const_strLogDataTopic, string.Format ("EndOfDay('{0}') - Error: {1}", strMode, "Neznámy typ finančnej uzávierky. (Nesprávne zadaný parameter metódy 'EndOfDay')."));
 						// ReSharper restore LocalizableElement
 						return const_intErr_Uninit_Param;
 				}
 			}
 			catch (Exception ex)
 			{
-				m_objLogData.Append (const_strLogDataTopic, string.Format ("EndOfDay({0}) - Exception: {1}", strMode, ex.Message));
+				m_objLogData.Log (const_strLogDataTopic, string.Format ("EndOfDay({0}) - Exception: {1}", strMode, ex.Message));
 				return const_intErr_EFiskalException;
 			}
 
@@ -481,7 +481,7 @@ namespace FiscalPrinter
 				return 0;
 			}
 
-			m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItemDiscount({0}, {1}, {2}, {3}).", strSoldItemName, intDiscount, intDiscountAmount / 1000d, GetVatIndex(intVatIndex)));
+			m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItemDiscount({0}, {1}, {2}, {3}).", strSoldItemName, intDiscount, intDiscountAmount / 1000d, GetVatIndex(intVatIndex)));
 			// Amounts arrive in thousandths: 1500 is sent as 1.5. The VAT index goes in the sign
 			// parameter of fa_saleItemDiscount.
 			int intResult = fa_saleItemDiscount(strSoldItemName, intDiscount, intDiscountAmount / 1000d, GetVatIndex(intVatIndex));
@@ -489,7 +489,7 @@ namespace FiscalPrinter
 			{
 				string strExternalFiskalMsg;
 				ReadErrorText(intResult, out strExternalFiskalMsg);
-				m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItemDiscount({0}, {1}, {2}, {3}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strSoldItemName, intDiscount, intDiscountAmount / 1000d, GetVatIndex(intVatIndex)));
+				m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItemDiscount({0}, {1}, {2}, {3}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strSoldItemName, intDiscount, intDiscountAmount / 1000d, GetVatIndex(intVatIndex)));
 				return intResult;
 			}
 
@@ -517,7 +517,7 @@ namespace FiscalPrinter
 				{
 					return intSetPortResult;
 				}
-				m_objLogData.Append(const_strLogDataTopic, "Komunikácia s fiškálom cez LAN otvorená na adrese a porte '" + m_strLanIPAddress + ":" + m_intLanPortNum + "'.");
+				m_objLogData.Log(const_strLogDataTopic, "Komunikácia s fiškálom cez LAN otvorená na adrese a porte '" + m_strLanIPAddress + ":" + m_intLanPortNum + "'.");
 			}
 			else
 			{
@@ -529,7 +529,7 @@ namespace FiscalPrinter
 						return intSetPortResult;
 					}
 
-					m_objLogData.Append(const_strLogDataTopic, "Komunikácia s fiškálom cez RS232 otvorená na porte 'COM" + m_intComPortNum + ":" + m_intBaudRate + "'.");
+					m_objLogData.Log(const_strLogDataTopic, "Komunikácia s fiškálom cez RS232 otvorená na porte 'COM" + m_intComPortNum + ":" + m_intBaudRate + "'.");
 				}
 				else
 				{
@@ -539,7 +539,7 @@ namespace FiscalPrinter
 						return intSetPortResult;
 					}
 
-					m_objLogData.Append(const_strLogDataTopic, "Komunikácia s fiškálom cez USB otvorená na porte 'COM" + m_intComPortNum + "'.");
+					m_objLogData.Log(const_strLogDataTopic, "Komunikácia s fiškálom cez USB otvorená na porte 'COM" + m_intComPortNum + "'.");
 				}
 			}
 
@@ -574,13 +574,13 @@ namespace FiscalPrinter
 					// split payments skip it because of the flag set just after.
 					if (!m_blnSaleTotalPrinted)
 					{
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleTotal({0}).", intSaleTotal / 1000d));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleTotal({0}).", intSaleTotal / 1000d));
 						fa_result = fa_saleTotal(intSaleTotal / 1000d);
 						if (fa_result != 0)
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(fa_result, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleTotal({0}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intSaleTotal / 1000d));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleTotal({0}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intSaleTotal / 1000d));
 							return fa_result;
 						}
 					}
@@ -602,13 +602,13 @@ namespace FiscalPrinter
 						intPayType = 0;
 					}
 
-					m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}).", intPayType, intSaleTotal / 1000d, intPayment / 1000d, dblRate, strPayName));
+					m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}).", intPayType, intSaleTotal / 1000d, intPayment / 1000d, dblRate, strPayName));
 					fa_result = fa_salePayment(intPayType, intSaleTotal / 1000d, intPayment / 1000d, dblRate, strPayName);
 					if (fa_result != 0)
 					{
 						string strExternalFiskalMsg;
 						ReadErrorText(fa_result, out strExternalFiskalMsg);
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intPayType, intSaleTotal / 1000d, intPayment / 1000d, dblRate, strPayName));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SalePayment({0}, {1}, {2}, {3}, {4}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intPayType, intSaleTotal / 1000d, intPayment / 1000d, dblRate, strPayName));
 						return fa_result;
 					}
 				}
@@ -617,13 +617,13 @@ namespace FiscalPrinter
 				{
 					if (!m_blnSaleTotalPrinted)
 					{
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceTotal({0}).", intSaleTotal / 1000d));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceTotal({0}).", intSaleTotal / 1000d));
 						fa_result = fa_invoiceTotal(intSaleTotal / 1000d);
 						if (fa_result != 0)
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(fa_result, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceTotal({0}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intSaleTotal / 1000d));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceTotal({0}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", intSaleTotal / 1000d));
 							return fa_result;
 						}
 					}
@@ -632,20 +632,20 @@ namespace FiscalPrinter
 
 					// In an invoice the sign argument is 1 for a negative total and 0 otherwise,
 					// and the payment type is passed as the rate argument.
-					m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}).", strPayName, intPayment / 1000d, intPayType, (intSaleTotal < 0 ? 1 : 0)));
+					m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}).", strPayName, intPayment / 1000d, intPayType, (intSaleTotal < 0 ? 1 : 0)));
 					fa_result = fa_invoicePayment(strPayName, intPayment / 1000d, intPayType, (intSaleTotal < 0 ? 1 : 0));
 					if (fa_result != 0)
 					{
 						string strExternalFiskalMsg;
 						ReadErrorText(fa_result, out strExternalFiskalMsg);
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", strPayName, intPayment / 1000d, intPayType, (intSaleTotal < 0 ? 1 : 0)));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoicePayment({0}, {1}, {2}, {3}) chyba: " + fa_result.ToString() + " - " + strExternalFiskalMsg + ".", strPayName, intPayment / 1000d, intPayType, (intSaleTotal < 0 ? 1 : 0)));
 						return fa_result;
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				m_objLogData.Append(string.Format("PaymentNum({0}, {1}, {2}, {3}, {4}, {5}) - Exception: {6}", intSaleTotal, intPayment, intPayType, strPayName, strParam, strOpCode, ex.Message), TerminalMode.Extended, const_strLogDataTopic);
+				m_objLogData.Log(string.Format("PaymentNum({0}, {1}, {2}, {3}, {4}, {5}) - Exception: {6}", intSaleTotal, intPayment, intPayType, strPayName, strParam, strOpCode, ex.Message), TerminalMode.Extended, const_strLogDataTopic);
 				return const_intErr_EFiskalException;
 			}
 
@@ -678,14 +678,14 @@ namespace FiscalPrinter
 				strIN_OUT = "Výber hotovosti";
 			}
 
-			m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_MoneyInOut({0}, {1}, {2}, {3}).", strIN_OUT, _IN_, (double)decAmount, paymentCode));
+			m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_MoneyInOut({0}, {1}, {2}, {3}).", strIN_OUT, _IN_, (double)decAmount, paymentCode));
 			// Unlike other amounts here, decAmount is passed as is and not divided by 1000.
 			intResultAmount = fa_moneyInOut(strIN_OUT, _IN_, (double)decAmount, paymentCode);
 			if (intResultAmount != 0)
 			{
 				string strExternalFiskalMsg;
 				ReadErrorText(intResultAmount, out strExternalFiskalMsg);
-				m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_MoneyInOut({0}, {1}, {2}, {3}) chyba: " + intResultAmount.ToString() + " - " + strExternalFiskalMsg + ".", strIN_OUT, _IN_, (double)decAmount, paymentCode));
+				m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_MoneyInOut({0}, {1}, {2}, {3}) chyba: " + intResultAmount.ToString() + " - " + strExternalFiskalMsg + ".", strIN_OUT, _IN_, (double)decAmount, paymentCode));
 				return intResultAmount;
 			}
 
@@ -736,13 +736,13 @@ namespace FiscalPrinter
 						// Line price is quantity times unit price, both in thousandths: 2000 ×
 						// 1500 gives 2.0 × 1.5 = 3.0.
 						dblPrc = intItemQnt / 1000d * (intItemUnitPrice / 1000d);
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}).", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}).", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
 						intResult = fa_saleItem(strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode);
 						if (intResult != 0)
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intResult, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
 							return intResult;
 						}
 					}
@@ -752,13 +752,13 @@ namespace FiscalPrinter
 					if (m_intFiscalMode == const_enmMode_Invoice)
 					{
 						dblPrc = intItemQnt / 1000d * (intItemUnitPrice / 1000d);
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}).", 0, "", dblPrc, strItemName, "", 0, 0, 0));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}).", 0, "", dblPrc, strItemName, "", 0, 0, 0));
 						intResult = fa_invoiceBegin(0, "", dblPrc, strItemName, "", 0, 0, 0);
 						if (intResult != 0)
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intResult, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", 0, "", dblPrc, strItemName, "", 0, 0, 0));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", 0, "", dblPrc, strItemName, "", 0, 0, 0));
 							return intResult;
 						}
 					}
@@ -788,13 +788,13 @@ namespace FiscalPrinter
 							dblPrc = -1d * dblPrc;
 						}
 
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}).", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}).", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
 						intResult = fa_saleItem(strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode);
 						if (intResult != 0)
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intResult, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_SaleItem({0}, {1}, {2}, {3}, {4}, {5}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", strItemName, dblPrc, GetVatIndex(intVatIndex), intItemQnt / 1000d, intItemUnitPrice / 1000d, strBarcode));
 							return intResult;
 						}
 					}
@@ -802,7 +802,7 @@ namespace FiscalPrinter
 					if (m_intFiscalMode == const_enmMode_Invoice)
 					{
 						dblPrc = intItemQnt / 1000d * (intItemUnitPrice / 1000d);
-						m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}).", 1, "", dblPrc, strItemName, "", 0, 0, 0));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}).", 1, "", dblPrc, strItemName, "", 0, 0, 0));
 						// Refund items in an invoice use invoice type 1 and a positive price,
 						// unlike refund receipt lines.
 						intResult = fa_invoiceBegin(1, "", dblPrc, strItemName, "", 0, 0, 0);
@@ -810,7 +810,7 @@ namespace FiscalPrinter
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intResult, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", 1, "", dblPrc, strItemName, "", 0, 0, 0));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_InvoiceBegin({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) chyba: " + intResult.ToString() + " - " + strExternalFiskalMsg + ".", 1, "", dblPrc, strItemName, "", 0, 0, 0));
 							return intResult;
 						}
 					}
@@ -846,7 +846,7 @@ namespace FiscalPrinter
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intReportResult, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDate({0}, {1}) chyba: " + intReportResult.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDate({0}, {1}) chyba: " + intReportResult.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
 							return intReportResult;
 						}
 						break;
@@ -856,18 +856,18 @@ namespace FiscalPrinter
 						{
 							string strExternalFiskalMsg;
 							ReadErrorText(intReportResult2, out strExternalFiskalMsg);
-							m_objLogData.Append(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDetailDate({0}, {1}) chyba: " + intReportResult2.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
+							m_objLogData.Log(const_strLogDataTopic, string.Format("_FiskalPRO_PrintIntervalDetailDate({0}, {1}) chyba: " + intReportResult2.ToString() + " - " + strExternalFiskalMsg + ".", strDateFrom, strDateTo));
 							return intReportResult2;
 						}
 						break;
 					default:
-						m_objLogData.Append(const_strLogDataTopic, string.Format("IntervalReport('{0}') - Error: {1}", strReportType, "Neznámy typ intervalovej uzávierky."));
+						m_objLogData.Log(const_strLogDataTopic, string.Format("IntervalReport('{0}') - Error: {1}", strReportType, "Neznámy typ intervalovej uzávierky."));
 						return const_intErr_Uninit_Param;
 				}
 			}
 			catch (Exception ex)
 			{
-				m_objLogData.Append(const_strLogDataTopic, string.Format("IntervalReport({0}) - Exception: {1}", strReportType, ex.Message));
+				m_objLogData.Log(const_strLogDataTopic, string.Format("IntervalReport({0}) - Exception: {1}", strReportType, ex.Message));
 				return const_intErr_EFiskalException;
 			}
 
@@ -886,13 +886,13 @@ namespace FiscalPrinter
 				return const_intErr_Uninit_Param;
 			}
 
-			m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_PrintCopy().");
+			m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_PrintCopy().");
 			int intCopyResult = fa_printCopy();
 			if (intCopyResult != 0)
 			{
 				string strExternalFiskalMsg;
 				ReadErrorText(intCopyResult, out strExternalFiskalMsg);
-				m_objLogData.Append(const_strLogDataTopic, "_FiskalPRO_PrintCopy() chyba: " + intCopyResult.ToString() + " - " + strExternalFiskalMsg + ".");
+				m_objLogData.Log(const_strLogDataTopic, "_FiskalPRO_PrintCopy() chyba: " + intCopyResult.ToString() + " - " + strExternalFiskalMsg + ".");
 				return intCopyResult;
 			}
 
@@ -1136,7 +1136,7 @@ namespace FiscalPrinter
 			}
 
 			// Chyba: Chybne zadaný index DPH.
-			m_objLogData.Append(const_strLogDataTopic, string.Format("GetVatIndex('{0}') - Error: {1}", intVatIndex, "Neznámy index DPH. (Nesprávne zadaná hodnota parametra 'Index DPH')."));
+			m_objLogData.Log(const_strLogDataTopic, string.Format("GetVatIndex('{0}') - Error: {1}", intVatIndex, "Neznámy index DPH. (Nesprávne zadaná hodnota parametra 'Index DPH')."));
 			return (char)0;
 		}
 		#endregion
