@@ -237,7 +237,7 @@ namespace FiscalPrinter
             // host string still passes this check and fails later inside Connect.
             if (this.host == null || this.lanPort == 0)
             {
-                this.logger.LogFile("_FisPRO", "Komunikáciu s fiškálnou tlačiarňou sa nepodarilo otvoriť (nezadaná IP adresa alebo číslo portu).");
+                this.logger.Log("_FisPRO", "Komunikáciu s fiškálnou tlačiarňou sa nepodarilo otvoriť (nezadaná IP adresa alebo číslo portu).");
                 return -1;
             }
 
@@ -256,13 +256,13 @@ namespace FiscalPrinter
                 this.stream = this.tcpClient.GetStream();
                 // Port otvorený a jeho prevádzkový stav - OK.
                 this.isConnected = true;
-                this.logger.LogFile("_FisPRO", "Komunikácia s fiškálnou tlačiarňou otvorená.");
+                this.logger.Log("_FisPRO", "Komunikácia s fiškálnou tlačiarňou otvorená.");
 
                 // Returns 0 on success, -1 for missing host or port, and -2 for any exception
                 // while connecting.
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba pri otváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba pri otváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace FiscalPrinter
                 this.stream.Flush();
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba zápisu dát pri komunikácii s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba zápisu dát pri komunikácii s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace FiscalPrinter
                     // Nastavenie doby čítania.
                     this.stream.ReadTimeout = 10000;
                     if (readLoop > 0)
-                        this.logger.LogFile("_FisPRO", readLoop.ToString() + ". opakované čítanie dát z portu.");
+                        this.logger.Log("_FisPRO", readLoop.ToString() + ". opakované čítanie dát z portu.");
                     int nBuffer = 0;
                     try
                     {
@@ -325,7 +325,7 @@ namespace FiscalPrinter
                     }
 
                     portData = this._3ByteArrayJoin(portData, this._ByteArrayOperation(buffer, nBuffer));
-                    this.logger.LogFile("_FisPRO", "... StreamRead (" + this._BytesToHexString(this._ByteArrayOperation(buffer, nBuffer)) + ")");
+                    this.logger.Log("_FisPRO", "... StreamRead (" + this._BytesToHexString(this._ByteArrayOperation(buffer, nBuffer)) + ")");
                     int length = 0;
                     if (portData.Length > 2)
                     {
@@ -338,12 +338,12 @@ namespace FiscalPrinter
                         {
                             break;
                         }
-                        this.logger.LogFile("_FisPRO", "Dĺžka v hlavičke: " + length.ToString() + ", dĺžka dát: " + ((portData.Length - 2) - 1).ToString() + ".");
-                        this.logger.LogFile("_FisPRO", "Chyba Communication_Read(): Prijatá nesprávna dĺžka dát v odpovedi !");
+                        this.logger.Log("_FisPRO", "Dĺžka v hlavičke: " + length.ToString() + ", dĺžka dát: " + ((portData.Length - 2) - 1).ToString() + ".");
+                        this.logger.Log("_FisPRO", "Chyba Communication_Read(): Prijatá nesprávna dĺžka dát v odpovedi !");
                     }
                     else
                     {
-                        this.logger.LogFile("_FisPRO", "Chyba Communication_Read(): Prijaté nesprávne dáta odpovede !");
+                        this.logger.Log("_FisPRO", "Chyba Communication_Read(): Prijaté nesprávne dáta odpovede !");
                     }
                 }
                 // Returns 0 even when every attempt ended with a short or mismatched frame.
@@ -351,7 +351,7 @@ namespace FiscalPrinter
                 // their receivedData[0] access throw.
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba čitania dát pri komunikácii s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba čitania dát pri komunikácii s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -379,11 +379,11 @@ namespace FiscalPrinter
                     this.tcpClient = null;
                 }
                 this.isConnected = false;
-                this.logger.LogFile("_FisPRO", "Komunikácia s fiškálnou tlačiarňou zatvorená.");
+                this.logger.Log("_FisPRO", "Komunikácia s fiškálnou tlačiarňou zatvorená.");
                 return 0;
 
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba pri zatváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba pri zatváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace FiscalPrinter
                     return ret;
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba pri otváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba pri otváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace FiscalPrinter
                     return ret;
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Nečakaná chyba pri zatváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Nečakaná chyba pri zatváraní komunikácie s fiškálnou tlačiarňou: " + ex.Message); return (-2); }
         }
 
         /// <summary>
@@ -450,14 +450,14 @@ namespace FiscalPrinter
                     // of 1, 1, 0, 6.
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -473,7 +473,7 @@ namespace FiscalPrinter
                     {
                         string errorText = string.Empty;
                         this.ReadErrorText(ret, out errorText);
-                        this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                         return ret;
                     }
                     // Status 176 means the device is busy sending offline receipts. StopSend
@@ -506,7 +506,7 @@ namespace FiscalPrinter
                 value = strReceivedData;
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_GetLoc(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_GetLoc(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -528,14 +528,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     // Any payload longer than one byte is taken as success without being
@@ -555,10 +555,10 @@ namespace FiscalPrinter
 
                 string errorText = string.Empty;
                 this.ReadErrorText(ret, out errorText);
-                this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                 return ret;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetLoc(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetLoc(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -581,14 +581,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -601,7 +601,7 @@ namespace FiscalPrinter
                     {
                         string errorText = string.Empty;
                         this.ReadErrorText(ret, out errorText);
-                        this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                         return ret;
                     }
                     // Zariadenie práve odosiela offline doklady.
@@ -614,14 +614,14 @@ namespace FiscalPrinter
                 // non-numeric field, throws and makes the method return -1.
                 state = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[0]);
                 offlineReceiptCount = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[5]);
-                this.logger.LogFile("_FisPRO", "Funkcia _FiskalPRO_State() zistila: State=" + state.ToString() + ", OfflineReceiptCount=" + offlineReceiptCount.ToString());
+                this.logger.Log("_FisPRO", "Funkcia _FiskalPRO_State() zistila: State=" + state.ToString() + ", OfflineReceiptCount=" + offlineReceiptCount.ToString());
                 // A negative count is only logged. It is still returned unchanged together with a
                 // result of 0.
                 if (offlineReceiptCount < 0)
-                    this.logger.LogFile("_FisPRO", "CHYBA – FiskalPRO zariadenie hlási počet neodoslaných dokladov na ekasu mínusové číslo: " + offlineReceiptCount.ToString() + " !");
+                    this.logger.Log("_FisPRO", "CHYBA – FiskalPRO zariadenie hlási počet neodoslaných dokladov na ekasu mínusové číslo: " + offlineReceiptCount.ToString() + " !");
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_State(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_State(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -644,15 +644,15 @@ namespace FiscalPrinter
                 // cleared.
                 byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                 byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                 ret = this.WriteBytes(sendData);
-                this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                 if (ret != 0)
                     return ret;
                 byte[] receivedData;
                 ret = this.ReadResponse(out receivedData, 2);
-                this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                 if (ret != 0)
                     return ret;
                 int length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -666,13 +666,13 @@ namespace FiscalPrinter
                         if (ret == 176)
                         {
                             sending = true;
-                            this.logger.LogFile("_FisPRO", "Funkcia _FiskalPRO_SendGetState() zistila, že práve prebieha odosielanie offline dokladu.");
+                            this.logger.Log("_FisPRO", "Funkcia _FiskalPRO_SendGetState() zistila, že práve prebieha odosielanie offline dokladu.");
                         }
                         else
                         {
                             string errorText = string.Empty;
                             this.ReadErrorText(ret, out errorText);
-                            this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                            this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                             return ret;
                         }
                     }
@@ -684,11 +684,11 @@ namespace FiscalPrinter
                     string strReceivedData = this._ByteArrayToString(this._ByteArraySub(receivedData, 2, length));
                     state = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[0]);
                     offlineReceiptCount = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[5]);
-                    this.logger.LogFile("_FisPRO", "Funkcia _FiskalPRO_SendGetState() zistila, že neprebieha odosielanie offline dokladu. (State=" + state.ToString() + ", OfflineReceiptCount=" + offlineReceiptCount.ToString() + ")");
+                    this.logger.Log("_FisPRO", "Funkcia _FiskalPRO_SendGetState() zistila, že neprebieha odosielanie offline dokladu. (State=" + state.ToString() + ", OfflineReceiptCount=" + offlineReceiptCount.ToString() + ")");
                 }
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_SendGetState(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SendGetState(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -710,14 +710,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     if ((256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]) != 1)
@@ -733,10 +733,10 @@ namespace FiscalPrinter
 
                 string errorText = string.Empty;
                 this.ReadErrorText(ret, out errorText);
-                this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                 return ret;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_SendCmd(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SendCmd(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -756,14 +756,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     // Here, as in the other send helpers, only a one-byte status can signal an
@@ -781,10 +781,10 @@ namespace FiscalPrinter
 
                 string errorText = string.Empty;
                 this.ReadErrorText(ret, out errorText);
-                this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                 return ret;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_Send(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_Send(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -804,14 +804,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     if ((256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]) != 1)
@@ -832,10 +832,10 @@ namespace FiscalPrinter
 
                 string errorText = string.Empty;
                 this.ReadErrorText(ret, out errorText);
-                this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                 return ret;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_Send(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_Send(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -857,14 +857,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -877,7 +877,7 @@ namespace FiscalPrinter
                     {
                         string errorText = string.Empty;
                         this.ReadErrorText(ret, out errorText);
-                        this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                         return ret;
                     }
                     // Zariadenie práve odosiela offline doklady.
@@ -889,7 +889,7 @@ namespace FiscalPrinter
                 modeInfo = this._ByteArrayToString(this._ByteArraySub(receivedData, 2, length));
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_ModeInfo(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ModeInfo(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -910,14 +910,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -930,7 +930,7 @@ namespace FiscalPrinter
                     {
                         string errorText = string.Empty;
                         this.ReadErrorText(ret, out errorText);
-                        this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                         return ret;
                     }
                     // Zariadenie práve odosiela offline doklady.
@@ -949,7 +949,7 @@ namespace FiscalPrinter
                 this.deviceId = strReceivedData.Split(new char[] { '\n' })[12];
                 return 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_ModeInfo(): " + ex.Message); return (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ModeInfo(): " + ex.Message); return (-1); }
         }
 
         /// <summary>
@@ -992,14 +992,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.LogFile("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
-                    this.logger.LogFile("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.LogFile("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -1012,7 +1012,7 @@ namespace FiscalPrinter
                     {
                         string errorText = string.Empty;
                         this.ReadErrorText(ret, out errorText);
-                        this.logger.LogFile("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + ret.ToString() + ") - " + errorText);
                         return ret;
                     }
                     // Zariadenie práve odosiela offline doklady.
@@ -1047,7 +1047,7 @@ namespace FiscalPrinter
                 // for 0.
                 ret = 0;
             }
-            catch (System.Exception ex) { this.logger.LogFile("_FisPRO", "Neočakávaná chyba _FiskalPRO_FindVatId(): " + ex.Message); ret = (-1); }
+            catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_FindVatId(): " + ex.Message); ret = (-1); }
             return ret;
         }
 
