@@ -50,13 +50,13 @@ namespace FiscalPrinter
             _ECR_HeadAdd(sHead);
             _ECR_DataAdd(sAmount);
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sHead + " = " + sAmount + ")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sHead + " = " + sAmount + ")"));
             int iSent = _ECR_Send();
             if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;

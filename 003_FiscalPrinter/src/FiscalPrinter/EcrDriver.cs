@@ -108,45 +108,45 @@ namespace FiscalPrinter
             // the defaults or with whatever values were parsed before the failing line.
             if (!ReadConfigurationValues(sConfigText))
             {
-                m_oManager.LogE(_ASPECS, string.Format("ConfigurationRead() Error: Chyba v konfiguračnom súbore !"));
+                m_oManager.Log(_ASPECS, string.Format("ConfigurationRead() Error: Chyba v konfiguračnom súbore !"));
             }
            
             #region nastav hodnoty
             // konfigurácia pokladnice
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Fiscal, '" + CashRegisterSetting.ToString() + "')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Fiscal, '" + CashRegisterSetting.ToString() + "')"));
             // All ConfigSet calls must come before Connect, because the native library opens the
             // line with the values set here.
             _ECR_ConfigSet("FISCAL", CashRegisterSetting.ToString());
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Language, '" + SubfunctionSetting.ToString() + "')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Language, '" + SubfunctionSetting.ToString() + "')"));
             _ECR_ConfigSet("Language", SubfunctionSetting.ToString());
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Protocol, '20')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Protocol, '20')"));
             _ECR_ConfigSet("Protocol", "20");
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Print_Report, '1')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Print_Report, '1')"));
             _ECR_ConfigSet("Print_Report", "1");
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Separator, '.')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Separator, '.')"));
             _ECR_ConfigSet("Separator", ".");
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(Decimal, ',')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(Decimal, ',')"));
             _ECR_ConfigSet("Decimal", ",");
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(ECR_Number, '1')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(ECR_Number, '1')"));
             _ECR_ConfigSet("ECR_Number", "1");
 
             // Looks up the type name at the index given by CashRegisterType and sends that name as
             // ECR_Type. The same StringBuilder is reused for every later read.
             _ECR_TypeGet(m_iConfigCashRegisterType, vVariable, vVariable.Capacity);
             m_sConfigCashRegisterType = vVariable.ToString();
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(ECR_Type, '" + m_sConfigCashRegisterType + "')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(ECR_Type, '" + m_sConfigCashRegisterType + "')"));
             _ECR_ConfigSet("ECR_Type", m_sConfigCashRegisterType);
 
             // konfigurácia portu
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(COM_Port, 'COM" + m_iConfigPort.ToString() + "')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(COM_Port, 'COM" + m_iConfigPort.ToString() + "')"));
             _ECR_ConfigSet("COM_Port", "COM" + m_iConfigPort.ToString());
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ConfigSet(COM_Baud, '" + m_iConfigBaud.ToString() + "')"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ConfigSet(COM_Baud, '" + m_iConfigBaud.ToString() + "')"));
             _ECR_ConfigSet("COM_Baud", m_iConfigBaud.ToString());
             #endregion
 
@@ -161,7 +161,7 @@ namespace FiscalPrinter
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL)
                 {
                     return ERR_EREPEAT;
@@ -177,21 +177,21 @@ namespace FiscalPrinter
             {
                 // overenie stavu pokladnice (mala by vypisat listok)
                 // -----------------------------------
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() 
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() 
                                               + ", \"INFO\")"));
                 // ActionCorrect returns 1 when the type supports the action and 0 when it does
                 // not, so ERR_OK here means unsupported.
                 iErr = _ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "INFO");
                 if (iErr == ERR_OK)
                 {
-                    m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() 
+                    m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() 
                                                     + ", \"INFO\") chyba: Akcia v pokladnici nie je implementovaná !"));
                     return ERR_EINIT - ERR_ENOIMPLEMENTED;
                 }
 
                 // prikaz
                 // -----------------------------------
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"INFO\")"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"INFO\")"));
                 // Action returns 0 when the action was not carried out. The error code then
                 // decides between retry, failure and continuing.
                 iErr = _ECR_Action("INFO");
@@ -199,7 +199,7 @@ namespace FiscalPrinter
                 {
                     // chyba komunikácie
                     iErr = _ECR_ErrorCode();
-                    m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                    m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                     if (iErr == ERR_CANCEL)
                     {
                         return ERR_EREPEAT;
@@ -218,12 +218,12 @@ namespace FiscalPrinter
                 // The header names fix the field order. DataGet indices 0, 1 and 2 below depend on
                 // it.
                 _ECR_HeadAdd("ECR_Firmware;Communication_Protocol;TAX_Max");
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive(\"ECR_Firmware\"; \"Communication_Protocol\"; \"TAX_Max\")"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_Receive(\"ECR_Firmware\"; \"Communication_Protocol\"; \"TAX_Max\")"));
                 iErr = _ECR_Receive();
                 if (iErr == ERR_OK)
                 {
                     iErr = _ECR_ErrorCode();
-                    m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                    m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                     if (iErr == ERR_CANCEL)
                     {
                         return ERR_EREPEAT;
@@ -294,14 +294,14 @@ namespace FiscalPrinter
          
             // overenie pripojeného typu pokladnice
             // -----------------------------------
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_OpenCorrect(" + m_iConfigCashRegisterType.ToString()
+            m_oManager.Log(_ASPECS, string.Format("_ECR_OpenCorrect(" + m_iConfigCashRegisterType.ToString()
                                           + ", \"COM\")"));
             iErr = _ECR_OpenCorrect(m_iConfigCashRegisterType.ToString(), "COM");
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL)
                 {
                     return ERR_EREPEAT;
@@ -314,20 +314,20 @@ namespace FiscalPrinter
             }
 
             // nutné z hľadiska zapojenia USB 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Close()"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
             // The close before opening is needed for the USB connection. Its result is
             // deliberately overwritten by the Open result.
             iErr = _ECR_Close();
 
             // otvorenie komunikácie s pokladnicou
             // ----------------------------------
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Open()"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Open()"));
             iErr = _ECR_Open();
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL)
                 {
                     return ERR_EREPEAT;
@@ -349,13 +349,13 @@ namespace FiscalPrinter
             int iErr;
             // uzatvorenie komunikácie s pokladnicou
             // ------------------------------------
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Close()"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
             iErr = _ECR_Close();
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL)
                 {
                     return ERR_EREPEAT;
@@ -405,19 +405,19 @@ namespace FiscalPrinter
         public int BeginSaleReceipt(string sParameter)
         {
             m_iOnlineMode = 1;
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));
             if (_ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "Online") == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\") chyba: Akcia v pokladnici nie je implementovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\") chyba: Akcia v pokladnici nie je implementovaná !"));
                 // -20000 - 9104 = -29104 means the action is not implemented for this register
                 // type. -29105 below means the device did not perform it.
                 return ERR_EINIT - ERR_ENOIMPLEMENTED;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"Online\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"Online\")"));
             if (_ECR_Action("Online") == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"Online\") chyba: Akcia v pokladnici nie je podporovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"Online\") chyba: Akcia v pokladnici nie je podporovaná !"));
                 return ERR_EINIT - ERR_ENOSUPPORT;
             }
             return ERR_OK;
@@ -435,17 +435,17 @@ namespace FiscalPrinter
         public int BeginSimpleInvoice(string sParameter)
         {
             m_iOnlineMode = 3;
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\")"));
             if (_ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "Online") == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\") chyba: Akcia v pokladnici nie je implementovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"Online\") chyba: Akcia v pokladnici nie je implementovaná !"));
                 return ERR_EINIT - ERR_ENOIMPLEMENTED;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"Online\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"Online\")"));
             if (_ECR_Action("Online") == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"Online\") chyba: Akcia v pokladnici nie je podporovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"Online\") chyba: Akcia v pokladnici nie je podporovaná !"));
                 return ERR_EINIT - ERR_ENOSUPPORT;
             }
             return ERR_OK;
@@ -526,13 +526,13 @@ namespace FiscalPrinter
                         sLog = sLog + "Name = \"" + sName + "\"";
                     }
 
-                    m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
+                    m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
                     int iSent = _ECR_Send();
                     if (iSent <= ERR_OK)
                     {
                         // chyba komunikácie
                         iErr = _ECR_ErrorCode();
-                        m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                        m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                         if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                         if (iErr > ERR_OK) return iErr;
@@ -578,13 +578,13 @@ namespace FiscalPrinter
             _ECR_DataAdd(sQuantity);
             sLog = sLog + "Number = " + sQuantity;
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
             int iSent = _ECR_Send();
             if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -623,13 +623,13 @@ namespace FiscalPrinter
                 sLog = sLog + "Price = " + sPrice;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
             int iSent = _ECR_Send();
             if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -681,23 +681,23 @@ namespace FiscalPrinter
                     return ERR_EINIT - ERR_ESET;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"DAILY\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"DAILY\")"));
             iErr = _ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "DAILY");
             if (iErr == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"DAILY\") chyba: Akcia v pokladnici nie je implementovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"DAILY\") chyba: Akcia v pokladnici nie je implementovaná !"));
                 return ERR_EINIT - ERR_ENOIMPLEMENTED;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"DAILY\", " + iMode + ")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"DAILY\", " + iMode + ")"));
             iErr = _ECR_Action("DAILY", iMode);
             if (iErr == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"DAILY\", " + iMode + ") chyba: Akcia v pokladnici nie je podporovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"DAILY\", " + iMode + ") chyba: Akcia v pokladnici nie je podporovaná !"));
                 return ERR_EINIT - ERR_ENOSUPPORT;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive()"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Receive()"));
             // The report is read in two receive passes. Each zero result is checked through
             // ErrorCode separately.
             iErr = _ECR_Receive();
@@ -705,19 +705,19 @@ namespace FiscalPrinter
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive()"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Receive()"));
             iErr = _ECR_Receive();
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -738,17 +738,17 @@ namespace FiscalPrinter
             
             // číslo poslednej uzávierky a aktuálneho dokladu
             // ---------------------------
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
                                           + ", \"FISCAL_INFO\")"));
             iErr = _ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "FISCAL_INFO");
             if (iErr == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
                                                 + ", \"FISCAL_INFO\") chyba: Akcia v pokladnici nie je implementovaná !"));
                 return ERR_EINIT - ERR_ENOIMPLEMENTED;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"FISCAL_INFO\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"FISCAL_INFO\")"));
             // Unlike the other reads, this error code is not written to the log.
             iErr = _ECR_Action("FISCAL_INFO");
             if (iErr == ERR_OK)
@@ -770,13 +770,13 @@ namespace FiscalPrinter
 
             //položka receiptRecord
             _ECR_HeadAdd("last_z_rep_num;current_rcp_num");
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive(\"last_z_rep_num\"; \"current_rcp_num\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Receive(\"last_z_rep_num\"; \"current_rcp_num\")"));
             iErr = _ECR_Receive();
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -801,23 +801,23 @@ namespace FiscalPrinter
 
             // popis pokladnice z hlavicky
             // -------------------------
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
                                           + ", \"FM_HEADER\")"));
             iErr = _ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "FM_HEADER");
             if (iErr == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString()
                                                 + ", \"FM_HEADER\") chyba: Akcia v pokladnici nie je implementovaná !"));
                 return ERR_EINIT - ERR_ENOIMPLEMENTED;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"FM_HEADER\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"FM_HEADER\")"));
             iErr = _ECR_Action("FM_HEADER");
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -827,13 +827,13 @@ namespace FiscalPrinter
 
             // položka SERNUM
             _ECR_HeadAdd("SERNUM");
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive(\"SERNUM\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Receive(\"SERNUM\")"));
             iErr = _ECR_Receive();
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
@@ -852,11 +852,11 @@ namespace FiscalPrinter
             int iErr;
             StringBuilder resultVariable = new StringBuilder(2048);
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"TAX\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"TAX\")"));
             iErr = _ECR_ActionCorrect(m_iConfigCashRegisterType.ToString(), "TAX");
             if (iErr == ERR_OK)
             {
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"TAX\") chyba: Akcia v pokladnici nie je implementovaná !"));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ActionCorrect(" + m_iConfigCashRegisterType.ToString() + ", \"TAX\") chyba: Akcia v pokladnici nie je implementovaná !"));
 
                 // The fallback table has rates 20 and 10 (type 0), 0 exempt (type 1), and an
                 // auxiliary-code row whose Id is the TAX_Max value. Values use a decimal comma.
@@ -886,19 +886,19 @@ namespace FiscalPrinter
 
                 foreach (TaxRate Taxe in taxRates)
                 {
-                    m_oManager.LogE(_ASPECS, string.Format("Id:" + Taxe.Id + "/ Type:" + Taxe.Type + " Value:" + Taxe.Value));
+                    m_oManager.Log(_ASPECS, string.Format("Id:" + Taxe.Id + "/ Type:" + Taxe.Type + " Value:" + Taxe.Value));
                 }
 
                 return ERR_OK;
             }
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Action(\"TAX\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Action(\"TAX\")"));
             iErr = _ECR_Action("TAX");
             if (iErr == ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
-                m_oManager.LogE(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
+                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL)
                 {
                     return ERR_EREPEAT;
@@ -915,7 +915,7 @@ namespace FiscalPrinter
             // hlavičky šablóny
             _ECR_HeadAdd("TAX_id;Tvalue;Type");
 
-            m_oManager.LogE(_ASPECS, string.Format("_ECR_Receive(\"TAX_id\"; \"Tvalue\"; \"Type\")"));
+            m_oManager.Log(_ASPECS, string.Format("_ECR_Receive(\"TAX_id\"; \"Tvalue\"; \"Type\")"));
             // Receive returns the row count while rows keep arriving and 0 when none arrive in the
             // requested format, so the loop reads one row per pass until it gets 0. Rows without
             // exactly three fields are skipped.
@@ -936,7 +936,7 @@ namespace FiscalPrinter
 
             foreach (TaxRate Taxe in taxRates)
             {
-                m_oManager.LogE(_ASPECS, string.Format("Id:" + Taxe.Id + "/ Type:" + Taxe.Type + " Value:" + Taxe.Value));
+                m_oManager.Log(_ASPECS, string.Format("Id:" + Taxe.Id + "/ Type:" + Taxe.Type + " Value:" + Taxe.Value));
             }
 
             return ERR_OK;

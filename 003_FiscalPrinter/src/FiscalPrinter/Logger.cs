@@ -72,7 +72,6 @@ namespace FiscalPrinter
 		/// <summary>
 		/// The same two entry points under the names the drivers call them by.
 		/// </summary>
-		public bool LogE(string as_marker, string as_text) { return Log(as_marker, as_text); }
 		public bool Write(string as_marker, string as_text) { return Log(as_marker, as_text); }
 		/// <summary>
 		/// Актуальный метод формирования записей в журнал.
