@@ -34,16 +34,16 @@ namespace FiscalPrinter
                 // chars or more makes Convert.ToByte throw.
                 byte[] header = new byte[4] { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                 byte[] packet = CombineBytes(header, CombineBytes(EncodeText(command), ComputeChecksum(EncodeText(command), command.Length)));
-                logger.Write("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + ToHexString(packet) + ")");
+                logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + ToHexString(packet) + ")");
                 result = WriteBytes(packet);
-                logger.Write("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result + ")");
+                logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result + ")");
                 if (result != 0)
                 {
                     return result;
                 }
                 result = ReadResponse(out response, readTimeout);
-                logger.Write("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result + ")");
-                logger.Write("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHexString(response) + ")");
+                logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result + ")");
+                logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHexString(response) + ")");
                 if (result != 0)
                 {
                     return result;
@@ -81,7 +81,7 @@ namespace FiscalPrinter
             }
             string status = string.Empty;
             ReadErrorText(result, out status);
-            logger.Write("_FisPRO", "-!- Error: (" + result + ") - " + status);
+            logger.Log("_FisPRO", "-!- Error: (" + result + ") - " + status);
             return result;
         }
 
@@ -109,7 +109,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_SalePayment(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SalePayment(): " + ex.Message);
                 return -1;
             }
             return 0;
@@ -136,7 +136,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_FisInfo(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_FisInfo(): " + ex.Message);
                 result = -1;
             }
             return result;
@@ -165,7 +165,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_FisInfo(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_FisInfo(): " + ex.Message);
                 result = -1;
             }
             return result;
@@ -184,7 +184,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_SaleEnd(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SaleEnd(): " + ex.Message);
                 result = -1;
             }
             return result;
@@ -208,7 +208,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceBegin(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceBegin(): " + ex.Message);
                 return -1;
             }
             return 0;
@@ -232,7 +232,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceItem(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceItem(): " + ex.Message);
                 return -1;
             }
             return 0;
@@ -248,7 +248,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceTotal(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoiceTotal(): " + ex.Message);
                 result = -1;
             }
             return result;
@@ -271,7 +271,7 @@ namespace FiscalPrinter
             }
             catch (Exception ex)
             {
-                logger.Write("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoicePayment(): " + ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_InvoicePayment(): " + ex.Message);
                 return -1;
             }
             return 0;

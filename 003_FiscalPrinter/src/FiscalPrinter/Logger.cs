@@ -70,10 +70,6 @@ namespace FiscalPrinter
 			return Log(as_text, TerminalMode.Standard, as_marker);
 		}
 		/// <summary>
-		/// The same two entry points under the names the drivers call them by.
-		/// </summary>
-		public bool Write(string as_marker, string as_text) { return Log(as_marker, as_text); }
-		/// <summary>
 		/// Актуальный метод формирования записей в журнал.
 		/// Метод пытается определить, следует ли вносить текущую запись в журнал или нет - если да, то вносит запись.
 		/// </summary>
