@@ -15,11 +15,11 @@ namespace FiscalPrinter
         #region Konstruktor a Destruktor tried
 
         /// <summary>
-        /// Every method logs through xz, even inside its catch blocks, so _cidlo must not be null.
+        /// Every method logs through logger, even inside its catch blocks, so _cidlo must not be null.
         /// </summary>
         public FiscalPrinterDriver(Logger _cidlo) : base()
         {
-            xz = _cidlo;
+            logger = _cidlo;
             yq = false;
         }
 
@@ -60,9 +60,9 @@ namespace FiscalPrinter
 
                     // The frame is logged before the write, so the bytes show up in the log even
                     // when the write fails.
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -70,8 +70,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -101,7 +101,7 @@ namespace FiscalPrinter
                             // The error text only goes to the log. The caller receives the numeric
                             // code.
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -114,7 +114,7 @@ namespace FiscalPrinter
             {
                 // Any exception ends the whole clock update with -1 and the later fields are not
                 // sent. This includes an index past the end of a reply shorter than three bytes.
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -132,9 +132,9 @@ namespace FiscalPrinter
 
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -142,8 +142,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -164,7 +164,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -175,7 +175,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -194,9 +194,9 @@ namespace FiscalPrinter
 
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -204,8 +204,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -226,7 +226,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -237,7 +237,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -255,9 +255,9 @@ namespace FiscalPrinter
 
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -265,8 +265,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -287,7 +287,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -298,7 +298,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -317,9 +317,9 @@ namespace FiscalPrinter
 
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -327,8 +327,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -349,7 +349,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -360,7 +360,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -380,9 +380,9 @@ namespace FiscalPrinter
 
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -390,8 +390,8 @@ namespace FiscalPrinter
                     byte[] readIn;
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -412,7 +412,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -423,7 +423,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SetDateTime(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -459,17 +459,17 @@ namespace FiscalPrinter
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
                     // Command to execute Copia - Daily Report
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
 
                     retVal = ReadResponse(out readIn, 2);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -497,7 +497,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -513,7 +513,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_PrintCopy(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_PrintCopy(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -545,9 +545,9 @@ namespace FiscalPrinter
                     byte[] writeOut = PrependHeader(cmd_pre, GetMacAndChecksum(GetFiskalPROCss(macroname), CountCHKSum(GetFiskalPROCss(macroname), macroname.Length)));
 
                     // Odosli prikaz
-                    xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -559,8 +559,8 @@ namespace FiscalPrinter
                     // This read passes 3 where the clock and copy macros pass 2.
                     retVal = ReadResponse(out readIn, 3);
 
-                    xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -584,7 +584,7 @@ namespace FiscalPrinter
                             // Iny kod Erroru
                             string msg = string.Empty;
                             ReadErrorText(retVal, out msg);
-                            xz.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
+                            logger.Log("_FisPRO", "-!- Error: (" + retVal.ToString() + ") - " + msg);
 
                             return retVal;
                         }
@@ -595,14 +595,14 @@ namespace FiscalPrinter
 
                 // The expected reply size is the two-byte prefix, plus the payload, plus one
                 // trailing byte. A length field of 300 expects 303 bytes in readIn.
-                xz.Log("_FisPRO", "Dĺžka v hlavičke: " + dataLenght.ToString() + ", dĺžka dát: " + (readIn.Length - 2 - 1).ToString() + ".");
+                logger.Log("_FisPRO", "Dĺžka v hlavičke: " + dataLenght.ToString() + ", dĺžka dát: " + (readIn.Length - 2 - 1).ToString() + ".");
 
                 // Kontrola dlzky prijatych dat
                 if (dataLenght != (readIn.Length - 2 - 1))
                 {
                     // A length mismatch is only logged. Conversion still runs with the length
                     // taken from the header.
-                    xz.Log("_FisPRO", "Chyba _FiskalPRO_GetLastReceipt(): Prijatá nesprávna dĺžka dát v odpovedi !");
+                    logger.Log("_FisPRO", "Chyba _FiskalPRO_GetLastReceipt(): Prijatá nesprávna dĺžka dát v odpovedi !");
                 }
 
                 // The payload starts at index 2, right after the length prefix. When the lengths
@@ -631,7 +631,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_GetLastReceipt(): " + Ex.Message);
+                logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_GetLastReceipt(): " + Ex.Message);
                 // Neocakavana chyba
                 return -1;
             }
@@ -650,7 +650,7 @@ namespace FiscalPrinter
             // exception returns -2.
             try
             {
-                xz.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
                 // x, yg and yf are set before the device is contacted, so they keep these values
                 // even when BeginSale fails. Across the begin methods yf gets 0 for non-fiscal, 1
                 // sale, 2 return, 3 invoice, 4 cash-in and 5 cash-out.
@@ -668,13 +668,13 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vkladny
-                xz.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, Y), TerminalMode.Extended, w);
                 int retVal = BeginSale(20, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, Y), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -692,7 +692,7 @@ namespace FiscalPrinter
                     // method sends nothing to end it.
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -704,7 +704,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -714,7 +714,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginCashIn(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginCashIn(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -726,7 +726,7 @@ namespace FiscalPrinter
             // Cash-out follows the same steps as cash-in, with document type 21 and yf 5.
             try
             {
-                xz.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
                 x = cislo_dokladu;
                 yg = false;
 
@@ -739,13 +739,13 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vyberovy
-                xz.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, Y), TerminalMode.Extended, w);
                 int retVal = BeginSale(21, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, Y), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -759,7 +759,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -771,7 +771,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -781,7 +781,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginCashOut(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginCashOut(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -794,7 +794,7 @@ namespace FiscalPrinter
             // are left as they were.
             try
             {
-                xz.Log("BeginNonFiscal()", TerminalMode.Extended, w);
+                logger.Log("BeginNonFiscal()", TerminalMode.Extended, w);
                 yf = 0;
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -802,14 +802,14 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Nefiskalny
-                xz.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, Y), TerminalMode.Extended, w);
 
                 int retVal = BeginSale(30, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, Y), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -818,7 +818,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginNonFiscal(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginNonFiscal(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -830,7 +830,7 @@ namespace FiscalPrinter
             // Return opens type 2 under a new GUID and prints receiptId the same way as a sale.
             try
             {
-                xz.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 yf = 2;
                 yg = false;
@@ -846,14 +846,14 @@ namespace FiscalPrinter
                 if (yf == 2)
                 {
                     // yf was set to 2 just above, so this block always runs.
-                    xz.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, w);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, w);
 
                     int retVal = BeginSale(2, Y);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, Y), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, Y), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -866,7 +866,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -878,7 +878,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -890,7 +890,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginReturn(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginReturn(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -903,7 +903,7 @@ namespace FiscalPrinter
             // number.
             try
             {
-                xz.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 yf = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
                 yg = false;
@@ -919,14 +919,14 @@ namespace FiscalPrinter
                 if (yf == 1)
                 {
                     // yf was set to 1 just above, so this block always runs.
-                    xz.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, w);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, w);
 
                     int retVal = BeginSale(0, Y);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, Y), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, Y), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -939,7 +939,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -951,7 +951,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                         return retVal;
                     }
@@ -963,7 +963,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginSaleReceipt(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginSaleReceipt(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -977,7 +977,7 @@ namespace FiscalPrinter
             // sent.
             try
             {
-                xz.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 yg = false;
                 yf = 3;
@@ -991,7 +991,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -1003,7 +1003,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -1013,7 +1013,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception BeginSimpleInvoice(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginSimpleInvoice(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -1024,13 +1024,13 @@ namespace FiscalPrinter
         {
             try
             {
-                xz.Log("ClearDisplay(" + displayId.ToString() + ")", TerminalMode.Extended, w);
-                xz.Log("Error ClearDisplay(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
+                logger.Log("ClearDisplay(" + displayId.ToString() + ")", TerminalMode.Extended, w);
+                logger.Log("Error ClearDisplay(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
                 return 0;
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception ClearDisplay(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception ClearDisplay(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -1040,19 +1040,19 @@ namespace FiscalPrinter
         {
             try
             {
-                xz.Log("Close()", TerminalMode.Extended, w);
+                logger.Log("Close()", TerminalMode.Extended, w);
 
                 // X is cleared before EndSession, so it stays empty even when closing fails. An
                 // exception here returns -1, where the other public methods return -2.
                 X = string.Empty;
 
-                xz.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, w);
+                logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, w);
                 int retVal = EndSession();
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    xz.Log("Error _FiskalPRO_Close(): " + retVal + " - " + msg + ".", TerminalMode.LegacyExtended, w);
+                    logger.Log("Error _FiskalPRO_Close(): " + retVal + " - " + msg + ".", TerminalMode.LegacyExtended, w);
 
                     return retVal;
                 }
@@ -1061,7 +1061,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception Close(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception Close(): " + Ex.Message, TerminalMode.Custom, w);
                 return -1;
             }
         }
@@ -1071,14 +1071,14 @@ namespace FiscalPrinter
         {
             try
             {
-                xz.Log("DisplayTextAt(" + displayId.ToString() + ", " + row.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
-                xz.Log("Error DisplayTextAt(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
+                logger.Log("DisplayTextAt(" + displayId.ToString() + ", " + row.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
+                logger.Log("Error DisplayTextAt(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
 
                 return 0;
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception DisplayTextAt(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception DisplayTextAt(): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }
@@ -1089,13 +1089,13 @@ namespace FiscalPrinter
         {
             try
             {
-                xz.Log("ReceiptRoundingCash(" + cashReveived.ToString() + ", " + other.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
+                logger.Log("ReceiptRoundingCash(" + cashReveived.ToString() + ", " + other.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
 
                 return 0;
             }
             catch (Exception Ex)
             {
-                xz.Log("Exception ReceiptRoundingCash()): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception ReceiptRoundingCash()): " + Ex.Message, TerminalMode.Custom, w);
                 return -2;
             }
         }

@@ -33,19 +33,19 @@ namespace FiscalPrinter
                     // catch below turns that into -1.
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     // A nonzero write result is returned as it is, and no reply is read for that
                     // attempt.
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     // A nonzero read result is returned as it is, and the reply bytes are not
                     // examined.
                     if (result != 0) { return result; }
@@ -76,7 +76,7 @@ namespace FiscalPrinter
                         // taken back.
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
@@ -85,7 +85,7 @@ namespace FiscalPrinter
             {
                 // Any exception in a step, including the length overflow or a short reply, returns
                 // -1, and none of the later steps are sent.
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -99,17 +99,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -125,14 +125,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -146,16 +146,16 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -171,14 +171,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -195,16 +195,16 @@ namespace FiscalPrinter
                     {
                         Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                         Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                        this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                        this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                         result = this.WriteBytes(packet);
-                        this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                        this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                         if (result != 0) { return result; }
 
                         Byte[] response;
                         result = this.ReadResponse(out response, 2);
-                        this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                        this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                        this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
+                        this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                         if (result != 0) { return result; }
 
                         if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -220,7 +220,7 @@ namespace FiscalPrinter
                         {
                             String errorText = String.Empty;
                             this.ReadErrorText(result, out errorText);
-                            this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                            this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                             return result;
                         }
                     }
@@ -229,7 +229,7 @@ namespace FiscalPrinter
 
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -243,17 +243,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -269,14 +269,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -288,17 +288,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                               + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -314,14 +314,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -333,17 +333,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -359,14 +359,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -380,17 +380,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -406,14 +406,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -443,17 +443,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -469,14 +469,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustItem(): " + exc.Message);
                 return -1;
             }
 
@@ -488,17 +488,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -514,14 +514,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustItem(): " + exc.Message);
                 return -1;
             }
 
@@ -533,17 +533,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -559,14 +559,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ReturnItem(): " + exc.Message);
                 return -1;
             }
 
@@ -592,17 +592,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -618,14 +618,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustDocument(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustDocument(): " + exc.Message);
                 return -1;
             }
 
@@ -637,17 +637,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                               + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -663,14 +663,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustDocument(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_AdjustDocument(): " + exc.Message);
                 return -1;
             }
 
@@ -692,16 +692,16 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -717,7 +717,7 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
@@ -725,7 +725,7 @@ namespace FiscalPrinter
 
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_PrintText(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_PrintText(): " + exc.Message);
                 return -1;
             }
 
@@ -748,17 +748,17 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.A(header, this.A(this.H(command), this.a(this.H(command), command.Length)));
-                    this.xz.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
                     if (result != 0) { return result; }
 
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
-                    this.xz.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
+                    this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                + result.ToString() + ")");
-                    this.xz.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -774,14 +774,14 @@ namespace FiscalPrinter
                     {
                         String errorText = String.Empty;
                         this.ReadErrorText(result, out errorText);
-                        this.xz.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
+                        this.logger.Log("_FisPRO", "-!- Error: (" + result.ToString() + ") - " + errorText);
                         return result;
                     }
                 }
             }
             catch (Exception exc)
             {
-                this.xz.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SaleTotal(): " + exc.Message);
+                this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_SaleTotal(): " + exc.Message);
                 return -1;
             }
 
