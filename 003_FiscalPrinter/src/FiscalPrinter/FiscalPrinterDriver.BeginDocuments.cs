@@ -15,11 +15,11 @@ namespace FiscalPrinter
         #region Konstruktor a Destruktor tried
 
         /// <summary>
-        /// Every method logs through logger, even inside its catch blocks, so _cidlo must not be null.
+        /// Every method logs through logger, even inside its catch blocks, so log must not be null.
         /// </summary>
-        public FiscalPrinterDriver(Logger _cidlo) : base()
+        public FiscalPrinterDriver(Logger log) : base()
         {
-            logger = _cidlo;
+            logger = log;
             yq = false;
         }
 
