@@ -23,7 +23,7 @@ namespace FiscalPrinter
                 // period. That way 12.5 is sent as "12.50" whatever the culture. The "0.00" format
                 // has no group separator, so the decimal mark is the only comma that can appear.
                 command = "FITEMA" + price.ToString("0.00").Replace(',', '.');  // FiskalPRO DLL: Pokladničný doklad sa začína vždy princípom predpisu. 
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     // Bytes three and four carry the command length in characters, high byte then
@@ -94,7 +94,7 @@ namespace FiscalPrinter
             try
             {
                 command = "FITEMT" + taxId;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -141,7 +141,7 @@ namespace FiscalPrinter
                 // The adjustment is appended unchanged. A null value appends nothing, so "FITEMH"
                 // goes out with no value.
                 command = "FITEMH" + adjustment;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -190,7 +190,7 @@ namespace FiscalPrinter
                 if (adjustment == "V")
                 {
                     command = "FITEMO" + itemText;
-                    this.ye.Add(command);
+                    this.sentCommands.Add(command);
                     while (true)
                     {
                         Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -238,7 +238,7 @@ namespace FiscalPrinter
                 // Quantity keeps three decimals, so 2 becomes "2.000" and 1.5 becomes "1.500". The
                 // comma swap is done for the same reason as with the price.
                 command = "FITEMQ" + quantity.ToString("0.000").Replace(',', '.');
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -283,7 +283,7 @@ namespace FiscalPrinter
             try
             {
                 command = "FITEMP" + percent.ToString("0.00").Replace(',', '.');
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -328,7 +328,7 @@ namespace FiscalPrinter
             try
             {
                 command = "FITEMU" + name;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -375,7 +375,7 @@ namespace FiscalPrinter
                 // The char is appended as a character, not as its numeric code, so 'A' gives
                 // "FITEMVA".
                 command = "FITEMV" + vatType;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -438,7 +438,7 @@ namespace FiscalPrinter
                 // The amount is formatted like the price in SaleItem. Negative values keep their
                 // minus sign, so -2 becomes "-2.00".
                 command = FiscalPrinterDriver.u + amount.ToString("0.00").Replace(',', '.');
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -483,7 +483,7 @@ namespace FiscalPrinter
             try
             {
                 command = FiscalPrinterDriver.v + name;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -528,7 +528,7 @@ namespace FiscalPrinter
             try
             {
                 command = FiscalPrinterDriver.V + vatCode;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -587,7 +587,7 @@ namespace FiscalPrinter
             try
             {
                 command = FiscalPrinterDriver.u + amount.ToString("0.00").Replace(',', '.');
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -632,7 +632,7 @@ namespace FiscalPrinter
             try
             {
                 command = FiscalPrinterDriver.v + discount;
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -687,7 +687,7 @@ namespace FiscalPrinter
             String command = "FTEXT%N" + text;
             try
             {
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
@@ -743,7 +743,7 @@ namespace FiscalPrinter
             String command = "FTOTA" + amount.ToString("0.00").Replace(',', '.');
             try
             {
-                this.ye.Add(command);
+                this.sentCommands.Add(command);
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };

@@ -131,7 +131,6 @@ namespace FiscalPrinter
         private string X;
         private string Y;
         private bool yq;
-        private List<string> ye { get { return this.sentCommands; } }
         private int yf { get { return this.receiptType; } set { this.receiptType = value; } }
         private bool yg { get { return this.isWaiting; } set { this.isWaiting = value; } }
 
