@@ -651,14 +651,14 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
-                // x, yg and yf are set before the device is contacted, so they keep these values
-                // even when BeginSale fails. Across the begin methods yf gets 0 for non-fiscal, 1
+                // x, yg and receiptType are set before the device is contacted, so they keep these values
+                // even when BeginSale fails. Across the begin methods receiptType gets 0 for non-fiscal, 1
                 // sale, 2 return, 3 invoice, 4 cash-in and 5 cash-out.
                 x = cislo_dokladu;
                 yg = false;
 
                 // Restart Vkladu/Vyberu
-                yf = 4;
+                receiptType = 4;
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -723,7 +723,7 @@ namespace FiscalPrinter
         // Vyber
         public int BeginCashOut(string cislo_dokladu)
         {
-            // Cash-out follows the same steps as cash-in, with document type 21 and yf 5.
+            // Cash-out follows the same steps as cash-in, with document type 21 and receiptType 5.
             try
             {
                 logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
@@ -731,7 +731,7 @@ namespace FiscalPrinter
                 yg = false;
 
                 // Restart Vkladu/Vyberu
-                yf = 5;
+                receiptType = 5;
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -795,7 +795,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginNonFiscal()", TerminalMode.Extended, w);
-                yf = 0;
+                receiptType = 0;
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
                 Y = guid.ToString();
@@ -832,7 +832,7 @@ namespace FiscalPrinter
             {
                 logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
-                yf = 2;
+                receiptType = 2;
                 yg = false;
 
                 #region Priprava GUID
@@ -843,9 +843,9 @@ namespace FiscalPrinter
                 #region Dvojnasobny doklad
 
                 // Otvor dvojnasobny fiskalny doklad
-                if (yf == 2)
+                if (receiptType == 2)
                 {
-                    // yf was set to 2 just above, so this block always runs.
+                    // receiptType was set to 2 just above, so this block always runs.
                     logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, w);
 
                     int retVal = BeginSale(2, Y);
@@ -905,7 +905,7 @@ namespace FiscalPrinter
             {
                 logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
-                yf = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
+                receiptType = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
                 yg = false;
 
                 #region Priprava GUID
@@ -916,9 +916,9 @@ namespace FiscalPrinter
                 #region Jednoduchy doklad
 
                 // Otvor jednoduchy fiskalny doklad
-                if (yf == 1)
+                if (receiptType == 1)
                 {
-                    // yf was set to 1 just above, so this block always runs.
+                    // receiptType was set to 1 just above, so this block always runs.
                     logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, w);
 
                     int retVal = BeginSale(0, Y);
@@ -980,7 +980,7 @@ namespace FiscalPrinter
                 logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 yg = false;
-                yf = 3;
+                receiptType = 3;
                 int retVal;
 
                 // Zatlac interne cislo dokladu
