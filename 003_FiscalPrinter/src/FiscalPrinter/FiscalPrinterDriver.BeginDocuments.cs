@@ -651,11 +651,11 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
-                // x, yg and receiptType are set before the device is contacted, so they keep these values
+                // x, isWaiting and receiptType are set before the device is contacted, so they keep these values
                 // even when BeginSale fails. Across the begin methods receiptType gets 0 for non-fiscal, 1
                 // sale, 2 return, 3 invoice, 4 cash-in and 5 cash-out.
                 x = cislo_dokladu;
-                yg = false;
+                isWaiting = false;
 
                 // Restart Vkladu/Vyberu
                 receiptType = 4;
@@ -728,7 +728,7 @@ namespace FiscalPrinter
             {
                 logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
                 x = cislo_dokladu;
-                yg = false;
+                isWaiting = false;
 
                 // Restart Vkladu/Vyberu
                 receiptType = 5;
@@ -790,7 +790,7 @@ namespace FiscalPrinter
         // Nefiskalny
         public int BeginNonFiscal()
         {
-            // Non-fiscal opens type 30 under a new GUID and prints no document number. x and yg
+            // Non-fiscal opens type 30 under a new GUID and prints no document number. x and isWaiting
             // are left as they were.
             try
             {
@@ -833,7 +833,7 @@ namespace FiscalPrinter
                 logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 receiptType = 2;
-                yg = false;
+                isWaiting = false;
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -906,7 +906,7 @@ namespace FiscalPrinter
                 logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
                 receiptType = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
-                yg = false;
+                isWaiting = false;
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -979,7 +979,7 @@ namespace FiscalPrinter
             {
                 logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, w);
                 x = receiptId;
-                yg = false;
+                isWaiting = false;
                 receiptType = 3;
                 int retVal;
 

@@ -131,7 +131,6 @@ namespace FiscalPrinter
         private string X;
         private string Y;
         private bool yq;
-        private bool yg { get { return this.isWaiting; } set { this.isWaiting = value; } }
 
         //! PUBLIC FUNCTIONS: !//
         public bool IsReady
