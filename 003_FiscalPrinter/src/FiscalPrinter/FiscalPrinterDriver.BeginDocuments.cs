@@ -650,7 +650,7 @@ namespace FiscalPrinter
             // exception returns -2.
             try
             {
-                logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, AppName);
                 // x, isWaiting and receiptType are set before the device is contacted, so they keep these values
                 // even when BeginSale fails. Across the begin methods receiptType gets 0 for non-fiscal, 1
                 // sale, 2 return, 3 invoice, 4 cash-in and 5 cash-out.
@@ -668,13 +668,13 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vkladny
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, Y), TerminalMode.Extended, AppName);
                 int retVal = BeginSale(20, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, Y), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -692,7 +692,7 @@ namespace FiscalPrinter
                     // method sends nothing to end it.
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -704,7 +704,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -714,7 +714,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginCashIn(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginCashIn(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -726,7 +726,7 @@ namespace FiscalPrinter
             // Cash-out follows the same steps as cash-in, with document type 21 and receiptType 5.
             try
             {
-                logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, AppName);
                 x = cislo_dokladu;
                 isWaiting = false;
 
@@ -739,13 +739,13 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vyberovy
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, Y), TerminalMode.Extended, AppName);
                 int retVal = BeginSale(21, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, Y), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -759,7 +759,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -771,7 +771,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -781,7 +781,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginCashOut(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginCashOut(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -794,7 +794,7 @@ namespace FiscalPrinter
             // are left as they were.
             try
             {
-                logger.Log("BeginNonFiscal()", TerminalMode.Extended, w);
+                logger.Log("BeginNonFiscal()", TerminalMode.Extended, AppName);
                 receiptType = 0;
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
@@ -802,14 +802,14 @@ namespace FiscalPrinter
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Nefiskalny
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, Y), TerminalMode.Extended, w);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, Y), TerminalMode.Extended, AppName);
 
                 int retVal = BeginSale(30, Y);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, Y), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, Y), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -818,7 +818,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginNonFiscal(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginNonFiscal(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -830,7 +830,7 @@ namespace FiscalPrinter
             // Return opens type 2 under a new GUID and prints receiptId the same way as a sale.
             try
             {
-                logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
                 x = receiptId;
                 receiptType = 2;
                 isWaiting = false;
@@ -846,14 +846,14 @@ namespace FiscalPrinter
                 if (receiptType == 2)
                 {
                     // receiptType was set to 2 just above, so this block always runs.
-                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, w);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, AppName);
 
                     int retVal = BeginSale(2, Y);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, Y), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, Y), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -866,7 +866,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -878,7 +878,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -890,7 +890,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginReturn(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginReturn(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -903,7 +903,7 @@ namespace FiscalPrinter
             // number.
             try
             {
-                logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
                 x = receiptId;
                 receiptType = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
                 isWaiting = false;
@@ -919,14 +919,14 @@ namespace FiscalPrinter
                 if (receiptType == 1)
                 {
                     // receiptType was set to 1 just above, so this block always runs.
-                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, w);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, AppName);
 
                     int retVal = BeginSale(0, Y);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, Y), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, Y), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -939,7 +939,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -951,7 +951,7 @@ namespace FiscalPrinter
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                        logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -963,7 +963,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginSaleReceipt(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginSaleReceipt(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -977,7 +977,7 @@ namespace FiscalPrinter
             // sent.
             try
             {
-                logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, w);
+                logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
                 x = receiptId;
                 isWaiting = false;
                 receiptType = 3;
@@ -991,7 +991,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -1003,7 +1003,7 @@ namespace FiscalPrinter
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, w);
+                    logger.Log(string.Format("Error PrintRecMessage({0}, {1}): " + retVal + " - " + msg + ".", _type, _text), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -1013,7 +1013,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception BeginSimpleInvoice(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception BeginSimpleInvoice(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -1024,13 +1024,13 @@ namespace FiscalPrinter
         {
             try
             {
-                logger.Log("ClearDisplay(" + displayId.ToString() + ")", TerminalMode.Extended, w);
-                logger.Log("Error ClearDisplay(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
+                logger.Log("ClearDisplay(" + displayId.ToString() + ")", TerminalMode.Extended, AppName);
+                logger.Log("Error ClearDisplay(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, AppName);
                 return 0;
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception ClearDisplay(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception ClearDisplay(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -1040,19 +1040,19 @@ namespace FiscalPrinter
         {
             try
             {
-                logger.Log("Close()", TerminalMode.Extended, w);
+                logger.Log("Close()", TerminalMode.Extended, AppName);
 
                 // X is cleared before EndSession, so it stays empty even when closing fails. An
                 // exception here returns -1, where the other public methods return -2.
                 X = string.Empty;
 
-                logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, w);
+                logger.Log("Start _FiskalPRO_Close()", TerminalMode.Extended, AppName);
                 int retVal = EndSession();
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log("Error _FiskalPRO_Close(): " + retVal + " - " + msg + ".", TerminalMode.LegacyExtended, w);
+                    logger.Log("Error _FiskalPRO_Close(): " + retVal + " - " + msg + ".", TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -1061,7 +1061,7 @@ namespace FiscalPrinter
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception Close(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception Close(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -1;
             }
         }
@@ -1071,14 +1071,14 @@ namespace FiscalPrinter
         {
             try
             {
-                logger.Log("DisplayTextAt(" + displayId.ToString() + ", " + row.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
-                logger.Log("Error DisplayTextAt(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, w);
+                logger.Log("DisplayTextAt(" + displayId.ToString() + ", " + row.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
+                logger.Log("Error DisplayTextAt(" + displayId.ToString() + "): NotImplemented !", TerminalMode.Extended, AppName);
 
                 return 0;
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception DisplayTextAt(): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception DisplayTextAt(): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }
@@ -1089,13 +1089,13 @@ namespace FiscalPrinter
         {
             try
             {
-                logger.Log("ReceiptRoundingCash(" + cashReveived.ToString() + ", " + other.ToString() + ", \"" + text + "\")", TerminalMode.Extended, w);
+                logger.Log("ReceiptRoundingCash(" + cashReveived.ToString() + ", " + other.ToString() + ", \"" + text + "\")", TerminalMode.Extended, AppName);
 
                 return 0;
             }
             catch (Exception Ex)
             {
-                logger.Log("Exception ReceiptRoundingCash()): " + Ex.Message, TerminalMode.Custom, w);
+                logger.Log("Exception ReceiptRoundingCash()): " + Ex.Message, TerminalMode.Custom, AppName);
                 return -2;
             }
         }

@@ -95,7 +95,6 @@ namespace FiscalPrinter
         private const string AppName = "FiskalPRO eKasa";
         // The pieces written under the second naming scheme reach the same constants and fields
         // through these names.
-        private const string w = AppName;
         private const string u = DiscountAmountPrefix;
         private const string v = DiscountTextPrefix;
         private const string V = DiscountTaxPrefix;
