@@ -437,7 +437,7 @@ namespace FiscalPrinter
             {
                 // The amount is formatted like the price in SaleItem. Negative values keep their
                 // minus sign, so -2 becomes "-2.00".
-                command = FiscalPrinterDriver.u + amount.ToString("0.00").Replace(',', '.');
+                command = FiscalPrinterDriver.DiscountAmountPrefix + amount.ToString("0.00").Replace(',', '.');
                 this.sentCommands.Add(command);
                 while (true)
                 {
@@ -482,7 +482,7 @@ namespace FiscalPrinter
 
             try
             {
-                command = FiscalPrinterDriver.v + name;
+                command = FiscalPrinterDriver.DiscountTextPrefix + name;
                 this.sentCommands.Add(command);
                 while (true)
                 {
@@ -527,7 +527,7 @@ namespace FiscalPrinter
 
             try
             {
-                command = FiscalPrinterDriver.V + vatCode;
+                command = FiscalPrinterDriver.DiscountTaxPrefix + vatCode;
                 this.sentCommands.Add(command);
                 while (true)
                 {
@@ -586,7 +586,7 @@ namespace FiscalPrinter
             String command;
             try
             {
-                command = FiscalPrinterDriver.u + amount.ToString("0.00").Replace(',', '.');
+                command = FiscalPrinterDriver.DiscountAmountPrefix + amount.ToString("0.00").Replace(',', '.');
                 this.sentCommands.Add(command);
                 while (true)
                 {
@@ -631,7 +631,7 @@ namespace FiscalPrinter
 
             try
             {
-                command = FiscalPrinterDriver.v + discount;
+                command = FiscalPrinterDriver.DiscountTextPrefix + discount;
                 this.sentCommands.Add(command);
                 while (true)
                 {

@@ -93,11 +93,6 @@ namespace FiscalPrinter
         private const string DiscountTextPrefix = "FIDIST";
         private const string DistAmountListCommand = "FIDISA";
         private const string AppName = "FiskalPRO eKasa";
-        // The pieces written under the second naming scheme reach the same constants and fields
-        // through these names.
-        private const string u = DiscountAmountPrefix;
-        private const string v = DiscountTextPrefix;
-        private const string V = DiscountTaxPrefix;
 
         //! PRIVATE CLASS VARIABLES: !//
         private Logger logger;
