@@ -314,7 +314,7 @@ namespace FiscalPrinter
                     {
                     }
 
-                    portData = this._3ByteArrayJoin(portData, this._ByteArrayOperation(buffer, nBuffer));
+                    portData = this.JoinBytes(portData, this._ByteArrayOperation(buffer, nBuffer));
                     this.logger.Log("_FisPRO", "... StreamRead (" + this._BytesToHexString(this._ByteArrayOperation(buffer, nBuffer)) + ")");
                     int length = 0;
                     if (portData.Length > 2)
@@ -439,7 +439,7 @@ namespace FiscalPrinter
                     // over that text. For example, "FRLOC7" is 6 characters long, giving a header
                     // of 1, 1, 0, 6.
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -517,7 +517,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -570,7 +570,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -633,7 +633,7 @@ namespace FiscalPrinter
                 // StopSend. Status 176 is reported through the sending flag instead of being
                 // cleared.
                 byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                 this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                 ret = this.WriteBytes(sendData);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -699,7 +699,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -745,7 +745,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -793,7 +793,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -846,7 +846,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -899,7 +899,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -981,7 +981,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this._3ByteArrayJoin(header, this._3ByteArrayJoin(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -1050,11 +1050,6 @@ namespace FiscalPrinter
             Buffer.BlockCopy(second, 0, joined, first.Length, second.Length);
             return joined;
         }
-        private byte[] A(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
-        private byte[] CombineBytes(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
-        private byte[] _3ByteArrayJoin(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
-        private byte[] PrependHeader(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
-        private byte[] GetMacAndChecksum(byte[] first, byte[] second) { return this.JoinBytes(first, second); }
 
         // One byte per character (windows-1250), so the header's character count is also the
         // byte count of the text.
