@@ -33,7 +33,7 @@ namespace FiscalPrinter
                 // length big-endian, e.g. a 300-char command gives 1 and 44. A command of 65536
                 // chars or more makes Convert.ToByte throw.
                 byte[] header = new byte[4] { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                byte[] packet = JoinBytes(header, JoinBytes(EncodeText(command), ComputeChecksum(EncodeText(command), command.Length)));
+                byte[] packet = JoinBytes(header, JoinBytes(GetBytes(command), ComputeChecksum(GetBytes(command), command.Length)));
                 logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + ToHexString(packet) + ")");
                 result = WriteBytes(packet);
                 logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result + ")");

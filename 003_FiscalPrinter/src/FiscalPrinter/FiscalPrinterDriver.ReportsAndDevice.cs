@@ -31,10 +31,10 @@ namespace FiscalPrinter
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
                     // The frame is header + encoded command + checksum. The checksum is computed
-                    // over the encoded bytes and given the character count, so EncodeCommand must
+                    // over the encoded bytes and given the character count, so GetBytes must
                     // produce one byte per character or the length bytes and checksum will
                     // disagree with the payload.
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -137,7 +137,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     ret = this.WriteBytes(toSend);
@@ -228,7 +228,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -329,7 +329,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),     // Data length high byte
                         (byte)((int)command.Length % 256)      // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -413,7 +413,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -490,7 +490,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     ret = this.WriteBytes(toSend);
@@ -550,7 +550,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     ret = this.WriteBytes(toSend);
@@ -613,7 +613,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -676,7 +676,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -738,7 +738,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
@@ -799,7 +799,7 @@ namespace FiscalPrinter
                     (byte)((int)command.Length / 256),  // Data length high byte
                     (byte)((int)command.Length % 256)   // Data length low byte         
                 };
-                byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                 this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                 int ret = this.WriteBytes(toSend);
@@ -836,7 +836,7 @@ namespace FiscalPrinter
                         (byte)((int)command.Length / 256),  // Data length high byte
                         (byte)((int)command.Length % 256)   // Data length low byte         
                     };
-                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.EncodeCommand(command), this.ComputeChecksum(this.EncodeCommand(command), command.Length)));
+                    byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
                     int ret = this.WriteBytes(toSend);

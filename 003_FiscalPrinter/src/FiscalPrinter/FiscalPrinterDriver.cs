@@ -439,7 +439,7 @@ namespace FiscalPrinter
                     // over that text. For example, "FRLOC7" is 6 characters long, giving a header
                     // of 1, 1, 0, 6.
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -517,7 +517,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -570,7 +570,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -633,7 +633,7 @@ namespace FiscalPrinter
                 // StopSend. Status 176 is reported through the sending flag instead of being
                 // cleared.
                 byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                 this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                 ret = this.WriteBytes(sendData);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -699,7 +699,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -745,7 +745,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -793,7 +793,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -846,7 +846,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -899,7 +899,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -981,7 +981,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this._StringToByteArray(strSendBuffer), this._ByteArrayCheckSum(this._StringToByteArray(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -1054,11 +1054,6 @@ namespace FiscalPrinter
         // One byte per character (windows-1250), so the header's character count is also the
         // byte count of the text.
         private byte[] GetBytes(string text) { return System.Text.Encoding.GetEncoding(1250).GetBytes(text); }
-        private byte[] H(string text) { return this.GetBytes(text); }
-        private byte[] EncodeCommand(string text) { return this.GetBytes(text); }
-        private byte[] _StringToByteArray(string text) { return this.GetBytes(text); }
-        private byte[] GetFiskalPROCss(string text) { return this.GetBytes(text); }
-        private byte[] EncodeText(string text) { return this.GetBytes(text); }
 
         private string GetText(byte[] data) { return System.Text.Encoding.GetEncoding(1250).GetString(data); }
         private string DecodeBytes(byte[] data) { return this.GetText(data); }
