@@ -127,7 +127,7 @@ namespace FiscalPrinter
                 result = SendFiscalCommand("FTDOCFISINFO", 2, false, out response, out length);
                 if (result != 0) return result;
                 // The payload starts after the two length bytes and is split into lines.
-                info = DecodeText(SubArray(response, 2, length));
+                info = GetText(SubArray(response, 2, length));
                 // Line 0 is the document number; line 1 must also parse as an integer or the call
                 // returns -1, and documentNumber may already be set then.
                 documentNumber = int.Parse(info.Split('\n')[0]);
@@ -155,7 +155,7 @@ namespace FiscalPrinter
             {
                 result = SendFiscalCommand("FTDOCINFO", 2, false, out response, out length);
                 if (result != 0) return result;
-                info = DecodeText(SubArray(response, 2, length));
+                info = GetText(SubArray(response, 2, length));
                 // Needs at least six lines: lines 3, 4 and 5 give number, id and time; too few
                 // lines or a non-numeric line 3 gives -1.
                 documentNumber = Convert.ToInt64(info.Split('\n')[3]);

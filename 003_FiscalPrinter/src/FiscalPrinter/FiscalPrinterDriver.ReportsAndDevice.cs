@@ -183,7 +183,7 @@ namespace FiscalPrinter
                 // ';'-separated fields, in the order count;amount;count;amount. For example,
                 // "3;120.50;1;40.00" gives 3, 120.50m, 1 and 40.00m. Fewer fields or bad numbers
                 // throw and end up as -1.
-                string str = this.DecodeBytes(this.SubArray(received, 2, returnedLenght));
+                string str = this.GetText(this.SubArray(received, 2, returnedLenght));
                 firstCount = int.Parse(str.Split(new char[] { ';' })[0]);
                 // Amounts are parsed with the invariant culture, so the device's '.' decimal
                 // separator works whatever the Windows regional settings are.
@@ -265,7 +265,7 @@ namespace FiscalPrinter
                         break;
                 }
 
-                string str = this.DecodeBytes(this.SubArray(received, 2, returnedLenght));
+                string str = this.GetText(this.SubArray(received, 2, returnedLenght));
                 // Field indices are positions in the split reply, counted from 0. Field 0 and
                 // fields 2, 3, 5–7, 12–18, 36 and 37 are skipped.
                 field1 = Convert.ToInt32(str.Split(new char[] { ';' })[1]);
@@ -366,7 +366,7 @@ namespace FiscalPrinter
                         break;
                 }
 
-                var s = this.DecodeBytes(this.SubArray(received, 2, returnedLenght));
+                var s = this.GetText(this.SubArray(received, 2, returnedLenght));
                 // Convert.ToDecimal throws on empty or non-numeric text, which the catch turns
                 // into -2.
                 total = Convert.ToDecimal(s, (IFormatProvider)CultureInfo.InvariantCulture);
@@ -872,7 +872,7 @@ namespace FiscalPrinter
                         break;
                 }
 
-                string s = this.DecodeBytes(this.SubArray(received, 2, returnedLenght));
+                string s = this.GetText(this.SubArray(received, 2, returnedLenght));
                 // The payload must be exactly 15 characters: 14 digits as yyyyMMddHHmmss followed
                 // by a 0x06 byte. For example, "20240131235959" + 0x06.
                 if (s.Length != 15)
