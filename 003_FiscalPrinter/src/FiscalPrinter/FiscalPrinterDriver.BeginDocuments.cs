@@ -56,7 +56,7 @@ namespace FiscalPrinter
 
                     // The checksum is computed over the same converted macro that is sent, with
                     // the name length as its count. The cmd_pre header then goes in front.
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     // The frame is logged before the write, so the bytes show up in the log even
                     // when the write fails.
@@ -130,7 +130,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
@@ -192,7 +192,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
@@ -253,7 +253,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
@@ -315,7 +315,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
@@ -378,7 +378,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
@@ -456,7 +456,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     // Command to execute Copia - Daily Report
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
@@ -542,7 +542,7 @@ namespace FiscalPrinter
 
                     cmd_pre[3] = (byte)macroname.Length;
 
-                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), CountCHKSum(GetBytes(macroname), macroname.Length)));
+                    byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     // Odosli prikaz
                     logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");

@@ -32,7 +32,7 @@ namespace FiscalPrinter
                     // command of 65536 characters or more makes Convert.ToByte throw, and the
                     // catch below turns that into -1.
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -98,7 +98,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -145,7 +145,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -194,7 +194,7 @@ namespace FiscalPrinter
                     while (true)
                     {
                         Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                        Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                        Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                         this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                         result = this.WriteBytes(packet);
@@ -242,7 +242,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -287,7 +287,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -332,7 +332,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -379,7 +379,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -442,7 +442,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -487,7 +487,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -532,7 +532,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -591,7 +591,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -636,7 +636,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -691,7 +691,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);
@@ -747,7 +747,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
-                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.a(this.GetBytes(command), command.Length)));
+                    Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
 
                     result = this.WriteBytes(packet);

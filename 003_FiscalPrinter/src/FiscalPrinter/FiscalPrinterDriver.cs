@@ -439,7 +439,7 @@ namespace FiscalPrinter
                     // over that text. For example, "FRLOC7" is 6 characters long, giving a header
                     // of 1, 1, 0, 6.
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -517,7 +517,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -570,7 +570,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -633,7 +633,7 @@ namespace FiscalPrinter
                 // StopSend. Status 176 is reported through the sending flag instead of being
                 // cleared.
                 byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                 this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                 ret = this.WriteBytes(sendData);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -699,7 +699,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -745,7 +745,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -793,7 +793,7 @@ namespace FiscalPrinter
                 {
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -846,7 +846,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -899,7 +899,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -981,7 +981,7 @@ namespace FiscalPrinter
                 while (true)
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
-                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this._ByteArrayCheckSum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
+                    byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
                     this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
@@ -1065,9 +1065,6 @@ namespace FiscalPrinter
                 sum += data[index];
             return new byte[] { sum };
         }
-        private byte[] a(byte[] data, int count) { return this.ComputeChecksum(data, count); }
-        private byte[] _ByteArrayCheckSum(byte[] data, int count) { return this.ComputeChecksum(data, count); }
-        private byte[] CountCHKSum(byte[] data, int count) { return this.ComputeChecksum(data, count); }
 
         private string ToHex(byte[] data) { return BitConverter.ToString(data).Replace('-', ' '); }
         private string B(byte[] data) { return this.ToHex(data); }
