@@ -60,7 +60,7 @@ namespace FiscalPrinter
 
                     // The frame is logged before the write, so the bytes show up in the log even
                     // when the write fails.
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -71,7 +71,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -132,7 +132,7 @@ namespace FiscalPrinter
 
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -143,7 +143,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -194,7 +194,7 @@ namespace FiscalPrinter
 
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -205,7 +205,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -255,7 +255,7 @@ namespace FiscalPrinter
 
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -266,7 +266,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -317,7 +317,7 @@ namespace FiscalPrinter
 
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -328,7 +328,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -380,7 +380,7 @@ namespace FiscalPrinter
 
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -391,7 +391,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -438,7 +438,7 @@ namespace FiscalPrinter
         //-------------------_FiskalPRO_PrintCopy----------------------------------
         private int _FiskalPRO_PrintCopy()
         {
-            // Sends FDCOPY and passes the reply payload to SpracujVystup. Returns 0 on success,
+            // Sends FDCOPY and passes the reply payload to ToHex. Returns 0 on success,
             // the device or transport code on failure, and -1 on an exception.
             int retVal;
 
@@ -459,7 +459,7 @@ namespace FiscalPrinter
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     // Command to execute Copia - Daily Report
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -469,7 +469,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 2);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }
@@ -545,7 +545,7 @@ namespace FiscalPrinter
                     byte[] writeOut = JoinBytes(cmd_pre, JoinBytes(GetBytes(macroname), ComputeChecksum(GetBytes(macroname), macroname.Length)));
 
                     // Odosli prikaz
-                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + SpracujVystup(writeOut) + ")");
+                    logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + macroname + "]. (" + ToHex(writeOut) + ")");
                     retVal = WriteBytes(writeOut);
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + retVal.ToString() + ")");
 
@@ -560,7 +560,7 @@ namespace FiscalPrinter
                     retVal = ReadResponse(out readIn, 3);
 
                     logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + retVal.ToString() + ")");
-                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + SpracujVystup(readIn) + ")");
+                    logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(readIn) + ")");
 
                     // Dead-End !
                     if (retVal != 0) { return retVal; }

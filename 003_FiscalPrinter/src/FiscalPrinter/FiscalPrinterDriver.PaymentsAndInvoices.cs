@@ -34,7 +34,7 @@ namespace FiscalPrinter
                 // chars or more makes Convert.ToByte throw.
                 byte[] header = new byte[4] { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                 byte[] packet = JoinBytes(header, JoinBytes(GetBytes(command), ComputeChecksum(GetBytes(command), command.Length)));
-                logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + ToHexString(packet) + ")");
+                logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + ToHex(packet) + ")");
                 result = WriteBytes(packet);
                 logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result + ")");
                 if (result != 0)
@@ -43,7 +43,7 @@ namespace FiscalPrinter
                 }
                 result = ReadResponse(out response, readTimeout);
                 logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result + ")");
-                logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHexString(response) + ")");
+                logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + ToHex(response) + ")");
                 if (result != 0)
                 {
                     return result;

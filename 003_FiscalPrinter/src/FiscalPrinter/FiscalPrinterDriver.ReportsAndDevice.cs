@@ -36,7 +36,7 @@ namespace FiscalPrinter
                     // disagree with the payload.
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -48,7 +48,7 @@ namespace FiscalPrinter
                     // index throws and the method returns -1 from the catch.
                     ret = this.ReadResponse(out received, 5);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     // The first two response bytes are a big-endian payload length. A length of 1
@@ -139,7 +139,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -150,7 +150,7 @@ namespace FiscalPrinter
                     // the requested prefix.
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
 
@@ -230,7 +230,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -238,7 +238,7 @@ namespace FiscalPrinter
 
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
 
@@ -331,7 +331,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -339,7 +339,7 @@ namespace FiscalPrinter
 
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
 
@@ -415,7 +415,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -424,7 +424,7 @@ namespace FiscalPrinter
                     byte[] received;
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
 
@@ -492,7 +492,7 @@ namespace FiscalPrinter
                     };
                     toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -500,7 +500,7 @@ namespace FiscalPrinter
 
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     if (256 * Convert.ToInt32(received[0]) + Convert.ToInt32(received[1]) == 1)
@@ -552,7 +552,7 @@ namespace FiscalPrinter
                     };
                     toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -560,7 +560,7 @@ namespace FiscalPrinter
 
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
 
@@ -615,7 +615,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -624,7 +624,7 @@ namespace FiscalPrinter
                     byte[] received;
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     if (256 * Convert.ToInt32(received[0]) + Convert.ToInt32(received[1]) == 1)
@@ -678,7 +678,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -687,7 +687,7 @@ namespace FiscalPrinter
                     byte[] received;
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     if (256 * Convert.ToInt32(received[0]) + Convert.ToInt32(received[1]) == 1)
@@ -740,7 +740,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -749,7 +749,7 @@ namespace FiscalPrinter
                     byte[] received;
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     if (256 * Convert.ToInt32(received[0]) + Convert.ToInt32(received[1]) == 1)
@@ -801,7 +801,7 @@ namespace FiscalPrinter
                 };
                 byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                 int ret = this.WriteBytes(toSend);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                 if (ret != 0)
@@ -838,7 +838,7 @@ namespace FiscalPrinter
                     };
                     byte[] toSend = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
 
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHexString(toSend) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(toSend) + ")");
                     int ret = this.WriteBytes(toSend);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
@@ -846,7 +846,7 @@ namespace FiscalPrinter
 
                     ret = this.ReadResponse(out received, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHexString(received) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(received) + ")");
                     if (ret != 0)
                         return ret;
                     returnedLenght = 256 * Convert.ToInt32(received[0]) + Convert.ToInt32(received[1]);

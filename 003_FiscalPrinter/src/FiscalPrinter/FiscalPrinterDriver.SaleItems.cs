@@ -33,7 +33,7 @@ namespace FiscalPrinter
                     // catch below turns that into -1.
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -45,7 +45,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     // A nonzero read result is returned as it is, and the reply bytes are not
                     // examined.
                     if (result != 0) { return result; }
@@ -99,7 +99,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -109,7 +109,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -146,7 +146,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -155,7 +155,7 @@ namespace FiscalPrinter
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -195,7 +195,7 @@ namespace FiscalPrinter
                     {
                         Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                         Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                        this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                        this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                         result = this.WriteBytes(packet);
                         this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -204,7 +204,7 @@ namespace FiscalPrinter
                         Byte[] response;
                         result = this.ReadResponse(out response, 2);
                         this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                        this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                        this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                         if (result != 0) { return result; }
 
                         if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -243,7 +243,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -253,7 +253,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -288,7 +288,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -298,7 +298,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                               + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -333,7 +333,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -343,7 +343,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -380,7 +380,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -390,7 +390,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -443,7 +443,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -453,7 +453,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -488,7 +488,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -498,7 +498,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -533,7 +533,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -543,7 +543,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                    + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -592,7 +592,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -602,7 +602,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                      + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -637,7 +637,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -647,7 +647,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                               + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -692,7 +692,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -701,7 +701,7 @@ namespace FiscalPrinter
                     Byte[] response;
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }
@@ -748,7 +748,7 @@ namespace FiscalPrinter
                 {
                     Byte[] header = { 1, 1, Convert.ToByte(command.Length / 256), Convert.ToByte(command.Length % 256) };
                     Byte[] packet = this.JoinBytes(header, this.JoinBytes(this.GetBytes(command), this.ComputeChecksum(this.GetBytes(command), command.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.B(packet) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + command + "]. (" + this.ToHex(packet) + ")");
 
                     result = this.WriteBytes(packet);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + result.ToString() + ")");
@@ -758,7 +758,7 @@ namespace FiscalPrinter
                     result = this.ReadResponse(out response, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). ("
                                                                + result.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.B(response) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(response) + ")");
                     if (result != 0) { return result; }
 
                     if (256 * Convert.ToInt32(response[0]) + Convert.ToInt32(response[1]) != 1) { break; }

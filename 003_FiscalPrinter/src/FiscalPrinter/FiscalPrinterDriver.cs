@@ -315,7 +315,7 @@ namespace FiscalPrinter
                     }
 
                     portData = this.JoinBytes(portData, this._ByteArrayOperation(buffer, nBuffer));
-                    this.logger.Log("_FisPRO", "... StreamRead (" + this._BytesToHexString(this._ByteArrayOperation(buffer, nBuffer)) + ")");
+                    this.logger.Log("_FisPRO", "... StreamRead (" + this.ToHex(this._ByteArrayOperation(buffer, nBuffer)) + ")");
                     int length = 0;
                     if (portData.Length > 2)
                     {
@@ -440,14 +440,14 @@ namespace FiscalPrinter
                     // of 1, 1, 0, 6.
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -518,14 +518,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     // Any payload longer than one byte is taken as success without being
@@ -571,14 +571,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -634,7 +634,7 @@ namespace FiscalPrinter
                 // cleared.
                 byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                 byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                 ret = this.WriteBytes(sendData);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                 if (ret != 0)
@@ -642,7 +642,7 @@ namespace FiscalPrinter
                 byte[] receivedData;
                 ret = this.ReadResponse(out receivedData, 2);
                 this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                 if (ret != 0)
                     return ret;
                 int length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -700,14 +700,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     if ((256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]) != 1)
@@ -746,14 +746,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     // Here, as in the other send helpers, only a one-byte status can signal an
@@ -794,14 +794,14 @@ namespace FiscalPrinter
                     byte[] receivedData;
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     if ((256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]) != 1)
@@ -847,14 +847,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -900,14 +900,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -982,14 +982,14 @@ namespace FiscalPrinter
                 {
                     byte[] header = new byte[] { 1, 1, (byte)(strSendBuffer.Length / 256), (byte)(strSendBuffer.Length % 256) };
                     byte[] sendData = this.JoinBytes(header, this.JoinBytes(this.GetBytes(strSendBuffer), this.ComputeChecksum(this.GetBytes(strSendBuffer), strSendBuffer.Length)));
-                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this._BytesToHexString(sendData) + ")");
+                    this.logger.Log("_FisPRO", "--> Odoslaný príkaz do zariadenia [" + strSendBuffer + "]. (" + this.ToHex(sendData) + ")");
                     ret = this.WriteBytes(sendData);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Write(). (" + ret.ToString() + ")");
                     if (ret != 0)
                         return ret;
                     ret = this.ReadResponse(out receivedData, 2);
                     this.logger.Log("_FisPRO", "<-- Návratová hodnota príkazu Communication_Read(). (" + ret.ToString() + ")");
-                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this._BytesToHexString(receivedData) + ")");
+                    this.logger.Log("_FisPRO", "<<< Prijatá odpoveď zo zariadenia. (" + this.ToHex(receivedData) + ")");
                     if (ret != 0)
                         return ret;
                     length = (256 * Convert.ToInt32(receivedData[0])) + Convert.ToInt32(receivedData[1]);
@@ -1067,10 +1067,6 @@ namespace FiscalPrinter
         }
 
         private string ToHex(byte[] data) { return BitConverter.ToString(data).Replace('-', ' '); }
-        private string B(byte[] data) { return this.ToHex(data); }
-        private string ToHexString(byte[] data) { return this.ToHex(data); }
-        private string _BytesToHexString(byte[] data) { return this.ToHex(data); }
-        private string SpracujVystup(byte[] data) { return this.ToHex(data); }
         // A reply text with control characters is logged as its bytes.
         private string FormatControlChars(string text) { return this.ToHex(this.GetBytes(text)); }
 
