@@ -507,7 +507,7 @@ namespace FiscalPrinter
                 }
 
                 // Print Copia
-                GetText(ConvertByteToSubByte(readIn, 2, dataLength));
+                GetText(SubArray(readIn, 2, dataLength));
 
                 return 0;
             }
@@ -607,7 +607,7 @@ namespace FiscalPrinter
 
                 // The payload starts at index 2, right after the length prefix. When the lengths
                 // agree, the trailing byte is not part of it.
-                outTxt = GetText(ConvertByteToSubByte(readIn, 2, dataLenght));
+                outTxt = GetText(SubArray(readIn, 2, dataLenght));
 
                 // Upraveni textu
                 outTxt = outTxt.Replace("#\n", "\n");

@@ -477,7 +477,7 @@ namespace FiscalPrinter
 
                 // The payload runs from index 2 for length bytes, so the trailing byte after the
                 // payload is not part of the value.
-                string strReceivedData = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                string strReceivedData = this.GetText(this.SubArray(receivedData, 2, length));
                 // A payload shorter than four characters makes Substring throw here, and the catch
                 // block turns that into -1.
                 if (strReceivedData.Substring(0, 4) == "Loc:")
@@ -598,7 +598,7 @@ namespace FiscalPrinter
                     ret = this.StopSend();
                 }
 
-                string strReceivedData = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                string strReceivedData = this.GetText(this.SubArray(receivedData, 2, length));
                 // The payload is split on backslashes. Field 0 is the eKasa state and field 5 is
                 // the count of offline receipts. A reply with fewer than six fields, or with a
                 // non-numeric field, throws and makes the method return -1.
@@ -671,7 +671,7 @@ namespace FiscalPrinter
                 // true, both stay at 0.
                 if (!sending)
                 {
-                    string strReceivedData = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                    string strReceivedData = this.GetText(this.SubArray(receivedData, 2, length));
                     state = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[0]);
                     offlineReceiptCount = Int32.Parse(strReceivedData.Split(new char[] { '\\' })[5]);
                     this.logger.Log("_FisPRO", "Funkcia _FiskalPRO_SendGetState() zistila, že neprebieha odosielanie offline dokladu. (State=" + state.ToString() + ", OfflineReceiptCount=" + offlineReceiptCount.ToString() + ")");
@@ -876,7 +876,7 @@ namespace FiscalPrinter
 
                 // The whole payload is returned as text without being parsed. A one-byte
                 // acknowledge reply is also returned this way, as a single character.
-                modeInfo = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                modeInfo = this.GetText(this.SubArray(receivedData, 2, length));
                 return 0;
             }
             catch (System.Exception ex) { this.logger.Log("_FisPRO", "Neočakávaná chyba _FiskalPRO_ModeInfo(): " + ex.Message); return (-1); }
@@ -927,7 +927,7 @@ namespace FiscalPrinter
                     ret = this.StopSend();
                 }
 
-                string strReceivedData = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                string strReceivedData = this.GetText(this.SubArray(receivedData, 2, length));
                 // The reply is split into lines. Line 0 is the header, lines 6 to 10 are VAT rate
                 // slots A to E, and line 12 is the device identifier. A reply with fewer than 13
                 // lines throws and makes the method return -1.
@@ -1009,7 +1009,7 @@ namespace FiscalPrinter
                     ret = this.StopSend();
                 }
 
-                string strReceivedData = this.GetText(this._ByteArraySub(receivedData, 2, length));
+                string strReceivedData = this.GetText(this.SubArray(receivedData, 2, length));
 
                 // Each slot is checked against every rate, so one slot can never be both A and B.
                 // A result of 0 means no slot holds that rate.
@@ -1076,8 +1076,6 @@ namespace FiscalPrinter
             Array.Copy(data, start, part, 0, count);
             return part;
         }
-        private byte[] _ByteArraySub(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
-        private byte[] ConvertByteToSubByte(byte[] data, int start, int count) { return this.SubArray(data, start, count); }
         private byte[] _ByteArrayOperation(byte[] data, int count) { return this.SubArray(data, 0, count); }
 
         // Helpers that the public members call under other names.
