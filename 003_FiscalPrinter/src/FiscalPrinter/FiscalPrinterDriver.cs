@@ -314,8 +314,8 @@ namespace FiscalPrinter
                     {
                     }
 
-                    portData = this.JoinBytes(portData, this._ByteArrayOperation(buffer, nBuffer));
-                    this.logger.Log("_FisPRO", "... StreamRead (" + this.ToHex(this._ByteArrayOperation(buffer, nBuffer)) + ")");
+                    portData = this.JoinBytes(portData, this.SubArray(buffer, 0, nBuffer));
+                    this.logger.Log("_FisPRO", "... StreamRead (" + this.ToHex(this.SubArray(buffer, 0, nBuffer)) + ")");
                     int length = 0;
                     if (portData.Length > 2)
                     {
@@ -1076,7 +1076,6 @@ namespace FiscalPrinter
             Array.Copy(data, start, part, 0, count);
             return part;
         }
-        private byte[] _ByteArrayOperation(byte[] data, int count) { return this.SubArray(data, 0, count); }
 
         // Helpers that the public members call under other names.
         private int GetTerminalMode(out string modeInfo) { return this.GetModeInfo(out modeInfo); }
