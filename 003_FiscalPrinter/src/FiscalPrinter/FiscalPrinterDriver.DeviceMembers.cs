@@ -457,7 +457,7 @@ namespace FiscalPrinter {
                 switch (adjustmentType) {
                     case 1:
                         logger.Log(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
-                        result = this.AdjustItem2(value, text, vatLetter);
+                        result = this.AdjustItem(value, text, vatLetter);
                         if (result != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(result, out errorText);
@@ -468,7 +468,7 @@ namespace FiscalPrinter {
                     case 2:
                         value = -1.0 * value;
                         logger.Log(string.Format("Start _FiskalPRO_AdjustItem({0}, {1}, {2})", value, text, vatLetter), TerminalMode.Extended, AppName);
-                        result = this.AdjustItem2(value, text, vatLetter);
+                        result = this.AdjustItem(value, text, vatLetter);
                         if (result != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(result, out errorText);
@@ -538,7 +538,7 @@ namespace FiscalPrinter {
                 // The result of this call is overwritten below without being checked. The mode
                 // text is only used for logging, and an unrecognised mode is logged but does not
                 // stop the connection.
-                result = GetTerminalMode(out modeText);
+                result = GetModeInfo(out modeText);
                 switch (modeText) {
                     case "ECR":
                         modeText += " - ECR mód.";
@@ -742,7 +742,7 @@ namespace FiscalPrinter {
                         logger.Log(string.Format("Start _FiskalPRO_PrintCopy().", new object[0]), TerminalMode.Extended, AppName);
                         int copyResult;
 
-                        copyResult = PrintCopy();
+                        copyResult = _FiskalPRO_PrintCopy();
                         if (copyResult != 0) {
                             string errorText = string.Empty;
                             this.ReadErrorText(copyResult, out errorText);

@@ -1041,8 +1041,7 @@ namespace FiscalPrinter
             return ret;
         }
 
-        // Frame helpers: one function per job; the other names under which the pieces of this
-        // class call it point at it.
+        // Frame helpers: one function per job.
         private byte[] JoinBytes(byte[] first, byte[] second)
         {
             byte[] joined = new byte[first.Length + second.Length];
@@ -1076,11 +1075,6 @@ namespace FiscalPrinter
             Array.Copy(data, start, part, 0, count);
             return part;
         }
-
-        // Helpers that the public members call under other names.
-        private int GetTerminalMode(out string modeInfo) { return this.GetModeInfo(out modeInfo); }
-        private int PrintCopy() { return this._FiskalPRO_PrintCopy(); }
-        private int AdjustItem2(Double amount, String name, char vatCode) { return this.AdjustItem(amount, name, vatCode); }
 
         /// <summary>
         ///     The closure count is the number field of FRDEVINFO.
