@@ -651,10 +651,10 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginCashIn(\"" + cislo_dokladu + "\")", TerminalMode.Extended, AppName);
-                // x, isWaiting and receiptType are set before the device is contacted, so they keep these values
+                // documentNumber, isWaiting and receiptType are set before the device is contacted, so they keep these values
                 // even when BeginSale fails. Across the begin methods receiptType gets 0 for non-fiscal, 1
                 // sale, 2 return, 3 invoice, 4 cash-in and 5 cash-out.
-                x = cislo_dokladu;
+                documentNumber = cislo_dokladu;
                 isWaiting = false;
 
                 // Restart Vkladu/Vyberu
@@ -727,7 +727,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginCashOut(\"" + cislo_dokladu + "\")", TerminalMode.Extended, AppName);
-                x = cislo_dokladu;
+                documentNumber = cislo_dokladu;
                 isWaiting = false;
 
                 // Restart Vkladu/Vyberu
@@ -790,7 +790,7 @@ namespace FiscalPrinter
         // Nefiskalny
         public int BeginNonFiscal()
         {
-            // Non-fiscal opens type 30 under a new GUID and prints no document number. x and isWaiting
+            // Non-fiscal opens type 30 under a new GUID and prints no document number. documentNumber and isWaiting
             // are left as they were.
             try
             {
@@ -831,7 +831,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginReturn(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
-                x = receiptId;
+                documentNumber = receiptId;
                 receiptType = 2;
                 isWaiting = false;
 
@@ -904,7 +904,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginSaleReceipt(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
-                x = receiptId;
+                documentNumber = receiptId;
                 receiptType = 1;     // 1-Jednoduchy, 2-Dvojnasobny, 3-Proforma
                 isWaiting = false;
 
@@ -978,7 +978,7 @@ namespace FiscalPrinter
             try
             {
                 logger.Log("BeginSimpleInvoice(\"" + receiptId + "\")", TerminalMode.Extended, AppName);
-                x = receiptId;
+                documentNumber = receiptId;
                 isWaiting = false;
                 receiptType = 3;
                 int retVal;

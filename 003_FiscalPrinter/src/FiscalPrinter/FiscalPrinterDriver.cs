@@ -121,7 +121,7 @@ namespace FiscalPrinter
         private string[] paymentNames = new string[11];
         private int paymentTypeCount = 10;
         private int deviceNumber;
-        private string x;
+        private string documentNumber;
         private string X;
         private string Y;
         private bool yq;
