@@ -664,17 +664,17 @@ namespace FiscalPrinter
                 Guid guid = Guid.NewGuid();
                 // Guid.ToString() gives the 36-character hyphenated form. Every call makes a fresh
                 // one, so a repeated call opens the document under a different ID.
-                Y = guid.ToString();
+                documentGuid = guid.ToString();
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vkladny
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, Y), TerminalMode.Extended, AppName);
-                int retVal = BeginSale(20, Y);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 20, documentGuid), TerminalMode.Extended, AppName);
+                int retVal = BeginSale(20, documentGuid);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, Y), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 20, documentGuid), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -735,17 +735,17 @@ namespace FiscalPrinter
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
-                Y = guid.ToString();
+                documentGuid = guid.ToString();
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Vyberovy
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, Y), TerminalMode.Extended, AppName);
-                int retVal = BeginSale(21, Y);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 21, documentGuid), TerminalMode.Extended, AppName);
+                int retVal = BeginSale(21, documentGuid);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, Y), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 21, documentGuid), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -798,18 +798,18 @@ namespace FiscalPrinter
                 receiptType = 0;
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
-                Y = guid.ToString();
+                documentGuid = guid.ToString();
                 #endregion Priprava GUID
 
                 // Otvor fiskalny doklad Nefiskalny
-                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, Y), TerminalMode.Extended, AppName);
+                logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 30, documentGuid), TerminalMode.Extended, AppName);
 
-                int retVal = BeginSale(30, Y);
+                int retVal = BeginSale(30, documentGuid);
                 if (retVal != 0)
                 {
                     string msg = string.Empty;
                     ReadErrorText(retVal, out msg);
-                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, Y), TerminalMode.LegacyExtended, AppName);
+                    logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 30, documentGuid), TerminalMode.LegacyExtended, AppName);
 
                     return retVal;
                 }
@@ -837,7 +837,7 @@ namespace FiscalPrinter
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
-                Y = guid.ToString();
+                documentGuid = guid.ToString();
                 #endregion Priprava GUID
 
                 #region Dvojnasobny doklad
@@ -846,14 +846,14 @@ namespace FiscalPrinter
                 if (receiptType == 2)
                 {
                     // receiptType was set to 2 just above, so this block always runs.
-                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, Y), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 2, documentGuid), TerminalMode.Extended, AppName);
 
-                    int retVal = BeginSale(2, Y);
+                    int retVal = BeginSale(2, documentGuid);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, Y), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 2, documentGuid), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -910,7 +910,7 @@ namespace FiscalPrinter
 
                 #region Priprava GUID
                 Guid guid = Guid.NewGuid();
-                Y = guid.ToString();
+                documentGuid = guid.ToString();
                 #endregion Priprava GUID
 
                 #region Jednoduchy doklad
@@ -919,14 +919,14 @@ namespace FiscalPrinter
                 if (receiptType == 1)
                 {
                     // receiptType was set to 1 just above, so this block always runs.
-                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, Y), TerminalMode.Extended, AppName);
+                    logger.Log(string.Format("Start _FiskalPRO_SaleBegin({0}, {1}).", 0, documentGuid), TerminalMode.Extended, AppName);
 
-                    int retVal = BeginSale(0, Y);
+                    int retVal = BeginSale(0, documentGuid);
                     if (retVal != 0)
                     {
                         string msg = string.Empty;
                         ReadErrorText(retVal, out msg);
-                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, Y), TerminalMode.LegacyExtended, AppName);
+                        logger.Log(string.Format("Error _FiskalPRO_SaleBegin({0}, {1}): " + retVal + " - " + msg + ".", 0, documentGuid), TerminalMode.LegacyExtended, AppName);
 
                         return retVal;
                     }
@@ -973,7 +973,7 @@ namespace FiscalPrinter
         public int BeginSimpleInvoice(string receiptId)
         {
             // Unlike the other begin methods, this one calls no BeginSale and makes no new GUID,
-            // so Y keeps the value from the previous document. Only the two message lines are
+            // so documentGuid keeps the value from the previous document. Only the two message lines are
             // sent.
             try
             {

@@ -123,7 +123,7 @@ namespace FiscalPrinter
         private int deviceNumber;
         private string documentNumber;
         private string X;
-        private string Y;
+        private string documentGuid;
         private bool yq;
 
         //! PUBLIC FUNCTIONS: !//
