@@ -500,10 +500,10 @@ namespace FiscalPrinter {
                 if (!this.ReadConfiguration(parameters)) {
                     logger.Log(string.Format("Error ConfigurationRead() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                 }
-                // isBusy selects the LAN host. isReady selects the serial COM port. Otherwise the
+                // useLan selects the LAN host. isReady selects the serial COM port. Otherwise the
                 // COM port number is passed for a USB connection. The serial and USB branches make
                 // the same call and differ only in the log text.
-                if (isBusy) {
+                if (useLan) {
                     logger.Log(string.Format("Start _FiskalPRO_Open({0}).", host), TerminalMode.Extended, AppName);
                     int openResult;
 

@@ -109,7 +109,7 @@ namespace FiscalPrinter
         private bool isReady;
         private int comPort;
         private int baudRate;
-        private bool isBusy;
+        private bool useLan;
         private string host;
         private int lanPort;
         private string deviceId;
@@ -151,11 +151,11 @@ namespace FiscalPrinter
             }
         }
 
-        public bool IsBusy
+        public bool UseLan
         {
             get
             {
-                return this.isBusy;
+                return this.useLan;
             }
         }
 
@@ -1111,7 +1111,7 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        ///     CommunicationPort = host:port selects the LAN (isBusy), COMn or COMn:baud the serial
+        ///     CommunicationPort = host:port selects the LAN (useLan), COMn or COMn:baud the serial
         ///     port (isReady). Returns false for a value it cannot read.
         /// </summary>
         private bool ReadConfiguration(List<string> parameters)
@@ -1130,8 +1130,8 @@ namespace FiscalPrinter
                 else
                 {
                     this.host = parts[0];
-                    this.isBusy = parts.Length == 2 && int.TryParse(parts[1], out this.lanPort);
-                    if (!this.isBusy)
+                    this.useLan = parts.Length == 2 && int.TryParse(parts[1], out this.lanPort);
+                    if (!this.useLan)
                         return false;
                 }
             }
