@@ -500,7 +500,7 @@ namespace FiscalPrinter {
                 if (!this.ReadConfiguration(parameters)) {
                     logger.Log(string.Format("Error ConfigurationRead() !", new object[0]), TerminalMode.LegacyExtended, AppName);
                 }
-                // useLan selects the LAN host. isReady selects the serial COM port. Otherwise the
+                // useLan selects the LAN host. useSerial selects the serial COM port. Otherwise the
                 // COM port number is passed for a USB connection. The serial and USB branches make
                 // the same call and differ only in the log text.
                 if (useLan) {
@@ -513,7 +513,7 @@ namespace FiscalPrinter {
                         return openResult;
                     }
                     logger.Log("Komunikácia s fiškálnou tlačiarňou cez LAN otvorená na adrese a porte '" + host + ":" + lanPort + "'.", TerminalMode.Extended, AppName);
-                } else if (isReady) {
+                } else if (useSerial) {
                     logger.Log(string.Format("Start _FiskalPRO_Open({0}).", comPort), TerminalMode.Extended, AppName);
                     int openResult;
                     openResult = InitSession(comPort.ToString());

@@ -106,7 +106,7 @@ namespace FiscalPrinter
         private string statusText;
         private int receiptType;
         private bool isWaiting;
-        private bool isReady;
+        private bool useSerial;
         private int comPort;
         private int baudRate;
         private bool useLan;
@@ -127,11 +127,11 @@ namespace FiscalPrinter
         private bool yq;
 
         //! PUBLIC FUNCTIONS: !//
-        public bool IsReady
+        public bool UseSerial
         {
             get
             {
-                return this.isReady;
+                return this.useSerial;
             }
         }
 
@@ -1112,7 +1112,7 @@ namespace FiscalPrinter
 
         /// <summary>
         ///     CommunicationPort = host:port selects the LAN (useLan), COMn or COMn:baud the serial
-        ///     port (isReady). Returns false for a value it cannot read.
+        ///     port (useSerial). Returns false for a value it cannot read.
         /// </summary>
         private bool ReadConfiguration(List<string> parameters)
         {
@@ -1123,8 +1123,8 @@ namespace FiscalPrinter
                 string[] parts = line.Substring(20).Split(':');
                 if (parts[0].StartsWith("COM"))
                 {
-                    this.isReady = int.TryParse(parts[0].Substring(3), out this.comPort) && (parts.Length == 1 || int.TryParse(parts[1], out this.baudRate));
-                    if (!this.isReady)
+                    this.useSerial = int.TryParse(parts[0].Substring(3), out this.comPort) && (parts.Length == 1 || int.TryParse(parts[1], out this.baudRate));
+                    if (!this.useSerial)
                         return false;
                 }
                 else
