@@ -135,7 +135,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int LastErrorCode
+        public int ComPort
         {
             get
             {
@@ -143,7 +143,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int RetryCount
+        public int BaudRate
         {
             get
             {
