@@ -477,7 +477,7 @@ namespace FiscalPrinter
             return logoFlag;
         }
 
-        public bool isDrawerOpen()
+        public bool isJournalBackupAvailable()
         {
             return journalBackupAvailable;
         }
