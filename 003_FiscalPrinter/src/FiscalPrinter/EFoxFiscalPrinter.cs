@@ -726,7 +726,7 @@ namespace FiscalPrinter
             if (err != 0) { return err; }
 
             err = GetProp_PrtLogoFlags(out logoFlag);
-            err = IsNearlyEmptyJournal(out journalBackupAvailable);
+            err = ReadJournalBackupInfo(out journalBackupAvailable);
 
             // The POS id is sent only when a cashier name was configured. SetPosId sends it after
             // an empty leading field.
@@ -3095,7 +3095,7 @@ namespace FiscalPrinter
         /// Result is true after success and after any error other than 502. Only 502 leaves it
         /// false.
         /// </summary>
-        private int IsNearlyEmptyJournal(out bool result)
+        private int ReadJournalBackupInfo(out bool result)
         {
             result = false;
             string str;
