@@ -442,12 +442,12 @@ namespace FiscalPrinter
             receiptCount = value;
         }
 
-        public int getCounterValue()
+        public int getDepositCount()
         {
             return depositCount;
         }
 
-        public void setCounterValue(int value)
+        public void setDepositCount(int value)
         {
             depositCount = value;
         }
@@ -2217,7 +2217,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int LoadCounterDrawer()
+        public int LoadDepositCount()
         {
             depositCount = 0;
             int err;
