@@ -462,12 +462,12 @@ namespace FiscalPrinter
             returnCount = value;
         }
 
-        public int getCounterRemaining()
+        public int getWithdrawalCount()
         {
             return withdrawalCount;
         }
 
-        public void setCounterRemaining(int value)
+        public void setWithdrawalCount(int value)
         {
             withdrawalCount = value;
         }
@@ -2229,7 +2229,7 @@ namespace FiscalPrinter
             return 0;
         }
 
-        public int LoadCounterReceipts()
+        public int LoadWithdrawalCount()
         {
             withdrawalCount = 0;
             int err;
