@@ -452,12 +452,12 @@ namespace FiscalPrinter
 			set { rnWithdrawalCount = value; }
 		}
 
-		public bool PrinterFlagOne
+		public bool LargeBoldFont
 		{
 			get { return rbLargeBoldFont; }
 		}
 
-		public bool PrinterFlagTwo
+		public bool JournalBackupDone
 		{
 			get { return rbJournalBackupDone; }
 		}
