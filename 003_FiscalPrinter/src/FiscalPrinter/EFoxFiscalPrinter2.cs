@@ -1558,10 +1558,10 @@ namespace FiscalPrinter
 
 
 
-		public int SetHeaderBitmap(int lnSignBoldUnderline)
+		public int SetHeaderBitmap(int lnBitmapNumber)
 		{
 			string lsRetBuffer;
-			int lnRetVal = SendAndReadResponse("setProperty", "28" + "\t" + lnSignBoldUnderline, out lsRetBuffer);
+			int lnRetVal = SendAndReadResponse("setProperty", "28" + "\t" + lnBitmapNumber, out lsRetBuffer);
 			if (lnRetVal != CE_OK)
 				return lnRetVal;
 			
@@ -1570,10 +1570,10 @@ namespace FiscalPrinter
 
 
 
-		public int SetTrailerBitmap(int lnLargeBoldFont)
+		public int SetTrailerBitmap(int lnBitmapNumber)
 		{
 			string lsRetBuffer;
-			int lnRetVal = SendAndReadResponse("setProperty", "29" + "\t" + lnLargeBoldFont, out lsRetBuffer);
+			int lnRetVal = SendAndReadResponse("setProperty", "29" + "\t" + lnBitmapNumber, out lsRetBuffer);
 			if (lnRetVal != CE_OK)
 				return lnRetVal;
 			
