@@ -472,7 +472,7 @@ namespace FiscalPrinter
             withdrawalCount = value;
         }
 
-        public bool isRoundingCounterActive()
+        public bool isLogoFlag()
         {
             return logoFlag;
         }
