@@ -292,7 +292,7 @@ namespace FiscalPrinter
             return deviceStatusText;
         }
 
-        public string getProtocolVersionText()
+        public string getPrinterName()
         {
             return printerName;
         }
