@@ -64,7 +64,7 @@ namespace FiscalPrinter
             }
         }
 
-        public int ReadDateTime(byte secondType, out DateTime aDateTime)
+        public int ReadDateTime(byte dateType, out DateTime aDateTime)
         {
             aDateTime = DateTime.Now;
             return ResultOk;
@@ -77,19 +77,19 @@ namespace FiscalPrinter
         /// "off"; EET_Timeout in ms) and EET_Server the address the requests go to instead of the
         /// EET's own.
         /// </summary>
-        public int Open(List<string> Message)
+        public int Open(List<string> configuration)
         {
             eet = null;
-            if (!Message.Any(line => line.IndexOf("Component = ", StringComparison.Ordinal) != -1 && line.IndexOf("EET", StringComparison.Ordinal) != -1))
+            if (!configuration.Any(line => line.IndexOf("Component = ", StringComparison.Ordinal) != -1 && line.IndexOf("EET", StringComparison.Ordinal) != -1))
             {
                 return ResultOk;
             }
-            EetRegisterRequest.ServerAddress = Setting(Message, "EET_Server", string.Empty);
+            EetRegisterRequest.ServerAddress = Setting(configuration, "EET_Server", string.Empty);
             int timeout;
-            int.TryParse(Setting(Message, "EET_Timeout", "5000"), out timeout);
+            int.TryParse(Setting(configuration, "EET_Timeout", "5000"), out timeout);
             eet = new SalesRegistrationClient();
-            if (!eet.Inicializovať(Setting(Message, "EET_RezimBezny", "on") == "on", Setting(Message, "EET_Produkcny", "on") == "on", Setting(Message, "EET_Overenie", "off") == "on",
-                Setting(Message, "EET_DIC", string.Empty), Setting(Message, "EET_Prevadzka", string.Empty), Setting(Message, "EET_Pokladna", string.Empty), Setting(Message, "EET_Certifikat", string.Empty), timeout))
+            if (!eet.Inicializovať(Setting(configuration, "EET_RezimBezny", "on") == "on", Setting(configuration, "EET_Produkcny", "on") == "on", Setting(configuration, "EET_Overenie", "off") == "on",
+                Setting(configuration, "EET_DIC", string.Empty), Setting(configuration, "EET_Prevadzka", string.Empty), Setting(configuration, "EET_Pokladna", string.Empty), Setting(configuration, "EET_Certifikat", string.Empty), timeout))
             {
                 eetError = eet.Vrátiť_ChybaPopis();
                 logger.Log("EET: " + eet.Vrátiť_ChybaKód() + " " + eetError, TerminalMode.Standard, LogSource);
@@ -101,9 +101,9 @@ namespace FiscalPrinter
 
         public int Close() { return ResultOk; }
 
-        public int GetDailyBalanceRequired(out bool AvailabilityPresent)
+        public int GetDailyBalanceRequired(out bool required)
         {
-            AvailabilityPresent = false;
+            required = false;
             return ResultOk;
         }
 
@@ -114,56 +114,56 @@ namespace FiscalPrinter
         public int BeginSimpleInvoice(string Code) { return Begin("Úhrada faktúry", Code); }
         public int BeginNonFiscal() { return Begin("Nefiškálny doklad", string.Empty); }
 
-        public int SaleItem(int PaymentMethod, string Quantity, int DepartmentNumber, int VatCode, int PriceCalcMethod, int PriceType, string Name, string Price, string Typed, string ProdCode = "", string Barcode = "")
+        public int SaleItem(int itemType, string name, int price, int quantity, int vatId, int unitPrice, string unitName, string text1, string text2, string eKasaItemType = "", string reference = "")
         {
             if (!documentOpen) return ResultNoDocument;
-            store.AddItem(PaymentMethod, Quantity, DepartmentNumber, VatCode, PriceCalcMethod, PriceType, Name, Price, Typed, ProdCode, Barcode);
+            store.AddItem(itemType, name, price, quantity, vatId, unitPrice, unitName, text1, text2, eKasaItemType, reference);
             return ResultOk;
         }
 
-        public int AdjustItem(int DepartmentNumber, string Quantity, int PriceType, int PriceCalcMethod, string Name, string Code)
+        public int AdjustItem(int adjustmentType, string name, int amount, int vatId, string text1, string text2)
         {
             if (!documentOpen) return ResultNoDocument;
-            store.AddAdjustmentItem(DepartmentNumber, Quantity, PriceType, PriceCalcMethod, Name, Code);
+            store.AddAdjustmentItem(adjustmentType, name, amount, vatId, text1, text2);
             return ResultOk;
         }
 
-        public int Payment(int decimalDelimitersInQuantity, int qty, int batchNumber, string producer, string productName, string KTLZ)
+        public int Payment(int total, int amount, int paymentType, string name, string text1, string text2)
         {
             if (!documentOpen) return ResultNoDocument;
-            store.AddPayment(decimalDelimitersInQuantity, qty, batchNumber, producer, productName, KTLZ);
+            store.AddPayment(total, amount, paymentType, name, text1, text2);
             return ResultOk;
         }
 
         /// <summary>
         /// The amount of a cash-in or cash-out, in currency units, kept as its payment and total.
         /// </summary>
-        public int PrintRecCash(decimal sum, int multipleDecimalDelimiters, string cashboxLogDocNumber)
+        public int PrintRecCash(decimal amount, int paymentType, string text)
         {
             if (!documentOpen) return ResultNoDocument;
-            store.AddPayment(sum, sum, multipleDecimalDelimiters, store.Details.StoreName, cashboxLogDocNumber, string.Empty);
+            store.AddPayment(amount, amount, paymentType, store.Details.StoreName, text, string.Empty);
             return ResultOk;
         }
 
-        public int PrintRecMessage(int PaymentType, string PaymentTypeSum)
+        public int PrintRecMessage(int messageType, string message)
         {
             if (!documentOpen) return ResultNoDocument;
-            store.Details.Memo = string.IsNullOrEmpty(store.Details.Memo) ? PaymentTypeSum : store.Details.Memo + Environment.NewLine + PaymentTypeSum;
+            store.Details.Memo = string.IsNullOrEmpty(store.Details.Memo) ? message : store.Details.Memo + Environment.NewLine + message;
             return ResultOk;
         }
 
-        public int PrintNormal(string X_J_Data) { return PrintRecMessage(0, X_J_Data); }
+        public int PrintNormal(string text) { return PrintRecMessage(0, text); }
 
         /// <summary>
         /// Ends the open document. A software printer gives no UID, OKP or QR code. With EET a sale
         /// is registered and gets its FIK, PKP and BKP; one that fails keeps its PKP and BKP and
         /// waits in the file for the EET script.
         /// </summary>
-        public int EndFiscalReceipt(bool NeedToClose, out string NumZReport, out string DateTime, out string Version)
+        public int EndFiscalReceipt(bool print, out string uid, out string okp, out string qr)
         {
-            NumZReport = string.Empty;
-            DateTime = string.Empty;
-            Version = string.Empty;
+            uid = string.Empty;
+            okp = string.Empty;
+            qr = string.Empty;
             if (!documentOpen) return ResultNoDocument;
             documentOpen = false;
             logger.Log("EndFiscalReceipt()", TerminalMode.Extended, LogSource);
@@ -182,7 +182,7 @@ namespace FiscalPrinter
             return ResultOk;
         }
 
-        public int EndNonFiscal(bool x) { return EndFiscalReceipt(x, out _, out _, out _); }
+        public int EndNonFiscal(bool print) { return EndFiscalReceipt(print, out _, out _, out _); }
 
         public int PrintFooterLines()
         {
@@ -195,10 +195,10 @@ namespace FiscalPrinter
         /// <summary>
         /// "Z" prints the daily closure and "X" the overview closure.
         /// </summary>
-        public int PrintDailyReport(string QR)
+        public int PrintDailyReport(string reportType)
         {
-            if (QR != "Z" && QR != "X") return ResultBadParameter;
-            Begin(QR == "Z" ? "Denná uzávierka" : "Prehľadová uzávierka", string.Empty);
+            if (reportType != "Z" && reportType != "X") return ResultBadParameter;
+            Begin(reportType == "Z" ? "Denná uzávierka" : "Prehľadová uzávierka", string.Empty);
             documentOpen = false;
             return ResultOk;
         }
@@ -206,9 +206,9 @@ namespace FiscalPrinter
         /// <summary>
         /// "S" prints the summary interval closure and "P" the one with its breakdown.
         /// </summary>
-        public int PrintDateRangeReport(DateTime date1, DateTime date2, string cashboxLogDocNumber)
+        public int PrintDateRangeReport(DateTime date1, DateTime date2, string reportType)
         {
-            if (cashboxLogDocNumber != "S" && cashboxLogDocNumber != "P") return ResultBadParameter;
+            if (reportType != "S" && reportType != "P") return ResultBadParameter;
             Begin("Intervalová uzávierka", date1.ToString("dd.MM.yyyy") + " - " + date2.ToString("dd.MM.yyyy"));
             documentOpen = false;
             return ResultOk;
@@ -263,14 +263,14 @@ namespace FiscalPrinter
         }
 
         public int AdjustTotal(FiscalBatchProcessing.enmAdjustmentType type, decimal sum, string name, decimal? m3Sum = null, decimal? m2Sum = null, decimal? m1Sum = null, decimal? f1Sum = null, decimal? f2Sum = null) { return ResultNotSupported; }
-        public int ReceiptRoundingCash(int DepartmentNumber, int FinDocNumber, string cashboxLogDocNumber) { return ResultNotSupported; }
-        public int PrintCopy(string QR, int VatCode1, int VatCode2) { return ResultNotSupported; }
+        public int ReceiptRoundingCash(int total, int rounding, string text) { return ResultNotSupported; }
+        public int PrintCopy(string copyType, int copyFrom, int copyTo) { return ResultNotSupported; }
         public int ResetDevice() { return ResultOk; }
         public int PrintHeaderLines() { return ResultOk; }
-        public int ClearDisplay(int PrintSeparator) { return ResultOk; }
-        public int DisplayTextAt(int VatCode1, int VatCode2, string Lines) { return ResultOk; }
-        public int MapPaymentType(string Lines) { return ResultOk; }
-        public int OpenDrawer(int x) { return ResultOk; }
+        public int ClearDisplay(int display) { return ResultOk; }
+        public int DisplayTextAt(int row, int column, string text) { return ResultOk; }
+        public int MapPaymentType(string paymentName) { return ResultOk; }
+        public int OpenDrawer(int drawer) { return ResultOk; }
 
         /// <summary>
         /// Starts a new document in the store: its title, its id and the time it was printed.
