@@ -33,7 +33,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int Open(System.Collections.Generic.List<string> lstPayload)
+        public int Open(System.Collections.Generic.List<string> configuration)
         {
             return addStatusOk;
         }
@@ -42,38 +42,38 @@ namespace Receipts {
         /// Always reports the flag as false, so any branch taken only when the device flag is set
         /// never runs against this class.
         /// </summary>
-        public int GetDailyBalanceRequired(out bool bResult)
+        public int GetDailyBalanceRequired(out bool required)
         {
-            bResult = false;
+            required = false;
             return addStatusOk;
         }
 
-        public int BeginSaleReceipt(string psPortName)
+        public int BeginSaleReceipt(string psDocumentId)
         {
             return addStatusOk;
         }
 
-        public int BeginReturn(string psPortName)
+        public int BeginReturn(string psDocumentId)
         {
             // Shares the behaviour of BeginSaleReceipt, so both open calls always succeed
-            // whatever port name is given.
-            return BeginSaleReceipt(psPortName);
+            // whatever document id is given.
+            return BeginSaleReceipt(psDocumentId);
         }
 
-        public int PrintRecMessage(int lineLength, string psCommentary)
+        public int PrintRecMessage(int nMessageType, string psMessage)
         {
             return addStatusOk;
         }
 
-        public int SaleItem(int reftype, string psCommentary, int cmntAlignment, int cmntFont, int cmntWeight, int cmntColorIdx, string Trigmsg, string strHlavicka, string strQRCode, string strCmtSpaceRed, string strTxtFormat)
+        public int SaleItem(int nItemType, string psName, int nPrice, int nQuantity, int nVatId, int nUnitPrice, string psUnitName, string psText1, string psText2, string psEKasaItemType, string psReference)
         {
-            System.Windows.Forms.MessageBox.Show("Položka: " + psCommentary);
+            System.Windows.Forms.MessageBox.Show("Položka: " + psName);
             return addStatusOk;
         }
 
-        public int AdjustItem(int CashMessageType, string CashMessageData, int CashMessageAlignment, int CashMessageFont, string Trigmsg, string strTxtFormat)
+        public int AdjustItem(int nAdjustmentType, string psName, int nAmount, int nVatId, string psText1, string psText2)
         {
-            System.Windows.Forms.MessageBox.Show("Zľava: " + CashMessageData);
+            System.Windows.Forms.MessageBox.Show("Zľava: " + psName);
             return addStatusOk;
         }
 
@@ -83,31 +83,31 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int Payment(int CashMessageType, int nAmountIndex, int nPayType, string PayLabel, string PayMessage, string strHlavicka)
+        public int Payment(int nTotal, int nAmount, int nPaymentType, string psName, string psText1, string psText2)
         {
-            System.Windows.Forms.MessageBox.Show("Platidlo: " + PayLabel);
+            System.Windows.Forms.MessageBox.Show("Platidlo: " + psName);
             return addStatusOk;
         }
 
-        public int ReceiptRoundingCash(int nCreditType, int nAmountIndex, string Currency)
+        public int ReceiptRoundingCash(int nTotal, int nRounding, string psText)
         {
-            // Integer division: the amount index is divided by 1000 and truncated, so 2500 shows
+            // Integer division: the rounding is divided by 1000 and truncated, so 2500 shows
             // as 2 and values below 1000 show as 0.
-            System.Windows.Forms.MessageBox.Show("Zaokrúhlenie: " + (nAmountIndex/1000).ToString());
+            System.Windows.Forms.MessageBox.Show("Zaokrúhlenie: " + (nRounding/1000).ToString());
             return addStatusOk;
         }
 
-        public int EndFiscalReceipt(bool bOnlyAuthenticate, out string pscCertFP, out string pscCertCA, out string pscOCP)
+        public int EndFiscalReceipt(bool bPrint, out string psUid, out string psOkp, out string psQr)
         {
-            // All three outputs are empty strings, so code that needs certificate data gets
+            // All three outputs are empty strings, so code that needs a UID, OKP or QR code gets
             // nothing to check.
-            pscCertFP = string.Empty;
-            pscCertCA = string.Empty;
-            pscOCP = string.Empty;
+            psUid = string.Empty;
+            psOkp = string.Empty;
+            psQr = string.Empty;
             return addStatusOk;
         }
 
-        public int PrintDailyReport(string strFooter)
+        public int PrintDailyReport(string psReportType)
         {
             System.Windows.Forms.MessageBox.Show("EndOfDay");
             return addStatusOk;
@@ -123,7 +123,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int PrintNormal(string psPayMessageBody)
+        public int PrintNormal(string psText)
         {
             return addStatusOk;
         }
@@ -133,7 +133,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int EndNonFiscal(bool bToSerialPos)
+        public int EndNonFiscal(bool bPrint)
         {
             return addStatusOk;
         }
@@ -225,7 +225,7 @@ namespace Receipts {
             return addStatusOk;
         }
 
-        public int MapPaymentType(string strTaxString)
+        public int MapPaymentType(string psPaymentName)
         {
             // Unlike every other method here, this returns addStatusErrOK (0x14) rather than
             // addStatusOk, so callers that test for zero will treat the mapping as not succeeding.
