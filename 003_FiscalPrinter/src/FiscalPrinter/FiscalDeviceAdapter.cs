@@ -161,71 +161,71 @@ namespace FiscalPrinter
 			switch (model)
 			{
 				case FiscalBatchProcessing.enm_FiskalModel.EFox:
-					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter2(this.m_logger);
+					this.m_fiscalPrinter = new EFoxFiscalPrinter2(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa:
-					this.m_fiscalPrinter = (object)new EFoxFiscalPrinter(this.m_logger);
+					this.m_fiscalPrinter = new EFoxFiscalPrinter(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.EFox_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa:
-					this.m_fiscalPrinter = (object)new FiscalPrinterDriver4(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterDriver4(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Nixdorf_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa:
-					this.m_fiscalPrinter = (object)new FiscalPrinterDriver5(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterDriver5(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.PrireTia_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Pegas:
-					this.m_fiscalPrinter = (object)new FiscalPrinterDriver3(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterDriver3(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Pegas;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.KUBE:
-					this.m_fiscalPrinter = (object)new FiscalPrinterDriver2(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterDriver2(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.KUBE;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO:
-					this.m_fiscalPrinter = (object)new FiskalPrinter(this.m_logger);
+					this.m_fiscalPrinter = new FiskalPrinter(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa:
-					this.m_fiscalPrinter = (object)new FiscalPrinterDriver(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterDriver(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FiskalPRO_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Posnet:
-					this.m_fiscalPrinter = (object)new PosnetPrinter(this.m_logger);
+					this.m_fiscalPrinter = new PosnetPrinter(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Posnet;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.FT4000:
-					this.m_fiscalPrinter = (object)new FiscalPrinterConnection(this.m_logger);
+					this.m_fiscalPrinter = new FiscalPrinterConnection(this.m_logger);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.FT4000;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro:
 					// Only the Euro and Euro_eKasa drivers receive the constructor's arguments
 					// string. Every other model ignores it.
-					this.m_fiscalPrinter = (object)new EcrDriver(this.m_logger, arguments);
+					this.m_fiscalPrinter = new EcrDriver(this.m_logger, arguments);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa:
-					this.m_fiscalPrinter = (object)new ElcomCashRegister(this.m_logger, arguments);
+					this.m_fiscalPrinter = new ElcomCashRegister(this.m_logger, arguments);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Euro_eKasa;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Printer:
 					// The receipt printer is the only driver that gets the receipt store as well
 					// as the logger.
-					this.m_fiscalPrinter = (object)new ReceiptPrinter(this.m_logger, this.m_receiptStore);
+					this.m_fiscalPrinter = new ReceiptPrinter(this.m_logger, this.m_receiptStore);
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Printer;
 					break;
 				case FiscalBatchProcessing.enm_FiskalModel.Test:
 					// The test driver is built without the logger, so nothing it does is logged
 					// through the adapter's Logger.
-					this.m_fiscalPrinter = (object)new global::Receipts.FiscalPrinterDriver();
+					this.m_fiscalPrinter = new global::Receipts.FiscalPrinterDriver();
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.Test;
 					break;
 				// An unknown model does not throw here. The failure shows up later, at the first
 				// forwarded call.
 				default:
-					this.m_fiscalPrinter = (object)null;
+					this.m_fiscalPrinter = null;
 					this.m_FiscalModel = FiscalBatchProcessing.enm_FiskalModel.None;
 
                 break;
@@ -479,7 +479,7 @@ namespace FiscalPrinter
 		{
 			// Math.Pow works in double, but a power of ten of this size converts to decimal
 			// exactly, so no error comes from the factor.
-			return (int)(j * (decimal)Math.Pow(10.0, (double)k));
+			return (int)(j * (decimal)Math.Pow(10.0, k));
 		}
 
 		/// <summary>
@@ -488,7 +488,7 @@ namespace FiscalPrinter
 		/// </summary>
 		public string FormatAmount(decimal j)
 		{
-			return j.ToString("0.0000", (IFormatProvider)CultureInfo.InvariantCulture);
+			return j.ToString("0.0000", CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -510,7 +510,7 @@ namespace FiscalPrinter
 					((IDisposable)this.m_fiscalPrinter).Dispose();
 				// Clearing the field makes any later use fail fast with NullReferenceException
 				// instead of reaching a disposed driver.
-				this.m_fiscalPrinter = (object)null;
+				this.m_fiscalPrinter = null;
 			}
 
 			this.disposedValue = true;
@@ -522,7 +522,7 @@ namespace FiscalPrinter
 			this.Release(true);
 			// Finalization is suppressed for derived classes that might add a finalizer; cleanup
 			// has already run by this point.
-			GC.SuppressFinalize((object)this);
+			GC.SuppressFinalize(this);
 		}
 
 		#endregion
