@@ -148,13 +148,13 @@ namespace FiscalPrinter
 		}
 
 		public FiscalDeviceAdapter(
-		  Logger frmMain,
-		  ReceiptBuilder fprnr,
+		  Logger logger,
+		  ReceiptBuilder receiptStore,
 		  FiscalBatchProcessing.enm_FiskalModel model,
 		  string arguments = "")
 		{
-			this.m_logger = frmMain;
-			this.m_receiptStore = fprnr;
+			this.m_logger = logger;
+			this.m_receiptStore = receiptStore;
 
 			// Each case creates the driver and records the model together. Model therefore reports
 			// None exactly when no driver exists.
