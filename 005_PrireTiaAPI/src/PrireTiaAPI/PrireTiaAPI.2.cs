@@ -200,17 +200,17 @@ namespace PrireTiaAPI
 
         private void DispatchTrace(PrireTia.PrireTia.TraceEventPars pars)
         {
-            if (this.Trace2 != null)
+            if (this.traceWriter != null)
             {
                 if (!string.IsNullOrEmpty(pars.Message))
                 {
                     if (pars.Exception != null)
                     {
-                        this.Trace2.Write(pars.EventType, pars.Message + "\t" + pars.Exception.Message);
+                        this.traceWriter.Write(pars.EventType, pars.Message + "\t" + pars.Exception.Message);
                     }
                     else
                     {
-                        this.Trace2.Write(pars.EventType, pars.Message);
+                        this.traceWriter.Write(pars.EventType, pars.Message);
                     }
                 }
             }
@@ -766,9 +766,9 @@ namespace PrireTiaAPI
         /// </summary>
         public void WriteTrace()
         {
-            if (this.Trace2 != null)
+            if (this.traceWriter != null)
             {
-                this.Trace2.Flush();
+                this.traceWriter.Flush();
             }
         }
 
@@ -883,7 +883,7 @@ namespace PrireTiaAPI
             PrireTiaAPISendStatus st3 = new PrireTiaAPISendStatus(res);
             st3.UserMessage = this.UserMessage;
 
-            if (Trace2 != null && Trace2.GetBatchId() > 90)
+            if (traceWriter != null && traceWriter.GetBatchId() > 90)
             {
                 if (st3 != null)
                 {
@@ -893,7 +893,7 @@ namespace PrireTiaAPI
                 string receipt = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
                     PrireTia.Tools.StringSerializer.Serialize(ex2, true) + "\r\n";
-                string packetOfMessage = Path.Combine(Trace2.GetDirectory(), "zpravaOChybe");
+                string packetOfMessage = Path.Combine(traceWriter.GetDirectory(), "zpravaOChybe");
                 if (!string.IsNullOrEmpty(Request.ExtId) && Request.ExtId.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
                     File.WriteAllText(packetOfMessage + Request.ExtId + ".xml", receipt);

@@ -229,10 +229,10 @@ namespace PrireTiaAPI
             else
                 taxisInfoStatus.WatchDog = "Vypnutý (Zlyhala inicializácia)";
 
-            if (Trace2 == null)
+            if (traceWriter == null)
                 taxisInfoStatus.Trace = "Vypnutý";
             else
-                taxisInfoStatus.Trace = Trace2.GetFilePath() + " - " + Trace2.GetBatchId();
+                taxisInfoStatus.Trace = traceWriter.GetFilePath() + " - " + traceWriter.GetBatchId();
             // If the last receipt time is within tolerance of the local clock, local time is
             // reported and no network time query is made.
             if (Math.Abs((DateTime.Now - status.LastReceiptDate).TotalSeconds) <= TimeToleranceSeconds)

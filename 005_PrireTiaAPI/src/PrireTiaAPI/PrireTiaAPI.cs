@@ -43,7 +43,7 @@ namespace PrireTiaAPI
 
         private ETypeFinantialStatement financialStatementType;
 
-        internal ReceiptBatch Trace2 = null;
+        internal ReceiptBatch traceWriter = null;
         private PrireTiaAPIRestSvcSettings restSettings;
         private PrireTiaPrintServerSettings printServerSettings;
         private PrireTiaAPIWatchDogMode watchDogMode;
@@ -1063,7 +1063,7 @@ namespace PrireTiaAPI
                         Directory.CreateDirectory(directory);
                     }
                 }
-                this.Trace2 = new ReceiptBatch(settings.TraceFile, settings.TraceLevel);
+                this.traceWriter = new ReceiptBatch(settings.TraceFile, settings.TraceLevel);
             }
             //--END-TRACE--
             TraceVerbose("Init API");
