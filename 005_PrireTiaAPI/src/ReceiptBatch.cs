@@ -8,13 +8,13 @@ using System.Text;
 /// </summary>
 internal sealed class ReceiptBatch : List<DatedEntry>
 {
-    private int batchId;
+    private int traceLevel;
     private string directory = string.Empty;
     private string filePath = string.Empty;
 
-    public ReceiptBatch(string path, int id)
+    public ReceiptBatch(string path, int traceLevel)
     {
-        batchId = id;
+        this.traceLevel = traceLevel;
         filePath = path;
         if (!string.IsNullOrEmpty(path))
         {
@@ -25,9 +25,9 @@ internal sealed class ReceiptBatch : List<DatedEntry>
     {
         return filePath;
     }
-    public int GetBatchId()
+    public int GetTraceLevel()
     {
-        return batchId;
+        return traceLevel;
     }
     public string GetDirectory()
     {

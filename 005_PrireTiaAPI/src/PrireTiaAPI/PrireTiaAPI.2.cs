@@ -883,7 +883,7 @@ namespace PrireTiaAPI
             PrireTiaAPISendStatus st3 = new PrireTiaAPISendStatus(res);
             st3.UserMessage = this.UserMessage;
 
-            if (traceWriter != null && traceWriter.GetBatchId() > 90)
+            if (traceWriter != null && traceWriter.GetTraceLevel() > 90)
             {
                 if (st3 != null)
                 {

@@ -232,7 +232,7 @@ namespace PrireTiaAPI
             if (traceWriter == null)
                 taxisInfoStatus.Trace = "Vypnutý";
             else
-                taxisInfoStatus.Trace = traceWriter.GetFilePath() + " - " + traceWriter.GetBatchId();
+                taxisInfoStatus.Trace = traceWriter.GetFilePath() + " - " + traceWriter.GetTraceLevel();
             // If the last receipt time is within tolerance of the local clock, local time is
             // reported and no network time query is made.
             if (Math.Abs((DateTime.Now - status.LastReceiptDate).TotalSeconds) <= TimeToleranceSeconds)
