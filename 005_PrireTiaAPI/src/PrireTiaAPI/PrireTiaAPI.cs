@@ -75,7 +75,7 @@ namespace PrireTiaAPI
 
         #region TRACE
 
-        internal static BosClient sharedState = null;
+        internal static BosClient bosClient = null;
         internal static CultureInfo culture = new CultureInfo("en-US");
         internal DateTime LastActivityTime = DateTime.MinValue;
         public event PrireTiaAPITraceHandler Trace

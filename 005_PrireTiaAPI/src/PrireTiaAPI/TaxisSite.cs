@@ -232,11 +232,11 @@ namespace PrireTiaAPI
                 .SetValue(BOSResponseNames.OPERACIA_V_UCTENKE, (int)zdroj)
 
                 .SetValue(BOSResponseNames.DATUM_EXPIRACIE, api.DatumExpiracieAU);
-            // The IMEI value is sent empty rather than left out when there is no shared state, so
+            // The IMEI value is sent empty rather than left out when there is no BOS client, so
             // the field is always present.
-            if (PrireTiaAPI.sharedState  != null)
+            if (PrireTiaAPI.bosClient  != null)
             {
-                request.SetValue(BOSResponseNames.AU_IMEI, PrireTiaAPI.sharedState.DajSerioveCislo());
+                request.SetValue(BOSResponseNames.AU_IMEI, PrireTiaAPI.bosClient.DajSerioveCislo());
             }
             else
             {
