@@ -71,7 +71,7 @@ internal sealed class ReceiptFileProcessor
         if (payments.Count > 0)
         {
             // The payment set is created from the request's own value, converted to decimal.
-            request.Platidla = new Platidla(Convert.ToDecimal(request.aed()));
+            request.Platidla = new Platidla(Convert.ToDecimal(request.GetAmount()));
             request.Platidla.PouzitePlatidla = payments.ToArray();
         }
     }

@@ -20,7 +20,7 @@ namespace PrireTiaAPI
         {
             get
             {
-                return this.aed();
+                return this.GetAmount();
             }
             set
             {

@@ -44,7 +44,7 @@ namespace PrireTiaAPI
         }
 
         /// <summary>The document's amount.</summary>
-        internal double aed()
+        internal double GetAmount()
         {
             return this.amount;
         }
@@ -122,7 +122,7 @@ namespace PrireTiaAPI
         [XmlIgnore]
         public double TotalWithoutVat
         {
-            get { return this.aed(); }
+            get { return this.GetAmount(); }
             set { this.pd(value); }
         }
 
@@ -152,9 +152,9 @@ namespace PrireTiaAPI
             this.platca = isPayer;
             if (this.Platidla == null || this.Platidla.PouzitePlatidla == null || this.Platidla.PouzitePlatidla.Length == 0)
             {
-                this.Platidla = new Platidla(Convert.ToDecimal(this.aed()));
+                this.Platidla = new Platidla(Convert.ToDecimal(this.GetAmount()));
             }
-            this.Platidla.ApplyPayments(checkPayments, Convert.ToDecimal(this.aed()), this.receiptType, paymentDefs);
+            this.Platidla.ApplyPayments(checkPayments, Convert.ToDecimal(this.GetAmount()), this.receiptType, paymentDefs);
         }
 
         /// <summary>The document XML the engine registers.</summary>
@@ -166,7 +166,7 @@ namespace PrireTiaAPI
             {
                 writer.WriteStartElement(DataMessage.RECEIPT_ELEMENT);
                 writer.WriteAttributeString("receiptType", this.receiptType);
-                writer.WriteAttributeString("amount", this.aed().ToString("0.00", culture));
+                writer.WriteAttributeString("amount", this.GetAmount().ToString("0.00", culture));
                 if (this.platca)
                 {
                     writer.WriteAttributeString("taxFreeAmount", this.TaxFreeAmount.ToString("0.00", culture));

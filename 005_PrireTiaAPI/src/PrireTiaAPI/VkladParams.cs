@@ -14,7 +14,7 @@ namespace PrireTiaAPI
 
         public double Suma
         {
-            get { return this.aed(); }
+            get { return this.GetAmount(); }
             set { this.pd(value); }
         }
 
