@@ -24,7 +24,7 @@ namespace PrireTiaAPI
             }
             set
             {
-                this.pd(value);
+                this.SetAmount(value);
             }
         }
 

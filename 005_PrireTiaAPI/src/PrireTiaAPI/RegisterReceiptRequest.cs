@@ -49,7 +49,7 @@ namespace PrireTiaAPI
             return this.amount;
         }
 
-        internal void pd(double value)
+        internal void SetAmount(double value)
         {
             this.amount = pd(value, 2);
         }
@@ -123,7 +123,7 @@ namespace PrireTiaAPI
         public double TotalWithoutVat
         {
             get { return this.GetAmount(); }
-            set { this.pd(value); }
+            set { this.SetAmount(value); }
         }
 
         public PrintParams AddPrintParam(string key, string value)
@@ -134,7 +134,7 @@ namespace PrireTiaAPI
         /// <summary>The amount, the tax-free amount, the two tax bases and the two VAT amounts.</summary>
         public void SetAmounts(double amount, double taxFreeAmount, double taxBaseBasic, double taxBaseReduced, double basicVatAmount, double reducedVatAmount)
         {
-            this.pd(amount);
+            this.SetAmount(amount);
             this.TaxFreeAmount = taxFreeAmount;
             this.TaxBaseBasic = taxBaseBasic;
             this.TaxBaseReduced = taxBaseReduced;

@@ -17,7 +17,7 @@ namespace PrireTiaAPI
         public double Suma
         {
             get { return this.GetAmount(); }
-            set { this.pd(value); }
+            set { this.SetAmount(value); }
         }
 
         public string CisloFaktury
