@@ -11,7 +11,7 @@ namespace PrireTiaAPI
     {
         public NeplatnyDokladParams()
         {
-            this.pd(StringResources.GetString(797375467));
+            this.SetReceiptType(StringResources.GetString(797375467));
         }
 
         public override string GetRestAction()

@@ -55,7 +55,7 @@ namespace PrireTiaAPI
         }
 
         /// <summary>Sets the document type code.</summary>
-        internal void pd(string type)
+        internal void SetReceiptType(string type)
         {
             this.receiptType = type;
             this.TotalCashType = type;
