@@ -66,7 +66,7 @@ namespace PrireTiaAPI
             {
                 // The price is normalized by the base helper with the od setting on every
                 // assignment; the quantity below goes through its own setting.
-                this.cena = RegisterReceiptRequest.pd(value, RegisterReceiptRequest.od);
+                this.cena = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.od);
             }
         }
 
@@ -78,7 +78,7 @@ namespace PrireTiaAPI
             }
             set
             {
-                this.pocet = RegisterReceiptRequest.pd(value, RegisterReceiptRequest.pd());
+                this.pocet = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.pd());
             }
         }
 

@@ -51,7 +51,7 @@ namespace PrireTiaAPI
 
         internal void SetAmount(double value)
         {
-            this.amount = pd(value, 2);
+            this.amount = Round(value, 2);
         }
 
         /// <summary>Sets the document type code.</summary>
@@ -62,7 +62,7 @@ namespace PrireTiaAPI
         }
 
         /// <summary>A value rounded to the given decimal places, halves away from zero.</summary>
-        internal static double pd(double value, int decimals)
+        internal static double Round(double value, int decimals)
         {
             return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
         }
