@@ -78,7 +78,7 @@ namespace PrireTiaAPI
             }
             set
             {
-                this.pocet = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.pd());
+                this.pocet = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.GetQuantityPrecision());
             }
         }
 

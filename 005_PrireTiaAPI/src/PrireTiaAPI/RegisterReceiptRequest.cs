@@ -68,7 +68,7 @@ namespace PrireTiaAPI
         }
 
         /// <summary>Decimal places of an item quantity.</summary>
-        internal static int pd()
+        internal static int GetQuantityPrecision()
         {
             return quantityPrecision;
         }
@@ -80,7 +80,7 @@ namespace PrireTiaAPI
 
         public static string FormatQuantity(double quantity)
         {
-            return quantity.ToString("F" + pd(), CultureInfo.InvariantCulture);
+            return quantity.ToString("F" + GetQuantityPrecision(), CultureInfo.InvariantCulture);
         }
 
         public double TaxFreeAmount { get; set; }
