@@ -64,9 +64,9 @@ namespace PrireTiaAPI
             }
             set
             {
-                // The price is normalized by the base helper with the od setting on every
+                // The price is normalized by the base helper with the PriceDecimals setting on every
                 // assignment; the quantity below goes through its own setting.
-                this.cena = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.od);
+                this.cena = RegisterReceiptRequest.Round(value, RegisterReceiptRequest.PriceDecimals);
             }
         }
 

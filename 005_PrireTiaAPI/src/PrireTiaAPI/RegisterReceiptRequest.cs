@@ -19,7 +19,7 @@ namespace PrireTiaAPI
     public abstract class RegisterReceiptRequest : IRestApiParams
     {
         /// <summary>Decimal places of an item price.</summary>
-        internal static int od = 2;
+        internal static int PriceDecimals = 2;
 
         private static int quantityPrecision = 3;
 
@@ -237,7 +237,7 @@ namespace PrireTiaAPI
             {
                 writer.WriteAttributeString("name", item.Nazov.Length > 80 ? item.Nazov.Substring(0, 80) : item.Nazov);
             }
-            writer.WriteAttributeString("price", item.Cena.ToString("F" + od, culture));
+            writer.WriteAttributeString("price", item.Cena.ToString("F" + PriceDecimals, culture));
             writer.WriteAttributeString("quantity", FormatQuantity(item.Pocet));
             writer.WriteAttributeString("vatRate", item.SadzbaDPH.ToString("0.##", culture));
             WriteOptional(writer, "referenceReceiptId", item.RefId);
