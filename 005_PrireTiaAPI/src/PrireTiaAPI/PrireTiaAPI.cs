@@ -35,7 +35,7 @@ namespace PrireTiaAPI
         private Boolean isPaymentEnabled;
         private PrireTiaAPITraceHandler traceHandler;
         private PrireTia.PrireTia prireTia;
-        private Boolean allowNegativeTotals = true;
+        private Boolean checkPaymentValues = true;
         private Boolean skipOnlineChecks = false;
         int TimeToleranceSeconds = 0;
         private static System.Timers.Timer connectionTimer;
@@ -1081,9 +1081,9 @@ namespace PrireTiaAPI
             // are skipped, and identity error 4025 is tolerated.
             this.skipOnlineChecks = settings.DKP == "9999999999";
             this.KeyStoreId = settings.Heslo;
-            // The setting KontrolovatHodnotyPlatidiel is stored in allowNegativeTotals as given,
+            // The setting KontrolovatHodnotyPlatidiel is stored in checkPaymentValues as given,
             // with no inversion.
-            this.allowNegativeTotals = settings.KontrolovatHodnotyPlatidiel;
+            this.checkPaymentValues = settings.KontrolovatHodnotyPlatidiel;
             this.financialStatementType = settings.TypDennejUzavierky;
 
             //REST {
@@ -1366,7 +1366,7 @@ namespace PrireTiaAPI
             this.TimeToleranceSeconds = 0;
             this.skipOnlineChecks = false;
             this.KeyStoreId = string.Empty;
-            this.allowNegativeTotals = true;
+            this.checkPaymentValues = true;
             this.financialStatementType = ETypeFinantialStatement.Full;
             PrireTia.PrireTia.TraceEvent -= new PrireTia.PrireTia.TraceEventHandler(DispatchTrace);
             printServerSettings = null;
