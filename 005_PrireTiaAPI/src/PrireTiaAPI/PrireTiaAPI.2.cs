@@ -833,7 +833,7 @@ namespace PrireTiaAPI
 
             try
             {
-                Request.UpravDataProdavajuceho(isPaymentEnabled, checkPaymentValues, prireTia.GetPayments());
+                Request.UpravDataProdavajuceho(isVatPayer, checkPaymentValues, prireTia.GetPayments());
 
                 TraceVerbose("Send Receipt Total Payment=" + Request.TotalCashType + "  Total=" + Request.TotalWithoutVat + "  ExtId=" + Request.ExtId);
                 req.DataXml = Request.PrepareReceipt();

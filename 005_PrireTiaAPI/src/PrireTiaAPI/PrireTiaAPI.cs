@@ -32,7 +32,7 @@ namespace PrireTiaAPI
         private String KeyStoreId = String.Empty;
         private Boolean autoLoginOfflineDocuments = true;
         private Boolean isInitialized = false;
-        private Boolean isPaymentEnabled;
+        private Boolean isVatPayer;
         private PrireTiaAPITraceHandler traceHandler;
         private PrireTia.PrireTia prireTia;
         private Boolean checkPaymentValues = true;
@@ -1141,7 +1141,7 @@ namespace PrireTiaAPI
                 IdentityData idData = prireTia.GetIdentityData(true);
                 if (idData != null)
                 {
-                    this.isPaymentEnabled = idData.JePlatca;
+                    this.isVatPayer = idData.JePlatca;
                 }
             }
             catch (PrireTiaException e)
