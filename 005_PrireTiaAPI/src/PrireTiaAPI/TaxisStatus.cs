@@ -12,7 +12,7 @@ namespace PrireTiaAPI
         private Boolean _OK;
         private String _Message;
         private Int32 _ErrorCode = 0;
-        private Int32 _WarningMessage;
+        private Int32 _WarningCode;
 
         /// <summary>
         /// Zostrojuje a vynuluje polozky
@@ -95,8 +95,8 @@ namespace PrireTiaAPI
         /// </summary>
         public Int32 WarningCode
         {
-            get { return _WarningMessage; }
-            set { _WarningMessage = value; }
+            get { return _WarningCode; }
+            set { _WarningCode = value; }
         }
 
         /// <summary>
