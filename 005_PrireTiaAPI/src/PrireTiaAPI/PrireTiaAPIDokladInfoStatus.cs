@@ -20,9 +20,9 @@ namespace PrireTiaAPI
 
         /// <summary>
         /// The field names differ from the public property names. Serialisation uses the property
-        /// names, for example ExterneCislo rather than _externalBlockId.
+        /// names, for example ExterneCislo rather than _externalId.
         /// </summary>
-        private String _externalBlockId;
+        private String _externalId;
         private Decimal _total;
         private String _docType;
         private Decimal _docAmount;
@@ -33,7 +33,7 @@ namespace PrireTiaAPI
         private String _receiptId;
         private String _okp;
 
-        public String ExterneCislo { get { return _externalBlockId; } set { _externalBlockId = value; } }
+        public String ExterneCislo { get { return _externalId; } set { _externalId = value; } }
         public Decimal Total { get { return _total; } set { _total = value; } }
         public String TypDokladu { get { return _docType; } set { _docType = value; } }
         public Decimal HodnotaDokladu { get { return _docAmount; } set { _docAmount = value; } }
