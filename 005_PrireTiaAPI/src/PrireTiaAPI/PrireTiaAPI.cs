@@ -984,9 +984,9 @@ namespace PrireTiaAPI
             }
         }
 
-        private BosSetDataResponse SendBosRequest(ChduAction pocetSended)
+        private BosSetDataResponse SendBosRequest(ChduAction action)
         {
-            return this.SendBosRequestWithValue(pocetSended, 0, string.Empty);
+            return this.SendBosRequestWithValue(action, 0, string.Empty);
         }
 
         /// <summary>A report of the unsent documents' state: refreshing the sending time is an activity, saving the state a heartbeat.</summary>
@@ -995,7 +995,7 @@ namespace PrireTiaAPI
             return this.SendBosRequest(mode == ReportMode.SaveState ? ChduAction.Heartbeat : ChduAction.Activity);
         }
 
-        private Talterix.BosConnector.BosSetDataResponse SendBosRequestWithValue(ChduAction pocetSended, double sumaSended, string KonIntIdentifikator)
+        private Talterix.BosConnector.BosSetDataResponse SendBosRequestWithValue(ChduAction action, double sumaSended, string KonIntIdentifikator)
         {
             // With watchdog mode None no report is sent and null is returned, so callers must
             // allow null.
@@ -1007,7 +1007,7 @@ namespace PrireTiaAPI
             Talterix.BosConnector.BosSetDataResponse bosVal;
             try
             {
-                bosVal = TaxisSite.SendWatchDogReport(GetWatchDogMode(), this, prireTia.GetChduStoredInfo(), pocetSended, sumaSended, KonIntIdentifikator);
+                bosVal = TaxisSite.SendWatchDogReport(GetWatchDogMode(), this, prireTia.GetChduStoredInfo(), action, sumaSended, KonIntIdentifikator);
                 this.LastActivityTime = System.DateTime.Now;
                 UserMessage = bosVal.GetValue(StringResources.GetString(797363673));
                 return bosVal;
