@@ -1296,7 +1296,7 @@ namespace PrireTiaAPI
             }
 
             //--TIMER--
-            string sTemp = string.Empty;
+            string watchDogUserMessage = string.Empty;
             if (status != null)
             {
                 this.SetWatchDogMode(settings.WatchDogMode);
@@ -1329,7 +1329,7 @@ namespace PrireTiaAPI
                         {
                             initResult1.AddWarning(PrireTiaWarningCode.CasovaOdchylkaSystemu, "WatchDog: " + statusVal.StateCode + " -> " + statusVal.Message);
                         }
-                        sTemp = statusVal.GetValue(StringResources.GetString(797363673));
+                        watchDogUserMessage = statusVal.GetValue(StringResources.GetString(797363673));
                     }
                 }
                 catch (Exception e)
@@ -1340,7 +1340,7 @@ namespace PrireTiaAPI
             // The init state is rebuilt here so that warnings added after the first
             // SetCurrentInitState are included.
             SetCurrentInitState(new PrireTiaAPIInitResult(initResult1));
-            CurrentInitState.UserMessage = sTemp;
+            CurrentInitState.UserMessage = watchDogUserMessage;
             //--END-TIMER--
             //--VYTVORENIE-DENNEJ-UZAVIERKY--
             if (settings.VytvoritDennuUzavierku)
