@@ -933,7 +933,7 @@ namespace PrireTiaAPI
         /// </summary>
         /// <param name="Request"></param>
         /// <returns></returns>
-        private PrireTiaAPISendStatus[] SendUnsentReceipts(PrireTiaAPIOdosliNeodoslaneParams Request, bool numberOfReTry, bool focusPrireTiaOnly)
+        private PrireTiaAPISendStatus[] SendUnsentReceipts(PrireTiaAPIOdosliNeodoslaneParams Request, bool sendOneOnly, bool focusPrireTiaOnly)
         {
             if (restSettings != null)
             {
@@ -947,7 +947,7 @@ namespace PrireTiaAPI
 
                 PrireTia.PrireTiaSendUnsentRequest res = new PrireTia.PrireTiaSendUnsentRequest();
                 res.FsServiceTimeout = Request.Timeout;
-                res.PocetOdosl = numberOfReTry ? 1 : 0;
+                res.PocetOdosl = sendOneOnly ? 1 : 0;
 
                 PrireTia.PrireTiaSendResult[] sdr = drv.SendUnsent(res);
 
