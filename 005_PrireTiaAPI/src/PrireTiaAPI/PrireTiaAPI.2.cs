@@ -943,13 +943,11 @@ namespace PrireTiaAPI
             {
                 CreateDailyClosure();
 
-                PrireTia.PrireTia drv = prireTia;
-
                 PrireTia.PrireTiaSendUnsentRequest res = new PrireTia.PrireTiaSendUnsentRequest();
                 res.FsServiceTimeout = Request.Timeout;
                 res.PocetOdosl = sendOneOnly ? 1 : 0;
 
-                PrireTia.PrireTiaSendResult[] sdr = drv.SendUnsent(res);
+                PrireTia.PrireTiaSendResult[] sdr = prireTia.SendUnsent(res);
 
                 if (sdr != null)
                 {
