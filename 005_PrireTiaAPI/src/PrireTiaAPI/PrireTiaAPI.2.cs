@@ -943,11 +943,11 @@ namespace PrireTiaAPI
             {
                 CreateDailyClosure();
 
-                PrireTia.PrireTiaSendUnsentRequest res = new PrireTia.PrireTiaSendUnsentRequest();
-                res.FsServiceTimeout = Request.Timeout;
-                res.PocetOdosl = sendOneOnly ? 1 : 0;
+                PrireTia.PrireTiaSendUnsentRequest sendRequest = new PrireTia.PrireTiaSendUnsentRequest();
+                sendRequest.FsServiceTimeout = Request.Timeout;
+                sendRequest.PocetOdosl = sendOneOnly ? 1 : 0;
 
-                PrireTia.PrireTiaSendResult[] sdr = prireTia.SendUnsent(res);
+                PrireTia.PrireTiaSendResult[] sdr = prireTia.SendUnsent(sendRequest);
 
                 if (sdr != null)
                 {
