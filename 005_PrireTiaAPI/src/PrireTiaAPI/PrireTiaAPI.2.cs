@@ -856,7 +856,7 @@ namespace PrireTiaAPI
                 OtvorZasuvku(ozp);
             }
             
-            object ex2 = null;
+            object response = null;
             PrireTiaSendResult res = null;
             try
             {
@@ -887,12 +887,12 @@ namespace PrireTiaAPI
             {
                 if (st3 != null)
                 {
-                    ex2 = st3;
+                    response = st3;
                     string html = st3.HTML;
                 }
                 string receipt = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
-                    PrireTia.Tools.StringSerializer.Serialize(ex2, true) + "\r\n";
+                    PrireTia.Tools.StringSerializer.Serialize(response, true) + "\r\n";
                 string packetOfMessage = Path.Combine(traceWriter.GetDirectory(), "zpravaOChybe");
                 if (!string.IsNullOrEmpty(Request.ExtId) && Request.ExtId.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
@@ -903,9 +903,9 @@ namespace PrireTiaAPI
                     string tmpFile = packetOfMessage + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + ".xml";
                     File.WriteAllText(tmpFile, receipt);
                 }
-                if (ex2 is Exception)
+                if (response is Exception)
                 {
-                    throw (Exception)ex2;
+                    throw (Exception)response;
                 }
             }
             TraceVerbose("SendReceipt " + st3.ReceiptNumber + " -> " + st3.ReceiptId + " -> " + st3.OKP + " -> " + st3.QRCode + " -> " + st3.UniqueBlockIdentifier);
