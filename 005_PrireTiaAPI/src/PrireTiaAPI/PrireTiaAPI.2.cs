@@ -890,18 +890,18 @@ namespace PrireTiaAPI
                     response = st3;
                     string html = st3.HTML;
                 }
-                string receipt = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
+                string report = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
                     PrireTia.Tools.StringSerializer.Serialize(response, true) + "\r\n";
                 string packetOfMessage = Path.Combine(traceWriter.GetDirectory(), "zpravaOChybe");
                 if (!string.IsNullOrEmpty(Request.ExtId) && Request.ExtId.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
-                    File.WriteAllText(packetOfMessage + Request.ExtId + ".xml", receipt);
+                    File.WriteAllText(packetOfMessage + Request.ExtId + ".xml", report);
                 }
                 else
                 {
                     string tmpFile = packetOfMessage + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + ".xml";
-                    File.WriteAllText(tmpFile, receipt);
+                    File.WriteAllText(tmpFile, report);
                 }
                 if (response is Exception)
                 {
