@@ -893,14 +893,14 @@ namespace PrireTiaAPI
                 string report = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
                     PrireTia.Tools.StringSerializer.Serialize(response, true) + "\r\n";
-                string packetOfMessage = Path.Combine(traceWriter.GetDirectory(), "zpravaOChybe");
+                string reportPathPrefix = Path.Combine(traceWriter.GetDirectory(), "zpravaOChybe");
                 if (!string.IsNullOrEmpty(Request.ExtId) && Request.ExtId.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
-                    File.WriteAllText(packetOfMessage + Request.ExtId + ".xml", report);
+                    File.WriteAllText(reportPathPrefix + Request.ExtId + ".xml", report);
                 }
                 else
                 {
-                    string tmpFile = packetOfMessage + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + ".xml";
+                    string tmpFile = reportPathPrefix + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + ".xml";
                     File.WriteAllText(tmpFile, report);
                 }
                 if (response is Exception)
