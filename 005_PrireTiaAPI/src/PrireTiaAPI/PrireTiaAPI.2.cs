@@ -621,13 +621,13 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction((object)paramsForPLatby);
+                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
                 
                 return st;
             }
             else
             {
-                return RegisterReceipt((RegisterReceiptRequest)paramsForPLatby);
+                return RegisterReceipt(paramsForPLatby);
             }
         }
 
@@ -641,7 +641,7 @@ namespace PrireTiaAPI
             }
             else
             {
-                return RegisterReceipt((RegisterReceiptRequest)paramsForPLatby);
+                return RegisterReceipt(paramsForPLatby);
             }
         }
 
@@ -655,7 +655,7 @@ namespace PrireTiaAPI
             }
             else
             {
-                return RegisterReceipt((RegisterReceiptRequest)paramsForPLatby);
+                return RegisterReceipt(paramsForPLatby);
             }
         }
 
@@ -702,13 +702,13 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction((object)paramsForPLatby);
+                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
                
                 return st;
             }
             else
             {
-                return RegisterReceipt((RegisterReceiptRequest)paramsForPLatby);
+                return RegisterReceipt(paramsForPLatby);
             }
         }
 
@@ -716,13 +716,13 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction((object)paramsForPLatby);
+                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
 
                 return st;
             }
             else
             {
-                return RegisterReceipt((RegisterReceiptRequest)paramsForPLatby);
+                return RegisterReceipt(paramsForPLatby);
             }
         }
 
@@ -743,7 +743,7 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                return (bool)PostRestAction((object)TlacParams);
+                return (bool)PostRestAction(TlacParams);
             }
             else
             {
@@ -782,7 +782,7 @@ namespace PrireTiaAPI
 
             if (restSettings != null)
             {
-                string retVal = (string)PostRestRequest((object)TlacParams, "/PrintPlainTextTemplated", typeof(string));
+                string retVal = (string)PostRestRequest(TlacParams, "/PrintPlainTextTemplated", typeof(string));
                 return retVal;
             }
             else
@@ -972,11 +972,11 @@ namespace PrireTiaAPI
             {
                 if (TlacPars != null)
                 {
-                    PostRestRequest((object)null, "/PrintUnsent", typeof(void));    
+                    PostRestRequest(null, "/PrintUnsent", typeof(void));    
                 }
                 else
                 {
-                    PostRestRequest((object)null, "/PrintUnsent", typeof(void));
+                    PostRestRequest(null, "/PrintUnsent", typeof(void));
                 }
             }
             else
