@@ -621,9 +621,7 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
-                
-                return st;
+                return (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
             }
             else
             {
@@ -688,8 +686,7 @@ namespace PrireTiaAPI
                 throw new PrireTiaAPIException("Pokladnica nie je online.");
             }
 
-            PrireTiaAPIVerzia chduRead = TaxisSite.DajVerziu(st.RegisterKey, st.ChduId, prms.Verzia);
-            return chduRead;
+            return TaxisSite.DajVerziu(st.RegisterKey, st.ChduId, prms.Verzia);
         }
 
 
@@ -702,9 +699,7 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
-               
-                return st;
+                return (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
             }
             else
             {
@@ -716,9 +711,7 @@ namespace PrireTiaAPI
         {
             if (restSettings != null)
             {
-                PrireTiaAPISendStatus st = (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
-
-                return st;
+                return (PrireTiaAPISendStatus)PostRestAction(paramsForPLatby);
             }
             else
             {
@@ -731,8 +724,7 @@ namespace PrireTiaAPI
             PrireTia.PrireTiaSendRequest req = new PrireTia.PrireTiaSendRequest();
             req.DataXml = data;
             req.Print = vystup;
-            PrireTiaAPISendStatus sds = new PrireTiaAPISendStatus(prireTia.SendReceipt(req));
-            return sds;
+            return new PrireTiaAPISendStatus(prireTia.SendReceipt(req));
         }
 
         /// <summary>
@@ -782,8 +774,7 @@ namespace PrireTiaAPI
 
             if (restSettings != null)
             {
-                string retVal = (string)PostRestRequest(TlacParams, "/PrintPlainTextTemplated", typeof(string));
-                return retVal;
+                return (string)PostRestRequest(TlacParams, "/PrintPlainTextTemplated", typeof(string));
             }
             else
             {
@@ -823,8 +814,7 @@ namespace PrireTiaAPI
             }
             catch (Exception ex)
             {
-                PrireTiaAPISendStatus sdatus = new PrireTiaAPISendStatus(ex);
-                return sdatus;
+                return new PrireTiaAPISendStatus(ex);
             }
 
             PrireTia.PrireTiaSendRequest req = new PrireTia.PrireTiaSendRequest();
@@ -863,8 +853,7 @@ namespace PrireTiaAPI
                 TaxisStatus tstat = CheckClock(true);
                 if (!tstat.OK)
                 {
-                    PrireTiaAPISendStatus st = new PrireTiaAPISendStatus(tstat);
-                    return st;
+                    return new PrireTiaAPISendStatus(tstat);
                 }
 
                 res = prireTia.SendReceipt(req);
@@ -888,7 +877,6 @@ namespace PrireTiaAPI
                 if (st3 != null)
                 {
                     response = st3;
-                    string html = st3.HTML;
                 }
                 string report = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
