@@ -440,9 +440,7 @@ namespace PrireTiaAPI
                     MinimalExportBlockCount = 0,
                     ChangeExporting = null
                 });
-                var ret = new ExportChduStatus(export);
-
-                return ret;
+                return new ExportChduStatus(export);
             }
             catch (PrireTia.PrireTiaException ex)
             {

@@ -329,8 +329,7 @@ namespace PrireTiaAPI
             }
             // Nothing is printed when TlacVystup is Nie; the status still carries the built
             // closure.
-            IntervalovaUzavierkaStatus ius = PrintUzavierkaReport(vUzavierka, pPars.TlacVystup, "DNU", null, pPars.Printer);
-            return ius;
+            return PrintUzavierkaReport(vUzavierka, pPars.TlacVystup, "DNU", null, pPars.Printer);
 
         }
        
@@ -404,13 +403,12 @@ namespace PrireTiaAPI
             // printing an empty report.
             if( vStatus.DennaUzavierka == null)
             {
-                PredbeznaUzavierkaStatus pus = new PredbeznaUzavierkaStatus() 
+                return new PredbeznaUzavierkaStatus() 
                 {
                     OK = false,
                     ErrorCode = 4022,
                     Message = "Chyba uzavierkového záznamu! Uzavierka aktuálneho dňa nebola doteraz vykonaná!"
                 };
-                return pus;
             }
 
             if (Pars.TlacVystup != TlacVystup.Nie)
@@ -452,11 +450,10 @@ namespace PrireTiaAPI
             {
                 String vText = tl.BuildText();
                 String vHTML = prireTia.PrintTextTemplated(vText, tl.TlacVystup, EMessageType.ClosurePrint, pPrinter);
-                TlacUzavierkyStatus tus = new TlacUzavierkyStatus() 
+                return new TlacUzavierkyStatus() 
                 {
                     HTML = vHTML
                 };
-                return tus;
             }
             catch (Exception e)
             {
@@ -584,13 +581,12 @@ namespace PrireTiaAPI
             // error 8014 is returned and nothing is written.
             if(vZoPay.Currency != vDoPay.Currency)
             {
-                TaxisZamenaPlatidlaStatus tzps = new TaxisZamenaPlatidlaStatus() 
+                return new TaxisZamenaPlatidlaStatus() 
                 {
                     OK = false,
                     ErrorCode = 8014,
                     Message = String.Format("Doklad nie je možné vykonať, nemajú totožnú menu ({0} vs. {1})!", vZoPay.Currency, vDoPay.Currency)
                 };
-                return tzps;
             }
             
             PaymentReplacementMessage vKorZamena = new PaymentReplacementMessage(Parametre);
@@ -926,12 +922,11 @@ namespace PrireTiaAPI
             {
                 // On failure, whatever closure and HTML were already produced are returned along
                 // with the error.
-                TaxisZmenovaUzavierkaStatus tzus = new TaxisZmenovaUzavierkaStatus(e) 
+                return new TaxisZmenovaUzavierkaStatus(e) 
                 {
                     Uzavierka = vStatus.Uzavierka,
                     HTML = vStatus.HTML,
                 };
-                return tzus;
             }
             return vStatus;
         }

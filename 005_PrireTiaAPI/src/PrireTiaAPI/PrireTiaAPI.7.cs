@@ -236,13 +236,12 @@ namespace PrireTiaAPI
                 res.Add(new DefiniciaPlatidla() { Index = p.Index, Mena = p.Currency, Nazov = p.Payment, PocetDesatinnychMiest = p.DecimalPlaces, VydavaSa = p.ChangeMoney });
             }
 
-            var tmpRes = new DefiniciaPlatidielStatus()
+            return new DefiniciaPlatidielStatus()
             {
                 OK = true,
                 ErrorCode = 0,
                 Platidla = res.ToArray()
             };
-            return tmpRes;
         }
 
         internal InfoTaxisStatus GetInfoStatus()
