@@ -54,7 +54,7 @@ namespace PrireTiaAPI
                                 // BlockNumber appears to be the span of a multi-block message;
                                 // stepping back by it skips the message's remaining blocks, and 0
                                 // is treated as 1 so the loop always moves.
-                                count -= (index.BlockNumber == 0 ? (long)1 : index.BlockNumber);
+                                count -= (index.BlockNumber == 0 ? 1 : index.BlockNumber);
                                 continue;
                             }
                         }
@@ -91,7 +91,7 @@ namespace PrireTiaAPI
                         return cd.ReadMessage(data.ID);
                 }
                 // Steps back by the message span, treating 0 as 1 so the loop always moves.
-                count -= (data.BlockIndex.BlockNumber == 0 ? (long)1 : data.BlockIndex.BlockNumber);
+                count -= (data.BlockIndex.BlockNumber == 0 ? 1 : data.BlockIndex.BlockNumber);
             }
             return null;
         }

@@ -73,7 +73,7 @@ namespace PrireTiaAPI
 				}
 			}
 
-			long blockIndex = (long)GetChduDriver().GetUsedBlockCount() - 1;
+			long blockIndex = GetChduDriver().GetUsedBlockCount() - 1;
 			long failBlockIndex = long.MaxValue;
 			long firstblockID = previousLatestFinStatementBlockId;
 
