@@ -182,7 +182,7 @@ namespace PrireTiaAPI
                     return new PrireTiaAPIDokladInfoStatus()
                     {
                         OK = false,
-                        ErrorCode = 4002,
+                        ErrorCode = (int)PrireTiaErrorCode.Chdu.MissingMessage,
                         Message = "Doklad sa nenašiel"
                     };
                 }
@@ -309,7 +309,7 @@ namespace PrireTiaAPI
             catch (PrireTiaException ex)
             {
                 string message = ex.Message;
-                if (ex.ErrorCode == 4002)
+                if (ex.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
                     message = "Nedodaná správa sa nenašla";
                 output = new PoskodenyOfflineDokladStatus();
                 output.OK = false;

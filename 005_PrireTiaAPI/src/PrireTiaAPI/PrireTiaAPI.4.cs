@@ -837,7 +837,7 @@ namespace PrireTiaAPI
             {
                 // Error 4002 from the combined query is answered by asking for the restore message
                 // alone. Any other driver error is rethrown.
-                if (ex.ErrorCode == 4002)
+                if (ex.ErrorCode == (int)PrireTia.PrireTiaErrorCode.Chdu.MissingMessage)
                 {
                     ret = prireTia.GetLastMessage(new EMessageType[] { EMessageType.Obnovenie }, EReadMessageMode.FiscalMessage);
 

@@ -371,7 +371,7 @@ namespace PrireTiaAPI
 			}
 			catch (PrireTiaException e)
 			{
-				if (e.ErrorCode == 4002)
+				if (e.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
 					return msgs;
 
 				throw e;
@@ -424,7 +424,7 @@ namespace PrireTiaAPI
 			catch (PrireTiaException e)
 			{
 				// Error 4002 means no closing exists, reported as success with an empty array.
-				if (e.ErrorCode == 4002)
+				if (e.ErrorCode == (int)PrireTiaErrorCode.Chdu.MissingMessage)
 					return new DennaUzavierkaStatus { OK = true, DenneUzavierky = new DennaUzavierka[0] };
 
 				throw e;
