@@ -483,7 +483,7 @@ namespace PrireTiaAPI
 
 			if (stat.DenneUzavierky.Length == 0)
 			{
-				return new TlacUzavierkyStatus { OK = false, ErrorCode = 4022, Message = string.Format("Pre dátum {0} neexistuje Denná uzávierka.", pars.Datum) };
+				return new TlacUzavierkyStatus { OK = false, ErrorCode = (int)PrireTiaErrorCode.Chdu.MissingFinancialStatement, Message = string.Format("Pre dátum {0} neexistuje Denná uzávierka.", pars.Datum) };
 			}
 
 			// When several closings fall on the chosen day, the oldest one is printed.

@@ -406,7 +406,7 @@ namespace PrireTiaAPI
                 return new PredbeznaUzavierkaStatus() 
                 {
                     OK = false,
-                    ErrorCode = 4022,
+                    ErrorCode = (int)PrireTiaErrorCode.Chdu.MissingFinancialStatement,
                     Message = "Chyba uzavierkového záznamu! Uzavierka aktuálneho dňa nebola doteraz vykonaná!"
                 };
             }
