@@ -1148,7 +1148,7 @@ namespace PrireTiaAPI
             {
                 // Identity errors are rethrown except error 4025 while online checks are skipped,
                 // so an unregistered test device can still start.
-                if (!skipOnlineChecks || e.ErrorCode != 4025)
+                if (!skipOnlineChecks || e.ErrorCode != (int)PrireTiaErrorCode.Chdu.MissingIdentityData)
                 {
                     throw e;
                 }
