@@ -172,7 +172,7 @@ namespace PrireTiaAPI
                         return new PrireTiaAPIDokladInfoStatus()
                         {
                             OK = false,
-                            ErrorCode = 4010,
+                            ErrorCode = (int)PrireTiaErrorCode.Chdu.InvalidStoredMessage,
                             Message = "Doklad nemá hlavičku"
                         };
                     }
