@@ -204,7 +204,7 @@ internal sealed class ReceiptFileProcessor
         PrireTiaAPISendStatus status = null;
 
         bool generujVystup = false;
-        string chyba = string.Empty;
+        string okp = string.Empty;
         string fcSID = string.Empty;
         string command = string.Empty;
 
@@ -397,7 +397,7 @@ internal sealed class ReceiptFileProcessor
 
 
                 // ziskanie doplnajucich udajov pre vystupny subor
-                if (status != null) chyba = status.OKP;
+                if (status != null) okp = status.OKP;
 
 
                 // vytvorenie vystupneho suboru
@@ -450,7 +450,7 @@ internal sealed class ReceiptFileProcessor
                         moving = true;
                         // The processed file name can contain the SID and OKP, which links it to
                         // the output file.
-                        targetFile = BuildFileName(pars.VstupnySubor, pars.SpracovanySubor, fcSID, chyba);
+                        targetFile = BuildFileName(pars.VstupnySubor, pars.SpracovanySubor, fcSID, okp);
                         File.Move(pars.VstupnySubor, targetFile);
                     }
                 }
@@ -458,7 +458,7 @@ internal sealed class ReceiptFileProcessor
                 else
                 {
                     moving = true;
-                    targetFile = BuildFileName(pars.VstupnySubor, pars.ChybnySubor, fcSID, chyba);
+                    targetFile = BuildFileName(pars.VstupnySubor, pars.ChybnySubor, fcSID, okp);
                     File.Move(pars.VstupnySubor, targetFile);
                 }
             }
