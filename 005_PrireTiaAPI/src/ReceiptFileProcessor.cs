@@ -203,7 +203,7 @@ internal sealed class ReceiptFileProcessor
         UhradaFakturyParams invoicePayment = null;
         PrireTiaAPISendStatus status = null;
 
-        bool generujVystup = false;
+        bool commandSucceeded = false;
         string okp = string.Empty;
         string fcSID = string.Empty;
         string command = string.Empty;
@@ -304,7 +304,7 @@ internal sealed class ReceiptFileProcessor
             if (!string.IsNullOrEmpty(command))
             {
                 specialnyPrikaz = string.Empty;
-                generujVystup = false;
+                commandSucceeded = false;
 
                 // ----- otvorenie zasuvky -----
                 if (command == StringResources.GetString(797355465))
@@ -312,7 +312,7 @@ internal sealed class ReceiptFileProcessor
                     // Whether an output file reports success depends on the driver's OK flag, and
                     // its message goes into the trailing comment.
                     PrireTiaAPI.OtvorZasuvkuStatus drawerStatus = api.OtvorZasuvku(new PrireTiaAPI.OtvorZasuvkuPars { Typ = TypZasuvky.X });
-                    generujVystup = drawerStatus.OK;
+                    commandSucceeded = drawerStatus.OK;
                     specialnyPrikaz = drawerStatus.Message;
                 }
 
@@ -321,7 +321,7 @@ internal sealed class ReceiptFileProcessor
                 else if (command == StringResources.GetString(797355511))
                 {
                     PrireTiaAPIKopiaStatus copyStatus = api.KopiaDokladu(new PrireTiaAPI.PrireTiaAPIKopiaPars { TlacVystup = TlacVystup.Tlacit });
-                    generujVystup = copyStatus.OK;
+                    commandSucceeded = copyStatus.OK;
                     specialnyPrikaz = copyStatus.Message;
                 }
 
@@ -330,7 +330,7 @@ internal sealed class ReceiptFileProcessor
                 else if (command == StringResources.GetString(797355295) || command == StringResources.GetString(797355274))
                 {
                     PredbeznaUzavierkaStatus closureStatus = api.PredbeznaUzavierka(new PredbeznaUzavierkaPars { TlacVystup = TlacVystup.Tlacit });
-                    generujVystup = closureStatus.OK;
+                    commandSucceeded = closureStatus.OK;
                     specialnyPrikaz = closureStatus.Message;
                 }
 
@@ -341,7 +341,7 @@ internal sealed class ReceiptFileProcessor
                     api.OdosliNeodoslane(new PrireTiaAPI.PrireTiaAPIOdosliNeodoslaneParams());
                     // Resending is always reported as successful, because the call's result is not
                     // checked.
-                    generujVystup = true;
+                    commandSucceeded = true;
                     specialnyPrikaz = string.Empty;
                 }
 
@@ -350,7 +350,7 @@ internal sealed class ReceiptFileProcessor
                 else if (command == StringResources.GetString(797355335))
                 {
                     // A connection test does nothing and always reports success.
-                    generujVystup = true;
+                    commandSucceeded = true;
                     specialnyPrikaz = string.Empty;
                 }
 
@@ -367,7 +367,7 @@ internal sealed class ReceiptFileProcessor
                         writer.WriteStartElement(StringResources.GetString(797355377), StringResources.GetString(797355394), StringResources.GetString(797355142));
                         // The same success and failure values are used as in the document output,
                         // so readers of the result can treat both alike.
-                        if (generujVystup) writer.WriteAttributeString(StringResources.GetString(797355213), StringResources.GetString(797360497));
+                        if (commandSucceeded) writer.WriteAttributeString(StringResources.GetString(797355213), StringResources.GetString(797360497));
                         else writer.WriteAttributeString(StringResources.GetString(797355213), StringResources.GetString(797355263));
                         writer.WriteAttributeString(StringResources.GetString(797355251), StringResources.GetString(797353483));
                         writer.WriteAttributeString(StringResources.GetString(797355038), fcSID);
