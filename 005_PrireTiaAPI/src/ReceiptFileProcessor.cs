@@ -298,12 +298,12 @@ internal sealed class ReceiptFileProcessor
 
             // vykreslenie specialneho prikazu
             string outputFile;
-            string specialnyPrikaz;
+            string commandMessage;
             // A command takes precedence. If the file also contains a document, that document is
             // not sent to the driver.
             if (!string.IsNullOrEmpty(command))
             {
-                specialnyPrikaz = string.Empty;
+                commandMessage = string.Empty;
                 commandSucceeded = false;
 
                 // ----- otvorenie zasuvky -----
@@ -313,7 +313,7 @@ internal sealed class ReceiptFileProcessor
                     // its message goes into the trailing comment.
                     PrireTiaAPI.OtvorZasuvkuStatus drawerStatus = api.OtvorZasuvku(new PrireTiaAPI.OtvorZasuvkuPars { Typ = TypZasuvky.X });
                     commandSucceeded = drawerStatus.OK;
-                    specialnyPrikaz = drawerStatus.Message;
+                    commandMessage = drawerStatus.Message;
                 }
 
 
@@ -322,7 +322,7 @@ internal sealed class ReceiptFileProcessor
                 {
                     PrireTiaAPIKopiaStatus copyStatus = api.KopiaDokladu(new PrireTiaAPI.PrireTiaAPIKopiaPars { TlacVystup = TlacVystup.Tlacit });
                     commandSucceeded = copyStatus.OK;
-                    specialnyPrikaz = copyStatus.Message;
+                    commandMessage = copyStatus.Message;
                 }
 
 
@@ -331,7 +331,7 @@ internal sealed class ReceiptFileProcessor
                 {
                     PredbeznaUzavierkaStatus closureStatus = api.PredbeznaUzavierka(new PredbeznaUzavierkaPars { TlacVystup = TlacVystup.Tlacit });
                     commandSucceeded = closureStatus.OK;
-                    specialnyPrikaz = closureStatus.Message;
+                    commandMessage = closureStatus.Message;
                 }
 
 
@@ -342,7 +342,7 @@ internal sealed class ReceiptFileProcessor
                     // Resending is always reported as successful, because the call's result is not
                     // checked.
                     commandSucceeded = true;
-                    specialnyPrikaz = string.Empty;
+                    commandMessage = string.Empty;
                 }
 
 
@@ -351,7 +351,7 @@ internal sealed class ReceiptFileProcessor
                 {
                     // A connection test does nothing and always reports success.
                     commandSucceeded = true;
-                    specialnyPrikaz = string.Empty;
+                    commandMessage = string.Empty;
                 }
 
 
@@ -375,7 +375,7 @@ internal sealed class ReceiptFileProcessor
                         writer.WriteAttributeString(StringResources.GetString(797355060), StringResources.GetString(797355043));
                         writer.WriteEndElement();
                         writer.WriteEndElement();
-                        writer.WriteComment(StringResources.GetString(797355128) + specialnyPrikaz);
+                        writer.WriteComment(StringResources.GetString(797355128) + commandMessage);
                     }
                     // The processed flag is set only after an output file has been written.
                     // Without an output path the input always takes the error branch in the
