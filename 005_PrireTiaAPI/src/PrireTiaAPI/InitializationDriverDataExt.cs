@@ -204,16 +204,16 @@ namespace PrireTiaAPI
         /// Metoda pro zápis inicializačních dat bezpečnostního prvku
         /// </summary>
         /// <param name="chddriver">ChduDriver</param>
-        /// <param name="newkey">odpověď inicializace</param>
-        /// <param name="comment">identifikační číslo (DIC)</param>
+        /// <param name="message">odpověď inicializace</param>
+        /// <param name="dic">identifikační číslo (DIC)</param>
         /// <returns>true pokud bylo úspěšně inicializováno</returns>
-        internal static bool WriteInitializationMessage(ChduDriver chddriver, string newkey, string comment)
+        internal static bool WriteInitializationMessage(ChduDriver chddriver, string message, string dic)
         {
             var cm = chddriver.ReadLastMessage(EMessageType.Initialization);
             var prevIdd = ParseInitializationMessage(cm);
             if (prevIdd==null)
                 throw new PrireTia.PrireTiaException(4024, StringResources.GetString(797368350));
-            var iDataEx = prevIdd.CreateInitializationData(chddriver.GetSerialNumber(), chddriver.GetUsedBlockCount(), newkey, comment);
+            var iDataEx = prevIdd.CreateInitializationData(chddriver.GetSerialNumber(), chddriver.GetUsedBlockCount(), message, dic);
             var stamp = MessageStamp.CreateMessageStamp(StringResources.GetString(797368407));
             chddriver.WriteBytes(EMessageType.Initialization, iDataEx.GetBytes(), stamp, false);
             return true;
