@@ -171,12 +171,12 @@ namespace PrireTiaAPI
         /// <summary>
         /// Nastavení dat na základy dodaného klíče.
         /// </summary>
-        /// <param name="newkey">sériové číslo CHDU</param>
-        /// <param name="eblockid">počet použitých bloků</param>
-        /// <param name="mess">odpověď inicializace</param>
-        /// <param name="idaten">identifikační číslo (DIC)</param>
+        /// <param name="serialNumber">sériové číslo CHDU</param>
+        /// <param name="usedBlockCount">počet použitých bloků</param>
+        /// <param name="message">odpověď inicializace</param>
+        /// <param name="dic">identifikační číslo (DIC)</param>
         /// <returns>nová inicializační data</returns>
-        internal InitializationDriverDataExt CreateInitializationData(string newkey, long eblockid, string mess, string idaten)
+        internal InitializationDriverDataExt CreateInitializationData(string serialNumber, long usedBlockCount, string message, string dic)
         {
             var ids = new InitializationDriverData()
             {
@@ -186,9 +186,9 @@ namespace PrireTiaAPI
                 Key = this.Key,
                 Mode = this.Mode
             };
-            ids.Key = EncryptStringAES(((Int64)eblockid - 1).ToString() + StringResources.GetString(797368550) + newkey + StringResources.GetString(797368550) + ids.GetRegisterKey(newkey), newkey);
+            ids.Key = EncryptStringAES(((Int64)usedBlockCount - 1).ToString() + StringResources.GetString(797368550) + serialNumber + StringResources.GetString(797368550) + ids.GetRegisterKey(serialNumber), serialNumber);
             ids.Mode = 1;
-            return new InitializationDriverDataExt(ids) { Message = mess, DIC = idaten };
+            return new InitializationDriverDataExt(ids) { Message = message, DIC = dic };
         }
 
         /// <summary>
