@@ -186,7 +186,7 @@ namespace PrireTiaAPI
                 Key = this.Key,
                 Mode = this.Mode
             };
-            ids.Key = EncryptStringAES(((Int64)usedBlockCount - 1).ToString() + StringResources.GetString(797368550) + serialNumber + StringResources.GetString(797368550) + ids.GetRegisterKey(serialNumber), serialNumber);
+            ids.Key = EncryptStringAES((usedBlockCount - 1).ToString() + StringResources.GetString(797368550) + serialNumber + StringResources.GetString(797368550) + ids.GetRegisterKey(serialNumber), serialNumber);
             ids.Mode = 1;
             return new InitializationDriverDataExt(ids) { Message = message, DIC = dic };
         }
