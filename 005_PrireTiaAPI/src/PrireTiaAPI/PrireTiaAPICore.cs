@@ -45,10 +45,10 @@ namespace PrireTiaAPI
             return _API;
         }
 
-        private static String ReadHeslo(String base64Heslo)
+        private static String ReadHeslo(String heslo)
         {
             String retVal;
-            retVal = base64Heslo;
+            retVal = heslo;
             return retVal;
         }
        
