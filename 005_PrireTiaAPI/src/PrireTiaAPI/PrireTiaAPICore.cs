@@ -47,9 +47,7 @@ namespace PrireTiaAPI
 
         private static String ReadHeslo(String heslo)
         {
-            String retVal;
-            retVal = heslo;
-            return retVal;
+            return heslo;
         }
        
         /// <summary>
