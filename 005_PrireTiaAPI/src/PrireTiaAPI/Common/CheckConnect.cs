@@ -62,9 +62,9 @@ namespace PrireTiaAPI.Common
                     // leave the code at 0.
                     if (ex2.Status == WebExceptionStatus.ProtocolError)
                     {
-                        var ex3 = ex2.Response as HttpWebResponse;
-                        if (ex3 != null)
-                            HttpCode = ex3.StatusCode; //HTTP error code
+                        var errorResponse = ex2.Response as HttpWebResponse;
+                        if (errorResponse != null)
+                            HttpCode = errorResponse.StatusCode; //HTTP error code
                     }
                 }
                 CheckConnectResult checkConnectResult = new CheckConnectResult();
