@@ -57,12 +57,12 @@ namespace PrireTiaAPI.Common
                 HttpStatusCode HttpCode = new HttpStatusCode();
                 if (ex is WebException)
                 {
-                    WebException ex2 = (WebException)ex;
+                    WebException webException = (WebException)ex;
                     // Only a protocol error carries a server response; timeouts and DNS failures
                     // leave the code at 0.
-                    if (ex2.Status == WebExceptionStatus.ProtocolError)
+                    if (webException.Status == WebExceptionStatus.ProtocolError)
                     {
-                        var errorResponse = ex2.Response as HttpWebResponse;
+                        var errorResponse = webException.Response as HttpWebResponse;
                         if (errorResponse != null)
                             HttpCode = errorResponse.StatusCode; //HTTP error code
                     }
