@@ -88,14 +88,14 @@ internal sealed class BosClient
     /// Points the connector at another url for this one call. The finally block restores the
     /// original url even when SetData throws.
     /// </summary>
-    public BosClient.SetDataResponse SendToUrl(string urlPHASite)
+    public BosClient.SetDataResponse SendToUrl(string targetUrl)
     {
         BosClient.SetDataResponse result = null;
         string url = this.bosConnector.Url;
         BosClient.SetDataResponse result2;
         try
         {
-            this.bosConnector.Url = urlPHASite;
+            this.bosConnector.Url = targetUrl;
             result = new BosClient.SetDataResponse(this.bosConnector.SetData(this.bosQuery));
         }
         finally
