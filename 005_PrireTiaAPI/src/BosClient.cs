@@ -117,10 +117,10 @@ internal sealed class BosClient
     }
 
     /// <summary>
-    /// direction is the target url for this call only. The content goes out twice, as XML and as
+    /// targetUrl is the target url for this call only. The content goes out twice, as XML and as
     /// JSON, and JBID is read from the current client name.
     /// </summary>
-    public BosClient.PersistResponse SubmitTo(string action, object content, string direction)
+    public BosClient.PersistResponse SubmitTo(string action, object content, string targetUrl)
     {
         BosConnector.BosDataRequestValues values = new BosConnector.BosDataRequestValues();
         values.Add("Action", action);
@@ -143,7 +143,7 @@ internal sealed class BosClient
             string url = this.bosConnector.Url;
             try
             {
-                this.bosConnector.Url = direction;
+                this.bosConnector.Url = targetUrl;
                 persistResponse = new BosClient.PersistResponse(this.bosConnector.SetData(request));
             }
             finally
