@@ -92,7 +92,6 @@ internal sealed class BosClient
     {
         BosClient.SetDataResponse result = null;
         string url = this.bosConnector.Url;
-        BosClient.SetDataResponse result2;
         try
         {
             this.bosConnector.Url = targetUrl;
@@ -102,8 +101,7 @@ internal sealed class BosClient
         {
             this.bosConnector.Url = url;
         }
-        result2 = result;
-        return result2;
+        return result;
     }
 
     public BosClient.SetDataResponse Send()
@@ -127,11 +125,10 @@ internal sealed class BosClient
         values.Add("XmlContent", StringSerializer.Serialize(content, true));
         values.Add("JsonContent", JsonConvert.SerializeObject(content));
         values.Add("JBID", this.GetClientName());
-        BosClient.BosQueryRequest BosQuere = new BosClient.BosQueryRequest();
-        BosQuere.Query = "SetEvidence";
-        BosQuere.Values = values;
-        BosQuere.ContentType = "application/json";
-        BosClient.BosQueryRequest request = BosQuere; ;
+        BosClient.BosQueryRequest request = new BosClient.BosQueryRequest();
+        request.Query = "SetEvidence";
+        request.Values = values;
+        request.ContentType = "application/json";
         BosConnector obj;
         // Holding the connector lock keeps each url swap, send and restore from overlapping with
         // another SubmitTo on the same client.
