@@ -217,7 +217,7 @@ namespace Talterix
         {
             // A null req means no body and a GET; any other object is serialized to JSON and sent
             // as POST.
-            return make(action, getParams, req);
+            return TransferBinary(action, getParams, req);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Talterix
         {
             // The returned response is always empty: UploadData's reply is discarded and its
             // failures are thrown, not turned into StateCode.
-            return make(action, getParams, data);
+            return TransferBinary(action, getParams, data);
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace Talterix
         /// <param name="getParams">Parametre na URL</param>
         /// <param name="req">Request "query" objekt otestovany na null</param>
         /// <returns></returns>
-        private BosBinaryResponse make(string action, string getParams, object req)
+        private BosBinaryResponse TransferBinary(string action, string getParams, object req)
         {
             // This is a process-wide setting, so it is only installed when nothing else has set
             // one; an existing callback from the host is kept as is.
@@ -403,7 +403,7 @@ namespace Talterix
         /// <param name="getParams">Parametre pre URL v tvare id=1&amp;var=3.14&amp;varVal=Ahoj</param>
         /// <param name="data">Upload data</param>
         /// <returns></returns>
-        private BosBinaryResponse make(string action, string getParams, System.Byte[] data)
+        private BosBinaryResponse TransferBinary(string action, string getParams, System.Byte[] data)
         {
             // Same process-wide certificate and protocol setup as the request overload; this path
             // uses WebClient and so has no Timeout.
