@@ -460,8 +460,7 @@ namespace Talterix
             // Serialized before any network work, so a null req fails here with an exception, not
             // with a StateCode.
             string postData = JsonConvert.SerializeObject(req);
-            WebRequest wreq = (HttpWebRequest)HttpWebRequest.Create(Url);
-            HttpWebRequest request = (HttpWebRequest)wreq;
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Url);
             request.Timeout = Timeout;
             Stopwatch stopwatch = new Stopwatch();
 
