@@ -7,32 +7,32 @@ using PrireTiaAPI;
 /// </summary>
 internal sealed class PaymentReplacementMessage : PrireTia.CHDU.CorrectMessage
 {
-    private TypPlatidla Typ;
-    private TypPlatidla Typ2;
+    private TypPlatidla sourceType;
+    private TypPlatidla targetType;
     private decimal hodnota;
 
     internal PaymentReplacementMessage(PrireTiaAPI.TaxisZamenaPlatidlaParams data)
     {
-        Typ = data.ZobratZ;
-        Typ2 = data.VlozitDo;
+        sourceType = data.ZobratZ;
+        targetType = data.VlozitDo;
         hodnota = data.Hodnota;
         Message = data.Dovod;
     }
     public TypPlatidla GetSourceType()
     {
-        return Typ;
+        return sourceType;
     }
     public void SetSourceType(TypPlatidla t)
     {
-        Typ = t;
+        sourceType = t;
     }
     public TypPlatidla GetTargetType()
     {
-        return Typ2;
+        return targetType;
     }
     public void SetTargetType(TypPlatidla t)
     {
-        Typ2 = t;
+        targetType = t;
     }
     public decimal GetAmount()
     {
