@@ -834,7 +834,7 @@ namespace PrireTiaAPI
         /// Funkcia vykona zmenovu uzavierku.
         /// </summary>
         /// <returns></returns>
-        private TaxisZmenovaUzavierkaStatus ChangeUzavierka(TaxisZmenovaUzavierkaParams pPars)
+        private TaxisZmenovaUzavierkaStatus CreateZmenovaUzavierka(TaxisZmenovaUzavierkaParams pPars)
         {
             TaxisZmenovaUzavierkaStatus vStatus = new TaxisZmenovaUzavierkaStatus();
             try

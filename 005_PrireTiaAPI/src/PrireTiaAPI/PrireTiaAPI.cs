@@ -823,7 +823,7 @@ namespace PrireTiaAPI
         /// </summary>
         public TaxisZmenovaUzavierkaStatus ZmenovaUzavierka(TaxisZmenovaUzavierkaParams prms)
         {
-            return this.restSettings != null ? (TaxisZmenovaUzavierkaStatus)PostRestAction(prms) : ChangeUzavierka(prms);
+            return this.restSettings != null ? (TaxisZmenovaUzavierkaStatus)PostRestAction(prms) : CreateZmenovaUzavierka(prms);
         }
 
         /// <summary>
