@@ -983,7 +983,7 @@ namespace PrireTiaAPI
         /// <param name="chdu"></param>
         /// <param name="blockIdx"></param>
         /// <returns></returns>
-        private PrireTia.CHDU.MessageStamp ReadMessageStamp2(PrireTia.CHDU.ChduDriver chdu, long blockIdx)
+        private PrireTia.CHDU.MessageStamp ReadMessageStamp(PrireTia.CHDU.ChduDriver chdu, long blockIdx)
         {
             PrireTia.CHDU.ChduBlockData bd = chdu.ReadBlock(blockIdx);
             PrireTia.CHDU.MessageStamp ms = PrireTia.CHDU.MessageStamp.CreateMessageStamp(bd.Data);
@@ -1084,7 +1084,7 @@ namespace PrireTiaAPI
                 PrireTia.CHDU.ChduBlockIndex idL = FindBlockIndex(chdu, high, out idLine);
                 if (idL != null)
                 {
-                    PrireTia.CHDU.MessageStamp msg = ReadMessageStamp2(chdu, idLine);
+                    PrireTia.CHDU.MessageStamp msg = ReadMessageStamp(chdu, idLine);
                     if (msg != null && msg.Date <= toDate)
                     {
                         result = idLine;
@@ -1109,7 +1109,7 @@ namespace PrireTiaAPI
                 }
                 else
                 {
-                    PrireTia.CHDU.MessageStamp mst = ReadMessageStamp2(chdu, foundLine);
+                    PrireTia.CHDU.MessageStamp mst = ReadMessageStamp(chdu, foundLine);
                     if (mst == null)
                     {
                         high = result - 1;  // hladam v dolnej polovici
