@@ -269,7 +269,7 @@ namespace PrireTiaAPI
             }
         }
 
-        private ServisnyZapisStatus WriteServiceMessage2(ServisnyZapisPars data)
+        private ServisnyZapisStatus WriteServiceMessage(ServisnyZapisPars data)
         {
             PrireTia.CHDU.ServiceMessage serviceMsg = new PrireTia.CHDU.ServiceMessage(PrireTia.CHDU.EServiceMessage._0_NONE, data.Kod, data.Sprava);
             PrireTia.CHDU.ChduResultWriteBlock writeResult = null;

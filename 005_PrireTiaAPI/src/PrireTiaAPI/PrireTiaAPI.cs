@@ -690,7 +690,7 @@ namespace PrireTiaAPI
         /// </summary>
         public ServisnyZapisStatus ServisnyZapis(ServisnyZapisPars servisPars)
         {
-            return WriteServiceMessage2(servisPars);
+            return WriteServiceMessage(servisPars);
         }
         /// <summary>
         /// Oprava offline dokladu
