@@ -396,7 +396,7 @@ namespace PrireTiaAPI
 
         }
 
-        private ExportChduStatus ExportChdu2(ExportChduPars p)
+        private ExportChduStatus ExportChduToFile(ExportChduPars p)
         {
             List<PrireTia.CHDU.EMessageType> data = new List<PrireTia.CHDU.EMessageType>();
             if (p.TypSpravy != null && p.TypSpravy.Length > 0)

@@ -682,7 +682,7 @@ namespace PrireTiaAPI
         /// </summary>
         public ExportChduStatus ExportChdu(ExportChduPars exportPars)
         {
-            return ExportChdu2(exportPars);
+            return ExportChduToFile(exportPars);
         }
 
         /// <summary>
