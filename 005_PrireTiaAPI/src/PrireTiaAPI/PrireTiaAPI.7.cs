@@ -393,7 +393,7 @@ namespace PrireTiaAPI
         /// Returns OK only when both the AU data and its keystore decode. An empty AuthCode fails
         /// in the first step and is reported as "not entered".
         /// </summary>
-        private AuStatus DecodeAu2(DecodeAuParams par)
+        private AuStatus DecodeAuthenticationData(DecodeAuParams par)
         {
             AuStatus res = new AuStatus();
             string ex = string.Empty;
@@ -545,7 +545,7 @@ namespace PrireTiaAPI
                 DecodeAuParams dCUParams = new DecodeAuParams();
                 dCUParams.AuthCode = par.AuthorityCode;
                 dCUParams.pass = par.pass;
-                res = this.DecodeAu2(dCUParams);
+                res = this.DecodeAuthenticationData(dCUParams);
                 var status = prireTia.GetStatus();
                 // When an AU is already stored, the old password must open the existing keystore
                 // before it can be replaced. A wrong passOld aborts the upload with an error.

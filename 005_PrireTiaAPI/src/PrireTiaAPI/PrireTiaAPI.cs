@@ -879,7 +879,7 @@ namespace PrireTiaAPI
 
         internal AuStatus DecodeAu(DecodeAuParams prms)
         {
-            return this.DecodeAu2(prms);
+            return this.DecodeAuthenticationData(prms);
         }
 
         internal IuStatus DecodeIu(DecodeIuParams prms)
