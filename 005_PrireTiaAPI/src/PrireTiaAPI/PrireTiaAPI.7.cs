@@ -455,7 +455,7 @@ namespace PrireTiaAPI
             return res;
         }
 
-        private IuStatus DecodeIu2(DecodeIuParams par)
+        private IuStatus DecodeIdentityData(DecodeIuParams par)
         {
             IuStatus res = new IuStatus();
             try
@@ -584,7 +584,7 @@ namespace PrireTiaAPI
             {
                 DecodeIuParams dIUParams = new DecodeIuParams();
                 dIUParams.TokenValue = par.IdentityNumber;
-                res = this.DecodeIu2(dIUParams);
+                res = this.DecodeIdentityData(dIUParams);
                 // Storage is attempted only for an IU that decoded. A decode failure returns the
                 // decode status unchanged.
                 if (res.Identity != null && res.OK)

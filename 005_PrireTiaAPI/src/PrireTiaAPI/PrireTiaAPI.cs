@@ -884,7 +884,7 @@ namespace PrireTiaAPI
 
         internal IuStatus DecodeIu(DecodeIuParams prms)
         {
-            return this.DecodeIu2(prms);
+            return this.DecodeIdentityData(prms);
         }
 
         internal AuIuStatus ProcessAuIuRequest(AuIuParams prms)
