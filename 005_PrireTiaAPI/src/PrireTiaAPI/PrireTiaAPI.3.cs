@@ -23,20 +23,20 @@ namespace PrireTiaAPI
         /// </summary>
         private ChduMessage FindMessageByExternalId(ChduDriver cd, string externalId, EMessageType[] messageTypes, DateTime europeanDateTimeFrom, DateTime europeanDateTimeTo)
         {
-            long count = cd.GetUsedBlockCount() - 1;
+            long blockIndex = cd.GetUsedBlockCount() - 1;
             ChduStoredInfo dataInfo = cd.GetChduStoredInfo();
             // Without an upper date bound the search starts at the last used block; with one, it
             // starts at the block FindBlockByDate returns for the range.
             if (europeanDateTimeTo != DateTime.MaxValue)
-                count = FindBlockByDate(cd, europeanDateTimeFrom, europeanDateTimeTo);
+                blockIndex = FindBlockByDate(cd, europeanDateTimeFrom, europeanDateTimeTo);
             // The walk runs backwards from the newest block and stops before StartChduID, so the
             // first stored block is never examined.
-            while (count > dataInfo.StartChduID)
+            while (blockIndex > dataInfo.StartChduID)
             {
-                ChduBlockIndex index = cd.ReadBlockIndex(count);
+                ChduBlockIndex index = cd.ReadBlockIndex(blockIndex);
                 if (index != null && index.IsStampMessage && (messageTypes == null || messageTypes.Contains(index.MessageType)))
                 {
-                    ChduBlockData data = cd.ReadBlock(count);
+                    ChduBlockData data = cd.ReadBlock(blockIndex);
                     if (data != null)
                     {
                         MessageStamp stamp = MessageStamp.CreateMessageStamp(data.Data);
@@ -48,13 +48,13 @@ namespace PrireTiaAPI
                             if (stamp.Date < europeanDateTimeFrom)
                                 return null;
                             if (stamp.CompareExternalId(externalId))
-                                return cd.ReadMessage(count);
+                                return cd.ReadMessage(blockIndex);
                             else
                             {
                                 // BlockNumber appears to be the span of a multi-block message;
                                 // stepping back by it skips the message's remaining blocks, and 0
                                 // is treated as 1 so the loop always moves.
-                                count -= (index.BlockNumber == 0 ? 1 : index.BlockNumber);
+                                blockIndex -= (index.BlockNumber == 0 ? 1 : index.BlockNumber);
                                 continue;
                             }
                         }
@@ -63,9 +63,9 @@ namespace PrireTiaAPI
                 // Reached for blocks without a usable index, stamp or data, and for message types
                 // outside the filter; the step back follows the same span rule as above.
                 if (index != null && index.BlockNumber != 0)
-                    count -= index.BlockNumber;
+                    blockIndex -= index.BlockNumber;
                 else
-                    count--;
+                    blockIndex--;
             }
             return null;
         }
