@@ -77,13 +77,13 @@ namespace PrireTiaAPI
         /// </summary>
         private ChduMessage FindMessageByReceiptNumber(ChduDriver cd, int receiptNumber, int year, int month)
         {
-            long count = cd.GetUsedBlockCount() - 1;
+            long blockIndex = cd.GetUsedBlockCount() - 1;
             ChduStoredInfo dataInfo = cd.GetChduStoredInfo();
-            while (count > dataInfo.StartChduID)
+            while (blockIndex > dataInfo.StartChduID)
             {
                 // The result of ReadBlock is used here without a null check, unlike the external
                 // id search.
-                ChduBlockData data = cd.ReadBlock(count);
+                ChduBlockData data = cd.ReadBlock(blockIndex);
                 if (data.BlockIndex.MessageType == EMessageType._0A || data.BlockIndex.MessageType == EMessageType._0B_INVOICE)
                 {
                     MessageStamp stamp = MessageStamp.CreateMessageStamp(data.Data);
@@ -91,7 +91,7 @@ namespace PrireTiaAPI
                         return cd.ReadMessage(data.ID);
                 }
                 // Steps back by the message span, treating 0 as 1 so the loop always moves.
-                count -= (data.BlockIndex.BlockNumber == 0 ? 1 : data.BlockIndex.BlockNumber);
+                blockIndex -= (data.BlockIndex.BlockNumber == 0 ? 1 : data.BlockIndex.BlockNumber);
             }
             return null;
         }
