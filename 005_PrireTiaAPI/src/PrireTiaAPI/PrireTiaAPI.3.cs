@@ -404,40 +404,40 @@ namespace PrireTiaAPI
             ChduMessage chduMessage = prireTia.GetMessage(shortInfo.BlockId);
             DataMessage message = new DataMessage(chduMessage.Request, chduMessage.Response, chduMessage.PrintMessage, chduMessage.Stamp);
             DataMessage repairMessage = new DataMessage(data.Xml);
-            string message2 = string.Empty;
+            string errorMessage = string.Empty;
             int errorCode = 0;
             if (message.getAmount() != repairMessage.getAmount())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou (reporty + účtenky) a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou (reporty + účtenky) a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             else if (message.getBasicVatAmount() != repairMessage.getBasicVatAmount())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou základnej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou základnej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             else if (message.getReducedVatAmount() != repairMessage.getReducedVatAmount())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou zníženej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou zníženej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             else if (message.getTaxFreeAmount() != repairMessage.getTaxFreeAmount())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou oslobodenej od DPH a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou oslobodenej od DPH a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             else if (message.getTaxBaseBasic() != repairMessage.getTaxBaseBasic())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou základu dane zo základnej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou základu dane zo základnej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             else if (message.getTaxBaseReduced() != repairMessage.getTaxBaseReduced())
             {
-                message2 = "Rozdiel medzi pôvodnou sumou základu dane zo zníženej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
+                errorMessage = "Rozdiel medzi pôvodnou sumou základu dane zo zníženej sadzby DPH a sumou ktorá bola zadaná v originálnom doklade";
                 errorCode = 5004;
             }
             if (errorCode != 0)
-                return new OpravaOfflineDokladuStatus() { OK = false, ErrorCode = errorCode, Message = message2 };
+                return new OpravaOfflineDokladuStatus() { OK = false, ErrorCode = errorCode, Message = errorMessage };
 
             chduMessage.Request = data.Xml;
             // Invoice and credit note kinds become type _20 and the _0F/_11 kinds become _21, so
