@@ -1067,12 +1067,12 @@ namespace PrireTiaAPI
         /// Hlada index bloku poslednej spravy s datumom mensim alebo rovnym toDate.
         /// </summary>
         /// <param name="chdu"></param>
-        /// <param name="before"></param>
+        /// <param name="fromDate"></param>
         /// <param name="toDate"></param>
         /// <returns></returns>
-        private long FindBlockByDate(PrireTia.CHDU.ChduDriver chdu, DateTime before, DateTime toDate)
+        private long FindBlockByDate(PrireTia.CHDU.ChduDriver chdu, DateTime fromDate, DateTime toDate)
         {
-            if (toDate < before)
+            if (toDate < fromDate)
             {
                 return -1;
             }
