@@ -869,14 +869,14 @@ namespace PrireTiaAPI
                 res.WarningMessage = bo.StateCode + ":" + bo.Message;
                 res.WarningCode = res.WarningCode | 256;
             }
-            PrireTiaAPISendStatus st3 = new PrireTiaAPISendStatus(res);
-            st3.UserMessage = this.UserMessage;
+            PrireTiaAPISendStatus sendStatus = new PrireTiaAPISendStatus(res);
+            sendStatus.UserMessage = this.UserMessage;
 
             if (traceWriter != null && traceWriter.GetTraceLevel() > 90)
             {
-                if (st3 != null)
+                if (sendStatus != null)
                 {
-                    response = st3;
+                    response = sendStatus;
                 }
                 string report = " >>> Request: " + PrireTia.Tools.StringSerializer.Serialize(Request, true) +
                     "\r\n >>> XML Request: " + req.DataXml + "\r\n >>> Response:" +
@@ -896,8 +896,8 @@ namespace PrireTiaAPI
                     throw (Exception)response;
                 }
             }
-            TraceVerbose("SendReceipt " + st3.ReceiptNumber + " -> " + st3.ReceiptId + " -> " + st3.OKP + " -> " + st3.QRCode + " -> " + st3.UniqueBlockIdentifier);
-            TraceStatus("SendReceipt:", st3, false);
+            TraceVerbose("SendReceipt " + sendStatus.ReceiptNumber + " -> " + sendStatus.ReceiptId + " -> " + sendStatus.OKP + " -> " + sendStatus.QRCode + " -> " + sendStatus.UniqueBlockIdentifier);
+            TraceStatus("SendReceipt:", sendStatus, false);
 
             WriteTrace();
 
@@ -912,7 +912,7 @@ namespace PrireTiaAPI
             {
                 // chyby pri odosielani neodoslanych dokladov sa vedome ignoruju
             }
-            return st3;
+            return sendStatus;
         }
 
 
