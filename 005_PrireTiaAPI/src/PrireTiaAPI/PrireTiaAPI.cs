@@ -501,10 +501,10 @@ namespace PrireTiaAPI
             {
                 return (PrireTiaAPISendStatus)PostRestAction(polohaPars);
             }
-            TaxisStatus isConn = CheckClock(true);
-            if (!isConn.OK)
+            TaxisStatus clockStatus = CheckClock(true);
+            if (!clockStatus.OK)
             {
-                return new PrireTiaAPISendStatus(isConn);
+                return new PrireTiaAPISendStatus(clockStatus);
             }
 
             // Pending daily closure is created before the location is recorded.
