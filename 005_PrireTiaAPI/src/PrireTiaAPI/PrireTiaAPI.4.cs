@@ -470,8 +470,8 @@ namespace PrireTiaAPI
         /// </summary>
         DennaUzavierka BuildDailyClosure(DateTime now)
         {
-            DennaUzavierka map = new DennaUzavierka();
-            map.DatumVytvorenia = DateTime.Now;
+            DennaUzavierka uzavierka = new DennaUzavierka();
+            uzavierka.DatumVytvorenia = DateTime.Now;
             MessageStamp stamp = GetChduDriver().CreateMessageStamp();
             long limit = 0;
             ChduMessage lastFinMessage = GetLastOpeningMessage();
@@ -485,22 +485,22 @@ namespace PrireTiaAPI
                 // a day with no documents closes at the same values.
                 if (lastFinMessage.StartBlockIndex.MessageType == EMessageType.DennaUzavierka)
                 {
-                    map.PredchadzajucaUzavierka = lastFinMessage.StartBlockID;
-                    map.PrvyBlok = lastFinMessage.StartBlockID + lastFinMessage.BlockCount;
+                    uzavierka.PredchadzajucaUzavierka = lastFinMessage.StartBlockID;
+                    uzavierka.PrvyBlok = lastFinMessage.StartBlockID + lastFinMessage.BlockCount;
                     DennaUzavierka du = PrireTia.CHDU.BConvert.GetObject(lastFinMessage.RequestData, typeof(DennaUzavierka)) as DennaUzavierka;
                     if (du != null)
                     {
-                        map.PociatocnyZostatok = du.KonecnyZostatok;
-                        map.PociatocnyZostatok_P2 = du.KonecnyZostatok_P2;
-                        map.PociatocnyZostatok_P3 = du.KonecnyZostatok_P3;
-                        map.PociatocnyZostatok_P4 = du.KonecnyZostatok_P4;
-                        map.PociatocnyZostatok_P5 = du.KonecnyZostatok_P5;
+                        uzavierka.PociatocnyZostatok = du.KonecnyZostatok;
+                        uzavierka.PociatocnyZostatok_P2 = du.KonecnyZostatok_P2;
+                        uzavierka.PociatocnyZostatok_P3 = du.KonecnyZostatok_P3;
+                        uzavierka.PociatocnyZostatok_P4 = du.KonecnyZostatok_P4;
+                        uzavierka.PociatocnyZostatok_P5 = du.KonecnyZostatok_P5;
 
-                        map.KonecnyZostatok = du.KonecnyZostatok;
-                        map.KonecnyZostatok_P2 = du.KonecnyZostatok_P2;
-                        map.KonecnyZostatok_P3 = du.KonecnyZostatok_P3;
-                        map.KonecnyZostatok_P4 = du.KonecnyZostatok_P4;
-                        map.KonecnyZostatok_P5 = du.KonecnyZostatok_P5;
+                        uzavierka.KonecnyZostatok = du.KonecnyZostatok;
+                        uzavierka.KonecnyZostatok_P2 = du.KonecnyZostatok_P2;
+                        uzavierka.KonecnyZostatok_P3 = du.KonecnyZostatok_P3;
+                        uzavierka.KonecnyZostatok_P4 = du.KonecnyZostatok_P4;
+                        uzavierka.KonecnyZostatok_P5 = du.KonecnyZostatok_P5;
 
                     }
 
@@ -512,18 +512,18 @@ namespace PrireTiaAPI
                 {
                     // After a restore there is no previous closure, marked as -1, and all balances
                     // start from zero.
-                    map.PredchadzajucaUzavierka = -1;
-                    map.PrvyBlok = lastFinMessage.StartBlockID + lastFinMessage.BlockCount;
-                    map.PociatocnyZostatok = 0;
-                    map.PociatocnyZostatok_P2 = 0;
-                    map.PociatocnyZostatok_P3 = 0;
-                    map.PociatocnyZostatok_P4 = 0;
-                    map.PociatocnyZostatok_P5 = 0;
-                    map.KonecnyZostatok = 0;
-                    map.KonecnyZostatok_P2 = 0;
-                    map.KonecnyZostatok_P3 = 0;
-                    map.KonecnyZostatok_P4 = 0;
-                    map.KonecnyZostatok_P5 = 0;
+                    uzavierka.PredchadzajucaUzavierka = -1;
+                    uzavierka.PrvyBlok = lastFinMessage.StartBlockID + lastFinMessage.BlockCount;
+                    uzavierka.PociatocnyZostatok = 0;
+                    uzavierka.PociatocnyZostatok_P2 = 0;
+                    uzavierka.PociatocnyZostatok_P3 = 0;
+                    uzavierka.PociatocnyZostatok_P4 = 0;
+                    uzavierka.PociatocnyZostatok_P5 = 0;
+                    uzavierka.KonecnyZostatok = 0;
+                    uzavierka.KonecnyZostatok_P2 = 0;
+                    uzavierka.KonecnyZostatok_P3 = 0;
+                    uzavierka.KonecnyZostatok_P4 = 0;
+                    uzavierka.KonecnyZostatok_P5 = 0;
                 }
             }
             long blockIndex = GetChduDriver().GetUsedBlockCount() - 1;
@@ -559,7 +559,7 @@ namespace PrireTiaAPI
                             // closure's block and the running balances come from it.
                             if (financialStatementType == ETypeFinantialStatement.LastOrLastDay && eMesType != EMessageType.DennaUzavierka)
                             {
-                                DateTime last = map.DatumUzavierky;
+                                DateTime last = uzavierka.DatumUzavierky;
                                 // DatumUzavierky is taken from the newest accepted stamp, so the
                                 // first stamp from an earlier calendar day ends the walk. PrvyBlok
                                 // becomes the block after it, and the opening balances are that
@@ -567,26 +567,26 @@ namespace PrireTiaAPI
                                 // 11th at block 480 gives PrvyBlok 481.
                                 if (stampBlock.Stamp != null && last.Date > stampBlock.Stamp.Date.Date)
                                 {
-                                    map.PrvyBlok = blockIndex + 1;
-                                    map.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
-                                    map.PociatocnyZostatok_P2 = stampBlock.Stamp.Total_P2;
-                                    map.PociatocnyZostatok_P3 = stampBlock.Stamp.Total_P3;
-                                    map.PociatocnyZostatok_P4 = stampBlock.Stamp.Total_P4;
-                                    map.PociatocnyZostatok_P5 = stampBlock.Stamp.Total_P5;
+                                    uzavierka.PrvyBlok = blockIndex + 1;
+                                    uzavierka.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
+                                    uzavierka.PociatocnyZostatok_P2 = stampBlock.Stamp.Total_P2;
+                                    uzavierka.PociatocnyZostatok_P3 = stampBlock.Stamp.Total_P3;
+                                    uzavierka.PociatocnyZostatok_P4 = stampBlock.Stamp.Total_P4;
+                                    uzavierka.PociatocnyZostatok_P5 = stampBlock.Stamp.Total_P5;
                                     break;
                                 }
                             }
                             else if (financialStatementType == ETypeFinantialStatement.LastDay || financialStatementType == ETypeFinantialStatement.Off)
                             {
-                                DateTime last = map.DatumUzavierky;
+                                DateTime last = uzavierka.DatumUzavierky;
                                 if (stampBlock.Stamp != null && last.Date > stampBlock.Stamp.Date.Date)
                                 {
-                                    map.PrvyBlok = blockIndex + 1;
-                                    map.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
-                                    map.PociatocnyZostatok_P2 = stampBlock.Stamp.Total_P2;
-                                    map.PociatocnyZostatok_P3 = stampBlock.Stamp.Total_P3;
-                                    map.PociatocnyZostatok_P4 = stampBlock.Stamp.Total_P4;
-                                    map.PociatocnyZostatok_P5 = stampBlock.Stamp.Total_P5;
+                                    uzavierka.PrvyBlok = blockIndex + 1;
+                                    uzavierka.PociatocnyZostatok = stampBlock.Stamp.Total_P1;
+                                    uzavierka.PociatocnyZostatok_P2 = stampBlock.Stamp.Total_P2;
+                                    uzavierka.PociatocnyZostatok_P3 = stampBlock.Stamp.Total_P3;
+                                    uzavierka.PociatocnyZostatok_P4 = stampBlock.Stamp.Total_P4;
+                                    uzavierka.PociatocnyZostatok_P5 = stampBlock.Stamp.Total_P5;
                                     break;
                                 }
                             }
@@ -596,8 +596,8 @@ namespace PrireTiaAPI
                                 // Only stamps from the closing day are counted. While
                                 // DatumUzavierky is still MinValue, any stamp is accepted, and the
                                 // first usable one fixes the day.
-                                if (map.DatumUzavierky == DateTime.MinValue ||
-                                    stampBlock.Stamp.Date.Date == map.DatumUzavierky.Date)
+                                if (uzavierka.DatumUzavierky == DateTime.MinValue ||
+                                    stampBlock.Stamp.Date.Date == uzavierka.DatumUzavierky.Date)
                                 {
                                     // Seeded from the newest stamp's LastFailBlock. A later
                                     // request for cancellation or failed position replaces it with
@@ -613,24 +613,24 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Vloženie:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Prihlaseny)
                                             {
-                                                map.PocetPrihlasene.Vklad++;
-                                                map.PocetPrihlasene.PlatidlaVklad.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.Vklad++;
+                                                uzavierka.PocetPrihlasene.PlatidlaVklad.addStamp(stampBlock.Stamp);
 
-                                                map.SumaPrihlasene.Vklad += stampBlock.Stamp.Amount;
-                                                map.SumaPrihlasene.PlatidlaVklad.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.Vklad += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaPrihlasene.PlatidlaVklad.addAmount(stampBlock.Stamp);
 
                                                 moznoSpracovat = true;
                                             }
                                             else if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.ZiadostOZrusenie)
                                             {
-                                                map.PocetNeprihlasene.Vklad++;
-                                                map.PocetNeprihlasene.PlatidlaVklad.addStamp(stampBlock.Stamp);
-                                                map.SumaNeprihlasene.Vklad += stampBlock.Stamp.Amount;
-                                                map.SumaNeprihlasene.PlatidlaVklad.addAmount(stampBlock.Stamp);
+                                                uzavierka.PocetNeprihlasene.Vklad++;
+                                                uzavierka.PocetNeprihlasene.PlatidlaVklad.addStamp(stampBlock.Stamp);
+                                                uzavierka.SumaNeprihlasene.Vklad += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaNeprihlasene.PlatidlaVklad.addAmount(stampBlock.Stamp);
                                                 // The walk runs newest to oldest, so each overwrite
                                                 // leaves the date of the oldest unregistered
                                                 // document of the day.
-                                                map.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
+                                                uzavierka.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
 
                                                 moznoSpracovat = true;
 
@@ -639,19 +639,19 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Výber:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Prihlaseny)
                                             {
-                                                map.PocetPrihlasene.Vyber++;
-                                                map.PocetPrihlasene.PlatidlaVyber.addStamp(stampBlock.Stamp);
-                                                map.SumaPrihlasene.Vyber += stampBlock.Stamp.Amount;
-                                                map.SumaPrihlasene.PlatidlaVyber.addAmount(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.Vyber++;
+                                                uzavierka.PocetPrihlasene.PlatidlaVyber.addStamp(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.Vyber += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaPrihlasene.PlatidlaVyber.addAmount(stampBlock.Stamp);
                                                 moznoSpracovat = true;
                                             }
                                             else if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.ZiadostOZrusenie)
                                             {
-                                                map.PocetNeprihlasene.Vyber++;
-                                                map.PocetNeprihlasene.PlatidlaVyber.addStamp(stampBlock.Stamp);
-                                                map.SumaNeprihlasene.Vyber += stampBlock.Stamp.Amount;
-                                                map.SumaNeprihlasene.PlatidlaVyber.addAmount(stampBlock.Stamp);
-                                                map.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
+                                                uzavierka.PocetNeprihlasene.Vyber++;
+                                                uzavierka.PocetNeprihlasene.PlatidlaVyber.addStamp(stampBlock.Stamp);
+                                                uzavierka.SumaNeprihlasene.Vyber += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaNeprihlasene.PlatidlaVyber.addAmount(stampBlock.Stamp);
+                                                uzavierka.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
 
                                                 moznoSpracovat = true;
 
@@ -660,24 +660,24 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.PokladnicnyDoklad:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Prihlaseny)
                                             {
-                                                map.PocetPrihlasene.PokladnicnyDoklad++;
-                                                map.PocetPrihlasene.PlatidlaPokladnicnyDoklad.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.PokladnicnyDoklad++;
+                                                uzavierka.PocetPrihlasene.PlatidlaPokladnicnyDoklad.addStamp(stampBlock.Stamp);
 
-                                                map.SumaPrihlasene.PokladnicnyDoklad += stampBlock.Stamp.Amount;
-                                                map.SumaPrihlasene.PlatidlaPokladnicnyDoklad.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.PokladnicnyDoklad += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaPrihlasene.PlatidlaPokladnicnyDoklad.addAmount(stampBlock.Stamp);
 
                                                 moznoSpracovat = true;
 
                                             }
                                             else if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.ZiadostOZrusenie)
                                             {
-                                                map.PocetNeprihlasene.PokladnicnyDoklad++;
-                                                map.PocetNeprihlasene.PlatidlaPokladnicnyDoklad.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetNeprihlasene.PokladnicnyDoklad++;
+                                                uzavierka.PocetNeprihlasene.PlatidlaPokladnicnyDoklad.addStamp(stampBlock.Stamp);
 
-                                                map.SumaNeprihlasene.PokladnicnyDoklad += stampBlock.Stamp.Amount;
-                                                map.SumaNeprihlasene.PlatidlaPokladnicnyDoklad.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaNeprihlasene.PokladnicnyDoklad += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaNeprihlasene.PlatidlaPokladnicnyDoklad.addAmount(stampBlock.Stamp);
 
-                                                map.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
+                                                uzavierka.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
 
                                                 moznoSpracovat = true;
 
@@ -687,23 +687,23 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Faktúra:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Prihlaseny)
                                             {
-                                                map.PocetPrihlasene.UhradaFaktury++;
-                                                map.PocetPrihlasene.PlatidlaUhradaFaktury.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.UhradaFaktury++;
+                                                uzavierka.PocetPrihlasene.PlatidlaUhradaFaktury.addStamp(stampBlock.Stamp);
 
-                                                map.SumaPrihlasene.UhradaFaktury += stampBlock.Stamp.Amount;
-                                                map.SumaPrihlasene.PlatidlaUhradaFaktury.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.UhradaFaktury += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaPrihlasene.PlatidlaUhradaFaktury.addAmount(stampBlock.Stamp);
 
                                                 moznoSpracovat = true;
                                             }
                                             else if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.ZiadostOZrusenie)
                                             {
-                                                map.PocetNeprihlasene.UhradaFaktury++;
-                                                map.PocetNeprihlasene.PlatidlaUhradaFaktury.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetNeprihlasene.UhradaFaktury++;
+                                                uzavierka.PocetNeprihlasene.PlatidlaUhradaFaktury.addStamp(stampBlock.Stamp);
 
-                                                map.SumaNeprihlasene.UhradaFaktury += stampBlock.Stamp.Amount;
-                                                map.SumaNeprihlasene.PlatidlaUhradaFaktury.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaNeprihlasene.UhradaFaktury += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaNeprihlasene.PlatidlaUhradaFaktury.addAmount(stampBlock.Stamp);
 
-                                                map.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
+                                                uzavierka.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
 
                                                 moznoSpracovat = true;
                                             }
@@ -712,11 +712,11 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Oprava:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Oprava)
                                             {
-                                                map.PocetPrihlasene.Oprava++;
-                                                map.PocetPrihlasene.PlatidlaOprava.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.Oprava++;
+                                                uzavierka.PocetPrihlasene.PlatidlaOprava.addStamp(stampBlock.Stamp);
 
-                                                map.SumaPrihlasene.Oprava += stampBlock.Stamp.Amount;
-                                                map.SumaPrihlasene.PlatidlaOprava.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.Oprava += stampBlock.Stamp.Amount;
+                                                uzavierka.SumaPrihlasene.PlatidlaOprava.addAmount(stampBlock.Stamp);
 
                                                 moznoSpracovat = true;
 
@@ -726,13 +726,13 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Zmena:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.EET2_Zamena)
                                             {
-                                                map.PocetPrihlasene.Zamena++;
-                                                map.PocetPrihlasene.PlatidlaZamena.addStamp(stampBlock.Stamp);
+                                                uzavierka.PocetPrihlasene.Zamena++;
+                                                uzavierka.PocetPrihlasene.PlatidlaZamena.addStamp(stampBlock.Stamp);
 
                                                 // Exchange documents add only to the per-tender
                                                 // sums, never to a total amount. A Zmena receipt
                                                 // counts only when stored as an EET2_Zamena message.
-                                                map.SumaPrihlasene.PlatidlaZamena.addAmount(stampBlock.Stamp);
+                                                uzavierka.SumaPrihlasene.PlatidlaZamena.addAmount(stampBlock.Stamp);
 
                                                 moznoSpracovat = true;
 
@@ -741,13 +741,13 @@ namespace PrireTiaAPI
                                         case PrireTia.CHDU.EReceiptType.Poloha:
                                             if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.Poloha)
                                             {
-                                                map.PocetPrihlasene.Poloha++;
+                                                uzavierka.PocetPrihlasene.Poloha++;
                                                 moznoSpracovat = true;
                                             }
                                             else if (stampBlock.MessageType == PrireTia.CHDU.EMessageType.PolohaNepohoda)
                                             {
-                                                map.PocetNeprihlasene.Poloha++;
-                                                map.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
+                                                uzavierka.PocetNeprihlasene.Poloha++;
+                                                uzavierka.DatumPrvehoNeprihlDokladu = stampBlock.Stamp.Date;
                                                 moznoSpracovat = true;
                                             }
 
@@ -758,16 +758,16 @@ namespace PrireTiaAPI
                                     // goes backwards. Its date becomes the closure date, its
                                     // running totals become the closing balances, and its block
                                     // becomes PoslednyBlok.
-                                    if (moznoSpracovat && map.DatumUzavierky == DateTime.MinValue)
+                                    if (moznoSpracovat && uzavierka.DatumUzavierky == DateTime.MinValue)
                                     {
-                                        map.DatumUzavierky = stampBlock.Stamp.Date.Date;
-                                        map.KonecnyZostatok = stampBlock.Stamp.Total_P1;
-                                        map.KonecnyZostatok_P2 = stampBlock.Stamp.Total_P2;
-                                        map.KonecnyZostatok_P3 = stampBlock.Stamp.Total_P3;
-                                        map.KonecnyZostatok_P4 = stampBlock.Stamp.Total_P4;
-                                        map.KonecnyZostatok_P5 = stampBlock.Stamp.Total_P5;
+                                        uzavierka.DatumUzavierky = stampBlock.Stamp.Date.Date;
+                                        uzavierka.KonecnyZostatok = stampBlock.Stamp.Total_P1;
+                                        uzavierka.KonecnyZostatok_P2 = stampBlock.Stamp.Total_P2;
+                                        uzavierka.KonecnyZostatok_P3 = stampBlock.Stamp.Total_P3;
+                                        uzavierka.KonecnyZostatok_P4 = stampBlock.Stamp.Total_P4;
+                                        uzavierka.KonecnyZostatok_P5 = stampBlock.Stamp.Total_P5;
 
-                                        map.PoslednyBlok = stampBlock.BlockId;
+                                        uzavierka.PoslednyBlok = stampBlock.BlockId;
 
 
                                     }
@@ -815,12 +815,12 @@ namespace PrireTiaAPI
 
             // When no stamp of the day was found, the closure date falls back to the caller's time
             // rather than staying MinValue.
-            if (map != null && map.DatumUzavierky == DateTime.MinValue)
+            if (uzavierka != null && uzavierka.DatumUzavierky == DateTime.MinValue)
             {
-                map.DatumUzavierky = now;
+                uzavierka.DatumUzavierky = now;
             }
 
-            return map;
+            return uzavierka;
         }
 
         private ChduMessage GetLastOpeningMessage()
