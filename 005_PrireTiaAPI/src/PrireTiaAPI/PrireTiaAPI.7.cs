@@ -37,10 +37,10 @@ namespace PrireTiaAPI
             {
                 // Searches from the earliest possible date up to DatumPo, so the latest matching
                 // block on or before that date is used. A result of -1 means no block was found.
-                long stamp = FindBlockByDate(GetChduDriver(), DateTime.MinValue, par.DatumPo);
-                if (stamp != -1)
+                long blockIndex = FindBlockByDate(GetChduDriver(), DateTime.MinValue, par.DatumPo);
+                if (blockIndex != -1)
                 {
-                    msg = GetChduDriver().ReadMessage(stamp);
+                    msg = GetChduDriver().ReadMessage(blockIndex);
                     if (msg != null)
                     {
                         // The block found by date may not hold the closure itself. Unless it is an
