@@ -75,13 +75,13 @@ namespace PrireTiaAPI
                     res.UniqueBlockIdentifier = msg.GetUniqueBlockIdentifier(GetChduDriver(), true);
                     if (par.TlacVystup != TlacVystup.NiestlacitDoklad)
                     {
-                        var IU = PrintUzavierkaReport(res.Uzavierka, par.TlacVystup, StringResources.GetString(797352845), null, par.Printer);
-                        res.HTML = IU.HTML;
-                        if (!IU.OK)
+                        var printStatus = PrintUzavierkaReport(res.Uzavierka, par.TlacVystup, StringResources.GetString(797352845), null, par.Printer);
+                        res.HTML = printStatus.HTML;
+                        if (!printStatus.OK)
                         {
                             res.OK = false;
-                            res.ErrorCode = IU.ErrorCode;
-                            res.Message = IU.Message;
+                            res.ErrorCode = printStatus.ErrorCode;
+                            res.Message = printStatus.Message;
                         }
                     }
                     // The summary of unreported documents uses the closure's own date range, so it
