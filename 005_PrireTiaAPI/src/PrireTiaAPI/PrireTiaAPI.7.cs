@@ -191,7 +191,7 @@ namespace PrireTiaAPI
             return false;
         }
 
-        private PrireTia.PrireTiaPrintResult PrintLastBlockCopy(PrireTia.PrireTiaPrintOptions options, string emailAdr)
+        private PrireTia.PrireTiaPrintResult PrintLastBlockCopy(PrireTia.PrireTiaPrintOptions options, string printer)
         {
             PrireTia.CHDU.ChduDriver ch = GetChduDriver();
 
@@ -201,7 +201,7 @@ namespace PrireTiaAPI
                 PrireTia.CHDU.EMessageType.Zlava2,
                 PrireTia.CHDU.EMessageType.FinancialStatement}, -1);
 
-            return this.prireTia.PrintCopy(stamp, options, emailAdr);
+            return this.prireTia.PrintCopy(stamp, options, printer);
         }
 
         public class ImportujDokladParams
