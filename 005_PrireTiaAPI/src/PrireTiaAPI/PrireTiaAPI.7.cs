@@ -197,11 +197,11 @@ namespace PrireTiaAPI
 
             // Takes the newest block of either listed type, so the copy is of whichever document
             // came last.
-            long stamp = ch.FindLastBlock(new PrireTia.CHDU.EMessageType[] {
+            long blockIndex = ch.FindLastBlock(new PrireTia.CHDU.EMessageType[] {
                 PrireTia.CHDU.EMessageType.Zlava2,
                 PrireTia.CHDU.EMessageType.FinancialStatement}, -1);
 
-            return this.prireTia.PrintCopy(stamp, options, printer);
+            return this.prireTia.PrintCopy(blockIndex, options, printer);
         }
 
         public class ImportujDokladParams
