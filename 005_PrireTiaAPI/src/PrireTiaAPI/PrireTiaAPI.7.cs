@@ -270,7 +270,7 @@ namespace PrireTiaAPI
         private AuIuStatus CreateAuIuStatus(AuIuParams par)
         {
             AuIuStatus res = new AuIuStatus();
-            string ex = string.Empty;
+            string errorText = string.Empty;
             bool hasAU = !string.IsNullOrEmpty(par.AuCode);
             bool hasIU = !string.IsNullOrEmpty(par.IuCode);
             if (hasAU)
@@ -282,7 +282,7 @@ namespace PrireTiaAPI
                 catch (Exception e)
                 {
                     res.AuDataResult = null;
-                    ex = e.Message;
+                    errorText = e.Message;
                 }
                 try
                 {
@@ -297,7 +297,7 @@ namespace PrireTiaAPI
                     // way the message always describes the first step that failed.
                     if (res.AuDataResult != null)
                     {
-                        ex = e.Message;
+                        errorText = e.Message;
                     }
                 }
             }
@@ -315,7 +315,7 @@ namespace PrireTiaAPI
                     // succeeded, which keeps the first failure's message.
                     if (res.AuDataResult != null && res.keystore != null)
                     {
-                        ex = e.Message;
+                        errorText = e.Message;
                     }
                 }
             }
@@ -325,7 +325,7 @@ namespace PrireTiaAPI
                 res.ErrorCode = 400;
                 if (par != null && !string.IsNullOrEmpty(par.AuCode))
                 {
-                    res.Message = "Nepodarilo dekódovať AU." + Environment.NewLine + ex;
+                    res.Message = "Nepodarilo dekódovať AU." + Environment.NewLine + errorText;
                 }
                 else
                 {
@@ -358,14 +358,14 @@ namespace PrireTiaAPI
                 {
                     res.OK = false;
                     res.ErrorCode = 400;
-                    res.Message = "Nepodarilo dekódovať IU." + Environment.NewLine + ex;
+                    res.Message = "Nepodarilo dekódovať IU." + Environment.NewLine + errorText;
                     return res;
                 }
                 else
                 {
                     res.OK = false;
                     res.ErrorCode = 400;
-                    res.Message = "Nepodarilo načítať IU zo servera." + Environment.NewLine + ex;
+                    res.Message = "Nepodarilo načítať IU zo servera." + Environment.NewLine + errorText;
                     return res;
                 }
             }
