@@ -396,7 +396,7 @@ namespace PrireTiaAPI
         private AuStatus DecodeAuthenticationData(DecodeAuParams par)
         {
             AuStatus res = new AuStatus();
-            string ex = string.Empty;
+            string errorText = string.Empty;
             try
             {
                 res.AuDataResult = new AuData(par.AuthCode);
@@ -404,7 +404,7 @@ namespace PrireTiaAPI
             catch (Exception e)
             {
                 res.AuDataResult = null;
-                ex = e.Message;
+                errorText = e.Message;
             }
             try
             {
@@ -417,7 +417,7 @@ namespace PrireTiaAPI
                 // data decoded, so the message names the first failure.
                 if (res.AuDataResult != null)
                 {
-                    ex = e.Message;
+                    errorText = e.Message;
                 }
             }
             if (res.AuDataResult == null)
@@ -426,7 +426,7 @@ namespace PrireTiaAPI
                 res.ErrorCode = 400;
                 if (par != null && !string.IsNullOrEmpty(par.AuthCode))
                 {
-                    res.Message = "Nepodarilo dekódovať AU." + Environment.NewLine + ex;
+                    res.Message = "Nepodarilo dekódovať AU." + Environment.NewLine + errorText;
                 }
                 else
                 {
