@@ -542,10 +542,10 @@ namespace PrireTiaAPI
             AuStatus res;
             try
             {
-                DecodeAuParams dCUParams = new DecodeAuParams();
-                dCUParams.AuthCode = par.AuthorityCode;
-                dCUParams.pass = par.pass;
-                res = this.DecodeAuthenticationData(dCUParams);
+                DecodeAuParams decodeParams = new DecodeAuParams();
+                decodeParams.AuthCode = par.AuthorityCode;
+                decodeParams.pass = par.pass;
+                res = this.DecodeAuthenticationData(decodeParams);
                 var status = prireTia.GetStatus();
                 // When an AU is already stored, the old password must open the existing keystore
                 // before it can be replaced. A wrong passOld aborts the upload with an error.
