@@ -582,9 +582,9 @@ namespace PrireTiaAPI
             IuStatus res;
             try
             {
-                DecodeIuParams dIUParams = new DecodeIuParams();
-                dIUParams.TokenValue = par.IdentityNumber;
-                res = this.DecodeIdentityData(dIUParams);
+                DecodeIuParams decodeParams = new DecodeIuParams();
+                decodeParams.TokenValue = par.IdentityNumber;
+                res = this.DecodeIdentityData(decodeParams);
                 // Storage is attempted only for an IU that decoded. A decode failure returns the
                 // decode status unchanged.
                 if (res.Identity != null && res.OK)
