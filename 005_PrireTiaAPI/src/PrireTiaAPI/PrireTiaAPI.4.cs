@@ -232,7 +232,6 @@ namespace PrireTiaAPI
 
         private TaxisStavDokladuStatus GetReceiptStatus(TaxisStavDokladuParams p)
         {
-            TaxisStavDokladuStatus tt = new TaxisStavDokladuStatus();
             try
             {
                 if (p.CisloBloku >= 0)
