@@ -286,11 +286,7 @@ namespace PrireTiaAPI
         /// <returns></returns>
         public static TaxisStatus NahrajChduData(String chduKey, String chduId, byte[] chduData, String pozn)
         {
-            TaxisStatus status;
-
-            status = NahrajChduData_v2(chduKey, chduId, chduData, pozn);
-            
-            return status;
+            return NahrajChduData_v2(chduKey, chduId, chduData, pozn);
         }
         /// <summary>
         /// Always returns OK = true once BinaryUpload returns; failures can only surface as
