@@ -353,8 +353,6 @@ namespace Talterix
 
                 // When reading throws, the response is closed in the catch block below.
                 webResponse.Close();
-
-                long duration = stopwatch.ElapsedMilliseconds;
             }
             catch (Exception ex)
             {
