@@ -53,11 +53,11 @@ namespace PrireTiaAPI
                     // failure is swallowed and keystore stays null.
                     if (ex is XmlException)
                     {
-                        throw new PrireTia.PrireTiaException(1000, "Chyba vo formáte XML (" + ex.Message + ")");
+                        throw new PrireTia.PrireTiaException((int)PrireTia.PrireTiaErrorCode.WebClient.InputParseError, "Chyba vo formáte XML (" + ex.Message + ")");
                     }
                     else if ((ex.InnerException != null) && (ex.InnerException is XmlException))
                     {
-                        throw new PrireTia.PrireTiaException(1000, "Chyba vo formáte XML (" + ex.InnerException.Message + ")");
+                        throw new PrireTia.PrireTiaException((int)PrireTia.PrireTiaErrorCode.WebClient.InputParseError, "Chyba vo formáte XML (" + ex.InnerException.Message + ")");
                     }
                 }
             }
