@@ -13,7 +13,7 @@ using Engine = PrireTia.PrireTia;
 namespace Tests
 {
     /// <summary>
-    /// The REST service: an API in remote mode calls the API that the host (005_PrireTiaAPI/RestHost)
+    /// The REST service: an API in remote mode calls the API that the host (PrireTiaAPI/RestHost)
     /// serves through the module and the processor page, over a CHDU of its own in the host's working
     /// folder; the same call made locally over a copy of that CHDU gives the same result.
     /// </summary>
@@ -47,7 +47,7 @@ namespace Tests
             File.Copy(data, Path.Combine(site, "chdu.dat"));
             processes.Add(PrireTiaApiTests.Start(Path.Combine(TestSupport.OutputDir, "chdu"), "\"" + Path.Combine(site, "COM9") + "\" \"" + Path.Combine(site, "chdu.dat") + "\""));
 
-            string host = Path.GetFullPath(Path.Combine(TestSupport.OutputDir, "../../../../005_PrireTiaAPI/web/bin/RestHost.exe"));
+            string host = Path.GetFullPath(Path.Combine(TestSupport.OutputDir, "../../../../PrireTiaAPI/web/bin/RestHost.exe"));
             Process process = Process.Start(new ProcessStartInfo("mono", "\"" + host + "\" " + Port) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = site });
             processes.Add(process);
             Assert.StartsWith("ready ", process.StandardOutput.ReadLine());

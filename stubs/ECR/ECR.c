@@ -1,5 +1,5 @@
 /* Stand-in for ECR.dll, the Euro cash registers' native library, as the driver EcrDriver
- * (003_FiscalPrinter/src/FiscalPrinter/EcrDriver*.cs) calls it. It plays one register in the
+ * (FiscalBatchProcessing/src/FiscalPrinter/EcrDriver*.cs) calls it. It plays one register in the
  * process. A message is a list of header names (ECR_HeadAdd, ';' separated) and a list of values
  * (ECR_DataAdd); ECR_Send carries out the record the values make, ECR_Action an action, and
  * ECR_Receive fills the values for the current headers from the next row of the last action's

@@ -1,5 +1,5 @@
 /* Stand-in for FisProDrv.dll, the FiskalPRO printer's native library, as the driver
- * FiskalPrinter (003_FiscalPrinter/src/FiscalPrinter/FiskalPrinter.cs) calls it. It plays the
+ * FiskalPrinter (FiscalBatchProcessing/src/FiscalPrinter/FiskalPrinter.cs) calls it. It plays the
  * device in the process: the open port, the open sale receipt, refund receipt or invoice with its
  * lines, their discounts and its payments, the day's totals, the cash in the drawer, the document
  * and closure counters and a journal of what was printed. Each call returns 0 or one of the error

@@ -1,4 +1,4 @@
-// The host of the REST web application (005_PrireTiaAPI/web) where no web server runs it (Debian's
+// The host of the REST web application (PrireTiaAPI/web) where no web server runs it (Debian's
 // xsp4 fails here): ASP.NET from Mono's System.Web behind an HttpListener on a loopback port.
 // Start: mono RestHost.exe [port] (from the web folder's bin/; default port 8080).
 using System;
