@@ -135,7 +135,7 @@ namespace Tests
         {
             Run run = RunScript(enm_FiskalModel.Euro, EuroConfig, "EOD\tZ");
             Assert.Equal(0, run.Result);
-            // Port is the closure count the driver read on opening, before the closure.
+            // CountDailyReport is the closure count the driver read on opening, before the closure.
             int before = run.Device.CountDailyReport;
             string count;
             Assert.Equal(0, run.Device.RunSpecialFeature(enmSpecialFeature.GetCountDailyReport, string.Empty, out count));
