@@ -30,7 +30,6 @@ namespace FiscalPrinter
         /// </summary>
         public int PrintRecCash(decimal dAmount, int iPaymentType, string sText)
         {
-            int iErr;
             string sHead;
 
             switch (m_iOnlineMode)
@@ -50,19 +49,7 @@ namespace FiscalPrinter
             _ECR_HeadAdd(sHead);
             _ECR_DataAdd(sAmount);
 
-            m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sHead + " = " + sAmount + ")"));
-            int iSent = _ECR_Send();
-            if (iSent <= ERR_OK)
-            {
-                // chyba komunikácie
-                iErr = _ECR_ErrorCode();
-                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                if (iErr == ERR_CANCEL) return ERR_EREPEAT;
-
-                if (iErr > ERR_OK) return iErr;
-                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-            }
-            return ERR_OK;
+            return SendRecord(sHead + " = " + sAmount);
         }
         #endregion
 

@@ -459,7 +459,6 @@ namespace FiscalPrinter
         public int SaleItem(int iType, string sName, int iPrice, int iQuantity, int iTaxId, int iTotalPrice,
                                  string sExtra1, string sExtra2, string sExtra3, string sExtra4, string sExtra5)
         {
-            int iErr;
             string sLog = string.Empty;
 
             switch (iType)
@@ -526,19 +525,7 @@ namespace FiscalPrinter
                         sLog = sLog + "Name = \"" + sName + "\"";
                     }
 
-                    m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-                    int iSent = _ECR_Send();
-                    if (iSent <= ERR_OK)
-                    {
-                        // chyba komunikácie
-                        iErr = _ECR_ErrorCode();
-                        m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                        if (iErr == ERR_CANCEL) return ERR_EREPEAT;
-
-                        if (iErr > ERR_OK) return iErr;
-                        if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-                    }
-                    return ERR_OK;
+                    return SendRecord(sLog);
             }
             return ERR_CANCEL;
         }
@@ -550,7 +537,6 @@ namespace FiscalPrinter
         /// </summary>
         public int AdjustItem(int iType, string sName, int iQuantity, int iValue, string sText1, string sText2)
         {
-            int iErr;
             string sLog = string.Empty;
 
             _ECR_HeadRemoveAll();
@@ -578,19 +564,7 @@ namespace FiscalPrinter
             _ECR_DataAdd(sQuantity);
             sLog = sLog + "Number = " + sQuantity;
 
-            m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-            int iSent = _ECR_Send();
-            if (iSent <= ERR_OK)
-            {
-                // chyba komunikácie
-                iErr = _ECR_ErrorCode();
-                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                if (iErr == ERR_CANCEL) return ERR_EREPEAT;
-
-                if (iErr > ERR_OK) return iErr;
-                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-            }
-            return ERR_OK;
+            return SendRecord(sLog);
         }
 
         /// <summary>
@@ -599,7 +573,6 @@ namespace FiscalPrinter
         /// </summary>
         public int Payment(int iIndex, int iPrice, int iDepartmentId, string sName, string sText1, string sText2)
         {
-            int iErr;
             string sLog = string.Empty;
 
             _ECR_HeadRemoveAll();
@@ -623,12 +596,22 @@ namespace FiscalPrinter
                 sLog = sLog + "Price = " + sPrice;
             }
 
+            return SendRecord(sLog);
+        }
+
+        /// <summary>
+        /// Sends the record put together in the headers and values, logged as sLog. A zero result
+        /// is resolved through ErrorCode: a cancel asks for a repeat, a positive code is the error;
+        /// a negative result is a failed call.
+        /// </summary>
+        private int SendRecord(string sLog)
+        {
             m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
             int iSent = _ECR_Send();
             if (iSent <= ERR_OK)
             {
                 // chyba komunikácie
-                iErr = _ECR_ErrorCode();
+                int iErr = _ECR_ErrorCode();
                 m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
