@@ -160,6 +160,27 @@ namespace Tests
 			Assert.Equal(before + 1, Closures(model));
 		}
 
+		/// <summary>The drivers' overview reports, built from the device's counters, come back as text.</summary>
+		[Theory]
+		[InlineData(enm_FiskalModel.EFox, "Počet dokladov")]
+		[InlineData(enm_FiskalModel.EFox_eKasa, "Počet dokladov")]
+		[InlineData(enm_FiskalModel.Pegas, "POČET POKL. DOKLADOV")]
+		public void OverviewReportComesBackAsText(enm_FiskalModel model, string line)
+		{
+			var logger = new Logger(TestSupport.NewFolder(), "test.log", enmLogLevels.All);
+			FiscalDeviceAdapter.IFiscalDevice device = model == enm_FiskalModel.EFox ? new EFoxFiscalPrinter2(logger)
+				: model == enm_FiskalModel.EFox_eKasa ? (FiscalDeviceAdapter.IFiscalDevice)new EFoxFiscalPrinter(logger) : new FiscalPrinterDriver3(logger);
+			Assert.Equal(0, device.Open(new List<string>(Config(model))));
+
+			string report;
+			int result = device is EFoxFiscalPrinter2 eFox ? eFox.BuildFinancialSummary(out report)
+				: device is EFoxFiscalPrinter eKasa ? eKasa.BuildDailyClosureReport(out report) : ((FiscalPrinterDriver3)device).GenerateReportX2(out report);
+			device.Close();
+
+			Assert.Equal(0, result);
+			Assert.Contains(line, report);
+		}
+
 		[Theory]
 		[InlineData(enm_FiskalModel.EFox, 207, "Aktuálny stav fiškálnej tlačiarne nedovoľuje vykonanie tohto príkazu.")]
 		[InlineData(enm_FiskalModel.EFox_eKasa, 207, "Aktuálny stav fiškálnej tlačiarne nedovoľuje vykonanie tohto príkazu.")]

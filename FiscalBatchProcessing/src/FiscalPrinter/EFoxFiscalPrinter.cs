@@ -1682,11 +1682,11 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// This builds a 42-column closure summary from device counters. Each failed read is logged
-        /// through ReadErrorText and leaves that part at its zero or empty default. The method
-        /// returns 0 in every case.
+        /// This builds a 42-column closure summary from device counters and gives it back in report.
+        /// Each failed read is logged through ReadErrorText and leaves that part at its zero or empty
+        /// default. The method returns 0 in every case.
         /// </summary>
-        public int BuildDailyClosureReport()
+        public int BuildDailyClosureReport(out string report)
         {
             string str = string.Empty;
             int err;
@@ -1869,6 +1869,7 @@ namespace FiscalPrinter
                 str += string.Empty.PadRight(42) + Environment.NewLine;
             }
 
+            report = str;
             return 0;
         }
 

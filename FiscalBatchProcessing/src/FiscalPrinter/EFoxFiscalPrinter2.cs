@@ -1746,7 +1746,7 @@ namespace FiscalPrinter
 
 
 
-		public int BuildFinancialSummary()
+		public int BuildFinancialSummary(out string lsReport)
 		{
 			string lsRetBuffer = string.Empty;
 			// Every read below only fetches an error text on failure and carries on with its
@@ -1961,6 +1961,7 @@ namespace FiscalPrinter
 					+ string.Empty.PadRight(NUMBER_OF_CHARACTERS_PER_ROW) + Environment.NewLine;
 			}
 
+			lsReport = lsRetBuffer;
 			return CE_OK;
 		}
 

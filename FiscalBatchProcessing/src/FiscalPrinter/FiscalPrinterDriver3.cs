@@ -1740,10 +1740,10 @@ namespace FiscalPrinter {
 
 
     /// <summary>
-    /// Builds the overview X-report text in ls, but the method returns only a status code. Every
-    /// failed read is logged and the report carries on with the zeroed out-values.
+    /// Builds the overview X-report text and gives it back in aReport. Every failed read is logged
+    /// and the report carries on with the zeroed out-values.
     /// </summary>
-    public Int32 GenerateReportX2()
+    public Int32 GenerateReportX2(out String aReport)
     {
       String ls = String.Empty;
       int liRetVal;
@@ -2204,6 +2204,7 @@ namespace FiscalPrinter {
       ls = ls + System.DateTime.Now.ToString("dd/MM/yyyy HH:mm") + System.Environment.NewLine;
       ls = ls + System.Environment.NewLine;
 
+      aReport = ls;
       return DEVICE_OK;
     }
 
