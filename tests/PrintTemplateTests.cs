@@ -60,6 +60,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HexNodeGivesTheBytesItsDigitsName()
+		{
+			var settings = new PrintSettings("<printSettings><node name=\"b\" printOn=\"x1B45\" printOff=\"x1B46\" hexa=\"true\"/></printSettings>");
+
+			Assert.Equal(new byte[] { 0x1B, 0x45 }, settings.NodeDefs["b"].PrintOn);
+			Assert.Equal(new byte[] { 0x1B, 0x46 }, settings.NodeDefs["b"].PrintOff);
+		}
+
+		[Fact]
 		public void MissingDefinitionGives2002()
 		{
 			PrireTiaPrint print = Load(Templates);

@@ -7,6 +7,7 @@ using System.IO;
 using System;
 using PrireTia.CHDU;
 using System.Linq;
+using System.Runtime.Remoting.Metadata.W3cXsd2001;
 
 namespace PrireTia.Print
 {
@@ -495,9 +496,9 @@ namespace PrireTia.Print
 					if (isHex)
 					{
 						// In hex mode, the first character of the attribute is dropped and the
-						// rest is taken as ASCII bytes, one byte per character. For example, "x1B"
-						// gives the bytes '1' and 'B', not a single 0x1B byte.
-						PrintOn = Encoding.ASCII.GetBytes(val.Substring(1));
+						// rest is read as hex digits, two a byte. For example, "x1B" gives the
+						// single byte 0x1B.
+						PrintOn = SoapHexBinary.Parse(val.Substring(1)).Value;
 					}
 					else
 					{
@@ -511,7 +512,7 @@ namespace PrireTia.Print
 				{
 					if (isHex)
 					{
-						PrintOff = Encoding.ASCII.GetBytes(val.Substring(1));
+						PrintOff = SoapHexBinary.Parse(val.Substring(1)).Value;
 					}
 					else
 					{
