@@ -55,6 +55,29 @@ namespace Tests
             Assert.NotNull(status.Uzavierka);
         }
 
+        /// <summary>
+        /// A shift closure is kept in the CHDU and copied by its date; before it the newest block is
+        /// the identity data, which is no closure. The closure's counts and sums print side by side.
+        /// </summary>
+        [Fact]
+        public void ShiftClosureIsCopiedByItsDate()
+        {
+            session.Init();
+            var copyPars = new TaxisKopiaZmenovejUzavierkyParams { DatumPo = DateTime.Now.AddMinutes(1), TlacVystup = TlacVystup.NiestlacitDoklad };
+
+            TaxisZmenovaUzavierkaStatus none = Api.KopiaZmenovejUzavierky(copyPars);
+            TaxisZmenovaUzavierkaStatus closure = Api.ZmenovaUzavierka(new TaxisZmenovaUzavierkaParams { TlacVystup = TlacVystup.Nie });
+            TaxisZmenovaUzavierkaStatus copy = Api.KopiaZmenovejUzavierky(copyPars);
+
+            Assert.StartsWith("Nebola nájdená uzávierka.", none.Message);
+            Assert.True(closure.OK, closure.Message);
+            Assert.True(copy.OK, copy.Message);
+            var printed = new PrireTia.PrintParams();
+            copy.Uzavierka.PrintBalances(printed, System.Globalization.CultureInfo.InvariantCulture, null);
+            Assert.Equal("0", printed["Prefix.IU.PokDok.Prih"]);
+            Assert.Equal("0.00", printed["Prefix.IU.PokDok.Suma.Prih"]);
+        }
+
         [Fact]
         public void CopyOfABlockThatHoldsNoDocumentIsRefused()
         {

@@ -251,9 +251,8 @@ namespace PrireTiaAPI
                 }
             }
 
-            // The count summary runs before the sum summary. Both write some of the same key
-            // names, for example "Prefix.IU.PokDok.Spolu", so the order decides which call reaches
-            // apiTags last for those names.
+            // The counts keep the plain names, for example "Prefix.IU.PokDok.Spolu"; the sums put
+            // Suma into theirs, "Prefix.IU.PokDok.Suma.Spolu".
             PrintCountSummary(apiTags, PocetPrihlasene, PocetNeprihlasene, cult);
             PrintSumSummary(apiTags, SumaPrihlasene, SumaNeprihlasene, cult);
 
@@ -434,17 +433,17 @@ namespace PrireTiaAPI
 
         /// <summary>
         /// Writes the amounts that match the counts above, with the same Prih, Neprih and Spolu
-        /// split. Each Spolu is computed from the unrounded decimals and formatted once, so it can
-        /// differ by a cent from adding the two printed halves. For example, 1.005 + 1.005 prints
-        /// 1.01 + 1.01 but its total is 2.01. The same non-null requirements as in
-        /// PrintCountSummary apply.
+        /// split, under the counts' names with Suma before the split. Each Spolu is computed from
+        /// the unrounded decimals and formatted once, so it can differ by a cent from adding the
+        /// two printed halves. For example, 1.005 + 1.005 prints 1.01 + 1.01 but its total is
+        /// 2.01. The same non-null requirements as in PrintCountSummary apply.
         /// </summary>
         internal static void PrintSumSummary(PrintParams apiTags, DennaUzavierkaSuma prihlaseny, DennaUzavierkaSuma neprihlaseny, CultureInfo cult)
         {
             // Here Spolu is written before Prih, unlike the count summary, but the values are the
             // same sums of the two sides.
-            apiTags.AddPrintParam("Prefix.IU.PokDok.Spolu", (prihlaseny.PokladnicnyDoklad + neprihlaseny.PokladnicnyDoklad).ToString("0.00", cult));
-            apiTags.AddPrintParam("Prefix.IU.PokDok.Prih", prihlaseny.PokladnicnyDoklad.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.PokDok.Suma.Spolu", (prihlaseny.PokladnicnyDoklad + neprihlaseny.PokladnicnyDoklad).ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.PokDok.Suma.Prih", prihlaseny.PokladnicnyDoklad.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P1.Prih", prihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P2.Prih", prihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P2.ToString("0.00", cult));
@@ -452,7 +451,7 @@ namespace PrireTiaAPI
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P4.Prih", prihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P4.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P5.Prih", prihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P5.ToString("0.00", cult));
 
-            apiTags.AddPrintParam("Prefix.IU.PokDok.Neprih", neprihlaseny.PokladnicnyDoklad.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.PokDok.Suma.Neprih", neprihlaseny.PokladnicnyDoklad.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P1.Neprih", neprihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatPD.Suma.P2.Neprih", neprihlaseny.PlatidlaPokladnicnyDoklad.Celkom_P2.ToString("0.00", cult));
@@ -469,8 +468,8 @@ namespace PrireTiaAPI
 
             // Invoice payment amounts follow the same pattern, with per-slot amounts under
             // PlatUF.Suma.
-            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Spolu", (prihlaseny.UhradaFaktury + neprihlaseny.UhradaFaktury).ToString("0.00", cult));
-            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Prih", prihlaseny.UhradaFaktury.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Suma.Spolu", (prihlaseny.UhradaFaktury + neprihlaseny.UhradaFaktury).ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Suma.Prih", prihlaseny.UhradaFaktury.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P1.Prih", prihlaseny.PlatidlaUhradaFaktury.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P2.Prih", prihlaseny.PlatidlaUhradaFaktury.Celkom_P2.ToString("0.00", cult));
@@ -478,7 +477,7 @@ namespace PrireTiaAPI
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P4.Prih", prihlaseny.PlatidlaUhradaFaktury.Celkom_P4.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P5.Prih", prihlaseny.PlatidlaUhradaFaktury.Celkom_P5.ToString("0.00", cult));
 
-            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Neprih", neprihlaseny.UhradaFaktury.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.UhradaFa.Suma.Neprih", neprihlaseny.UhradaFaktury.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P1.Neprih", neprihlaseny.PlatidlaUhradaFaktury.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P2.Neprih", neprihlaseny.PlatidlaUhradaFaktury.Celkom_P2.ToString("0.00", cult));
@@ -494,8 +493,8 @@ namespace PrireTiaAPI
             apiTags.AddPrintParam("Prefix.IU.PlatUF.Suma.P5.Spolu", (neprihlaseny.PlatidlaUhradaFaktury.Celkom_P5 + prihlaseny.PlatidlaUhradaFaktury.Celkom_P5).ToString("0.00", cult));
 
             // Deposit amounts follow the same pattern, with per-slot amounts under PlatVklad.Suma.
-            apiTags.AddPrintParam("Prefix.IU.Vklad.Spolu", (prihlaseny.Vklad + neprihlaseny.Vklad).ToString("0.00", cult));
-            apiTags.AddPrintParam("Prefix.IU.Vklad.Prih", prihlaseny.Vklad.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vklad.Suma.Spolu", (prihlaseny.Vklad + neprihlaseny.Vklad).ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vklad.Suma.Prih", prihlaseny.Vklad.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P1.Prih", prihlaseny.PlatidlaVklad.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P2.Prih", prihlaseny.PlatidlaVklad.Celkom_P2.ToString("0.00", cult));
@@ -503,7 +502,7 @@ namespace PrireTiaAPI
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P4.Prih", prihlaseny.PlatidlaVklad.Celkom_P4.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P5.Prih", prihlaseny.PlatidlaVklad.Celkom_P5.ToString("0.00", cult));
 
-            apiTags.AddPrintParam("Prefix.IU.Vklad.Neprih", neprihlaseny.Vklad.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vklad.Suma.Neprih", neprihlaseny.Vklad.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P1.Neprih", neprihlaseny.PlatidlaVklad.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVklad.Suma.P2.Neprih", neprihlaseny.PlatidlaVklad.Celkom_P2.ToString("0.00", cult));
@@ -519,8 +518,8 @@ namespace PrireTiaAPI
 
             // Withdrawal amounts follow the same pattern, with per-slot amounts under
             // PlatVyber.Suma.
-            apiTags.AddPrintParam("Prefix.IU.Vyber.Spolu", (prihlaseny.Vyber + neprihlaseny.Vyber).ToString("0.00", cult));
-            apiTags.AddPrintParam("Prefix.IU.Vyber.Prih", prihlaseny.Vyber.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vyber.Suma.Spolu", (prihlaseny.Vyber + neprihlaseny.Vyber).ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vyber.Suma.Prih", prihlaseny.Vyber.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P1.Prih", prihlaseny.PlatidlaVyber.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P2.Prih", prihlaseny.PlatidlaVyber.Celkom_P2.ToString("0.00", cult));
@@ -528,7 +527,7 @@ namespace PrireTiaAPI
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P4.Prih", prihlaseny.PlatidlaVyber.Celkom_P4.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P5.Prih", prihlaseny.PlatidlaVyber.Celkom_P5.ToString("0.00", cult));
 
-            apiTags.AddPrintParam("Prefix.IU.Vyber.Neprih", neprihlaseny.Vyber.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Vyber.Suma.Neprih", neprihlaseny.Vyber.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P1.Neprih", neprihlaseny.PlatidlaVyber.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatVyber.Suma.P2.Neprih", neprihlaseny.PlatidlaVyber.Celkom_P2.ToString("0.00", cult));
@@ -544,7 +543,7 @@ namespace PrireTiaAPI
 
             // As with the counts, Oprava and Zamena amounts are written only for the logged-in
             // side, and Zamena has no total of its own, only the per-slot amounts.
-            apiTags.AddPrintParam("Prefix.IU.Oprava.Prih", prihlaseny.Oprava.ToString("0.00", cult));
+            apiTags.AddPrintParam("Prefix.IU.Oprava.Suma.Prih", prihlaseny.Oprava.ToString("0.00", cult));
 
             apiTags.AddPrintParam("Prefix.IU.PlatOprava.Suma.P1.Prih", prihlaseny.PlatidlaOprava.Celkom_P1.ToString("0.00", cult));
             apiTags.AddPrintParam("Prefix.IU.PlatOprava.Suma.P2.Prih", prihlaseny.PlatidlaOprava.Celkom_P2.ToString("0.00", cult));
@@ -561,14 +560,14 @@ namespace PrireTiaAPI
             // The PlatAll amounts use ToString() without "0.00" and without cult. Their decimals
             // and separator therefore depend on the values and on the current thread culture,
             // unlike the other amounts.
-            apiTags.AddPrintParam("Prefix.IU.PlatAll.Prih", prihlaseny.GetSumaPohybov().ToString());
+            apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.Prih", prihlaseny.GetSumaPohybov().ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P1.Prih", prihlaseny.GetSumaPohybov(TypPlatidla.P1).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P2.Prih", prihlaseny.GetSumaPohybov(TypPlatidla.P2).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P3.Prih", prihlaseny.GetSumaPohybov(TypPlatidla.P3).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P4.Prih", prihlaseny.GetSumaPohybov(TypPlatidla.P4).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P5.Prih", prihlaseny.GetSumaPohybov(TypPlatidla.P5).ToString());
 
-            apiTags.AddPrintParam("Prefix.IU.PlatAll.Neprih", neprihlaseny.GetSumaPohybov().ToString());
+            apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.Neprih", neprihlaseny.GetSumaPohybov().ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P1.Neprih", neprihlaseny.GetSumaPohybov(TypPlatidla.P1).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P2.Neprih", neprihlaseny.GetSumaPohybov(TypPlatidla.P2).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P3.Neprih", neprihlaseny.GetSumaPohybov(TypPlatidla.P3).ToString());
@@ -577,7 +576,7 @@ namespace PrireTiaAPI
 
             // The Spolu totals add the two GetSumaPohybov results before formatting, overall and
             // per TypPlatidla.
-            apiTags.AddPrintParam("Prefix.IU.PlatAll.Spolu", (prihlaseny.GetSumaPohybov() + neprihlaseny.GetSumaPohybov()).ToString());
+            apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.Spolu", (prihlaseny.GetSumaPohybov() + neprihlaseny.GetSumaPohybov()).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P1.Spolu", (prihlaseny.GetSumaPohybov(TypPlatidla.P1) + neprihlaseny.GetSumaPohybov(TypPlatidla.P1)).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P2.Spolu", (prihlaseny.GetSumaPohybov(TypPlatidla.P2) + neprihlaseny.GetSumaPohybov(TypPlatidla.P2)).ToString());
             apiTags.AddPrintParam("Prefix.IU.PlatAll.Suma.P3.Spolu", (prihlaseny.GetSumaPohybov(TypPlatidla.P3) + neprihlaseny.GetSumaPohybov(TypPlatidla.P3)).ToString());

@@ -43,10 +43,10 @@ namespace PrireTiaAPI
                     msg = GetChduDriver().ReadMessage(blockIndex);
                     if (msg != null)
                     {
-                        // The block found by date may not hold the closure itself. Unless it is an
-                        // IdentityData block, the stamp's LastTurnsFinancialStatement link is
-                        // followed to reach the closure block.
-                        if (msg.StartBlockIndex.MessageType != EMessageType.IdentityData)
+                        // The block found by date may not hold the closure itself. Unless it is a
+                        // closure block, the stamp's LastTurnsFinancialStatement link is followed
+                        // to reach the closure block.
+                        if (msg.StartBlockIndex.MessageType != EMessageType.PeriodClose)
                         {
                             // A missing stamp or a link of -1 means no closure precedes this
                             // block. The result is then treated as not found rather than using the
