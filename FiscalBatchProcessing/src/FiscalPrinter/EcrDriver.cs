@@ -286,7 +286,8 @@ namespace FiscalPrinter
 
         /// <summary>
         /// Opens communication using the type code from the configuration. OpenCorrect and Open
-        /// both check the device's error code when they return zero.
+        /// both check the device's error code when they return zero or less; a negative result
+        /// with no error code is a failed call.
         /// </summary>
         private int Connect(List<string> sConfigText)
         {
@@ -296,8 +297,8 @@ namespace FiscalPrinter
             // -----------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_OpenCorrect(" + m_iConfigCashRegisterType.ToString()
                                           + ", \"COM\")"));
-            iErr = _ECR_OpenCorrect(m_iConfigCashRegisterType.ToString(), "COM");
-            if (iErr == ERR_OK)
+            int iOpened = _ECR_OpenCorrect(m_iConfigCashRegisterType.ToString(), "COM");
+            if (iOpened <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -311,19 +312,20 @@ namespace FiscalPrinter
                 {
                     return iErr;
                 }
+                if (iOpened < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
 
             // nutné z hľadiska zapojenia USB 
             m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
             // The close before opening is needed for the USB connection. Its result is
-            // deliberately overwritten by the Open result.
+            // deliberately left unchecked.
             iErr = _ECR_Close();
 
             // otvorenie komunikácie s pokladnicou
             // ----------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_Open()"));
-            iErr = _ECR_Open();
-            if (iErr == ERR_OK)
+            iOpened = _ECR_Open();
+            if (iOpened <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -337,12 +339,14 @@ namespace FiscalPrinter
                 {
                     return iErr;
                 }
+                if (iOpened < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
 
         /// <summary>
-        /// Closes the line. A zero result is resolved through ErrorCode the same way as in Connect.
+        /// Closes the line. A zero or negative result is resolved through ErrorCode the same way as
+        /// in Connect.
         /// </summary>
         public int Close()
         {
@@ -350,8 +354,8 @@ namespace FiscalPrinter
             // uzatvorenie komunikácie s pokladnicou
             // ------------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
-            iErr = _ECR_Close();
-            if (iErr == ERR_OK)
+            int iClosed = _ECR_Close();
+            if (iClosed <= ERR_OK)
             {
                 // chyba komunikácie
                 iErr = _ECR_ErrorCode();
@@ -365,6 +369,7 @@ namespace FiscalPrinter
                 {
                     return iErr;
                 }
+                if (iClosed < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
