@@ -33,9 +33,10 @@ internal sealed class ReceiptFileProcessor
         while (true)
         {
             // The reader enters positioned on the opening container element and leaves on its
-            // closing tag. The outer loop then continues after the container without seeing the
-            // child elements again.
-            if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.LocalName == StringResources.GetString(797355656)) break;
+            // closing tag, or at the end of the stream when the container has none (written
+            // empty). The outer loop then continues after the container without seeing the child
+            // elements again.
+            if (reader.EOF || reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.LocalName == StringResources.GetString(797355656)) break;
             if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.LocalName == StringResources.GetString(797355705))
             {
                 Platidlo payment = new Platidlo();
@@ -85,7 +86,7 @@ internal sealed class ReceiptFileProcessor
         {
             // This uses the same scanning rule as for payments. Every matching child element up to
             // the closing container tag becomes one item.
-            if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.LocalName == StringResources.GetString(797360168)) break;
+            if (reader.EOF || reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.LocalName == StringResources.GetString(797360168)) break;
             if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.LocalName == StringResources.GetString(797361658))
             {
                 PokladnicnyDokladPolozka item = new PokladnicnyDokladPolozka();
@@ -275,12 +276,12 @@ internal sealed class ReceiptFileProcessor
                     else if (reader.LocalName == StringResources.GetString(797355434))
                     {
                         // This skips forward from the command-list element until it reaches the
-                        // element that holds the command name. The EOF check keeps the reader from
-                        // stopping on a stale name once the stream has ended.
+                        // element that holds the command name, or the end of the stream when the
+                        // file has none.
                         while (true)
                         {
                             reader.Read();
-                            if (reader.LocalName == StringResources.GetString(797355479) && reader.EOF == false) break;
+                            if (reader.LocalName == StringResources.GetString(797355479) || reader.EOF) break;
                         }
 
                         if (reader.LocalName == StringResources.GetString(797355479))
