@@ -285,9 +285,8 @@ namespace FiscalPrinter
 
 
         /// <summary>
-        /// Opens communication using the type code from the configuration. OpenCorrect and Open
-        /// both check the device's error code when they return zero or less; a negative result
-        /// with no error code is a failed call.
+        /// Opens communication using the type code from the configuration. The results of
+        /// OpenCorrect and Open are resolved by ResolveResult.
         /// </summary>
         private int Connect(List<string> sConfigText)
         {
@@ -297,23 +296,8 @@ namespace FiscalPrinter
             // -----------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_OpenCorrect(" + m_iConfigCashRegisterType.ToString()
                                           + ", \"COM\")"));
-            int iOpened = _ECR_OpenCorrect(m_iConfigCashRegisterType.ToString(), "COM");
-            if (iOpened <= ERR_OK)
-            {
-                // chyba komunikácie
-                iErr = _ECR_ErrorCode();
-                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                if (iErr == ERR_CANCEL)
-                {
-                    return ERR_EREPEAT;
-                }
-
-                if (iErr > ERR_OK)
-                {
-                    return iErr;
-                }
-                if (iOpened < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-            }
+            iErr = ResolveResult(_ECR_OpenCorrect(m_iConfigCashRegisterType.ToString(), "COM"));
+            if (iErr != ERR_OK) return iErr;
 
             // nutné z hľadiska zapojenia USB 
             m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
@@ -324,54 +308,18 @@ namespace FiscalPrinter
             // otvorenie komunikácie s pokladnicou
             // ----------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_Open()"));
-            iOpened = _ECR_Open();
-            if (iOpened <= ERR_OK)
-            {
-                // chyba komunikácie
-                iErr = _ECR_ErrorCode();
-                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                if (iErr == ERR_CANCEL)
-                {
-                    return ERR_EREPEAT;
-                }
-
-                if (iErr > ERR_OK)
-                {
-                    return iErr;
-                }
-                if (iOpened < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-            }
-            return ERR_OK;
+            return ResolveResult(_ECR_Open());
         }
 
         /// <summary>
-        /// Closes the line. A zero or negative result is resolved through ErrorCode the same way as
-        /// in Connect.
+        /// Closes the line; its result is resolved by ResolveResult, as in Connect.
         /// </summary>
         public int Close()
         {
-            int iErr;
             // uzatvorenie komunikácie s pokladnicou
             // ------------------------------------
             m_oManager.Log(_ASPECS, string.Format("_ECR_Close()"));
-            int iClosed = _ECR_Close();
-            if (iClosed <= ERR_OK)
-            {
-                // chyba komunikácie
-                iErr = _ECR_ErrorCode();
-                m_oManager.Log(_ASPECS, string.Format("_ECR_ErrorCode() = " + iErr));
-                if (iErr == ERR_CANCEL)
-                {
-                    return ERR_EREPEAT;
-                }
-
-                if (iErr > ERR_OK)
-                {
-                    return iErr;
-                }
-                if (iClosed < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
-            }
-            return ERR_OK;
+            return ResolveResult(_ECR_Close());
         }
 
         /// <summary>
@@ -605,15 +553,23 @@ namespace FiscalPrinter
         }
 
         /// <summary>
-        /// Sends the record put together in the headers and values, logged as sLog. A zero result
-        /// is resolved through ErrorCode: a cancel asks for a repeat, a positive code is the error;
-        /// a negative result is a failed call.
+        /// Sends the record put together in the headers and values, logged as sLog; its result is
+        /// resolved by ResolveResult.
         /// </summary>
         private int SendRecord(string sLog)
         {
             m_oManager.Log(_ASPECS, string.Format("_ECR_Send(" + sLog + ")"));
-            int iSent = _ECR_Send();
-            if (iSent <= ERR_OK)
+            return ResolveResult(_ECR_Send());
+        }
+
+        /// <summary>
+        /// The result of Open, OpenCorrect, Close or Send. A zero or negative result is resolved
+        /// through ErrorCode: a cancel asks for a repeat, a positive code is the error; a negative
+        /// result with no error code is a failed call.
+        /// </summary>
+        private int ResolveResult(int iResult)
+        {
+            if (iResult <= ERR_OK)
             {
                 // chyba komunikácie
                 int iErr = _ECR_ErrorCode();
@@ -621,7 +577,7 @@ namespace FiscalPrinter
                 if (iErr == ERR_CANCEL) return ERR_EREPEAT;
 
                 if (iErr > ERR_OK) return iErr;
-                if (iSent < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
+                if (iResult < ERR_OK) return ERR_EINIT - ERR_CALLFUNC;
             }
             return ERR_OK;
         }
